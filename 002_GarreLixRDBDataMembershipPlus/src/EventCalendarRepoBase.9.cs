@@ -1,0 +1,12 @@
+#region UsingStatement
+
+
+#endregion UsingStatement
+
+namespace GarreLix.RDB.Data.MembershipPlus
+{
+	public abstract partial class EventCalendarRepoBase :
+	IJointSet
+	{
+	}
+}

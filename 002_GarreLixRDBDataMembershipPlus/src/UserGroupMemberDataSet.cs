@@ -1,0 +1,4 @@
+namespace GarreLix.RDB.Data.MembershipPlus{
+	#region class UserGroupMemberDataSet
+	#endregion
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Net;
+using System.ServiceModel;
+using System.ServiceModel.Activation;
+using System.ServiceModel.Web;
+using System.Diagnostics;
+
+namespace GarreLix.RDB.Data.MembershipPlus
+{
+	[ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall, ConcurrencyMode = ConcurrencyMode.Multiple,
+		IncludeExceptionDetailInFaults = true)]
+	[AspNetCompatibilityRequirements(RequirementsMode = AspNetCompatibilityRequirementsMode.Allowed)]
+	public class ShortMessageAttachmentService : ShortMessageAttachmentServiceImpl, IShortMessageAttachmentService
+	{
+		internal override void HandleException(Exception e)
+		{
+			var error = "";
+			while (e != null)
+			{
+				error += e.GetType().Name + "\r\n";
+				error += e.Message + "\r\n";
+				error += e.StackTrace + "\r\n";
+				e = e.InnerException;
+			}
+			throw new WebFaultException<string>(error, HttpStatusCode.BadRequest);
+		}
+	}
+}
