@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MembershipPlusShared;
-using MembershipPlusRepo.Generic;
 using GarreLix.RDB.Data;
 using GarreLix.RDB.Data.MembershipPlus;
 
@@ -480,13 +478,13 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
 		// A set type in excludedSets stops loading that relation. This also stops endless
 		// recursion between repositories that refer to each other.
-		if (excludedSets is null || !excludedSets.Contains(EntitySetType.ApplicationType)) {
+		if (excludedSets is null || !excludedSets.Contains(EntitySetType.Application_)) {
 			var dmlRepo = new Application_Repo();
 			if (entity.ApplicationID is not null && entity.Application_Ref is null) entity.Application_Ref = LoadUpperApplication_Ref(cntx, entity);
 			if (entity.Application_Ref is not null) {
 				dmlRepo.RepoLoadDependOnsRecurs(cntx, entity.Application_Ref, excludedSets, futherDrillSets);
 				if (futherDrillSets is not null) {
-					f_drilldown = futherDrillSets.Where(d => d.SetType == EntitySetType.ApplicationType).SingleOrDefault();
+					f_drilldown = futherDrillSets.Where(d => d.SetType == EntitySetType.Application_).SingleOrDefault();
 					if (f_drilldown is not null) {
 						// The drill-down excludes Announcement, so the related repository does not
 						// load announcements back into this graph.
@@ -522,13 +520,13 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			}
 		}
 
-		if (excludedSets is null || !excludedSets.Contains(EntitySetType.UserType)) {
+		if (excludedSets is null || !excludedSets.Contains(EntitySetType.User)) {
 			var dmlRepo = new UserRepo();
 			if (entity.CreatedUserID is not null && entity.UserRef is null) entity.UserRef = LoadUpperUserRef(cntx, entity);
 			if (entity.UserRef is not null) {
 				dmlRepo.RepoLoadDependOnsRecurs(cntx, entity.UserRef, excludedSets, futherDrillSets);
 				if (futherDrillSets is not null) {
-					f_drilldown = futherDrillSets.Where(d => d.SetType == EntitySetType.UserType).SingleOrDefault();
+					f_drilldown = futherDrillSets.Where(d => d.SetType == EntitySetType.User).SingleOrDefault();
 					if (f_drilldown is not null) {
 						newskipset = excludedSets is null ? [] : [.. excludedSets];
 						newskipset.Add(EntitySetType.Announcement);
@@ -546,7 +544,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
 		}
 
-		public override long RepoQueryItemCount(CallContext cntx, MembershipPlusRepo.Generic.SortToken queryptr)
+		public override long RepoQueryItemCount(CallContext cntx, SortToken queryptr)
 		{
 			lock (SyncRoot)
 			{
@@ -567,12 +565,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			}
 		}
 
-		public override IEnumerable<Announcement> RepoQuery(CallContext cntx, MembershipPlusRepo.Generic.SortToken queryptr, int? maxcount = null)
+		public override IEnumerable<Announcement> RepoQuery(CallContext cntx, SortToken queryptr, int? maxcount = null)
 		{
 			return _Query(cntx, queryptr, maxcount, false);
 		}
 
-		private IEnumerable<Announcement> _Query(CallContext cntx, MembershipPlusRepo.Generic.SortToken queryptr, int? maxcount = null, bool shallowCopy = true)
+		private IEnumerable<Announcement> _Query(CallContext cntx, SortToken queryptr, int? maxcount = null, bool shallowCopy = true)
 		{
 			lock (SyncRoot)
 			{
@@ -602,12 +600,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			}
 		}
 
-		public override IEnumerable<Announcement> RepoQueryAll(CallContext cntx, MembershipPlusRepo.Generic.SortToken queryptr, int? maxcount = null)
+		public override IEnumerable<Announcement> RepoQueryAll(CallContext cntx, SortToken queryptr, int? maxcount = null)
 		{
 			return _Query(cntx, queryptr, maxcount, true);
 		}
 
-		public override long RepoConstraintQueryCount(CallContext cntx, AnnouncementSetConstraints constraints, MembershipPlusRepo.Generic.SortToken queryptr)
+		public override long RepoConstraintQueryCount(CallContext cntx, AnnouncementSetConstraints constraints, SortToken queryptr)
 		{
 			lock (SyncRoot)
 			{
@@ -628,7 +626,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			}
 		}
 
-		public override ConstraintsPtr[] RepoConstraintsFindMatches(CallContext cntx, AnnouncementSetConstraints[] cnstSets, MembershipPlusRepo.Generic.SortToken queryptr)
+		public override ConstraintsPtr[] RepoConstraintsFindMatches(CallContext cntx, AnnouncementSetConstraints[] cnstSets, SortToken queryptr)
 		{
 			lock (SyncRoot)
 			{
@@ -672,12 +670,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			}
 		}
 
-		public override IEnumerable<Announcement> RepoConstraintQuery(CallContext cntx, AnnouncementSetConstraints constraints, MembershipPlusRepo.Generic.SortToken queryptr, int? maxcount = null)
+		public override IEnumerable<Announcement> RepoConstraintQuery(CallContext cntx, AnnouncementSetConstraints constraints, SortToken queryptr, int? maxcount = null)
 		{
 			return _ConstraintQuery(cntx, constraints, queryptr, maxcount, false);
 		}
 
-		private IEnumerable<Announcement> _ConstraintQuery(CallContext cntx, AnnouncementSetConstraints constraints, MembershipPlusRepo.Generic.SortToken queryptr, int? maxcount = null, bool shallowCopy = true)
+		private IEnumerable<Announcement> _ConstraintQuery(CallContext cntx, AnnouncementSetConstraints constraints, SortToken queryptr, int? maxcount = null, bool shallowCopy = true)
 		{
 			lock (SyncRoot)
 			{
@@ -715,12 +713,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			}
 		}
 
-		public override IEnumerable<Announcement> RepoConstraintQueryAll(CallContext cntx, AnnouncementSetConstraints constraints, MembershipPlusRepo.Generic.SortToken queryptr, int? maxcount = null)
+		public override IEnumerable<Announcement> RepoConstraintQueryAll(CallContext cntx, AnnouncementSetConstraints constraints, SortToken queryptr, int? maxcount = null)
 		{
 			return _ConstraintQuery(cntx, constraints, queryptr, maxcount, true);
 		}
 
-		public override AnnouncementPageBlock RepoGetPageBlocks(CallContext cntx, int pagesize, MembershipPlusRepo.Generic.SortToken queryptr, Announcement prevlast, int? maxblocks = null)
+		public override AnnouncementPageBlock RepoGetPageBlocks(CallContext cntx, int pagesize, SortToken queryptr, Announcement prevlast, int? maxblocks = null)
 		{
 			lock (SyncRoot)
 			{
@@ -815,7 +813,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			}
 		}
 
-		public override IEnumerable<Announcement> RepoGetPageItems(CallContext cntx, int pagesize, MembershipPlusRepo.Generic.SortToken queryptr, Announcement prevlast)
+		public override IEnumerable<Announcement> RepoGetPageItems(CallContext cntx, int pagesize, SortToken queryptr, Announcement prevlast)
 		{
 			lock (SyncRoot)
 			{

@@ -6,7 +6,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace GarreLix.RDB.Data.MembershipPlus.Demo
 {
-    using QueryExtension;
 
     public class CommunicationRepo : CommunicationRepoBase
     {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GarreLix.RDB.Data.MembershipPlus;
 using GarreLix.RDB.Data.MembershipPlus.Demo;
-using MembershipPlusRepo.Generic;
 
 namespace GarreLix.RDB.Data.MembershipPlus.Demo {
 	public class CommunicationTypeRepo : CommunicationTypeRepoBase {

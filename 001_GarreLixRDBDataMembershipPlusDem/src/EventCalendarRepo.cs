@@ -782,7 +782,7 @@ public class EventCalendarRepo: EventCalendarRepoBase
 
 
 		// LOAD KEY TO INIT MASTER_REF
-		if (excludedSets == null || !excludedSets.Contains(EntitySetType.Application))
+		if (excludedSets == null || !excludedSets.Contains(EntitySetType.Application_))
 		{
 			var Application__master_repo = new Application_Repo();
 			// A master already attached to the entity is kept and not fetched again.
@@ -794,7 +794,7 @@ public class EventCalendarRepo: EventCalendarRepoBase
 								excludedSets, futherDrillSets);
 				if (futherDrillSets != null) 
 				{
-					var drill = futherDrillSets.Where(d => d.SetType == EntitySetType.Application).SingleOrDefault();
+					var drill = futherDrillSets.Where(d => d.SetType == EntitySetType.Application_).SingleOrDefault();
 					if (drill != null) 
 					{
 						var exlSets= (excludedSets != null) ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Collections;
 
 using GarreLix.RDB.Data;
-using MembershipPlusQryXpress;
 
 namespace GarreLix.RDB.Data.MembershipPlus.Demo
 {
@@ -402,7 +401,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				
 				updtret.OpStatus |= RepoUpdateResultOpStatus.NewItemSaved;
 				// The event is raised with the caller's entity, not the stored copy.
-				this.RDBContext.OnEntityUpdated(EntitySetType.GarreLix_RDB_Data_MembershipPlus_Demo_MemberNotification,
+				this.RDBContext.OnEntityUpdated(EntitySetType.MemberNotification,
 					updtret.OpStatus, 
 					entity);
 			}
@@ -480,7 +479,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 								e.IsProcessedDateModified = false;
 								
 								updtret.OpStatus |= RepoUpdateResultOpStatus.ExistingItemSaved;
-								this.RDBContext.OnEntityUpdated(EntitySetType.GarreLix_RDB_Data_MembershipPlus_Demo_MemberNotification,
+								this.RDBContext.OnEntityUpdated(EntitySetType.MemberNotification,
 									updtret.OpStatus, 
 									entity);
 							}
@@ -613,7 +612,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				DataList.RemoveAt(ind);
 				// The event is raised only when an item was actually removed. A missing ID does
 				// nothing.
-				this.RDBContext.OnEntityUpdated(EntitySetType.GarreLix_RDB_Data_MembershipPlus_Demo_MemberNotification, 
+				this.RDBContext.OnEntityUpdated(EntitySetType.MemberNotification, 
 					RepoUpdateResultOpStatus.ExistingItemRemoved, 
 					entity);
 			}
@@ -778,7 +777,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 		{
 			if (entity == null)
 				return;
-			if (excludedSets == null || !excludedSets.Contains(EntitySetType.GarreLix_RDB_Data_MembershipPlus_Demo_Application))
+			if (excludedSets == null || !excludedSets.Contains(EntitySetType.Application_))
 			{
 				Application_Repo temp_xx_repo_1;
 				EntitySetRelation rel_1;
@@ -794,7 +793,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
 				if(futherDrillSets != null)
 				{
-					rel_1 = futherDrillSets.Where(d=>d.SetType == EntitySetType.GarreLix_RDB_Data_MembershipPlus_Demo_Application).SingleOrDefault();
+					rel_1 = futherDrillSets.Where(d=>d.SetType == EntitySetType.Application_).SingleOrDefault();
 					if(rel_1 != null)
 					{
 						List<EntitySetType> sets;
@@ -803,7 +802,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 							new List<EntitySetType>();
 						// This notification's set is added to the exclusions so the parent's
 						// dependents walk does not come back here.
-						sets.Add(EntitySetType.GarreLix_RDB_Data_MembershipPlus_Demo_MemberNotification);
+						sets.Add(EntitySetType.MemberNotification);
 						// Extra sets named in the drill relation are also excluded for that
 						// branch.
 						if(rel_1.RelatedSets != null && rel_1.RelatedSets.Length > 0)
@@ -813,7 +812,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 					}
 				}
 			}
-			if (excludedSets == null || !excludedSets.Contains(EntitySetType.GarreLix_RDB_Data_MembershipPlus_Demo_MemberNotificationType))
+			if (excludedSets == null || !excludedSets.Contains(EntitySetType.MemberNotificationType))
 			{
 				MemberNotificationTypeRepo temp_xx_repo_2;
 				EntitySetRelation rel_2;
@@ -828,14 +827,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
 				if(futherDrillSets != null)
 				{
-					rel_2 = futherDrillSets.Where(d=>d.SetType == EntitySetType.GarreLix_RDB_Data_MembershipPlus_Demo_MemberNotificationType).SingleOrDefault();
+					rel_2 = futherDrillSets.Where(d=>d.SetType == EntitySetType.MemberNotificationType).SingleOrDefault();
 					if(rel_2 != null)
 					{
 						List<EntitySetType> sets;
 						sets = excludedSets != null?  
 							new List<EntitySetType>(excludedSets):
 							new List<EntitySetType>();
-						sets.Add(EntitySetType.GarreLix_RDB_Data_MembershipPlus_Demo_MemberNotification);
+						sets.Add(EntitySetType.MemberNotification);
 						if(rel_2.RelatedSets != null && rel_2.RelatedSets.Length > 0)
 							sets.AddRange(rel_2.RelatedSets);
 						temp_xx_repo_2.RepoLoadDependentsRecurs(cntx, entity.MemberNotificationTypeRef, 
@@ -843,7 +842,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 					}
 				}
 			}
-			if (excludedSets == null || !excludedSets.Contains(EntitySetType.GarreLix_RDB_Data_MembershipPlus_Demo_User))
+			if (excludedSets == null || !excludedSets.Contains(EntitySetType.User))
 			{
 				UserRepo temp_xx_repo_3;
 				EntitySetRelation rel_3;
@@ -858,14 +857,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
 				if(futherDrillSets != null)
 				{
-					rel_3 = futherDrillSets.Where(d=>d.SetType == EntitySetType.GarreLix_RDB_Data_MembershipPlus_Demo_User).SingleOrDefault();
+					rel_3 = futherDrillSets.Where(d=>d.SetType == EntitySetType.User).SingleOrDefault();
 					if(rel_3 != null)
 					{
 						List<EntitySetType> sets;
 						sets = excludedSets != null?  
 							new List<EntitySetType>(excludedSets):
 							new List<EntitySetType>();
-						sets.Add(EntitySetType.GarreLix_RDB_Data_MembershipPlus_Demo_MemberNotification);
+						sets.Add(EntitySetType.MemberNotification);
 						if(rel_3.RelatedSets != null && rel_3.RelatedSets.Length > 0)
 							sets.AddRange(rel_3.RelatedSets);
 						temp_xx_repo_3.RepoLoadDependentsRecurs(cntx, entity.UserRef, 
@@ -931,7 +930,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 		public void RepoLoadDependentsRecurs(CallContext cntx, MemberNotification entity, 
 			EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets)
 		{
-			if(excludedSets == null || !excludedSets.Contains(EntitySetType.GarreLix_RDB_Data_MembershipPlus_Demo_NotificationTaskSchedule))
+			if(excludedSets == null || !excludedSets.Contains(EntitySetType.NotificationTaskSchedule))
 			{
 				// Works on copies, so loading graphs does not attach objects to stored items.
 				NotificationTaskSchedule[] _NotificationTaskScheduleEnum = 
@@ -946,7 +945,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 					// A fresh exclusion list is built for each item, so exclusions from one item
 					// do not carry over to the next.
 					sets = excludedSets != null? new List<EntitySetType>(excludedSets): new List<EntitySetType>();
-					sets.Add(EntitySetType.GarreLix_RDB_Data_MembershipPlus_Demo_MemberNotification);
+					sets.Add(EntitySetType.MemberNotification);
 					
 					temp_xx_repo_0.RepoLoadDependOnsRecurs(cntx, item, 
 						sets.ToArray(), futherDrillSets);

@@ -94,7 +94,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 exist.IsEntityChanged = false;
                 exist.DistinctString = null; // force re-gen
                 result.OpStatus |= 1;
-                RDBContext.OnEntityUpdated(EntitySetType.MEMBERNOTIFICATIONTYPES, result.OpStatus, entity);
+                RDBContext.OnEntityUpdated(EntitySetType.MemberNotificationType, result.OpStatus, entity);
             }
             else // update
             {
@@ -121,7 +121,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                                 MemberNotificationType.MergeChanges(entity, exist);
                                 exist.IsTypeNameModified = false; // reset
                                 result.OpStatus |= 2;
-                                RDBContext.OnEntityUpdated(EntitySetType.MEMBERNOTIFICATIONTYPES, result.OpStatus, entity);
+                                RDBContext.OnEntityUpdated(EntitySetType.MemberNotificationType, result.OpStatus, entity);
                             }
                             else
                             {
@@ -211,7 +211,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 DataList.RemoveAt(pos);
                 // Status 256 marks a removal for update listeners. Removing an ID that is not in
                 // the list raises no event, but its children are still removed.
-                RDBContext.OnEntityUpdated(EntitySetType.MEMBERNOTIFICATIONTYPES, 256, entity);
+                RDBContext.OnEntityUpdated(EntitySetType.MemberNotificationType, 256, entity);
             }
             return;
         }
@@ -310,7 +310,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
 		public void RepoLoadDependentsRecurs(CallContext cntx, MemberNotificationType entity, EntitySetType[] excludedSets = null, EntitySetRelation[] futherDrillSets = null)//1
 		{
-				if ( excludedSets == null || !excludedSets.Contains(EntitySetType.MEMBERNOTIFICATIONS)){
+				if ( excludedSets == null || !excludedSets.Contains(EntitySetType.MemberNotification)){
 					var childs = _QueryLowerMemberNotifications(cntx, entity, null, true).ToArray();
 					var childRepo = new MemberNotificationRepo();
 				    foreach(var childitem in childs)
@@ -324,7 +324,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						// loading back into this parent. The downward load keeps the caller's
 						// original exclusions.
 						var toexcludes = new List<EntitySetType>(excludedSets == null ? new EntitySetType[]{} : excludedSets); 
-						toexcludes.Add(EntitySetType.MEMBERNOTIFICATIONTYPES);   
+						toexcludes.Add(EntitySetType.MemberNotificationType);   
 						childRepo.RepoLoadDependOnsRecurs(cntx, childitem, toexcludes.ToArray(), futherDrillSets);
 						childRepo.RepoLoadDependentsRecurs(cntx, childitem, excludedSets, futherDrillSets);
 					}

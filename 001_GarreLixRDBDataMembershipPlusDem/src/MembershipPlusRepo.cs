@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GarreLix.RDB.Data.Core;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Web;
 using System.Web.Hosting;
 using System.Web.Security;
-using GarreLix.RDB.Data.Security;
-using GarreLix.RDB.Data.GarreLixConfigStorageRepo;
-using GarreLix.Core.Web;
 
 namespace GarreLix.RDB.Data.MembershipPlus.Demo
 {

@@ -915,7 +915,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
 
             // An excluded set stops both loading and deeper recursion for that link.
-            if (excludedSets == null || !excludedSets.Contains(EntitySetType.Application))
+            if (excludedSets == null || !excludedSets.Contains(EntitySetType.Application_))
             {
                 var repo = new Application_Repo();
                 if (entity.Application_Ref == null)
@@ -926,7 +926,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 if (futherDrillSets != null)
                 {
                     // SingleOrDefault throws if futherDrillSets lists the same set type twice.
-                    var fd = futherDrillSets.Where(d => d.SetType == EntitySetType.Application).SingleOrDefault();
+                    var fd = futherDrillSets.Where(d => d.SetType == EntitySetType.Application_).SingleOrDefault();
                     if (fd != null)
                     {
                         // ShortMessage is added to the exclusions before the dependents of a

@@ -68,7 +68,7 @@ current.ShortMessageEnum = ShortMessageRepo.DataList.Where(d=>d.TypeID == genera
 				current.IsEntityChanged = false;
 				current.DistinctString = null;
 				upRes.OpStatus |= CardinalDBOpCode.EntityAdd;
-				RDBContext.OnEntityUpdated(EntitySetType.EntitySet17, upRes.OpStatus, entity);
+				RDBContext.OnEntityUpdated(EntitySetType.ShortMessageType, upRes.OpStatus, entity);
 			} else{
 				var typelabelChange = entity.IsTypeLabelModified;
 				// An existing entry may be overwritten only if the incoming entity is already
@@ -84,7 +84,7 @@ current.ShortMessageEnum = ShortMessageRepo.DataList.Where(d=>d.TypeID == genera
 								ShortMessageType.MergeChanges(entity, current);
 								current.IsTypeLabelModified = false;
 								upRes.OpStatus |= CardinalDBOpCode.EntityUpdate;
-								RDBContext.OnEntityUpdated(EntitySetType.EntitySet17, upRes.OpStatus, entity);
+								RDBContext.OnEntityUpdated(EntitySetType.ShortMessageType, upRes.OpStatus, entity);
 							} else{
 								// An unchanged label with no key change is reported as an invalid
 								// update, with nothing merged.
@@ -159,7 +159,7 @@ current.ShortMessageEnum = ShortMessageRepo.DataList.Where(d=>d.TypeID == genera
 				// The link to the short messages is cleared before the entry leaves the list.
 				DataList[index].ShortMessageEnum = null;
 				DataList.RemoveAt(index);
-				RDBContext.OnEntityUpdated(EntitySetType.EntitySet17, CardinalDBOpCode.EntityRemove, entity);
+				RDBContext.OnEntityUpdated(EntitySetType.ShortMessageType, CardinalDBOpCode.EntityRemove, entity);
 			}
 		}
 
@@ -222,7 +222,7 @@ current.ShortMessageEnum = ShortMessageRepo.DataList.Where(d=>d.TypeID == genera
 		//********* LoadDependents **********
 		public void RepoLoadDependentsRecurs(CallContext cntx, ShortMessageType entity, 
 			EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets){
-			if(excludedSets == null || !excludedSets.Contains(EntitySetType.EntitySet16)){
+			if(excludedSets == null || !excludedSets.Contains(EntitySetType.ShortMessage)){
 				// Dependents are loaded as copies and attached to the entity as its changed short
 				// messages.
 				var c16 = _QueryLowerShortMessages(cntx, entity, null, true).ToArray();
@@ -234,7 +234,7 @@ current.ShortMessageEnum = ShortMessageRepo.DataList.Where(d=>d.TypeID == genera
 					var ext = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
 					// This type's set is excluded when loading each short message's own depend-ons
 					// so the walk does not come back to this type.
-					ext.Add(EntitySetType.EntitySet17);
+					ext.Add(EntitySetType.ShortMessageType);
 					c16repo.RepoLoadDependOnsRecurs(cntx, d, ext.ToArray(), futherDrillSets);
 					c16repo.RepoLoadDependentsRecurs(cntx, d, excludedSets, futherDrillSets);
 				}

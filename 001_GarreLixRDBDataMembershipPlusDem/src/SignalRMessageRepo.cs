@@ -175,7 +175,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
                 ret.OpStatus |= RepoOpStatus._NEW;
 
-                RDBContext.OnEntityUpdated(EntitySetType.SignalRMessage_, ret.OpStatus, entity);
+                RDBContext.OnEntityUpdated(EntitySetType.SignalRMessage, ret.OpStatus, entity);
             }
             else
             {
@@ -201,7 +201,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                                 SignalRMessage.MergeChanges(entity, myproxy);
 
                                 ret.OpStatus |= RepoOpStatus._UPDATED;
-                                RDBContext.OnEntityUpdated(EntitySetType.SignalRMessage_, ret.OpStatus, entity);
+                                RDBContext.OnEntityUpdated(EntitySetType.SignalRMessage, ret.OpStatus, entity);
                             }
                             else if((ret.OpStatus & RepoOpStatus._KEY_CHANGED) == 0)
                                 ret.OpStatus |= RepoOpStatus._IGNORED;
@@ -258,7 +258,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             DataList[i].AutoLoadApplication_Ref = null;
             DataList.RemoveAt(i);
 
-            RDBContext.OnEntityUpdated(EntitySetType.SignalRMessage_, RepoOpStatus._DELETED, entity);
+            RDBContext.OnEntityUpdated(EntitySetType.SignalRMessage, RepoOpStatus._DELETED, entity);
         }
 
         public override SignalRMessage RepoLookupByKey(CallContext cntx, long _ID)
@@ -322,7 +322,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                             var lExcl = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
                             // This set is excluded on the way down so loading the application's
                             // dependents does not walk back into messages.
-                            lExcl.Add(EntitySetType.SignalRMessage_);
+                            lExcl.Add(EntitySetType.SignalRMessage);
                             if (fet.RelatedSets != null && fet.RelatedSets.Length > 0)
                                 lExcl.AddRange(fet.RelatedSets);
                             dependOn_Repo.RepoLoadDependentsRecurs(cntx, entity.Application_Ref, lExcl.ToArray(), futherDrillSets);

@@ -1,16 +1,10 @@
-using GarreLix.RDB.BuildTime.Schemas;
-using GarreLix.RDB.Data.Generic;
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Data.MembershipPlus.Internal;
-using GarreLix.RDB.InfraStruct;
-using StringTokenLib;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
-using static GarreLix.RDB.BuildTime.Schemas.AuthenDBSchemString;
 
 namespace GarreLix.RDB.Data.MembershipPlus.Demo
 {
@@ -564,14 +558,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			if (entity == null) return;
 			// A null excludedSets loads both the application and the user. UserAppMember is added
 			// to the drill exclusions so the walk does not come back to this set.
-			if (excludedSets == null || !excludedSets.Contains(EntitySetType.Application_2))
+			if (excludedSets == null || !excludedSets.Contains(EntitySetType.Application_))
 			{
 				var repo1 = new Application_Repo();
 				if (entity.Application_Ref == null) entity.Application_Ref = LoadUpperApplication_Ref(cntx, entity);
 				repo1.RepoLoadDependOnsRecurs(cntx, entity.Application_Ref, excludedSets, futherDrillSets);
 				if (futherDrillSets != null)
 				{
-					var futherUpperDrill1 = futherDrillSets.Where(d => d.SetType == EntitySetType.Application_2).SingleOrDefault();
+					var futherUpperDrill1 = futherDrillSets.Where(d => d.SetType == EntitySetType.Application_).SingleOrDefault();
 					if (futherUpperDrill1 != null)
 					{
 						var exclSets = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
@@ -582,14 +576,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				}
 			}
 
-			if (excludedSets == null || !excludedSets.Contains(EntitySetType.User108))
+			if (excludedSets == null || !excludedSets.Contains(EntitySetType.User))
 			{
 				var repo2 = new UserRepo();
 				if (entity.UserRef == null) entity.UserRef = LoadUpperUserRef(cntx, entity);
 				repo2.RepoLoadDependOnsRecurs(cntx, entity.UserRef, excludedSets, futherDrillSets);
 				if (futherDrillSets != null)
 				{
-					var futherUpperDrill2 = futherDrillSets.Where(d => d.SetType == EntitySetType.User108).SingleOrDefault();
+					var futherUpperDrill2 = futherDrillSets.Where(d => d.SetType == EntitySetType.User).SingleOrDefault();
 					if (futherUpperDrill2 != null)
 					{
 						var exclSets = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
@@ -647,7 +641,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 		/// <param name="futherDrillSets"></param>
 		public void RepoLoadDependentsRecurs(CallContext cntx, UserAppMember entity, EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets)
 		{
-			if (excludedSets == null || !excludedSets.Contains(EntitySetType.MemberCallback1))
+			if (excludedSets == null || !excludedSets.Contains(EntitySetType.MemberCallback))
 			{
 				var arr1 = _QueryLowerMemberCallbacks(cntx, entity, null, true).ToArray();
 				var repo1 = new MemberCallbackRepo();

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
-using GarreLix.RDB.Data.MembershipPlus.Generic;
 
 namespace GarreLix.RDB.Data.MembershipPlus.Demo
 {

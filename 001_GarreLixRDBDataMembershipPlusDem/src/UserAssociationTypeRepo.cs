@@ -1,5 +1,3 @@
-using MembershipPlusRepo.Generic;
-using MembershipPlusShared;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,8 +7,6 @@ using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using MembershipPlusRepo = GarreLix.RDB.Data.MembershipPlus.Demo;
-using GarreLix.RDB.Generic.Errors;
-using GarreLix.RDB.Shared.MembershipPlus.Demo;
 
 namespace GarreLix.RDB.Data.MembershipPlus.Demo
 {

@@ -230,7 +230,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 result.OpStatus |= OpReturn.AffectOneRow;
                 
 				// The notification passes the caller's entity, not the stored copy.
-				base.RDBContext.OnEntityUpdated(EntitySetType.usergroupmember, result.OpStatus, entity);
+				base.RDBContext.OnEntityUpdated(EntitySetType.UserGroupMember, result.OpStatus, entity);
  		    
             }
             else
@@ -259,7 +259,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 									foundEntity.IsSubscribedToModified = false;
 									result.OpStatus |= OpReturn.ColumnMergedUpdated;
             				        
-									base.RDBContext.OnEntityUpdated(EntitySetType.usergroupmember, result.OpStatus, entity);
+									base.RDBContext.OnEntityUpdated(EntitySetType.UserGroupMember, result.OpStatus, entity);
                 					
 								}
 								else if ((result.OpStatus & 8) == 0)
@@ -332,7 +332,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 DataList.RemoveAt(foundIndex);
 				
 				// Status 256 is passed as the removal notification's status.
-				base.RDBContext.OnEntityUpdated(EntitySetType.usergroupmember, 256, entity);
+				base.RDBContext.OnEntityUpdated(EntitySetType.UserGroupMember, 256, entity);
             
             }
             
@@ -413,7 +413,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                      
 					// Listing a set in excludedSets skips loading it, which is how the recursion
 					// is cut off.
-					if (excludedSets == null || !excludedSets.Contains(EntitySetType.usergroup))
+					if (excludedSets == null || !excludedSets.Contains(EntitySetType.UserGroup))
 					{
                          var repo = new UserGroupRepo();
                          if (entity.UserGroupRef == null) entity.UserGroupRef = LoadUpperUserGroupRef(cntx, entity);
@@ -428,14 +428,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						
 		                if (futherDrillSets != null)
 		                {
-							var targetSet = futherDrillSets.Where(d => d.SetType == EntitySetType.usergroup).SingleOrDefault();
+							var targetSet = futherDrillSets.Where(d => d.SetType == EntitySetType.UserGroup).SingleOrDefault();
 							if (targetSet != null)
 							{
 								// A fresh list is built so the caller's array is not modified.
 								// Adding usergroupmember stops the drill from coming back to this
 								// set.
 								var _exc_sets2 = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
-								_exc_sets2.Add(EntitySetType.usergroupmember);
+								_exc_sets2.Add(EntitySetType.UserGroupMember);
 								if (targetSet.RelatedSets != null && targetSet.RelatedSets.Length > 0) _exc_sets2.AddRange(targetSet.RelatedSets);
 			                  	repo.RepoLoadDependentsRecurs(cntx, entity.UserGroupRef, _exc_sets2.ToArray(), futherDrillSets); 
 			                }
@@ -443,7 +443,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                    }                      
 	                   
                             
-                   if (excludedSets == null || !excludedSets.Contains(EntitySetType.user))
+                   if (excludedSets == null || !excludedSets.Contains(EntitySetType.User))
 					{
                          var repo = new UserRepo();
                          if (entity.UserRef == null) entity.UserRef = LoadUpperUserRef(cntx, entity);
@@ -452,11 +452,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						
 		                if (futherDrillSets != null)
 		                {
-							var targetSet = futherDrillSets.Where(d => d.SetType == EntitySetType.user).SingleOrDefault();
+							var targetSet = futherDrillSets.Where(d => d.SetType == EntitySetType.User).SingleOrDefault();
 							if (targetSet != null)
 							{
 								var _exc_sets2 = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
-								_exc_sets2.Add(EntitySetType.usergroupmember);
+								_exc_sets2.Add(EntitySetType.UserGroupMember);
 								if (targetSet.RelatedSets != null && targetSet.RelatedSets.Length > 0) _exc_sets2.AddRange(targetSet.RelatedSets);
 			                  	repo.RepoLoadDependentsRecurs(cntx, entity.UserRef, _exc_sets2.ToArray(), futherDrillSets); 
 			                }

@@ -275,7 +275,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     entity.ID = Guid.NewGuid().ToString();
                 // The store keeps its own shallow copy, so later changes to the caller's instance
                 // do not reach the store until the next save.
-                repoitem = entity.ShallowCopy(copymod: false, overrideIdenticalFlag: false);
+                repoitem = entity.ShallowCopy(false, false);
                 DataList.Add(repoitem);
 
                 var e_ApplicationID = repoitem.ApplicationID;
@@ -300,7 +300,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 result.OpStatus |= UpdateStatus.AddedNew;
 
                 // The event passes the caller's entity, not the stored copy.
-                RDBContext.OnEntityUpdated(EntitySetType._UserGroup, result.OpStatus, entity);
+                RDBContext.OnEntityUpdated(EntitySetType.UserGroup, result.OpStatus, entity);
             }
             else
             {
@@ -339,7 +339,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                                 repoitem.IsGroupPassphraseModified = false;
                                 result.OpStatus |= UpdateStatus.Updated;
 
-                                RDBContext.OnEntityUpdated(EntitySetType._UserGroup, result.OpStatus, entity);
+                                RDBContext.OnEntityUpdated(EntitySetType.UserGroup, result.OpStatus, entity);
 
                             }
 
@@ -555,7 +555,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
                 DataList.RemoveAt(removeId);
                 // A missing ID is a silent no-op, and no Deleted event is raised.
-                RDBContext.OnEntityUpdated(EntitySetType._UserGroup, UpdateStatus.Deleted, entity);
+                RDBContext.OnEntityUpdated(EntitySetType.UserGroup, UpdateStatus.Deleted, entity);
             }
         }
 
@@ -567,7 +567,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 // throws if the store ever holds duplicate IDs.
                 return DataList.Where(d => d.ID == _ID)
                     .Select(d => d)
-                    .SingleOrDefault()?.ShallowCopy(copymod: false, overrideIdenticalFlag: false);
+                    .SingleOrDefault()?.ShallowCopy(false, false);
             }
         }
         /// <summary>
@@ -589,7 +589,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             lock (SyncRoot)
             {
                 return DataList.Where(d => d.ID == _ID)
-                    .Select(d => d.ShallowCopy(copymod: false, overrideIdenticalFlag: false))
+                    .Select(d => d.ShallowCopy(false, false))
                     .ToList();
             }
         }
@@ -626,7 +626,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             lock (SyncRoot)
             {
                 return Application_Repo.DataList.Where(d => d.ID == entity.ApplicationID)
-                    .Select(d => d.ShallowCopy(copymod: false, overrideIdenticalFlag: false))
+                    .Select(d => d.ShallowCopy(false, false))
                     .SingleOrDefault();
             }
         }
@@ -635,7 +635,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             lock (SyncRoot)
             {
                 return UserGroupRepo.DataList.Where(d => d.ID == entity.ParentID)
-                    .Select(d => d.ShallowCopy(copymod: false, overrideIdenticalFlag: false))
+                    .Select(d => d.ShallowCopy(false, false))
                     .SingleOrDefault();
             }
         }
@@ -644,7 +644,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             lock (SyncRoot)
             {
                 return UserGroupTypeRepo.DataList.Where(d => d.ID == entity.GroupTypeID)
-                    .Select(d => d.ShallowCopy(copymod: false, overrideIdenticalFlag: false))
+                    .Select(d => d.ShallowCopy(false, false))
                     .SingleOrDefault();
             }
         }
@@ -659,7 +659,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             if (entity == null)
                 return;
 
-            if (excludedSets == null || !excludedSets.Contains(EntitySetType._Application_))
+            if (excludedSets == null || !excludedSets.Contains(EntitySetType.Application_))
             {
                 var foreign_repo_Application_1 = new Application_Repo();
                 if (entity.Application_Ref == null)
@@ -669,14 +669,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 foreign_repo_Application_1.RepoLoadDependOnsRecurs(cntx, entity.Application_Ref, excludedSets, futherDrillSets);
                 if (futherDrillSets != null)
                 {
-                    var drillSet = futherDrillSets.Where(d => d.SetType == EntitySetType._Application_)
+                    var drillSet = futherDrillSets.Where(d => d.SetType == EntitySetType.Application_)
                         .SingleOrDefault();
                     if (drillSet != null)
                     {
                         // The caller's array is copied rather than changed, so sibling branches
                         // keep their own exclusions.
                         var newExcludedSets = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
-                        newExcludedSets.Add(EntitySetType._UserGroup);
+                        newExcludedSets.Add(EntitySetType.UserGroup);
                         if (drillSet.RelatedSets != null && drillSet.RelatedSets.Length > 0)
                             newExcludedSets.AddRange(drillSet.RelatedSets);
                         foreign_repo_Application_1.RepoLoadDependentsRecurs(cntx, entity.Application_Ref, newExcludedSets.ToArray(), futherDrillSets);
@@ -686,7 +686,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             }
             // The parent-group branch is skipped when _UserGroup is excluded, which stops walking
             // up through the dependents calls that add that exclusion.
-            if (excludedSets == null || !excludedSets.Contains(EntitySetType._UserGroup))
+            if (excludedSets == null || !excludedSets.Contains(EntitySetType.UserGroup))
             {
                 var foreign_repo_parent = new UserGroupRepo();
                 if (entity.ParentID != null && entity.UpperRef == null)
@@ -701,12 +701,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     foreign_repo_parent.RepoLoadDependOnsRecurs(cntx, entity.UpperRef, excludedSets, futherDrillSets);
                     if (futherDrillSets != null)
                     {
-                        var drillSet = futherDrillSets.Where(d => d.SetType == EntitySetType._UserGroup)
+                        var drillSet = futherDrillSets.Where(d => d.SetType == EntitySetType.UserGroup)
                             .SingleOrDefault();
                         if (drillSet != null)
                         {
                             var newExcludedSets = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
-                            newExcludedSets.Add(EntitySetType._UserGroup);
+                            newExcludedSets.Add(EntitySetType.UserGroup);
                             if (drillSet.RelatedSets != null && drillSet.RelatedSets.Length > 0)
                                 newExcludedSets.AddRange(drillSet.RelatedSets);
                             foreign_repo_parent.RepoLoadDependentsRecurs(cntx, entity.UpperRef, newExcludedSets.ToArray(), futherDrillSets);
@@ -715,7 +715,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
                 }
             }
-            if (excludedSets == null || !excludedSets.Contains(EntitySetType._UserGroupType))
+            if (excludedSets == null || !excludedSets.Contains(EntitySetType.UserGroupType))
             {
                 var foreign_repo_UserGroupType_1 = new UserGroupTypeRepo();
                 if (entity.UserGroupTypeRef == null)
@@ -723,12 +723,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 foreign_repo_UserGroupType_1.RepoLoadDependOnsRecurs(cntx, entity.UserGroupTypeRef, excludedSets, futherDrillSets);
                 if (futherDrillSets != null)
                 {
-                    var drillSet = futherDrillSets.Where(d => d.SetType == EntitySetType._UserGroupType)
+                    var drillSet = futherDrillSets.Where(d => d.SetType == EntitySetType.UserGroupType)
                         .SingleOrDefault();
                     if (drillSet != null)
                     {
                         var newExcludedSets = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
-                        newExcludedSets.Add(EntitySetType._UserGroup);
+                        newExcludedSets.Add(EntitySetType.UserGroup);
                         if (drillSet.RelatedSets != null && drillSet.RelatedSets.Length > 0)
                             newExcludedSets.AddRange(drillSet.RelatedSets);
                         foreign_repo_UserGroupType_1.RepoLoadDependentsRecurs(cntx, entity.UserGroupTypeRef, newExcludedSets.ToArray(), futherDrillSets);
@@ -756,7 +756,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     return AnnouncementRepo.DataList
                     .Where(d => d.GroupID == entity.ID)
-                    .Select(d => shallowCopy ? d.ShallowCopy(copymod: false, overrideIdenticalFlag: false) : d);
+                    .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                 }
                 else
                 {
@@ -769,7 +769,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     var success = false;
                     ptr = qryprvdr.GenQuery(cntx, null, out success);
                     if (success)
-                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(copymod: false, overrideIdenticalFlag: false) : d);
+                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                     else
                         throw new Exception("syntax error");
 
@@ -793,7 +793,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     return EventCalendarRepo.DataList
                     .Where(d => d.GroupID == entity.ID)
-                    .Select(d => shallowCopy ? d.ShallowCopy(copymod: false, overrideIdenticalFlag: false) : d);
+                    .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                 }
                 else
                 {
@@ -804,7 +804,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     var success = false;
                     ptr = qryprvdr.GenQuery(cntx, null, out success);
                     if (success)
-                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(copymod: false, overrideIdenticalFlag: false) : d);
+                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                     else
                         throw new Exception("syntax error");
 
@@ -828,7 +828,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     return ShortMessageRepo.DataList
                     .Where(d => d.GroupID == entity.ID)
-                    .Select(d => shallowCopy ? d.ShallowCopy(copymod: false, overrideIdenticalFlag: false) : d);
+                    .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                 }
                 else
                 {
@@ -839,7 +839,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     var success = false;
                     ptr = qryprvdr.GenQuery(cntx, null, out success);
                     if (success)
-                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(copymod: false, overrideIdenticalFlag: false) : d);
+                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                     else
                         throw new Exception("syntax error");
 
@@ -863,7 +863,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     return UserGroupAdminRoleRepo.DataList
                     .Where(d => d.GroupID == entity.ID)
-                    .Select(d => shallowCopy ? d.ShallowCopy(copymod: false, overrideIdenticalFlag: false) : d);
+                    .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                 }
                 else
                 {
@@ -874,7 +874,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     var success = false;
                     ptr = qryprvdr.GenQuery(cntx, null, out success);
                     if (success)
-                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(copymod: false, overrideIdenticalFlag: false) : d);
+                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                     else
                         throw new Exception("syntax error");
 
@@ -898,7 +898,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     return UserGroupMemberRepo.DataList
                     .Where(d => d.UserGroupID == entity.ID)
-                    .Select(d => shallowCopy ? d.ShallowCopy(copymod: false, overrideIdenticalFlag: false) : d);
+                    .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                 }
                 else
                 {
@@ -909,7 +909,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     var success = false;
                     ptr = qryprvdr.GenQuery(cntx, null, out success);
                     if (success)
-                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(copymod: false, overrideIdenticalFlag: false) : d);
+                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                     else
                         throw new Exception("syntax error");
 
@@ -933,7 +933,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     return DataList
                     .Where(d => d.ParentID == entity.ID)
-                    .Select(d => shallowCopy ? d.ShallowCopy(copymod: false, overrideIdenticalFlag: false) : d);
+                    .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                 }
                 else
                 {
@@ -944,7 +944,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     var success = false;
                     ptr = qryprvdr.GenQuery(cntx, null, out success);
                     if (success)
-                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(copymod: false, overrideIdenticalFlag: false) : d);
+                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                     else
                         throw new Exception("syntax error");
 
@@ -962,7 +962,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
         /// </summary>
         public void RepoLoadDependentsRecurs(CallContext cntx, UserGroup entity, EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets)
         {
-            if (excludedSets == null || !excludedSets.Contains(EntitySetType._Announcement))
+            if (excludedSets == null || !excludedSets.Contains(EntitySetType.Announcement))
             {
                 var foreign_items_anns = _QueryLowerAnnouncements(cntx, entity, null, true)
                     .ToArray();
@@ -974,13 +974,13 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     // _UserGroup is excluded for the upward walk of each child, so the child does
                     // not load this group again.
                     var newexcludedSets = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
-                    newexcludedSets.Add(EntitySetType._UserGroup);
+                    newexcludedSets.Add(EntitySetType.UserGroup);
                     ann_repo.RepoLoadDependOnsRecurs(cntx, item, newexcludedSets.ToArray(), futherDrillSets);
                     ann_repo.RepoLoadDependentsRecurs(cntx, item, excludedSets, futherDrillSets);
                 }
                 entity.ChangedAnnouncements = foreign_items_anns;
             }
-            if (excludedSets == null || !excludedSets.Contains(EntitySetType._EventCalendar))
+            if (excludedSets == null || !excludedSets.Contains(EntitySetType.EventCalendar))
             {
                 var foreign_items_cals = _QueryLowerEventCalendars(cntx, entity, null, true)
                     .ToArray();
@@ -990,13 +990,13 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     item.Description = cal_repo.RepoLoadEntityDescription(cntx, item.ID).Item1;
                     item.IsDescriptionLoaded = true;
                     var newexcludedSets = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
-                    newexcludedSets.Add(EntitySetType._UserGroup);
+                    newexcludedSets.Add(EntitySetType.UserGroup);
                     cal_repo.RepoLoadDependOnsRecurs(cntx, item, newexcludedSets.ToArray(), futherDrillSets);
                     cal_repo.RepoLoadDependentsRecurs(cntx, item, excludedSets, futherDrillSets);
                 }
                 entity.ChangedEventCalendars = foreign_items_cals;
             }
-            if (excludedSets == null || !excludedSets.Contains(EntitySetType._ShortMessage))
+            if (excludedSets == null || !excludedSets.Contains(EntitySetType.ShortMessage))
             {
                 var foreign_items_shmsgs = _QueryLowerShortMessages(cntx, entity, null, true)
                     .ToArray();
@@ -1006,13 +1006,13 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     item.MsgData = shmsg_repo.RepoLoadEntityMsgData(cntx, item.ID).Item1;
                     item.IsMsgDataLoaded = true;
                     var newexcludedSets = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
-                    newexcludedSets.Add(EntitySetType._UserGroup);
+                    newexcludedSets.Add(EntitySetType.UserGroup);
                     shmsg_repo.RepoLoadDependOnsRecurs(cntx, item, newexcludedSets.ToArray(), futherDrillSets);
                     shmsg_repo.RepoLoadDependentsRecurs(cntx, item, excludedSets, futherDrillSets);
                 }
                 entity.ChangedShortMessages = foreign_items_shmsgs;
             }
-            if (excludedSets == null || !excludedSets.Contains(EntitySetType._UserGroupAdminRole))
+            if (excludedSets == null || !excludedSets.Contains(EntitySetType.UserGroupAdminRole))
             {
                 var foreign_items_uga_roles = _QueryLowerUserGroupAdminRoles(cntx, entity, null, true)
                     .ToArray();
@@ -1020,13 +1020,13 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 foreach(var item in foreign_items_uga_roles)
                 {
                     var newexcludedSets = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
-                    newexcludedSets.Add(EntitySetType._UserGroup);
+                    newexcludedSets.Add(EntitySetType.UserGroup);
                     uga_repo.RepoLoadDependOnsRecurs(cntx, item, newexcludedSets.ToArray(), futherDrillSets);
                     uga_repo.RepoLoadDependentsRecurs(cntx, item, excludedSets, futherDrillSets);
                 }
                 entity.ChangedUserGroupAdminRoles = foreign_items_uga_roles;
             }
-            if (excludedSets == null || !excludedSets.Contains(EntitySetType._UserGroupMember))
+            if (excludedSets == null || !excludedSets.Contains(EntitySetType.UserGroupMember))
             {
                 var foreign_items_ugmebmrs = _QueryLowerUserGroupMembers(cntx, entity, null, true)
                     .ToArray();
@@ -1034,13 +1034,13 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 foreach(var item in foreign_items_ugmebmrs)
                 {
                     var newexcludedSets = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
-                    newexcludedSets.Add(EntitySetType._UserGroup);
+                    newexcludedSets.Add(EntitySetType.UserGroup);
                     ugmbr_repo.RepoLoadDependOnsRecurs(cntx, item, newexcludedSets.ToArray(), futherDrillSets);
                     ugmbr_repo.RepoLoadDependentsRecurs(cntx, item, excludedSets, futherDrillSets);
                 }
                 entity.ChangedUserGroupMembers = foreign_items_ugmebmrs;
             }
-            if (excludedSets == null || !excludedSets.Contains(EntitySetType._UserGroup))
+            if (excludedSets == null || !excludedSets.Contains(EntitySetType.UserGroup))
             {
                 var foreign_items_parents = _QueryLowerUserGroups(cntx, entity, null, true)
                     .ToArray();
@@ -1050,7 +1050,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     item.GroupDescription = parent_repo.RepoLoadEntityGroupDescription(cntx, item.ID).Item1;
                     item.IsGroupDescriptionLoaded = true;
                     var newexcludedSets = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
-                    newexcludedSets.Add(EntitySetType._UserGroup);
+                    newexcludedSets.Add(EntitySetType.UserGroup);
                     parent_repo.RepoLoadDependOnsRecurs(cntx, item, newexcludedSets.ToArray(), futherDrillSets);
                     parent_repo.RepoLoadDependentsRecurs(cntx, item, excludedSets, futherDrillSets);
                 }
@@ -1067,7 +1067,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 var node = new EntityAbs<UserGroup>(item)
                 {
-                    DataBehind = item.ShallowCopy(copymod: false, overrideIdenticalFlag: false),
+                    DataBehind = item.ShallowCopy(false, false),
                     ParentExists = false,
                     ChildExists = true
                 };
@@ -1083,7 +1083,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             var child = DataList.Where(d => d.ID == node.DataBehind.ParentID)
                 .SingleOrDefault();
             if (child != null)
-                return new EntityAbs<UserGroup>(child) { DataBehind = child.ShallowCopy(copymod: false, overrideIdenticalFlag: false), ChildExists = true };
+                return new EntityAbs<UserGroup>(child) { DataBehind = child.ShallowCopy(false, false), ChildExists = true };
             else
                 return null;
         }
@@ -1093,7 +1093,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 var node_new = new EntityAbs<UserGroup>(item)
                 {
-                    DataBehind = item.ShallowCopy(copymod: false, overrideIdenticalFlag: false),
+                    DataBehind = item.ShallowCopy(false, false),
                     ParentExists = true,
                     ChildExists = true
                 };
@@ -1109,7 +1109,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
         public override EntityAbs<UserGroup> RepoLoadHierarchyRecurs(CallContext cntx, UserGroup entity, int uplev = -1, int lowlev = -1)
         {
             var text = entity.DistinctString;
-            EntityAbs<UserGroup> self = new EntityAbs<UserGroup>(entity) { NodeLabel = text, DataBehind = entity.ShallowCopy(copymod: false, overrideIdenticalFlag: false) };
+            EntityAbs<UserGroup> self = new EntityAbs<UserGroup>(entity) { NodeLabel = text, DataBehind = entity.ShallowCopy(false, false) };
             EntityAbs<UserGroup> result = self;
             EntityAbs<UserGroup> curScp = self;
             EntityAbs<UserGroup> curCdp = null;
@@ -1315,7 +1315,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     // Query results here are deferred LINQ chains over the shared list. Returning
                     // them ends the lock, and enumeration later runs unlocked against a list that
                     // other calls may change.
-                    ptr = DataList.Select(d => shallowCopy ? d.ShallowCopy(copymod: false, overrideIdenticalFlag: false) : d);
+                    ptr = DataList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                     if (maxcount != null)
                         ptr = ptr.Take(maxcount.Value);
                     // With shallowCopy false, the caller gets the stored instances themselves, and
@@ -1334,7 +1334,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         ptr = ptr.Take(maxcount.Value);
                     // Take is applied before the copy projection, so at most maxcount items are
                     // copied.
-                    return ptr.Select(d => shallowCopy ? d.ShallowCopy(copymod: false, overrideIdenticalFlag: false) : d);
+                    return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                 }
                 else
                     throw new Exception("syntax error");
@@ -1434,7 +1434,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         .Where(d => constraints.ApplicationIDWrap == null ? true : d.ApplicationID == constraints.ApplicationIDWrap.KeyValue)
                         .Where(d => constraints.GroupTypeIDWrap == null ? true : d.GroupTypeID == constraints.GroupTypeIDWrap.KeyValue)
                         .Where(d => constraints.ParentIDWrap == null ? true : d.ParentID == constraints.ParentIDWrap.KeyValue)
-                        .Select(d => shallowCopy ? d.ShallowCopy(copymod: false, overrideIdenticalFlag: false) : d);
+                        .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                     if (maxcount != null)
                         ptr = ptr.Take(maxcount.Value);
                     return ptr;
@@ -1453,7 +1453,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     if (maxcount != null)
                         ptr = ptr.Take(maxcount.Value);
-                    return ptr.Select(d => shallowCopy ? d.ShallowCopy(copymod: false, overrideIdenticalFlag: false) : d);
+                    return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                 }
                 else
                     throw new Exception("syntax error");
@@ -1531,9 +1531,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         // entries per page; the pages loop below reads them back in pairs.
                         // Example: 23 items, pagesize 10 gives 3 pages, with buffer indexes 0..5.
                         var itemFirst = i == 0 ? ptr.Take(1).Single() : ptr.Skip(i * pagesize).Take(1).Single();
-                        buffer.Add(itemFirst.ShallowCopy(copymod: false, overrideIdenticalFlag: false));
+                        buffer.Add(itemFirst.ShallowCopy(false, false));
                         var itemLast = ptr.Skip(i * pagesize + take - 1).Take(1).Single();
-                        buffer.Add(itemLast.ShallowCopy(copymod: false, overrideIdenticalFlag: false));
+                        buffer.Add(itemLast.ShallowCopy(false, false));
                     }
 
                     var pages = new List<UserGroupPage>();
@@ -1586,7 +1586,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 // copies in the trailing Select are made lazily when the caller enumerates, which
                 // happens outside the lock.
                 var toReturn = (ptr.Count() > pagesize ? ptr.Select(d => d).Take(pagesize).ToList() : ptr.ToList())
-                    .Select(d => d.ShallowCopy(copymod: false, overrideIdenticalFlag: false));
+                    .Select(d => d.ShallowCopy(false, false));
 
                 return toReturn;
             }

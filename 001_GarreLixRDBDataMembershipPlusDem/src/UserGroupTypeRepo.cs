@@ -96,7 +96,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 existing.IsEntityChanged = false;
                 existing.DistinctString = null;
                 
-                result.OpStatus |= (long)ResultType.Added;
+                result.OpStatus |= (int)ResultType.Added;
                 // The event carries the caller's entity, not the stored copy.
                 RDBContext.OnEntityUpdated(EntitySetType.UserGroupType, result.OpStatus, entity);
             }
@@ -117,7 +117,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                                 // The stored key wins, and the result is flagged so the caller
                                 // knows its key was replaced.
                                 entity.ID = existing.ID;
-                                result.OpStatus |= (long)ResultType.KeyModified;
+                                result.OpStatus |= (int)ResultType.KeyModified;
                             }
 
                             if (modifyAction)
@@ -126,15 +126,15 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                                 // after which the stored item's modified flag is cleared.
                                 UserGroupType.MergeChanges(entity, existing);
                                 existing.IsKindLabelModified = false;
-                                result.OpStatus |= (long)ResultType.Updated;
+                                result.OpStatus |= (int)ResultType.Updated;
                                 RDBContext.OnEntityUpdated(EntitySetType.UserGroupType, result.OpStatus, entity);
                             }
                             else
                             {
                                 // NoChange is reported only when the key was not modified, so the
                                 // two flags never appear together from this branch.
-                                if ((result.OpStatus & (long)ResultType.KeyModified) == 0)
-                                    result.OpStatus |= (long)ResultType.NoChange;
+                                if ((result.OpStatus & (int)ResultType.KeyModified) == 0)
+                                    result.OpStatus |= (int)ResultType.NoChange;
                             }
 
                             break;
@@ -144,7 +144,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 else
                 {
                     if (cntx.IgnoreInvalideItems)
-                        result.OpStatus |= (long)ResultType.IgnoreInvalid;
+                        result.OpStatus |= (int)ResultType.IgnoreInvalid;
                     else
                         throw new Exception("Overwriting existing entity is not allowed");
                 }
@@ -227,7 +227,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
                 DataList.RemoveAt(index);
                 // An ID that is not found is a silent no-op: no removal and no event.
-                RDBContext.OnEntityUpdated(EntitySetType.UserGroupType, (long)ResultType.Deleted, entity);
+                RDBContext.OnEntityUpdated(EntitySetType.UserGroupType, (int)ResultType.Deleted, entity);
             }
         }
 

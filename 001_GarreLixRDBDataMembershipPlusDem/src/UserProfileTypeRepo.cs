@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using GarreLix.RDB.Data.MembershipPlus.Model;
-using GarreLix.RDB.Data.MembershipPlus.Serialization;
 namespace GarreLix.RDB.Data.MembershipPlus.Demo
 {
 	
@@ -89,7 +87,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				entity.ID=__maxIDId++;
 				// A persisted entity whose ID changed here must have its caller's copy refreshed;
 				// a new entity never gets this flag.
-				if(entity.IsPersisted&&saveditemid!=entity.ID) result.OpStatus|=EntityOpStatus.RefreshSourceItem;
+				if(entity.IsPersisted&&saveditemid!=entity.ID) result.OpStatus|=UpdateStatus.AllocatedNew;
 				// The stored record is a shallow copy, so later edits to the caller's entity do
 				// not reach the list directly.
 				matcheditem=entity.ShallowCopy(false,false);
@@ -105,7 +103,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				((UserProfileType)matcheditem).IsEntityChanged=false;
 				((UserProfileType)matcheditem).DistinctString=null;
 				
-				result.OpStatus|=EntityOpStatus.Added;
+				result.OpStatus|=UpdateStatus.AddedNew;
 				
 				RDBContext.OnEntityUpdated(EntitySetType.UserProfileType, result.OpStatus, entity);
 				
@@ -119,7 +117,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				// below only aligns the ID and reports NotChanged.
 				if(!entity.IsPersisted&&!cntx.OverrideExisting&&replace)
 				{
-					if(cntx.IgnoreInvalideItems) result.OpStatus|=EntityOpStatus.Ignored;
+					if(cntx.IgnoreInvalideItems) result.OpStatus|=UpdateStatus.Duplicated;
 					else throw new Exception("Overwriting existing entity is not allowed");
 				}
 				else
@@ -134,19 +132,19 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 							if(entity.ID!=((UserProfileType)matcheditem).ID)
 							{
 								entity.ID=((UserProfileType)matcheditem).ID;
-								result.OpStatus|=EntityOpStatus.IdUpdates;
+								result.OpStatus|=UpdateStatus.KeyModified;
 							}
 						
 							if(replace)
 							{
 								UserProfileType.MergeChanges(entity,(UserProfileType)matcheditem);
 								
-								result.OpStatus|=EntityOpStatus.Updated;
+								result.OpStatus|=UpdateStatus.Updated;
 								
 								RDBContext.OnEntityUpdated(EntitySetType.UserProfileType, result.OpStatus, entity);
 							}
-							else if((result.OpStatus&EntityOpStatus.IdUpdates)==0)
-								result.OpStatus|=EntityOpStatus.NotChanged;
+							else if((result.OpStatus&UpdateStatus.KeyModified)==0)
+								result.OpStatus|=UpdateStatus.Identical;
 						
 							break;
 						}
@@ -225,7 +223,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			DataList[index].UserProfileEnum=null;
 			DataList.RemoveAt(index);
 			
-			RDBContext.OnEntityUpdated(EntitySetType.UserProfileType,EntityOpStatus.Removed,entity);
+			RDBContext.OnEntityUpdated(EntitySetType.UserProfileType,UpdateStatus.Removed,entity);
 		}
 
 		

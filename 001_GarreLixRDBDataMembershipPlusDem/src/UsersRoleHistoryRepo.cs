@@ -269,7 +269,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 foundItem.IsEntityChanged = false;
                 foundItem.DistinctString = null;
                 rslt.OpStatus |= UsersRoleHistoryUpdateResult.logicallynew;
-			    RDBContext.OnEntityUpdated(EntitySetType.UsersRoleHistorySet, rslt.OpStatus, entity);
+			    RDBContext.OnEntityUpdated(EntitySetType.UsersRoleHistory, rslt.OpStatus, entity);
             }
             else  // update existing entity
             {
@@ -296,7 +296,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                             {
                                 UsersRoleHistory.MergeChanges(entity, foundItem);
                                 rslt.OpStatus |= UsersRoleHistoryUpdateResult.entityupdated;
-                                RDBContext.OnEntityUpdated(EntitySetType.UsersRoleHistorySet, rslt.OpStatus, entity);
+                                RDBContext.OnEntityUpdated(EntitySetType.UsersRoleHistory, rslt.OpStatus, entity);
                             }
                             else if((rslt.OpStatus & UsersRoleHistoryUpdateResult.idupdated) == 0)
                                 rslt.OpStatus |= UsersRoleHistoryUpdateResult.unchanged;
@@ -350,7 +350,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
    				DataList[index].AutoLoadUser_OperatorID = null;
 #pragma warning restore 252,253
                 DataList.RemoveAt(index);
-			    RDBContext.OnEntityUpdated(EntitySetType.UsersRoleHistorySet, UsersRoleHistoryUpdateResult.removed, entity);
+			    RDBContext.OnEntityUpdated(EntitySetType.UsersRoleHistory, UsersRoleHistoryUpdateResult.removed, entity);
             }
         }
         public override UsersRoleHistory RepoLookupByKey(CallContext cntx,  int _ID)
@@ -411,7 +411,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 		public void RepoLoadDependOnsRecurs(CallContext cntx, UsersRoleHistory entity,  EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets)
 		{
 			if(entity == null) return;
-			if(excludedSets == null || !excludedSets.Contains(EntitySetType.RoleSet))
+			if(excludedSets == null || !excludedSets.Contains(EntitySetType.Role))
 			{
 				var  DrillRoleRepo = new RoleRepo();
 				// If no Role with that ID exists, RoleRef stays null.
@@ -426,31 +426,31 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				DrillRoleRepo.RepoLoadDependOnsRecurs(cntx, entity.RoleRef,  excludedSets, futherDrillSets);
 				if(futherDrillSets != null)  
 				{
-					var drillSet = (from d in futherDrillSets  where d.SetType == EntitySetType.RoleSet   select d).SingleOrDefault();
+					var drillSet = (from d in futherDrillSets  where d.SetType == EntitySetType.Role   select d).SingleOrDefault();
 					if(drillSet != null)
 					{
 						List<EntitySetType> subExSets = excludedSets != null? new List<EntitySetType>(excludedSets) : new List<EntitySetType>(); ;
 						// This set is added to the exclusions so that drilling into the role's
 						// dependents does not come back into this set.
-						subExSets.Add(EntitySetType.UsersRoleHistorySet);
+						subExSets.Add(EntitySetType.UsersRoleHistory);
 						if(drillSet.RelatedSets != null && drillSet.RelatedSets.Length > 0 ) subExSets.AddRange(drillSet.RelatedSets);
 						DrillRoleRepo.RepoLoadDependentsRecurs(cntx, entity.RoleRef,subExSets.ToArray(), futherDrillSets);
 					}
 				}
 				
 			}
-			if(excludedSets == null || !excludedSets.Contains(EntitySetType.UserSet))
+			if(excludedSets == null || !excludedSets.Contains(EntitySetType.User))
 			{
 				var  DrillUserRepo = new UserRepo();
 				if(entity.User_UserID == null) entity.User_UserID =  LoadUpperUser_UserID(cntx, entity);
 				DrillUserRepo.RepoLoadDependOnsRecurs(cntx, entity.User_UserID,  excludedSets, futherDrillSets);
 				if(futherDrillSets != null)  
 				{
-					var drillSet = (from d in futherDrillSets  where d.SetType == EntitySetType.UserSet   select d).SingleOrDefault();
+					var drillSet = (from d in futherDrillSets  where d.SetType == EntitySetType.User   select d).SingleOrDefault();
 					if(drillSet != null)
 					{
 						List<EntitySetType> subExSets = excludedSets != null? new List<EntitySetType>(excludedSets) : new List<EntitySetType>(); ;
-						subExSets.Add(EntitySetType.UsersRoleHistorySet);
+						subExSets.Add(EntitySetType.UsersRoleHistory);
 						if(drillSet.RelatedSets != null && drillSet.RelatedSets.Length > 0 ) subExSets.AddRange(drillSet.RelatedSets);
 						DrillUserRepo.RepoLoadDependentsRecurs(cntx, entity.User_UserID,subExSets.ToArray(), futherDrillSets);
 					}
@@ -459,18 +459,18 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			}
 			// The operator link uses the same UserSet exclusion and the same drill entry as the
 			// UserID link.
-			if(excludedSets == null || !excludedSets.Contains(EntitySetType.UserSet))
+			if(excludedSets == null || !excludedSets.Contains(EntitySetType.User))
 			{
 				var  DrillUserRepo = new UserRepo();
 				if(entity.User_OperatorID == null) entity.User_OperatorID =  LoadUpperUser_OperatorID(cntx, entity);
 				DrillUserRepo.RepoLoadDependOnsRecurs(cntx, entity.User_OperatorID,  excludedSets, futherDrillSets);
 				if(futherDrillSets != null)  
 				{
-					var drillSet = (from d in futherDrillSets  where d.SetType == EntitySetType.UserSet   select d).SingleOrDefault();
+					var drillSet = (from d in futherDrillSets  where d.SetType == EntitySetType.User   select d).SingleOrDefault();
 					if(drillSet != null)
 					{
 						List<EntitySetType> subExSets = excludedSets != null? new List<EntitySetType>(excludedSets) : new List<EntitySetType>(); ;
-						subExSets.Add(EntitySetType.UsersRoleHistorySet);
+						subExSets.Add(EntitySetType.UsersRoleHistory);
 						if(drillSet.RelatedSets != null && drillSet.RelatedSets.Length > 0 ) subExSets.AddRange(drillSet.RelatedSets);
 						DrillUserRepo.RepoLoadDependentsRecurs(cntx, entity.User_OperatorID,subExSets.ToArray(), futherDrillSets);
 					}

@@ -6,13 +6,9 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 	using System.Data;
 	using System.Linq;
 	using System.Linq.Expressions;
-	using System.Simple;
 
 	using Token = System.UInt64;
-	using Msg = MessageString;
-	using Log = System.Simple.Logger;
 	using GarreLix;
-	using UniversalResource;
 
 	public abstract partial class AnnouncementRepoBase : IJointSet {
 		#region ========== Query Providers  ==========

@@ -2,12 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using UniqueNamespace;
-using GarreLix.RDB.Schema.MembershipPlus;
 using System.Linq.Expressions;
 using IndexElement = System.Collections.Generic.IList<string>;
 using IndexElements = System.Collections.Generic.IList<System.Collections.Generic.IList<string>>;
-using GarreLix.RDB.Schema.Utilities;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	public abstract partial class AnnouncementRepoBase : IJointSet

@@ -3,12 +3,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Collections;
 using System.Collections.Generic;
-using UniSerialize;
-using UniSerialize.Json;
-using GarreLix.CrossCutting.BusiDataCollections;
-using Uni = GarreLix.RDB.DBO.MembershipPlus;
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.Compare;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

@@ -11,12 +11,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
     using GarreLix.RDB.Data;
     using GarreLix.RDB.Data.MembershipPlus;
 
-    using GarreLix.Core;
     using Resources;
-    using ResourceShared;
-    using GarreLix.RDB.Data.MembershipPlus.SearchEng;
     using Lucene.Net.Search;
-    using GarreLix.RDB.Data.Utility;
     using System.Data.Common;
     using System.Data;
     using System.Data.SqlTypes;

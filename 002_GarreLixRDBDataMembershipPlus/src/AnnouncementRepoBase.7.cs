@@ -10,7 +10,6 @@ using System.Linq.Expressions;
 
 using System.Data;
 
-using GarreLix.RDB.Framework;
 using System.Web.Configuration;
 using System.Data.Common;
 using System.Resources;

@@ -8,7 +8,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Runtime.CompilerServices;
-using RDBDataContext;
 using GarreLix.RDB.Data;
 
 namespace GarreLix.RDB.Data.MembershipPlus

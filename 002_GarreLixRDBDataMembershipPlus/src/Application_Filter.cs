@@ -1,5 +1,4 @@
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Data.MembershipPlus.Reflection;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
 using System;
 using System.Collections.Generic;

@@ -245,13 +245,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         // parent (or to the outer expression under member access) instead of
                         // moving on to value matching.
                         if (!CompareOp.OP.EndsWith("null"))
-                            SetToken(tk, this, ParserState.PredicateParserState.DoneMatchValue, NextToken);
+                            SetToken(tk, this, (int)TextToken.Kind.Value, NextToken);
                         else
                         {
                             if (Parent_ is FilterExpr && (Parent_ as FilterExpr).MemberAccess)
-                                (Parent_ as FilterExpr).OutterExpr.SetToken(tk, this, ExitState == -1 ? (int)FilterExpr.FilterStates.MemberAccessed : ExitState, NextToken);
+                                (Parent_ as FilterExpr).OutterExpr.SetToken(tk, this, ExitState == -1 ? (int)FilterExpr.StateType.Followbys : ExitState, NextToken);
                             else
-                                Parent_.SetToken(tk, this, ExitState == -1 ? (int)FilterExpr.FilterStates.MemberAccessed : ExitState, NextToken);
+                                Parent_.SetToken(tk, this, ExitState == -1 ? (int)FilterExpr.StateType.Followbys : ExitState, NextToken);
                         }
                         this.MatchState = ExprMatchState.SuccessMatch;
                         return true;
@@ -285,15 +285,15 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         dtParser.ExitNode = Parent_;
 
                     // An ExitState of -1 means none was set, so the value parser returns to the
-                    // MemberAccessed filter state.
-                    dtParser.ExitState = ExitState == -1 ? (int)FilterExpr.FilterStates.MemberAccessed : ExitState;
+                    // Followbys filter state.
+                    dtParser.ExitState = ExitState == -1 ? (int)FilterExpr.StateType.Followbys : ExitState;
                     dtParser.Resetter = this.Resetter;
 
                     // The value token is marked as a finished value; the outer enter callback
                     // fires only if this predicate started at the value state.
                     dtParser.ExprEnterCallback = (v, e, tks) =>
                     {
-                        tks[0].ParserState = ParserState.PredicateParserState.DoneMatchValue;
+                        tks[0].ParserState = (int)TextToken.Kind.Value;
 
                         if (this.InitState == TextToken.Kind.Value && ExprEnterCallback != null)
                             ExprEnterCallback(v, e, tks);

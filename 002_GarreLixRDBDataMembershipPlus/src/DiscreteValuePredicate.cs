@@ -10,8 +10,6 @@ using Lucene.Net.Search;
 using Lucene.Net.Index;
 using Lucene.Net.Documents;
 
-using UniResources;
-using GarreLix.RDB.Data.MembershipPlus.Predicates;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
 
 namespace GarreLix.RDB.Data.MembershipPlus

@@ -11,7 +11,6 @@ using Lucene.Net.Search.Spans;
 using System.Reflection;
 using System.Data;
 using System.Linq.Expressions;
-using GarreLix.RDB.Data.UniResources;
 
 
 

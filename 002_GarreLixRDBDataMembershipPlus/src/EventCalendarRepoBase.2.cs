@@ -1,6 +1,4 @@
 using GarreLix.RDB.Data.MembershipPlus;
-using MembershipPlusShared.Data;
-using MembershipPlusShared.Helper;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Collections.Generic;
 
-using GarreLix.RDB.Common;
-using GarreLix.RDB.Server;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 public abstract partial class EventCalendarRepoBase 

@@ -9,9 +9,6 @@ using System.Transactions;
 using System.Data.SqlClient;
 using System.Data.Linq.SqlClient;
 
-using GarreLix.RDB.Common;
-using GarreLix.RDB.Sys.Repository;
-using u = GarreLix.RDB.Common.CommonUtilities;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

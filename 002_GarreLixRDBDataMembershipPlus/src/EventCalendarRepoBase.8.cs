@@ -7,7 +7,6 @@ using System.Runtime.Caching;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Transactions;
-using UR = UniResources;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

@@ -6,15 +6,7 @@ using System.Linq.Expressions;
 using System.Runtime.Caching;
 using System.Diagnostics.Contracts;
 
-using Crypto;
-using Utility;
-using CommonTool;
-using Enterprise;
-using Pattern;
-using MembershipPlusShared;
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Data.MembershipPlus.Generic;
-using GarreLix.RDB.Data.MembershipPlus.Generic.SequenceQuery;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {
@@ -24,6 +16,16 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
         public partial class QueryFromCreateDate : QueryProvider
         {
+            public QueryFromCreateDate(string[] keys)
+            {
+                _keys = keys;
+            }
+
+            public override QueryGenerator CreateCopy()
+            {
+                return new QueryFromCreateDate(_keys) { p = p, _keys = _keys };
+            }
+
             /// <summary>
             /// Orders records by CreateDate, then applies secondary sorts, key tie-breakers, the
             /// resume-after-lastItem predicate and any active filter, in that order. The orderings

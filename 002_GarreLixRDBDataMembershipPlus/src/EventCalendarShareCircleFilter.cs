@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
 using System.Linq.Expressions;
-using GarreLix.Data.Nodes;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
 using System.Linq.Expressions;
-using GarreLix.Data.Nodes;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

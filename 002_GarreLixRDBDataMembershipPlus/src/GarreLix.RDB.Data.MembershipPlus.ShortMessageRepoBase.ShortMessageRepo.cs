@@ -4,20 +4,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-using CicNet.DataSources;
-using CicNet.DataSources.CEx;
-using CicNet.DataSources.CEx.Linq;
-using CicNet.Modeling.ModelingCommons;
-using CicNet.SharedModeling.ModelingExCommons;
-using CicNet.Modeling;
-using CicNet.MetaDataSources.Schema;
 
-using UniResources;
-using UniResources.Reflection;
-using UniResources.Implementations.HumanResources;
 
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Objects.MembershipPlus;
 using SharedBase = GarreLix.RDB.Data.MembershipPlus;
 
 namespace GarreLix.RDB.Data.MembershipPlus

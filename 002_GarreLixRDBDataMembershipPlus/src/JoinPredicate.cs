@@ -5,10 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.ExceptionServices;
 
-using CN.Com.MembershipPlus.Configuration;
-using CN.Com.MembershipPlusShared;
-using CN.Com.MembershipPlusShared.Service;
-using UniCore = CN.Com.UniResource.UniResource;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

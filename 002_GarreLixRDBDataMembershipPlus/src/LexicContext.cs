@@ -4,7 +4,6 @@ using System.Linq;
 using System.Globalization;
 using System.Linq.Expressions;
 
-using GarreLix.RDB.Shared.CommonDao;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {   

@@ -12,14 +12,12 @@ using Lucene.Net.Analysis;
 using Lucene.Net.Analysis.Standard;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
-using Lucene.Net.QueryParsers;
+using Lucene.Net.QueryParsers.Classic;
 using Lucene.Net.Search;
 using Lucene.Net.Store;
 using Lucene.Net.Support;
 using Lucene.Net.Util;
 
-using UniResources;
-using UniSchema;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {
@@ -602,7 +600,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
           // The reader is disposed only when the new directory is null or has no index
           // subdirectory; otherwise the old reader stays until SetupIndexer replaces it, because
           // indexerclosed is set just below.
-          if (value == null || !Directory.Exists(_currdir + @"\" + subdir))
+          if (value == null || !System.IO.Directory.Exists(_currdir + @"\" + subdir))
           {
             if (IReader != null)
             {
@@ -674,7 +672,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
           searcher.Search(q, collector);
 
-          ScoreDoc[] hits = collector.TopDocs().ScoreDocs;
+          ScoreDoc[] hits = collector.GetTopDocs().ScoreDocs;
 
           for (int i = 0; i < hits.Length; i++)
           {
@@ -707,7 +705,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
               TopScoreDocCollector.Create(number, true);
           searcher.Search(q, collector);
 
-          ScoreDoc[] hits = collector.TopDocs().ScoreDocs;
+          ScoreDoc[] hits = collector.GetTopDocs().ScoreDocs;
           for (int i = 0; i < hits.Length; i++)
           {
             Document d = searcher.Doc(hits[i].Doc);
@@ -748,7 +746,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
               TopScoreDocCollector.Create((ipage + 1) * pagesize, true);
           searcher.Search(q, collector);
 
-          ScoreDoc[] hits = collector.TopDocs().ScoreDocs;
+          ScoreDoc[] hits = collector.GetTopDocs().ScoreDocs;
           for (int i = 0; i < hits.Length; i++)
           {
             // Hits on earlier pages are skipped so only the requested page's IDs are loaded from
@@ -790,7 +788,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
       // searcher and parser from the last open are reused.
       if (IReader == null || indexerclosed)
       {
-        if (Directory.Exists(CurrIndexDir + @"\" + subdir))
+        if (System.IO.Directory.Exists(CurrIndexDir + @"\" + subdir))
         {
           if (IReader != null)
             IReader.Dispose();
@@ -802,10 +800,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
             try
             {
               Lucene.Net.Store.Directory luceneIndexDirectory = Lucene.Net.Store.FSDirectory.Open(new DirectoryInfo(CurrIndexDir + @"\" + subdir));
-              IReader = Lucene.Net.Index.IndexReader.Open(luceneIndexDirectory, true);
+              IReader = Lucene.Net.Index.DirectoryReader.Open(luceneIndexDirectory);
 
               searcher = new Lucene.Net.Search.IndexSearcher(IReader);
-              qparser = new MultiFieldQueryParser(Lucene.Net.Util.Version.LUCENE_30, new string[] { "AddressInfo", "Comment" }, new StandardAnalyzer(Lucene.Net.Util.Version.LUCENE_30));
+              qparser = new MultiFieldQueryParser(LuceneVersion.LUCENE_48, new string[] { "AddressInfo", "Comment" }, new StandardAnalyzer(LuceneVersion.LUCENE_48));
 
               indexerclosed = false;
               return true;

@@ -3,12 +3,6 @@ using System;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Collections.Generic;
-using GarreLix.Standards.Primitives;
-using GarreLix.Standards.CG_Strings;
-using GarreLix.Standards.CG_Collections;
-using GarreLix.Standards.Runables;
-using GarreLix.Standards.Algorithms.BooleanLogic.Operators;
-using GarreLix.Standards.Algorithms.BooleanLogic.Postfix;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
 using CGStringResources = GarreLix.RDB.Data.MembershipPlus.Resources.StringResources;
 
@@ -19,7 +13,7 @@ using CGStringResources = GarreLix.RDB.Data.MembershipPlus.Resources.StringResou
  public class PredicateMap {
   public PredicateMap() {}
 
-  public PredicateMap(String setpath, String setname, String property, String name, UnitPredicateBase pred) {
+  public PredicateMap(String setpath, String setname, String property, String name, UnitPredicateBase pred = null) {
    SetPath_ = setpath;
    SetName_ = setname;
    PropertyName_ = property;

@@ -1,8 +1,6 @@
 namespace GarreLix.RDB.Data.MembershipPlus {
 using System;
 using System.Collections.Generic;
-using GarreLix.Standards.Primitives;
-using GarreLix.Standards.CG_Strings;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
 using CGStringResources = GarreLix.RDB.Data.MembershipPlus.Resources.StringResources;
 
@@ -31,6 +29,7 @@ using CGStringResources = GarreLix.RDB.Data.MembershipPlus.Resources.StringResou
    LogicNot,       // !
    Comment,        // /* */
    AsynchWait,
+   Space = ZeroWidth, // the whitespace state, under its other name
   }
 
   public enum EditModeType {
@@ -41,6 +40,7 @@ using CGStringResources = GarreLix.RDB.Data.MembershipPlus.Resources.StringResou
    Deleting,   // Bac|c
    DeletingEmpty, // "a|""
    BlockParsing, // Parse("and Genus ==")
+   None,
   }
 
   public TextToken.Kind TokenType {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GarreLix.RDB.Data.MembershipPlus;
-using Lider.Framework.SqlQuery;
-using Lider.Framework;
 using GarreLix.RDB.Data.MembershipPlus;
 using System.Linq.Expressions;
 

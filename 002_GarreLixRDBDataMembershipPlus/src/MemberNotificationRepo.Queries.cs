@@ -1,16 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GarreLix.RDB.Entity.MembershipPlus;
 using System.Linq.Expressions;
 
 using UniqueIdentifier = System.String;
-using UniqueIdentifierParser = GarreLix.Standards.UIDParser;
-using UniqueIdentifierGenerator = GarreLix.Standards.UIDGenerator;
 
-using VersionTokenParser = GarreLix.Standards.VersionTokenParser;
-using VersionTokenGenerator = GarreLix.Standards.VersionTokenGenerator;
-using GarreLix.Standards;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

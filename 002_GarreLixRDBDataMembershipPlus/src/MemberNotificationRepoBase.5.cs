@@ -1,9 +1,4 @@
-using GarreLix.RDB.CallContexts;
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Joins;
-using GarreLix.RDB.Joins.GarreLix;
-using GarreLix.RDB.Repositories;
-using GarreLix.RDB.SqlExpressions;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -7,8 +7,6 @@ using System.Reflection.Emit;
 using System.Xml.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Security.Cryptography;
-using UtilityService;
-using DBRepositoryBase;
 using GarreLix.RDB.Data.MembershipPlus;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
 

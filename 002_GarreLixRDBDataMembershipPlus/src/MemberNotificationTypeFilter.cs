@@ -5,9 +5,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 	using System.Reflection;
 	using System.Linq.Expressions;
 	using System.Collections.Generic;
-	using UniRDBProfiler;
-	using UniRDBRepoBase;
-	using UniCache;
 
 	using GarreLix.RDB.Data.MembershipPlus.Resources;
 

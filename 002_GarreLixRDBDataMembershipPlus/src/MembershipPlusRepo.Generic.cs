@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using GarreLix.RDB.Repo;
 using Noder = System.Collections.Generic.IEnumerable<GarreLix.RDB.Data.MembershipPlus.User>;
 
 namespace GarreLix.RDB.Data.MembershipPlus {

@@ -1,4 +1,3 @@
-using GarreLix.RDB.Data.MembershipPlus.Entities;
 using System;
 using System.Linq;
 using System.Linq.Expressions;

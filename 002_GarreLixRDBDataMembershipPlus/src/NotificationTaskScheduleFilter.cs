@@ -4,9 +4,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 	using System.Linq;
 	using System.Linq.Expressions;
 	using System.Collections.Generic;
-	using UniRDBProfiler;
-	using UniRDBRepoBase;
-	using UniCache;
 
 	using GarreLix.RDB.Data.MembershipPlus.Resources;
 

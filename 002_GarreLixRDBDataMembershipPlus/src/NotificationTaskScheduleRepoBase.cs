@@ -6,17 +6,13 @@ using System.Linq.Expressions;
 using System.Data;
 using System.IO;
 using System.Reflection;
-using GarreLix.RDB.Lib;
-using GarreLix.Net.CGPortal.RDB;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
-using UniSrv = GarreLix.Net.UniServ;
 using CurrDB = GarreLix.RDB.Data.MembershipPlus;
 
-using DBReflector = GarreLix.Net.CGPortal.DBReflector;
 
 namespace GarreLix.RDB.Data.MembershipPlus 
 {
-	public abstract class NotificationTaskScheduleRepoBase : GarreLix.Net.CGPortal.RDB.IJointSet
+	public abstract class NotificationTaskScheduleRepoBase : IJointSet
 	{
 		MembershipPlusRepoBase agt;
 		

@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Linq.Expressions;
 using System.Linq;
-using UniResources;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
 
 namespace GarreLix.RDB.Data.MembershipPlus {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using GarreLix.RDB.Data.MembershipPlus.Resources;
-using GarreLix.RDB.Data.MembershipPlus.Helpers;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

@@ -4,9 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 
 using GarreLix.RDB.Data.MembershipPlus.Resources;
-using GarreLix.RDB.Data.MembershipPlus.Helpers;
-using GarreLix.RDB.Data.MembershipPlus.Interface;
-using GarreLix.RDB.Data.Linq;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

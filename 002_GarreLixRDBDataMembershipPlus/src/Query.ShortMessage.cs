@@ -3,12 +3,11 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 
-using UniUtility;
 using GarreLix.RDB.Data;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {
-	partial class ShortMessageRepoBase
+	public abstract partial class ShortMessageRepoBase
 	{
 		public partial class QueryFromCreatedDate: QueryProvider
 		{
@@ -133,7 +132,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		}
 	}
 
-	partial class ShortMessageRepoBase
+	public abstract partial class ShortMessageRepoBase
 	{
 		/// <summary>
 		/// The same pipeline as QueryFromCreatedDate, with MsgText as the primary sort key.
@@ -236,7 +235,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		}
 	}
 
-	partial class ShortMessageRepoBase
+	public abstract partial class ShortMessageRepoBase
 	{
 		/// <summary>
 		/// The same pipeline with LastModified as the primary sort key.
@@ -336,7 +335,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		}
 	}
 
-	partial class ShortMessageRepoBase
+	public abstract partial class ShortMessageRepoBase
 	{
 		/// <summary>
 		/// The same pipeline with MsgDataLastModified as the primary sort key.
@@ -436,7 +435,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		}
 	}
 
-	partial class ShortMessageRepoBase
+	public abstract partial class ShortMessageRepoBase
 	{
 		/// <summary>
 		/// The same pipeline with MsgDataLink as the primary sort key.
@@ -536,7 +535,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		}
 	}
 
-	partial class ShortMessageRepoBase
+	public abstract partial class ShortMessageRepoBase
 	{
 		public partial class QueryFromMsgDataMime: QueryProvider
 		{

@@ -8,8 +8,9 @@ using GarreLix.Resources.Shared;
 using GarreLix.Resources.Storage;
 using System.Web.Hosting;
 using System.IO;
+using GarreLix.RDB.Data.MembershipPlus;
 
-namespace GarreLix.RDB.Data.MembershipPlus
+namespace GarreLix
 {
     public class RDBTextUtils
     {

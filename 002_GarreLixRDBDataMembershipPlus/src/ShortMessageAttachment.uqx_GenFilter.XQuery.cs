@@ -6,7 +6,6 @@ using System.Data.Common; //DbConnection
 using System.Linq.Expressions; //Expression
 using System.Text.RegularExpressions; //Regex
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Data.MembershipPlusRepoDB;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

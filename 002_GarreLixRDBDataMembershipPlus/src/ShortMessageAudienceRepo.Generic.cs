@@ -5,10 +5,6 @@ using System.Reflection;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq.Expressions;
-using GarreLix.Framework.Utilities;
-using GarreLix.Security;
-using GarreLix.Security.Providers;
-using GarreLix.Security.Providers.AppMembership;
 using GarreLix.RDB.Data;
 using GarreLix.RDB.Data.MembershipPlus;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
@@ -391,10 +387,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		    QToken prevtk = null;
 		    // FilterTks must not be null here, unlike in GetRepoQuery. prevtk ends as the last
 		    // typed token, or null when none was typed.
-		    foreach (QToken tk in qexpr.FilterTks)
+		    foreach (QToken ftk in qexpr.FilterTks)
 		    {
-		        filterstr += (filterstr == "" ? "" : " ") + tk.TkName;
-                prevtk = tk;
+		        filterstr += (filterstr == "" ? "" : " ") + ftk.TkName;
+                prevtk = ftk;
             }
 		    
             // A null result or a node other than the root both mean the input is still incomplete.

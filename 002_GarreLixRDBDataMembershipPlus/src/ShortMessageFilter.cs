@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Data;
-using UniCoupling;
-using Uni.Lucene;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
 
 namespace GarreLix.RDB.Data.MembershipPlus

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Collections;
-using Uni.Lang;
-using Uni.Data;
 using GarreLix.RDB.Data.MembershipPlus;
-using Uni.Collections;
 using PathStr = System.String;
 using ERPType = System.Int32;
 

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using GarreLix.RDB.Model.MembershipPlus;
-using GarreLix.RDB.IData.MembershipPlus;
 using System.Data.Common;
 using System.Data.SqlClient;
 namespace GarreLix.RDB.Data.MembershipPlus

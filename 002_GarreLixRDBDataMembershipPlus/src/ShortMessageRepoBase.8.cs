@@ -9,7 +9,6 @@ using System.Runtime.Caching;
 using System.Dynamic;
 using System.Linq.Expressions;
 
-using Resources;
 
 #endregion updated usings
 

@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
-using UniRepo.Data;
 using System.Data.SqlClient;
 using System.Data;
-using UniNLP;
-using UniEmail;
-using UniSiteAccounts;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

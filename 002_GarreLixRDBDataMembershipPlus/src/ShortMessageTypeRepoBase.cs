@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using UniversalResources;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
 using System.Reflection;
 

@@ -2,12 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using UniRepo.Data;
 using System.Data.SqlClient;
 using System.Data;
-using UniNLP;
-using UniEmail;
-using UniSiteAccounts;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

@@ -465,13 +465,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
             this._node = node;
         }
 
-        public SortToken(QueryGenerator provider , SortNode node , int index )
+        public SortToken(QueryGenerator provider , SortNode node , int sid )
         {
             this._node = node;
             // The provider is pointed back at the token being built, so each provider knows its
             // current sorter.
             provider.Sorter = this;
-            this._index = index;
+            this._index = sid;
             this._node.Provider = provider;
         }
         public SortToken(QueryGenerator provider, SortNode node, int index , bool isbool )

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GarreLix.BasicLib.DataTypes;
-using GarreLix.BasicLib.Lucene.QueryParser;
-using UResources;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

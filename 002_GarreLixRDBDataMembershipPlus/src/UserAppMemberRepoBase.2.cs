@@ -582,11 +582,451 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		
         public partial class QueryFromAcceptChatInvitation : QueryProvider
         {
-            /// <summary>
-            /// Only construction and copying are defined here.
-            /// </summary>
             public QueryFromAcceptChatInvitation(string[] keys) { _keys = keys;	}
 			public override QueryGenerator CreateCopy() {	return new QueryFromAcceptChatInvitation(_keys) { p = p, _keys = _keys };	}
+            
+			public override IEnumerable<UserAppMember> GenQuery(CallContext cntx, UserAppMember lastItem, out bool suc)
+			{
+                IEnumerable<UserAppMember> qry;
+                suc = true;
+                if (Sorter.Ascending)
+                {
+                    if (Source is IQueryable<UserAppMember>)
+                        qry = (Source as IQueryable<UserAppMember>).AsQueryable().OrderBy(d => d.AcceptChatInvitation);
+                    else
+                        qry = Source.OrderBy(d => d.AcceptChatInvitation);
+                }
+                else
+                {
+                    if (Source is IQueryable<UserAppMember>)
+                        qry = (Source as IQueryable<UserAppMember>).AsQueryable().OrderByDescending(d => d.AcceptChatInvitation);
+                    else
+                        qry = Source.OrderByDescending(d => d.AcceptChatInvitation);
+                }
+                SortNode CurrSortNode;
+                if (Sorter.CurrThenBy != null)
+                {
+                    Sorter.CurrThenBy.Node.UpdateQuery(ref qry, out suc);
+                    if (suc == false)
+                        return null;
+                }
+                if (_keys != null && _keys.Length > 0)
+                {
+                    var cols = Sorter.ThenBys.Where(d => _keys.Contains(d.Name));
+                    var paths = Sorter.ForwardPath;
+                    foreach (var d in cols) 
+                    {
+                        if (d.IsEntityAccess || (d.PrevBy != null && d.PrevBy.IsEntityAccess))
+                            continue;
+                        bool skip = false;
+                        foreach (var t in paths)
+                        {
+                            if (t.Name == d.Name)
+                            {
+                                skip = true;   // ignore forward paths
+                                break;
+                            }
+                        }
+                        if (skip == false)
+                        {
+                            d.CurrDir = Sorter.CurrDir;
+                            d.Node.Append(ref qry, Sorter.Ascending, out CurrSortNode, out suc);
+                            if (suc == false)
+                                return null;
+                        }
+                    }
+                }
+
+                var pred = default(System.Linq.Expressions.Expression<Func<UserAppMember, bool>>);
+                Func<UserAppMember, bool> pred0 = null;
+                var d1 = _currFilter == null ? curr_lambda_para == null ? curr_lambda_para = System.Linq.Expressions.Expression.Parameter(typeof(UserAppMember), "d") : curr_lambda_para : _currFilter.Parameters[0];
+                GenSeqPredicates(cntx, lastItem, _keys, d1, out pred, out pred0, out suc);
+                if (!suc)
+                    return null;
+                Func<UserAppMember, bool> rpred0 = null;
+                if (_currFilter != null)
+                {
+                    if (pred != null)
+                    {
+                        pred = System.Linq.Expressions.Expression.Lambda<Func<UserAppMember, bool>>(System.Linq.Expressions.Expression.AndAlso(pred.Body, _currFilter.Body), d1);
+                        rpred0 = (d) => { return pred0(d) && _currFilter0(d); };
+                    }
+                    else
+                    {
+                        pred = _currFilter;
+                        pred0 = _currFilter0;
+                    }
+                }
+                
+                if (pred != null)
+                {
+                    if (qry is IQueryable<UserAppMember>)
+                        qry = (qry as IQueryable<UserAppMember>).AsQueryable().Where(pred);
+                    else
+                        qry = qry.Where(rpred0 == null ? pred0 : rpred0);
+                }
+                return qry;
+			}
+		}
+		
+        public class QueryFromAcceptLanguages : QueryProvider
+        {
+            public QueryFromAcceptLanguages(string[] keys) { _keys = keys;	}
+			public override QueryGenerator CreateCopy() {	return new QueryFromAcceptLanguages(_keys) { p = p, _keys = _keys };	}
+            
+            
+			public override IEnumerable<UserAppMember> GenQuery(CallContext cntx, UserAppMember lastItem, out bool suc)
+			{
+                IEnumerable<UserAppMember> qry;
+                suc = true;
+                if (Sorter.Ascending)
+                {
+                    if (Source is IQueryable<UserAppMember>)
+                        qry = (Source as IQueryable<UserAppMember>).AsQueryable().OrderBy(d => d.AcceptLanguages);
+                    else
+                        qry = Source.OrderBy(d => d.AcceptLanguages);
+                }
+                else
+                {
+                    if (Source is IQueryable<UserAppMember>)
+                        qry = (Source as IQueryable<UserAppMember>).AsQueryable().OrderByDescending(d => d.AcceptLanguages);
+                    else
+                        qry = Source.OrderByDescending(d => d.AcceptLanguages);
+                }
+                SortNode CurrSortNode;
+                if (Sorter.CurrThenBy != null)
+                {
+                    Sorter.CurrThenBy.Node.UpdateQuery(ref qry, out suc);
+                    if (suc == false)
+                        return null;
+                }
+                if (_keys != null && _keys.Length > 0)
+                {
+                    var cols = Sorter.ThenBys.Where(d => _keys.Contains(d.Name));
+                    var paths = Sorter.ForwardPath;
+                    foreach (var d in cols) 
+                    {
+                        if (d.IsEntityAccess || (d.PrevBy != null && d.PrevBy.IsEntityAccess))
+                            continue;
+                        bool skip = false;
+                        foreach (var t in paths)
+                        {
+                            if (t.Name == d.Name)
+                            {
+                                skip = true;   // ignore forward paths
+                                break;
+                            }
+                        }
+                        if (skip == false)
+                        {
+                            d.CurrDir = Sorter.CurrDir;
+                            d.Node.Append(ref qry, Sorter.Ascending, out CurrSortNode, out suc);
+                            if (suc == false)
+                                return null;
+                        }
+                    }
+                }
+
+                var pred = default(System.Linq.Expressions.Expression<Func<UserAppMember, bool>>);
+                Func<UserAppMember, bool> pred0 = null;
+                var d1 = _currFilter == null ? curr_lambda_para == null ? curr_lambda_para = System.Linq.Expressions.Expression.Parameter(typeof(UserAppMember), "d") : curr_lambda_para : _currFilter.Parameters[0];
+                GenSeqPredicates(cntx, lastItem, _keys, d1, out pred, out pred0, out suc);
+                if (!suc)
+                    return null;
+                Func<UserAppMember, bool> rpred0 = null;
+                if (_currFilter != null)
+                {
+                    if (pred != null)
+                    {
+                        pred = System.Linq.Expressions.Expression.Lambda<Func<UserAppMember, bool>>(System.Linq.Expressions.Expression.AndAlso(pred.Body, _currFilter.Body), d1);
+                        rpred0 = (d) => { return pred0(d) && _currFilter0(d); };
+                    }
+                    else
+                    {
+                        pred = _currFilter;
+                        pred0 = _currFilter0;
+                    }
+                }
+                
+                if (pred != null)
+                {
+                    if (qry is IQueryable<UserAppMember>)
+                        qry = (qry as IQueryable<UserAppMember>).AsQueryable().Where(pred);
+                    else
+                        qry = qry.Where(rpred0 == null ? pred0 : rpred0);
+                }
+                return qry;
+			}
+		}
+		
+        public class QueryFromIconLastModified : QueryProvider
+        {
+            public QueryFromIconLastModified(string[] keys) { _keys = keys;	}
+			public override QueryGenerator CreateCopy() {	return new QueryFromIconLastModified(_keys) { p = p, _keys = _keys };	}
+            
+            
+			public override IEnumerable<UserAppMember> GenQuery(CallContext cntx, UserAppMember lastItem, out bool suc)
+			{
+                IEnumerable<UserAppMember> qry;
+                suc = true;
+                if (Sorter.Ascending)
+                {
+                    if (Source is IQueryable<UserAppMember>)
+                        qry = (Source as IQueryable<UserAppMember>).AsQueryable().OrderBy(d => d.IconLastModified);
+                    else
+                        qry = Source.OrderBy(d => d.IconLastModified);
+                }
+                else
+                {
+                    if (Source is IQueryable<UserAppMember>)
+                        qry = (Source as IQueryable<UserAppMember>).AsQueryable().OrderByDescending(d => d.IconLastModified);
+                    else
+                        qry = Source.OrderByDescending(d => d.IconLastModified);
+                }
+                SortNode CurrSortNode;
+                if (Sorter.CurrThenBy != null)
+                {
+                    Sorter.CurrThenBy.Node.UpdateQuery(ref qry, out suc);
+                    if (suc == false)
+                        return null;
+                }
+                if (_keys != null && _keys.Length > 0)
+                {
+                    var cols = Sorter.ThenBys.Where(d => _keys.Contains(d.Name));
+                    var paths = Sorter.ForwardPath;
+                    foreach (var d in cols) 
+                    {
+                        if (d.IsEntityAccess || (d.PrevBy != null && d.PrevBy.IsEntityAccess))
+                            continue;
+                        bool skip = false;
+                        foreach (var t in paths)
+                        {
+                            if (t.Name == d.Name)
+                            {
+                                skip = true;   // ignore forward paths
+                                break;
+                            }
+                        }
+                        if (skip == false)
+                        {
+                            d.CurrDir = Sorter.CurrDir;
+                            d.Node.Append(ref qry, Sorter.Ascending, out CurrSortNode, out suc);
+                            if (suc == false)
+                                return null;
+                        }
+                    }
+                }
+
+                var pred = default(System.Linq.Expressions.Expression<Func<UserAppMember, bool>>);
+                Func<UserAppMember, bool> pred0 = null;
+                var d1 = _currFilter == null ? curr_lambda_para == null ? curr_lambda_para = System.Linq.Expressions.Expression.Parameter(typeof(UserAppMember), "d") : curr_lambda_para : _currFilter.Parameters[0];
+                GenSeqPredicates(cntx, lastItem, _keys, d1, out pred, out pred0, out suc);
+                if (!suc)
+                    return null;
+                Func<UserAppMember, bool> rpred0 = null;
+                if (_currFilter != null)
+                {
+                    if (pred != null)
+                    {
+                        pred = System.Linq.Expressions.Expression.Lambda<Func<UserAppMember, bool>>(System.Linq.Expressions.Expression.AndAlso(pred.Body, _currFilter.Body), d1);
+                        rpred0 = (d) => { return pred0(d) && _currFilter0(d); };
+                    }
+                    else
+                    {
+                        pred = _currFilter;
+                        pred0 = _currFilter0;
+                    }
+                }
+                
+                if (pred != null)
+                {
+                    if (qry is IQueryable<UserAppMember>)
+                        qry = (qry as IQueryable<UserAppMember>).AsQueryable().Where(pred);
+                    else
+                        qry = qry.Where(rpred0 == null ? pred0 : rpred0);
+                }
+                return qry;
+			}
+		}
+		
+        public class QueryFromIconMime : QueryProvider
+        {
+            public QueryFromIconMime(string[] keys) { _keys = keys;	}
+			public override QueryGenerator CreateCopy() {	return new QueryFromIconMime(_keys) { p = p, _keys = _keys };	}
+            
+            
+			public override IEnumerable<UserAppMember> GenQuery(CallContext cntx, UserAppMember lastItem, out bool suc)
+			{
+                IEnumerable<UserAppMember> qry;
+                suc = true;
+                if (Sorter.Ascending)
+                {
+                    if (Source is IQueryable<UserAppMember>)
+                        qry = (Source as IQueryable<UserAppMember>).AsQueryable().OrderBy(d => d.IconMime);
+                    else
+                        qry = Source.OrderBy(d => d.IconMime);
+                }
+                else
+                {
+                    if (Source is IQueryable<UserAppMember>)
+                        qry = (Source as IQueryable<UserAppMember>).AsQueryable().OrderByDescending(d => d.IconMime);
+                    else
+                        qry = Source.OrderByDescending(d => d.IconMime);
+                }
+                SortNode CurrSortNode;
+                if (Sorter.CurrThenBy != null)
+                {
+                    Sorter.CurrThenBy.Node.UpdateQuery(ref qry, out suc);
+                    if (suc == false)
+                        return null;
+                }
+                if (_keys != null && _keys.Length > 0)
+                {
+                    var cols = Sorter.ThenBys.Where(d => _keys.Contains(d.Name));
+                    var paths = Sorter.ForwardPath;
+                    foreach (var d in cols) 
+                    {
+                        if (d.IsEntityAccess || (d.PrevBy != null && d.PrevBy.IsEntityAccess))
+                            continue;
+                        bool skip = false;
+                        foreach (var t in paths)
+                        {
+                            if (t.Name == d.Name)
+                            {
+                                skip = true;   // ignore forward paths
+                                break;
+                            }
+                        }
+                        if (skip == false)
+                        {
+                            d.CurrDir = Sorter.CurrDir;
+                            d.Node.Append(ref qry, Sorter.Ascending, out CurrSortNode, out suc);
+                            if (suc == false)
+                                return null;
+                        }
+                    }
+                }
+
+                var pred = default(System.Linq.Expressions.Expression<Func<UserAppMember, bool>>);
+                Func<UserAppMember, bool> pred0 = null;
+                var d1 = _currFilter == null ? curr_lambda_para == null ? curr_lambda_para = System.Linq.Expressions.Expression.Parameter(typeof(UserAppMember), "d") : curr_lambda_para : _currFilter.Parameters[0];
+                GenSeqPredicates(cntx, lastItem, _keys, d1, out pred, out pred0, out suc);
+                if (!suc)
+                    return null;
+                Func<UserAppMember, bool> rpred0 = null;
+                if (_currFilter != null)
+                {
+                    if (pred != null)
+                    {
+                        pred = System.Linq.Expressions.Expression.Lambda<Func<UserAppMember, bool>>(System.Linq.Expressions.Expression.AndAlso(pred.Body, _currFilter.Body), d1);
+                        rpred0 = (d) => { return pred0(d) && _currFilter0(d); };
+                    }
+                    else
+                    {
+                        pred = _currFilter;
+                        pred0 = _currFilter0;
+                    }
+                }
+                
+                if (pred != null)
+                {
+                    if (qry is IQueryable<UserAppMember>)
+                        qry = (qry as IQueryable<UserAppMember>).AsQueryable().Where(pred);
+                    else
+                        qry = qry.Where(rpred0 == null ? pred0 : rpred0);
+                }
+                return qry;
+			}
+		}
+		
+        public class QueryFromLastActivityDate : QueryProvider
+        {
+            public QueryFromLastActivityDate(string[] keys) { _keys = keys;	}
+			public override QueryGenerator CreateCopy() {	return new QueryFromLastActivityDate(_keys) { p = p, _keys = _keys };	}
+            
+            
+			public override IEnumerable<UserAppMember> GenQuery(CallContext cntx, UserAppMember lastItem, out bool suc)
+			{
+                IEnumerable<UserAppMember> qry;
+                suc = true;
+                if (Sorter.Ascending)
+                {
+                    if (Source is IQueryable<UserAppMember>)
+                        qry = (Source as IQueryable<UserAppMember>).AsQueryable().OrderBy(d => d.LastActivityDate);
+                    else
+                        qry = Source.OrderBy(d => d.LastActivityDate);
+                }
+                else
+                {
+                    if (Source is IQueryable<UserAppMember>)
+                        qry = (Source as IQueryable<UserAppMember>).AsQueryable().OrderByDescending(d => d.LastActivityDate);
+                    else
+                        qry = Source.OrderByDescending(d => d.LastActivityDate);
+                }
+                SortNode CurrSortNode;
+                if (Sorter.CurrThenBy != null)
+                {
+                    Sorter.CurrThenBy.Node.UpdateQuery(ref qry, out suc);
+                    if (suc == false)
+                        return null;
+                }
+                if (_keys != null && _keys.Length > 0)
+                {
+                    var cols = Sorter.ThenBys.Where(d => _keys.Contains(d.Name));
+                    var paths = Sorter.ForwardPath;
+                    foreach (var d in cols) 
+                    {
+                        if (d.IsEntityAccess || (d.PrevBy != null && d.PrevBy.IsEntityAccess))
+                            continue;
+                        bool skip = false;
+                        foreach (var t in paths)
+                        {
+                            if (t.Name == d.Name)
+                            {
+                                skip = true;   // ignore forward paths
+                                break;
+                            }
+                        }
+                        if (skip == false)
+                        {
+                            d.CurrDir = Sorter.CurrDir;
+                            d.Node.Append(ref qry, Sorter.Ascending, out CurrSortNode, out suc);
+                            if (suc == false)
+                                return null;
+                        }
+                    }
+                }
+
+                var pred = default(System.Linq.Expressions.Expression<Func<UserAppMember, bool>>);
+                Func<UserAppMember, bool> pred0 = null;
+                var d1 = _currFilter == null ? curr_lambda_para == null ? curr_lambda_para = System.Linq.Expressions.Expression.Parameter(typeof(UserAppMember), "d") : curr_lambda_para : _currFilter.Parameters[0];
+                GenSeqPredicates(cntx, lastItem, _keys, d1, out pred, out pred0, out suc);
+                if (!suc)
+                    return null;
+                Func<UserAppMember, bool> rpred0 = null;
+                if (_currFilter != null)
+                {
+                    if (pred != null)
+                    {
+                        pred = System.Linq.Expressions.Expression.Lambda<Func<UserAppMember, bool>>(System.Linq.Expressions.Expression.AndAlso(pred.Body, _currFilter.Body), d1);
+                        rpred0 = (d) => { return pred0(d) && _currFilter0(d); };
+                    }
+                    else
+                    {
+                        pred = _currFilter;
+                        pred0 = _currFilter0;
+                    }
+                }
+                
+                if (pred != null)
+                {
+                    if (qry is IQueryable<UserAppMember>)
+                        qry = (qry as IQueryable<UserAppMember>).AsQueryable().Where(pred);
+                    else
+                        qry = qry.Where(rpred0 == null ? pred0 : rpred0);
+                }
+                return qry;
+			}
 		}
 		#endregion
 	}

@@ -4,18 +4,24 @@ using System.Linq.Expressions;
 using System.Collections.Generic;
 using System.Runtime.Caching;
 using System.Security.Cryptography;
-using MembershipPlus_ComLib;
-using MembershipPlus_Core;
-using UniResources;
-using UniResources.ServerHelpers;
-using UniDataAPI;
-using UniCloner;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	public abstract partial class UserAppMemberRepoBase:IJointSet
 	{
 		public partial class QueryFromLastStatusChange: QueryProvider
 		{
+			public QueryFromLastStatusChange(string[] keys)
+			{
+				_keys = keys;
+			}
+			public override QueryGenerator CreateCopy()
+			{
+				return new QueryFromLastStatusChange(_keys)
+				{
+					p = p,
+					_keys = _keys
+				};
+			}
 			public override IEnumerable<UserAppMember> GenQuery(CallContext cntx, UserAppMember lastItem, out bool suc)
 			{
 				suc = true;

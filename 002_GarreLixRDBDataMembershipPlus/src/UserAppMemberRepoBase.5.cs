@@ -1,12 +1,9 @@
-using GarreLix.RDB.Data.MembershipPlus.Shell;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using UniConfig;
-using UniModel.Annotations;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	public abstract partial class UserAppMemberRepoBase : IJointSet

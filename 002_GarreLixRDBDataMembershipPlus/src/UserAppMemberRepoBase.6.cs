@@ -5,11 +5,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 	using System.Linq;
 	using System.Linq.Expressions;
 	using System.Runtime.Caching;
-	using GarreLix.Lib.Data.MembershipPlus;
-	using UResX = UniResources.Constants;
-	using UResE = UniResExcepts.Constants;
-	using UResS = UniResShare.Constants;
-	using CL = UniResources.CurrLang;
 
 	#region Sort Nodes
 

@@ -4,14 +4,11 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Collections;
 using System.Data.Common;
-using UniResources;
 using System.Globalization;
 using MembershipPlusResources = GarreLix.RDB.Data.MembershipPlus.Resources.StringResources;
-using GarreLix.XTable.Core.Models;
 
 
 using GarreLix.RDB.Data;
-using GarreLix.RDB.Utilities;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {
@@ -582,11 +579,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
             {
                 return new UserAppMemberFilter();
             }
-            /// <summary>
-            /// SeqFilters is static, so cached paging predicates are shared by every provider
-            /// instance and survive across calls.
-            /// </summary>
-            protected static System.Collections.Generic.Dictionary<string, ArrayList> SeqFilters;
             protected string[] _keys = null;
             protected SortToken[] _skeys = null;
             protected System.Linq.Expressions.ParameterExpression curr_lambda_para = null;

@@ -5,8 +5,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
     using System.Collections.Generic;
     using System.Linq;
     using System.Linq.Expressions;
-    using Resources = GarreLix.RDB.Data.MembershipPlus.Resources;
-	using GarreLix.RDB.Data.MembershipPlus.Linq;
 
 
     /// <summary>

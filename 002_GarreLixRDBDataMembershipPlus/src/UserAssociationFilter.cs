@@ -10,8 +10,6 @@ using System.Web.UI;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Collections.Generic;
-using UniBasis.RDB;
-using UniBasis.RDB.Linq;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
 using GarreLix.RDB.Data.MembershipPlus;
 

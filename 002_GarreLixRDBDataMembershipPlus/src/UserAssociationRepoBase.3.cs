@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using GarreLix.RDB;
 using GarreLix.RDB.Data;
 using GarreLix.RDB.Data.MembershipPlus;
-using UniResources;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

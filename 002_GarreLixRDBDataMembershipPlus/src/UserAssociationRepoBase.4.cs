@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
 using System.Data;
-using System.Data.Entity;
 using System.Data.Linq.SqlClient;
 using System.Data.SqlClient;
 using System.Linq;
@@ -11,13 +10,6 @@ using System.Linq.Expressions;
 using System.Reflection;
 using GarreLix.RDB.Data;
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Data.MembershipPlus.Entities;
-using GarreLix.Resources;
-using GarreLix.RLib;
-using GarreLix.RLib.QueryBuilder;
-using GarreLix.RLib.QueryBuilder.Base;
-using GarreLix.RLib.Sys;
-using Membership.Plus.Resources;
 #pragma warning disable 1591 // Missing XML comment for publicly visible type or member
 
 namespace GarreLix.RDB.Data.MembershipPlus

@@ -7,9 +7,7 @@ using System.Linq;
 using System.Linq.Expressions;
 
 
-using MembershipPlus.Shared;
 
-using GarreLix.RDB.Data.MembershipPlus.Specs;
 
 #endregion
 

@@ -1,4 +1,3 @@
-using GarreLix.Schema.MembershipPlus.Association;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,10 +7,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 {
     public abstract partial class UserAssociationRepoBase : IJointSet
     {
-        public class User_ToUserIDSort : SortNode
+        public partial class User_ToUserIDSort : SortNode
         {
-            SortNode _next;
-            protected UserRepoBase set;
 
             public override SortNode CreateNode()
             {
@@ -119,7 +116,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 }
             }
 
-            public override void ToSql(UniResources.Queries.CallContext cntx, IRepoSpecs rspecs, SqlQueryExpr sqlexpr, SetRefTree joins)
+            public override void ToSql(CallContext cntx, IRepoSpecs rspecs, SqlQueryExpr sqlexpr, SetRefTree joins)
             {
                 SetRefInfo jnt = null;
 

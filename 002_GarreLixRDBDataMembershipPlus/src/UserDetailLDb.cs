@@ -9,16 +9,15 @@ using System.Linq.Expressions;
 using System.Web;
 using System.Web.Hosting;
 
-using Infrastructure;
 
 using Lucene.Net.Analysis;
 using Lucene.Net.Analysis.Standard;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
-using Lucene.Net.QueryParsers;
+using Lucene.Net.QueryParsers.Classic;
 using Lucene.Net.Search;
 using Lucene.Net.Store;
-using Version = Lucene.Net.Util.Version;
+using Version = Lucene.Net.Util.LuceneVersion;
 
 using GarreLix.RDB.Data.MembershipPlus.Resources;
 
@@ -143,7 +142,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 					Query fquery = qparser.Parse (query);
 					TopScoreDocCollector collector = TopScoreDocCollector.Create (max_fullindex_items, true);
 					searcher.Search (fquery, collector);
-					ScoreDoc [] hits = collector.TopDocs ().ScoreDocs;
+					ScoreDoc [] hits = collector.GetTopDocs ().ScoreDocs;
 
 					for (int i = 0; i < hits.Length; i++) {
 						Document doc = searcher.Doc (hits [i].Doc);
@@ -164,7 +163,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 					Query fquery = qparser.Parse (query);
 					TopScoreDocCollector collector = TopScoreDocCollector.Create (number, true);
 					searcher.Search (fquery, collector);
-					ScoreDoc [] hits = collector.TopDocs ().ScoreDocs;
+					ScoreDoc [] hits = collector.GetTopDocs ().ScoreDocs;
 
 					for (int i = 0; i < hits.Length; i++) {
 						Document doc = searcher.Doc (hits [i].Doc);
@@ -188,7 +187,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 					TopScoreDocCollector collector = TopScoreDocCollector.Create ((ipage + 1) * pagesize, true);
 					searcher.Search (fquery, collector);
 
-					ScoreDoc [] hits = collector.TopDocs ().ScoreDocs;
+					ScoreDoc [] hits = collector.GetTopDocs ().ScoreDocs;
 
 					for (int i = 0; i < hits.Length; i++) {
 						if (i < ipage * pagesize) continue;
@@ -219,10 +218,10 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 					if (indexerclosed) {
 						try {
 							Lucene.Net.Store.Directory directory = FSDirectory.Open (new DirectoryInfo (CurrIndexDir + "\\" + subdir));
-							IReader = IndexReader.Open (directory, true);
+							IReader = DirectoryReader.Open (directory);
 							searcher = new IndexSearcher (IReader);
-							qparser = new QueryParser (Version.LUCENE_30, "Description",
-												 new StandardAnalyzer (Version.LUCENE_30));
+							qparser = new QueryParser (Version.LUCENE_48, "Description",
+												 new StandardAnalyzer (Version.LUCENE_48));
 
 							
 							indexerclosed = false;

@@ -6,9 +6,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Data.SqlClient;
 
-using UR.Resources;
 
-using MemberPlusShare;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

@@ -4,7 +4,6 @@ using System.Data.Common;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using GarreLix.MembershipPlus;
 using GarreLix.RDB.Data.MembershipPlus;
 
 namespace GarreLix.RDB.Data.MembershipPlus
@@ -266,7 +265,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			/// to Append is ignored here. For example, if OrderExpr already holds "A ASC", the
 			/// result is "A ASC, " followed by the quoted CreateDate column and its direction.
 			/// </summary>
-			public override void ToSql(GarreLix.MembershipPlus.CallContext cntx, GarreLix.RDB.Data.IRepoSpecs rspecs, GarreLix.RDB.Data.SqlQueryExpr sqlexpr, GarreLix.RDB.Data.SetRefTree joins)
+			public override void ToSql(CallContext cntx, IRepoSpecs rspecs, SqlQueryExpr sqlexpr, SetRefTree joins)
 			{ 			
 				// The separator goes in only when earlier terms exist, so the first term never
 				// starts with a comma.
@@ -488,7 +487,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				}		
 			}
 			
-			public override void ToSql(GarreLix.MembershipPlus.CallContext cntx, GarreLix.RDB.Data.IRepoSpecs rspecs, GarreLix.RDB.Data.SqlQueryExpr sqlexpr, GarreLix.RDB.Data.SetRefTree joins)
+			public override void ToSql(CallContext cntx, IRepoSpecs rspecs, SqlQueryExpr sqlexpr, SetRefTree joins)
 			{ 			
 				var comma = (sqlexpr.OrderExpr.Length > 0) ? ", " : "";
 			
@@ -696,7 +695,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				}		
 			}
 			
-			public override void ToSql(GarreLix.MembershipPlus.CallContext cntx, GarreLix.RDB.Data.IRepoSpecs rspecs, GarreLix.RDB.Data.SqlQueryExpr sqlexpr, GarreLix.RDB.Data.SetRefTree joins)
+			public override void ToSql(CallContext cntx, IRepoSpecs rspecs, SqlQueryExpr sqlexpr, SetRefTree joins)
 			{ 			
 				var comma = (sqlexpr.OrderExpr.Length > 0) ? ", " : "";
 			

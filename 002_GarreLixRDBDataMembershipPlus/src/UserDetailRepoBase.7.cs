@@ -6,9 +6,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Web;
-using GarreLix.Framework.Data;
-using GarreLix.Framework.Data.ModelPool;
-using GarreLix.RDB.Data.Common;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

@@ -5,8 +5,6 @@ using System.Dynamic;
 using System.Linq.Expressions;
 using System.Runtime.Caching;
 
-using MembershipPlusRepo;
-using UniResources;
 using GarreLix.RDB.Data.MembershipPlus;
 using GarreLix;
 

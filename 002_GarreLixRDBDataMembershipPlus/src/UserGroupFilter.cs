@@ -4,14 +4,7 @@ using System.Linq.Expressions;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using System.Data.Entity;
 using System.Reflection;
-using GarreLix.RDB.Client.Search;
-using GarreLix.RDB.Svc.Entity;
-using GarreLix.RDB.Client;
-using GarreLix.RDB.Svc;
-using GarreLix.RDB.Client.Utility;
-using GarreLix.RDB.Svc.MembershipPlus;
 using GarreLix.RDB.Data;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
 
@@ -51,7 +44,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             _options = new List<PredicateMap>();
             EntityType = typeof(UserGroup);
             PredicateMap p;
-            FilterUnit u;
+            UnitPredicateBase u;
 
             // The last two flags differ per field; ID and ApplicationID pass false where the
             // nullable-looking GroupName, GroupPassphrase and ParentID pass true as the first of
@@ -106,7 +99,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
             // UpperRef as a whole object is matched through the ParentID key, in addition to the
             // UpperRef. prefix above that filters on its fields.
-            FilterUnit ou = new ObjectPredicate("dbo", "UserGroups", typeof(UserGroup), typeof(UserGroup), "UpperRef", "UpperRef", "ParentID", "ParentID", true, false);
+            UnitPredicateBase ou = new ObjectPredicate("dbo", "UserGroups", typeof(UserGroup), typeof(UserGroup), "UpperRef", "UpperRef", "ParentID", "ParentID", true, false);
             ou.Parent_ = this;
         	p = new PredicateMap("dbo", "UserGroups", "UpperRef", "UpperRef", ((UnitPredicateBase)ou));
             _options.Add(p);

@@ -7,11 +7,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization.Json;
-using UniInsight.Lexi.AccessControl;
-using UniInsight.Lexi.Resources;
 
-using ES.SharedResources.DataAccess;
-using ES.SharedResources.DataAccess.Internal;
 using GarreLix.RDB.Data.MembershipPlus;
 
 namespace GarreLix.RDB.Data.MembershipPlus
@@ -183,7 +179,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				if(p != null)
 					p = Expression.PropertyOrField(p, "UserGroupRef");
 				v_1 = _UserGroupRef.Output(Expression.PropertyOrField(d, "UserGroupRef"), p, translatestr, out v_0);
-				strexpr = translatestr?string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserGroupRef", (System.Resources.ResourceManager)null), v_0):""; 
+				strexpr = translatestr?string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserGroupRef", null), v_0):""; 
 				return v_1;
 			}
 			else if (_UserRef != null)
@@ -191,7 +187,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				if(p != null)
 					p = Expression.PropertyOrField(p, "UserRef");
 				v_1 = _UserRef.Output(Expression.PropertyOrField(d, "UserRef"), p, translatestr, out v_0);
-				strexpr = translatestr?string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserRef", (System.Resources.ResourceManager)null), v_0):""; 
+				strexpr = translatestr?string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserRef", null), v_0):""; 
 				return v_1;
 			}
 			else

@@ -7,7 +7,6 @@ using GarreLix.RDB.Data.MembershipPlus;
 using System.Reflection; 
 using GarreLix.RDB.Data.MembershipPlus.Resources ;
 using System.Linq.Expressions; 
-using UniResources ;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

@@ -10,10 +10,7 @@ using System.Linq.Expressions;
 using GarreLix.RDB.Data;
 using GarreLix.RDB.Data.MembershipPlus;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
-using GarreLix.LinqExtension;
 
-using GarreLix.RDB.Data.MembershipPlus.Generic;
-using GarreLix.RDB.Data.MembershipPlus.Compound;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

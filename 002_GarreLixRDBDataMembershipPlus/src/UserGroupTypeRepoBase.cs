@@ -8,7 +8,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Web;
-using GarreLix.RDB.Data.MembershipPlus.Entity;
 
 
 namespace GarreLix.RDB.Data.MembershipPlus

@@ -1,6 +1,3 @@
-using GarreLix.RDB.Data.Helpers;
-using GarreLix.RDB.Data.Query;
-using GarreLix.RDB.Data.Shared;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -720,8 +720,593 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 retVal._keys = this._keys;
                 return retVal;
             }
+
+            // thenby, sort by the specified keys
+            public override IEnumerable<UserProfile> GenQuery(CallContext cntx, UserProfile lastItem, out bool suc)
+            {
+                IEnumerable<UserProfile> _result = null;
+
+                suc = true;
+                if (Sorter.Ascending)
+                {
+                    if (this.Source is IQueryable<UserProfile>)
+                        _result = ((IQueryable<UserProfile>)this.Source).OrderBy(d => d.LastUpdateTime);
+                    else
+                        _result = this.Source.OrderBy(d => d.LastUpdateTime);
+                }
+                else
+                {
+                    if (this.Source is IQueryable<UserProfile>)
+                        _result = ((IQueryable<UserProfile>)this.Source).OrderByDescending(d => d.LastUpdateTime);
+                    else
+                        _result = this.Source.OrderByDescending(d => d.LastUpdateTime);
+                }
+
+                //CurrThenBy: Not Recommended to apply ThenBys in this manner
+                if (Sorter.CurrThenBy != null)
+                {
+                    Sorter.CurrThenBy.Node.UpdateQuery(ref _result, out suc);
+                    if (!suc) return null;
+                }
+
+                //Then by condition
+                //ThenBys with _keys
+                if (_keys != null && _keys.Length > 0)
+                {
+                    var thenbys = Sorter.ThenBys;
+                    var existKeySeqs = thenbys.Where(d => (_keys.Contains(d.Name)));
+                    var fpath = Sorter.ForwardPath;
+
+                    foreach (var s in existKeySeqs)
+                    {
+                        if (s.IsEntityAccess || (s.PrevBy != null && s.PrevBy.IsEntityAccess))
+                            continue;
+
+                        bool foo = false;
+                        foreach (var s_ in fpath)
+                        {
+                            if (s_.Name == s.Name)
+                            {
+                                foo = true;
+                                break;
+                            }
+                        }
+
+                        if (!foo)
+                        {
+                            s.CurrDir = Sorter.CurrDir;
+                            SortNode thenby0;
+                            s.Node.Append(ref _result, Sorter.Ascending, out thenby0, out suc);
+                            if (!suc) return null;
+                        }
+                    }
+                }
+
+                Expression<Func<UserProfile, bool>> pred = null;
+                Func<UserProfile, bool> pred0 = null;
+                Func<UserProfile, bool> pred1 = null;
+
+                ParameterExpression __d = _currFilter != null ? _currFilter.Parameters[0] :
+                    ((curr_lambda_para == null) ?
+                            (curr_lambda_para = Expression.Parameter(typeof(UserProfile), "d")) : curr_lambda_para);
+                //global condition
+                IExpressionNode seqPreds = GenSeqPredicates(cntx, lastItem, this._keys, __d, out pred, out pred0, out suc);
+
+                if (!suc) return null;
+
+                if (_currFilter != null)
+                {
+                    if (pred != null)
+                    {
+                        pred = Expression.Lambda<Func<UserProfile, bool>>(
+                                    Expression.AndAlso(
+                                        pred.Body, _currFilter.Body),
+                                    __d);
+                        pred1 = (d) => (pred0(d) && _currFilter0(d));
+                    }
+                    else
+                    {
+                        pred = _currFilter;
+                        pred0 = _currFilter0;
+                    }
+                }
+
+                if (pred != null)
+                {
+                    if (_result is IQueryable<UserProfile>)
+                        _result = ((IQueryable<UserProfile>)_result).Where(pred);
+                    else
+                        _result = _result.Where(pred1 != null ? pred1 : pred0);
+                }
+
+                return _result;
+            }
         }
         #endregion QueryFromLastUpdateTime
+        #region QueryFromValueMimeType
+        // 
+        // Query the objects sorted (orderby) by ValueMimeType.
+        //
+        public class QueryFromValueMimeType : QueryProvider
+        {
+            public QueryFromValueMimeType(string[] keys)
+            {
+                this._keys = keys;
+            }
+
+            public override QueryGenerator CreateCopy()
+            {
+                var retVal = new QueryFromValueMimeType(this._keys);
+                retVal.p = this.p;
+                retVal._keys = this._keys;
+                return retVal;
+            }
+
+            // thenby, sort by the specified keys
+            public override IEnumerable<UserProfile> GenQuery(CallContext cntx, UserProfile lastItem, out bool suc)
+            {
+                IEnumerable<UserProfile> _result = null;
+
+                suc = true;
+                if (Sorter.Ascending)
+                {
+                    if (this.Source is IQueryable<UserProfile>)
+                        _result = ((IQueryable<UserProfile>)this.Source).OrderBy(d => d.ValueMimeType);
+                    else
+                        _result = this.Source.OrderBy(d => d.ValueMimeType);
+                }
+                else
+                {
+                    if (this.Source is IQueryable<UserProfile>)
+                        _result = ((IQueryable<UserProfile>)this.Source).OrderByDescending(d => d.ValueMimeType);
+                    else
+                        _result = this.Source.OrderByDescending(d => d.ValueMimeType);
+                }
+
+                //CurrThenBy: Not Recommended to apply ThenBys in this manner
+                if (Sorter.CurrThenBy != null)
+                {
+                    Sorter.CurrThenBy.Node.UpdateQuery(ref _result, out suc);
+                    if (!suc) return null;
+                }
+
+                //Then by condition
+                //ThenBys with _keys
+                if (_keys != null && _keys.Length > 0)
+                {
+                    var thenbys = Sorter.ThenBys;
+                    var existKeySeqs = thenbys.Where(d => (_keys.Contains(d.Name)));
+                    var fpath = Sorter.ForwardPath;
+
+                    foreach (var s in existKeySeqs)
+                    {
+                        if (s.IsEntityAccess || (s.PrevBy != null && s.PrevBy.IsEntityAccess))
+                            continue;
+
+                        bool foo = false;
+                        foreach (var s_ in fpath)
+                        {
+                            if (s_.Name == s.Name)
+                            {
+                                foo = true;
+                                break;
+                            }
+                        }
+
+                        if (!foo)
+                        {
+                            s.CurrDir = Sorter.CurrDir;
+                            SortNode thenby0;
+                            s.Node.Append(ref _result, Sorter.Ascending, out thenby0, out suc);
+                            if (!suc) return null;
+                        }
+                    }
+                }
+
+                Expression<Func<UserProfile, bool>> pred = null;
+                Func<UserProfile, bool> pred0 = null;
+                Func<UserProfile, bool> pred1 = null;
+
+                ParameterExpression __d = _currFilter != null ? _currFilter.Parameters[0] :
+                    ((curr_lambda_para == null) ?
+                            (curr_lambda_para = Expression.Parameter(typeof(UserProfile), "d")) : curr_lambda_para);
+                //global condition
+                IExpressionNode seqPreds = GenSeqPredicates(cntx, lastItem, this._keys, __d, out pred, out pred0, out suc);
+
+                if (!suc) return null;
+
+                if (_currFilter != null)
+                {
+                    if (pred != null)
+                    {
+                        pred = Expression.Lambda<Func<UserProfile, bool>>(
+                                    Expression.AndAlso(
+                                        pred.Body, _currFilter.Body),
+                                    __d);
+                        pred1 = (d) => (pred0(d) && _currFilter0(d));
+                    }
+                    else
+                    {
+                        pred = _currFilter;
+                        pred0 = _currFilter0;
+                    }
+                }
+
+                if (pred != null)
+                {
+                    if (_result is IQueryable<UserProfile>)
+                        _result = ((IQueryable<UserProfile>)_result).Where(pred);
+                    else
+                        _result = _result.Where(pred1 != null ? pred1 : pred0);
+                }
+
+                return _result;
+            }
+        }
+        #endregion QueryFromValueMimeType
+        #region QueryFromApplicationID
+        // 
+        // Query the objects sorted (orderby) by ApplicationID.
+        //
+        public class QueryFromApplicationID : QueryProvider
+        {
+            public QueryFromApplicationID(string[] keys)
+            {
+                this._keys = keys;
+            }
+
+            public override QueryGenerator CreateCopy()
+            {
+                var retVal = new QueryFromApplicationID(this._keys);
+                retVal.p = this.p;
+                retVal._keys = this._keys;
+                return retVal;
+            }
+
+            // thenby, sort by the specified keys
+            public override IEnumerable<UserProfile> GenQuery(CallContext cntx, UserProfile lastItem, out bool suc)
+            {
+                IEnumerable<UserProfile> _result = null;
+
+                suc = true;
+                if (Sorter.Ascending)
+                {
+                    if (this.Source is IQueryable<UserProfile>)
+                        _result = ((IQueryable<UserProfile>)this.Source).OrderBy(d => d.ApplicationID);
+                    else
+                        _result = this.Source.OrderBy(d => d.ApplicationID);
+                }
+                else
+                {
+                    if (this.Source is IQueryable<UserProfile>)
+                        _result = ((IQueryable<UserProfile>)this.Source).OrderByDescending(d => d.ApplicationID);
+                    else
+                        _result = this.Source.OrderByDescending(d => d.ApplicationID);
+                }
+
+                //CurrThenBy: Not Recommended to apply ThenBys in this manner
+                if (Sorter.CurrThenBy != null)
+                {
+                    Sorter.CurrThenBy.Node.UpdateQuery(ref _result, out suc);
+                    if (!suc) return null;
+                }
+
+                //Then by condition
+                //ThenBys with _keys
+                if (_keys != null && _keys.Length > 0)
+                {
+                    var thenbys = Sorter.ThenBys;
+                    var existKeySeqs = thenbys.Where(d => (_keys.Contains(d.Name)));
+                    var fpath = Sorter.ForwardPath;
+
+                    foreach (var s in existKeySeqs)
+                    {
+                        if (s.IsEntityAccess || (s.PrevBy != null && s.PrevBy.IsEntityAccess))
+                            continue;
+
+                        bool foo = false;
+                        foreach (var s_ in fpath)
+                        {
+                            if (s_.Name == s.Name)
+                            {
+                                foo = true;
+                                break;
+                            }
+                        }
+
+                        if (!foo)
+                        {
+                            s.CurrDir = Sorter.CurrDir;
+                            SortNode thenby0;
+                            s.Node.Append(ref _result, Sorter.Ascending, out thenby0, out suc);
+                            if (!suc) return null;
+                        }
+                    }
+                }
+
+                Expression<Func<UserProfile, bool>> pred = null;
+                Func<UserProfile, bool> pred0 = null;
+                Func<UserProfile, bool> pred1 = null;
+
+                ParameterExpression __d = _currFilter != null ? _currFilter.Parameters[0] :
+                    ((curr_lambda_para == null) ?
+                            (curr_lambda_para = Expression.Parameter(typeof(UserProfile), "d")) : curr_lambda_para);
+                //global condition
+                IExpressionNode seqPreds = GenSeqPredicates(cntx, lastItem, this._keys, __d, out pred, out pred0, out suc);
+
+                if (!suc) return null;
+
+                if (_currFilter != null)
+                {
+                    if (pred != null)
+                    {
+                        pred = Expression.Lambda<Func<UserProfile, bool>>(
+                                    Expression.AndAlso(
+                                        pred.Body, _currFilter.Body),
+                                    __d);
+                        pred1 = (d) => (pred0(d) && _currFilter0(d));
+                    }
+                    else
+                    {
+                        pred = _currFilter;
+                        pred0 = _currFilter0;
+                    }
+                }
+
+                if (pred != null)
+                {
+                    if (_result is IQueryable<UserProfile>)
+                        _result = ((IQueryable<UserProfile>)_result).Where(pred);
+                    else
+                        _result = _result.Where(pred1 != null ? pred1 : pred0);
+                }
+
+                return _result;
+            }
+        }
+        #endregion QueryFromApplicationID
+        #region QueryFromTypeID
+        // 
+        // Query the objects sorted (orderby) by TypeID.
+        //
+        public class QueryFromTypeID : QueryProvider
+        {
+            public QueryFromTypeID(string[] keys)
+            {
+                this._keys = keys;
+            }
+
+            public override QueryGenerator CreateCopy()
+            {
+                var retVal = new QueryFromTypeID(this._keys);
+                retVal.p = this.p;
+                retVal._keys = this._keys;
+                return retVal;
+            }
+
+            // thenby, sort by the specified keys
+            public override IEnumerable<UserProfile> GenQuery(CallContext cntx, UserProfile lastItem, out bool suc)
+            {
+                IEnumerable<UserProfile> _result = null;
+
+                suc = true;
+                if (Sorter.Ascending)
+                {
+                    if (this.Source is IQueryable<UserProfile>)
+                        _result = ((IQueryable<UserProfile>)this.Source).OrderBy(d => d.TypeID);
+                    else
+                        _result = this.Source.OrderBy(d => d.TypeID);
+                }
+                else
+                {
+                    if (this.Source is IQueryable<UserProfile>)
+                        _result = ((IQueryable<UserProfile>)this.Source).OrderByDescending(d => d.TypeID);
+                    else
+                        _result = this.Source.OrderByDescending(d => d.TypeID);
+                }
+
+                //CurrThenBy: Not Recommended to apply ThenBys in this manner
+                if (Sorter.CurrThenBy != null)
+                {
+                    Sorter.CurrThenBy.Node.UpdateQuery(ref _result, out suc);
+                    if (!suc) return null;
+                }
+
+                //Then by condition
+                //ThenBys with _keys
+                if (_keys != null && _keys.Length > 0)
+                {
+                    var thenbys = Sorter.ThenBys;
+                    var existKeySeqs = thenbys.Where(d => (_keys.Contains(d.Name)));
+                    var fpath = Sorter.ForwardPath;
+
+                    foreach (var s in existKeySeqs)
+                    {
+                        if (s.IsEntityAccess || (s.PrevBy != null && s.PrevBy.IsEntityAccess))
+                            continue;
+
+                        bool foo = false;
+                        foreach (var s_ in fpath)
+                        {
+                            if (s_.Name == s.Name)
+                            {
+                                foo = true;
+                                break;
+                            }
+                        }
+
+                        if (!foo)
+                        {
+                            s.CurrDir = Sorter.CurrDir;
+                            SortNode thenby0;
+                            s.Node.Append(ref _result, Sorter.Ascending, out thenby0, out suc);
+                            if (!suc) return null;
+                        }
+                    }
+                }
+
+                Expression<Func<UserProfile, bool>> pred = null;
+                Func<UserProfile, bool> pred0 = null;
+                Func<UserProfile, bool> pred1 = null;
+
+                ParameterExpression __d = _currFilter != null ? _currFilter.Parameters[0] :
+                    ((curr_lambda_para == null) ?
+                            (curr_lambda_para = Expression.Parameter(typeof(UserProfile), "d")) : curr_lambda_para);
+                //global condition
+                IExpressionNode seqPreds = GenSeqPredicates(cntx, lastItem, this._keys, __d, out pred, out pred0, out suc);
+
+                if (!suc) return null;
+
+                if (_currFilter != null)
+                {
+                    if (pred != null)
+                    {
+                        pred = Expression.Lambda<Func<UserProfile, bool>>(
+                                    Expression.AndAlso(
+                                        pred.Body, _currFilter.Body),
+                                    __d);
+                        pred1 = (d) => (pred0(d) && _currFilter0(d));
+                    }
+                    else
+                    {
+                        pred = _currFilter;
+                        pred0 = _currFilter0;
+                    }
+                }
+
+                if (pred != null)
+                {
+                    if (_result is IQueryable<UserProfile>)
+                        _result = ((IQueryable<UserProfile>)_result).Where(pred);
+                    else
+                        _result = _result.Where(pred1 != null ? pred1 : pred0);
+                }
+
+                return _result;
+            }
+        }
+        #endregion QueryFromTypeID
+        #region QueryFromUserID
+        // 
+        // Query the objects sorted (orderby) by UserID.
+        //
+        public class QueryFromUserID : QueryProvider
+        {
+            public QueryFromUserID(string[] keys)
+            {
+                this._keys = keys;
+            }
+
+            public override QueryGenerator CreateCopy()
+            {
+                var retVal = new QueryFromUserID(this._keys);
+                retVal.p = this.p;
+                retVal._keys = this._keys;
+                return retVal;
+            }
+
+            // thenby, sort by the specified keys
+            public override IEnumerable<UserProfile> GenQuery(CallContext cntx, UserProfile lastItem, out bool suc)
+            {
+                IEnumerable<UserProfile> _result = null;
+
+                suc = true;
+                if (Sorter.Ascending)
+                {
+                    if (this.Source is IQueryable<UserProfile>)
+                        _result = ((IQueryable<UserProfile>)this.Source).OrderBy(d => d.UserID);
+                    else
+                        _result = this.Source.OrderBy(d => d.UserID);
+                }
+                else
+                {
+                    if (this.Source is IQueryable<UserProfile>)
+                        _result = ((IQueryable<UserProfile>)this.Source).OrderByDescending(d => d.UserID);
+                    else
+                        _result = this.Source.OrderByDescending(d => d.UserID);
+                }
+
+                //CurrThenBy: Not Recommended to apply ThenBys in this manner
+                if (Sorter.CurrThenBy != null)
+                {
+                    Sorter.CurrThenBy.Node.UpdateQuery(ref _result, out suc);
+                    if (!suc) return null;
+                }
+
+                //Then by condition
+                //ThenBys with _keys
+                if (_keys != null && _keys.Length > 0)
+                {
+                    var thenbys = Sorter.ThenBys;
+                    var existKeySeqs = thenbys.Where(d => (_keys.Contains(d.Name)));
+                    var fpath = Sorter.ForwardPath;
+
+                    foreach (var s in existKeySeqs)
+                    {
+                        if (s.IsEntityAccess || (s.PrevBy != null && s.PrevBy.IsEntityAccess))
+                            continue;
+
+                        bool foo = false;
+                        foreach (var s_ in fpath)
+                        {
+                            if (s_.Name == s.Name)
+                            {
+                                foo = true;
+                                break;
+                            }
+                        }
+
+                        if (!foo)
+                        {
+                            s.CurrDir = Sorter.CurrDir;
+                            SortNode thenby0;
+                            s.Node.Append(ref _result, Sorter.Ascending, out thenby0, out suc);
+                            if (!suc) return null;
+                        }
+                    }
+                }
+
+                Expression<Func<UserProfile, bool>> pred = null;
+                Func<UserProfile, bool> pred0 = null;
+                Func<UserProfile, bool> pred1 = null;
+
+                ParameterExpression __d = _currFilter != null ? _currFilter.Parameters[0] :
+                    ((curr_lambda_para == null) ?
+                            (curr_lambda_para = Expression.Parameter(typeof(UserProfile), "d")) : curr_lambda_para);
+                //global condition
+                IExpressionNode seqPreds = GenSeqPredicates(cntx, lastItem, this._keys, __d, out pred, out pred0, out suc);
+
+                if (!suc) return null;
+
+                if (_currFilter != null)
+                {
+                    if (pred != null)
+                    {
+                        pred = Expression.Lambda<Func<UserProfile, bool>>(
+                                    Expression.AndAlso(
+                                        pred.Body, _currFilter.Body),
+                                    __d);
+                        pred1 = (d) => (pred0(d) && _currFilter0(d));
+                    }
+                    else
+                    {
+                        pred = _currFilter;
+                        pred0 = _currFilter0;
+                    }
+                }
+
+                if (pred != null)
+                {
+                    if (_result is IQueryable<UserProfile>)
+                        _result = ((IQueryable<UserProfile>)_result).Where(pred);
+                    else
+                        _result = _result.Where(pred1 != null ? pred1 : pred0);
+                }
+
+                return _result;
+            }
+        }
+        #endregion QueryFromUserID
     }
     #endregion UserProfile
 

@@ -6,8 +6,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Collections;
 using System.Runtime.Caching;
-using HistV1=GarreLix.RDB.Data.MembershipPlusHistSet_V1;
-using HistInterMdt = GarreLix.RDB.Data.MembershipPlusHistSet_V1.HistInterProcEntities;
 using Alt = GarreLix.RDB.Data.MembershipPlus;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
@@ -15,6 +13,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
 	{		
         public partial class QueryFromApplication_Ref : UserProfileRepoBase.QueryProvider
         {
+			public override string SetTypeID																{get{return "Application_SetDS";}}
+			public override string ParentSetTypeID														{get{return "UserProfileSetDS";}}
+			public QueryFromApplication_Ref(SortToken[] keys) 												{_skeys = keys;}
+		    public override QueryGenerator CreateCopy()
+            {
+			    return new UserProfileRepoBase.QueryFromApplication_Ref(_skeys){p = p, _skeys = _skeys};
+            }
             /// <summary>
             /// Builds the paged query: the primary sort from Sorter, its then-by chain, the sort
             /// keys in _skeys, then a filter that keeps only rows after lastItem, combined with any

@@ -4,11 +4,8 @@ using System.Collections;
 using System.Linq.Expressions;
 using System.Linq;
 
-using UniCore.Repo.Shared;
-using Uni.Service.Shared;
 
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Data.MembershipPlus.QStringExpr;
 
 #pragma warning disable 1591
 

@@ -1,13 +1,5 @@
 using System;
 
-using MembershipPlus;
-using MembershipPlus.Client;
-using UniResources;
-using UniResources.Client;
-using NetRasta;
-using NetRasta.Context;
-using GarreLix.RDB.Server;
-using GarreLix.RDB.Client;
 using U2 = System.Collections.Generic;
 using UX = System.Collections.Specialized;
 using UXL = System.Collections.Specialized;

@@ -11,8 +11,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 	using System.Collections.Generic;
 	using System.Reflection;
 	using Lucene.Net.QueryParsers;
-	using UniResources;
-	using LexicSearchSpecs;
 	
 	#pragma warning disable 1591
 	public class UserProfileTypeFilter : FilterExpr

@@ -6,16 +6,9 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Xml.Serialization;
 
-using Resources = UniResources.AppStringsReader;
 
-using GarreLix.RDB.Caching;
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Security.Cryptography;
-using GarreLix.RDB.IO;
-using GarreLix.RDB.Configuration;
-using GarreLix.RDB.Configuration.Providers;
 using RDB=GarreLix.RDB;
-using GarreLix.RDB.Communication;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

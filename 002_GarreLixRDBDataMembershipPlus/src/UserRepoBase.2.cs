@@ -8,12 +8,6 @@ using System.Runtime.Caching;
 using System.Linq.Expressions;
 using System.Reflection;
 using GarreLix.RDB.Data.MembershipPlus;
-using UniRepoFilter;
-using UniRepoShared;
-using UniRepoDb;
-using UniRepoCache;
-using UniRepoModeling;
-using UniRepoClientModeling;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

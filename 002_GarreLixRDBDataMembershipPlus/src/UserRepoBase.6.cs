@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using System.Linq;
 using System.Collections;
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Data.MembershipPlus.Spec;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

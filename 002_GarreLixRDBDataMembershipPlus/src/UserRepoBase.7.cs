@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 
-using CoreFX.stdEx;
-using CoreFX.stdEx.Linq;
-using GarreLix.RDB.Shared.MembershipPlus;
-using GarreLix.RDB.BizObjs.MembershipPlus;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	/// <summary>

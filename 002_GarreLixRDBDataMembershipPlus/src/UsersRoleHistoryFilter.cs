@@ -7,8 +7,6 @@ using System.Linq.Expressions;
 using System.Transactions;
 using System.Xml.XPath;
 
-using GarreLix.RDB.Core;
-using GarreLix.RDB.Data.MembershipPlus.Entity;
 
 using SqlQ = System.String;
 

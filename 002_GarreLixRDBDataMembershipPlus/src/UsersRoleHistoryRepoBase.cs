@@ -13,9 +13,6 @@ using System.Collections.Concurrent;
 
 using GarreLix.RDB.Data.MembershipPlus;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
-using GarreLix.RDB.Data.MembershipPlus.SystemData;
-using GarreLix.RDB.Data.MembershipPlus.LogData;
-using GarreLix.RDB.Data.MembershipPlus.RouteControlData;
 
 
 

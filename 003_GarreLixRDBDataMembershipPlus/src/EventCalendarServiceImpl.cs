@@ -11,7 +11,6 @@ using System.IO;
 using System.Runtime.Caching;
 using System.Collections;
 using System.Text;
-using CCG.Service;
 
 #pragma warning disable 0219, 1591
 namespace GarreLix.RDB.Data.MembershipPlus

@@ -1,14 +1,11 @@
 using System;
 using System.Web;
 
-using GarreLix.RDB.Core;
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Data.MembershipPlus.Services;
 using System.ServiceModel;
 using System.ServiceModel.Web;
 
 using System.ServiceModel.Activation;
-using GarreLix.RDB.MembershipPlusService;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

@@ -2,7 +2,6 @@ using System;
 using System.ServiceModel;
 using System.ServiceModel.Activation;
 
-using WebGui.Interop;
 using System.Net;
 using System.ServiceModel.Web;
 

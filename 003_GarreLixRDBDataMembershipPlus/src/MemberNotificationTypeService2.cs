@@ -6,7 +6,6 @@ using System.ServiceModel.Web;
 using System.Text;
 using System.Web;
 
-using WebGui.Interop;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

@@ -1,8 +1,6 @@
 using System; 
 using System.Data.SqlClient;
 using System.ServiceModel.Activation;
-using GarreLix.LIBCOMMON.Crypto;
-using GarreLix.RDB.Data.Common;
 using GarreLix.RDB.Data.MembershipPlus;
 using System.ServiceModel.Web;
 using System.ServiceModel;

@@ -3,7 +3,6 @@ using System.ServiceModel.Activation;
 using System.ServiceModel.Web;
 using System.Net;
 using System;
-using GarreLix.RDB.Shared;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

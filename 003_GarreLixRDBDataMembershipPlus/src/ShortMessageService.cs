@@ -1,4 +1,3 @@
-using GarreLix.RDB.Core.SessionTypes;
 using System;
 using System.ServiceModel;
 using System.ServiceModel.Activation;

@@ -1,4 +1,3 @@
-using GarreLix.RDB.Data.MembershipPlus.Util;
 using System;
 using System.Net;
 using System.Runtime.Serialization.Json;

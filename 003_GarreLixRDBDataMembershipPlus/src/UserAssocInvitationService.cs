@@ -1,5 +1,3 @@
-using GarreLix.Utils;
-using GarreLix.RDB.Data.MembershipPlus.EF;
 using System;
 using System.Runtime.Caching;
 using System.ServiceModel;

@@ -1,5 +1,3 @@
-using GarreLix.RDB.Data.MembershipPlus.EF;
-using GarreLix.Utils;
 using System;
 using System.Runtime.Caching;
 using System.ServiceModel;

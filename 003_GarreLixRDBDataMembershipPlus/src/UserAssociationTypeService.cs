@@ -1,4 +1,3 @@
-using GarreLix.RDB.MembershipPlusRepo;
 using System;
 using System.ServiceModel;
 using System.ServiceModel.Activation;

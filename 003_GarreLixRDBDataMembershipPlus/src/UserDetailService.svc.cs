@@ -4,8 +4,6 @@ using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Activation;
 using System.ServiceModel.Channels;
-using GarreLix.RDB.Data.MembershipPlus.Impl;
-using GarreLix.RDB.Model;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

@@ -1,8 +1,5 @@
 using System;
-using GarreLix.RDB.Data.MembershipPlus.Interfaces;
 using System.ServiceModel;
-using GarreLix.RDB.Data.MembershipPlus.Implementations;
-using NuData.Generic;
 using System.ServiceModel.Activation;
 
 

@@ -8,11 +8,6 @@ using System.Security.Cryptography;
 using System.Text;
 
 using GarreLix.RDB.Data;
-using GarreLix.RDB.Data.Extensions;
-using GarreLix.RDB.Data.Exceptions;
-using GarreLix.RDB.Data.Persist;
-using GarreLix.RDB.Data.Entity;
-using GarreLix.RDB.Data.QueryEntity;
 
 using GarreLix.RDB.Data.MembershipPlus;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.ServiceModel.Activation;
 using System.ComponentModel.DataAnnotations;
-using GarreLix.RDB.Data.MembershipPlus.MembershipPlus;
 
 
 #endregion

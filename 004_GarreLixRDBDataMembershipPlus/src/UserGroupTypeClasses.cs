@@ -183,7 +183,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
         public bool IsOperationHandled = false;
     }
 
-    [Serializable][DataContract()]
     public partial class UserGroupType : IDbEntity
     {
         public UserGroupType() {
@@ -218,7 +217,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
         }
     }
 
-    [Serializable][DataContract()]
     public partial class UserGroupType : IDbEntity
     {
         //=============//
@@ -328,7 +326,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
         }
     }  
 
-    [Serializable][DataContract()]
     public partial class UserGroupType : IDbEntity
     {
         /// <summary>

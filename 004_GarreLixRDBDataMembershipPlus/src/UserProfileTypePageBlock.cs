@@ -7,7 +7,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
     /// One block of pages from a paged browse. Counts default to zero, and Pages stays null until
     /// assigned.
     /// </summary>
-    [Serializable, DataContract(Name = "UserProfileTypePageBlock", Namespace = Data.XMLNamespace)]
+    [Serializable, DataContract(Name = "UserProfileTypePageBlock", Namespace = MembershipPlusData.XMLNamespace)]
     public class UserProfileTypePageBlock
     {
         #region RecordBlock Information Properties

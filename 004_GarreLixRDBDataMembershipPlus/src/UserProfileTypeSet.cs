@@ -10,7 +10,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
     /// Paging description for browsing user profile types. By default a page holds 15 rows and a
     /// block holds 10 pages.
     /// </summary>
-    [Serializable, DataContract(Name = "UserProfileTypeSet", Namespace = Data.XMLNamespace)]
+    [Serializable, DataContract(Name = "UserProfileTypeSet", Namespace = MembershipPlusData.XMLNamespace)]
     public class UserProfileTypeSet
     {
         #region Constructor

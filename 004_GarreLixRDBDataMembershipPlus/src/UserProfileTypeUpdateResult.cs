@@ -2,8 +2,6 @@ using System;
 
 using System.Runtime.Serialization;
 
-using GarreLix.RDB.Data.Cryptography;
-using GarreLix.RDB.EntitySchema;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

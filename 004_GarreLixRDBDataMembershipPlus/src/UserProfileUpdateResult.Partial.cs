@@ -7,7 +7,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
     /// Result of saving one user profile, returned to callers as a data contract. Both status codes
     /// default to 0.
     /// </summary>
-    [Serializable, DataContract(Name = "UserProfileUpdateResult", Namespace = Data.XMLNamespace)]
+    [Serializable, DataContract(Name = "UserProfileUpdateResult", Namespace = MembershipPlusData.XMLNamespace)]
     public class UserProfileUpdateResult : IUpdateResult
     {
         #region Scalar Properties

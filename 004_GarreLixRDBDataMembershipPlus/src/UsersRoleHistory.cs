@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Text;
+using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
-using GarreLix.Data.Utils;
-using GarreLix.Data.Compressor;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {
@@ -198,6 +198,25 @@ namespace GarreLix.RDB.Data.MembershipPlus
     [DataContract()]
     public class UsersRoleHistoryUpdateResult : IUpdateResult
     {
+        #region Status Bits
+
+        // The OpStatus bits the store sets and reads: 1 added, 2 updated, 4 overwriting denied,
+        // 8 key replaced, 32 invalid foreign key, 64 new primary key, 128 new foreign key,
+        // 256 deleted, 1024 nothing changed, 2048 a related save failed.
+        public const int logicallynew = 1;
+        public const int entityupdated = 2;
+        public const int duplicated = 4;
+        public const int idupdated = 8;
+        public const int invalidated = 32;
+        public const int idowerwritten = 64;
+        public const int entityvaluecorrupted = 128;
+        public const int removed = 256;
+        public const int unchanged = 1024;
+        public const int conflict = 2048;
+
+        // End of Status Bits
+        #endregion
+
         #region Scalar Properties
 
         [DataMember()]
@@ -357,5 +376,340 @@ namespace GarreLix.RDB.Data.MembershipPlus
         private RootFKInfo[] _fkeys;
 
         #endregion
+    }
+
+    /// <summary>
+    /// One logged change of a user's role, made by an operator. It has no editable fields; the store
+    /// matches it on (ChangeDate, RoleID, UserID).
+    /// </summary>
+    [Serializable]
+    [DataContract]
+    public class UsersRoleHistory : IDbEntity
+    {
+        #region IDbEntity members
+
+        public string CacheKey { get { return ID.ToString(); } }
+
+        [DataMember]
+        public bool IsPersisted { get { return _isPersisted; } set { _isPersisted = value; } }
+        private bool _isPersisted = false;
+
+        /// <summary>
+        /// While false, setting an editable field does not raise its Modified flag. Not a DataMember,
+        /// so a deserialized entity starts with it off.
+        /// </summary>
+        public bool StartAutoUpdating { get { return _startAutoUpdating; } set { _startAutoUpdating = value; } }
+        private bool _startAutoUpdating = false;
+
+        [DataMember]
+        public int UpdateIndex { get { return _updateIndex; } set { _updateIndex = value; } }
+        private int _updateIndex = -1;
+
+        /// <summary>
+        /// The key fields, then only the fields flagged as modified, one "name = value" line each.
+        /// </summary>
+        public string SignatureString
+        {
+            get
+            {
+                string signature = "";
+                signature += "ID = " + ID + "\r\n";
+                return signature.Trim();
+            }
+        }
+
+        /// <summary>
+        /// Computed on first read and kept until set back to null.
+        /// </summary>
+        [DataMember]
+        public string DistinctString
+        {
+            get
+            {
+                if (_distinctString == null) _distinctString = GetDistinctString(true);
+                return _distinctString;
+            }
+            set { _distinctString = value; }
+        }
+        private string _distinctString = null;
+
+        private string GetDistinctString(bool ShowPathInfo)
+        {
+            return string.Format("{0} {1} for {2} ({3})", Operation, (RoleRef != null ? RoleRef.DistinctString : ""), (User_UserID != null ? User_UserID.DistinctString : ""), ChangeDate);
+        }
+
+        /// <summary>
+        /// Starts true, so a new entity counts as changed until it is stored or copied without its state.
+        /// </summary>
+        [DataMember]
+        public bool IsEntityChanged { get { return _isEntityChanged; } set { _isEntityChanged = value; } }
+        private bool _isEntityChanged = true;
+
+        [DataMember]
+        public bool IsDeleted { get { return _isDeleted; } set { _isDeleted = value; } }
+        private bool _isDeleted = false;
+
+        #endregion IDbEntity members
+
+        public UsersRoleHistory() : base() { }
+
+        #region Entity properties
+
+        [Key, Editable(false)]
+        [DataMember(IsRequired = true)]
+        public int ID
+        {
+            get { return _ID; }
+            set
+            {
+                if (_ID != value)
+                {
+                    _ID = value;
+                }
+            }
+        }
+        private int _ID = default(int);
+
+        [Editable(false), Required]
+        [DataMember(IsRequired = true)]
+        public DateTime ChangeDate
+        {
+            get { return _ChangeDate; }
+            set
+            {
+                if (_ChangeDate != value)
+                {
+                    _ChangeDate = value;
+                }
+            }
+        }
+        private DateTime _ChangeDate = default(DateTime);
+
+        [Editable(false), Required]
+        [DataMember(IsRequired = true)]
+        public string Operation
+        {
+            get { return _Operation; }
+            set
+            {
+                if (_Operation != value)
+                {
+                    _Operation = value;
+                }
+            }
+        }
+        private string _Operation = default(string);
+
+        [Editable(false)]
+        [DataMember(IsRequired = true)]
+        public int SubPriority
+        {
+            get { return _SubPriority; }
+            set
+            {
+                if (_SubPriority != value)
+                {
+                    _SubPriority = value;
+                }
+            }
+        }
+        private int _SubPriority = default(int);
+
+        [Editable(false)]
+        [DataMember(IsRequired = false)]
+        public string OperatorID
+        {
+            get { return _OperatorID; }
+            set
+            {
+                if (_OperatorID != value)
+                {
+                    _OperatorID = value;
+                }
+            }
+        }
+        private string _OperatorID = default(string);
+
+        [Editable(false)]
+        [DataMember(IsRequired = true)]
+        public int RoleID
+        {
+            get { return _RoleID; }
+            set
+            {
+                if (_RoleID != value)
+                {
+                    _RoleID = value;
+                }
+            }
+        }
+        private int _RoleID = default(int);
+
+        [Editable(false)]
+        [DataMember(IsRequired = false)]
+        public string UserID
+        {
+            get { return _UserID; }
+            set
+            {
+                if (_UserID != value)
+                {
+                    _UserID = value;
+                }
+            }
+        }
+        private string _UserID = default(string);
+
+        #endregion Entity properties
+
+        #region Entity references
+
+        /// <summary>
+        /// The Role this entity refers to through RoleID. While unset it is loaded on read by
+        /// AutoLoadRoleRef, and a loader result of null is not kept.
+        /// </summary>
+        [DataMember]
+        public Role RoleRef
+        {
+            get
+            {
+                if (_RoleRef == null && AutoLoadRoleRef != null) _RoleRef = AutoLoadRoleRef();
+                return _RoleRef;
+            }
+            set { _RoleRef = value; }
+        }
+        private Role _RoleRef = null;
+
+        public Func<Role> AutoLoadRoleRef = null;
+
+        /// <summary>
+        /// The User this entity refers to through UserID. While unset it is loaded on read by
+        /// AutoLoadUser_UserID, and a loader result of null is not kept.
+        /// </summary>
+        [DataMember]
+        public User User_UserID
+        {
+            get
+            {
+                if (_User_UserID == null && AutoLoadUser_UserID != null) _User_UserID = AutoLoadUser_UserID();
+                return _User_UserID;
+            }
+            set { _User_UserID = value; }
+        }
+        private User _User_UserID = null;
+
+        public Func<User> AutoLoadUser_UserID = null;
+
+        /// <summary>
+        /// The User this entity refers to through OperatorID. While unset it is loaded on read by
+        /// AutoLoadUser_OperatorID, and a loader result of null is not kept.
+        /// </summary>
+        [DataMember]
+        public User User_OperatorID
+        {
+            get
+            {
+                if (_User_OperatorID == null && AutoLoadUser_OperatorID != null) _User_OperatorID = AutoLoadUser_OperatorID();
+                return _User_OperatorID;
+            }
+            set { _User_OperatorID = value; }
+        }
+        private User _User_OperatorID = null;
+
+        public Func<User> AutoLoadUser_OperatorID = null;
+
+        #endregion Entity references
+
+        #region Methods
+
+        public bool IsEntityTheSame(UsersRoleHistory other)
+        {
+            if (other == null) return false;
+            return ID == other.ID;
+        }
+
+        /// <summary>
+        /// A persisted "to" takes only the fields modified in "from" and not yet in "to", so its own
+        /// edits win. Otherwise every field and flag is copied over.
+        /// </summary>
+        public static void MergeChanges(UsersRoleHistory from, UsersRoleHistory to)
+        {
+            if (to.IsPersisted)
+            {
+            }
+            else
+            {
+                to.IsPersisted = from.IsPersisted;
+                to.ID = from.ID;
+                to.ChangeDate = from.ChangeDate;
+                to.Operation = from.Operation;
+                to.SubPriority = from.SubPriority;
+                to.OperatorID = from.OperatorID;
+                to.RoleID = from.RoleID;
+                to.UserID = from.UserID;
+            }
+        }
+
+        /// <summary>
+        /// Fills required text fields left null with "" while tracking is off, and raises
+        /// IsEntityChanged when a field is flagged as modified.
+        /// </summary>
+        public void NormalizeValues()
+        {
+            StartAutoUpdating = false;
+            if (Operation == null) Operation = "";
+            StartAutoUpdating = true;
+        }
+
+        IDbEntity IDbEntity.ShallowCopy(bool preserveState)
+        {
+            return ShallowCopy(false, preserveState);
+        }
+
+        /// <summary>
+        /// Copies the fields but no references or dependents. Large fields are copied only with
+        /// allData, and Modified flags and IsEntityChanged only with preserveState.
+        /// </summary>
+        public UsersRoleHistory ShallowCopy(bool allData = false, bool preserveState = false)
+        {
+            UsersRoleHistory newObj = new UsersRoleHistory();
+            newObj.StartAutoUpdating = false;
+            newObj.ID = this.ID;
+            newObj.ChangeDate = this.ChangeDate;
+            newObj.Operation = this.Operation;
+            newObj.SubPriority = this.SubPriority;
+            newObj.OperatorID = this.OperatorID;
+            newObj.RoleID = this.RoleID;
+            newObj.UserID = this.UserID;
+            newObj.DistinctString = GetDistinctString(true);
+            newObj.IsPersisted = this.IsPersisted;
+            if (preserveState) newObj.IsEntityChanged = this.IsEntityChanged; else newObj.IsEntityChanged = false;
+            newObj.StartAutoUpdating = true;
+            return newObj;
+        }
+
+        public override string ToString()
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append("\r\n----===== [[UsersRoleHistory]] =====----\r\n");
+            sb.Append("  ID = " + ID);
+            sb.Append(" (natural id)");
+            sb.Append("\r\n");
+            sb.Append("  ChangeDate = " + ChangeDate);
+            sb.Append("\r\n");
+            sb.Append("  Operation = " + (Operation == null ? "null" : "'" + Operation + "'"));
+            sb.Append("\r\n");
+            sb.Append("  SubPriority = " + SubPriority);
+            sb.Append("\r\n");
+            sb.Append("  OperatorID = " + (OperatorID == null ? "null" : "'" + OperatorID + "'"));
+            sb.Append("\r\n");
+            sb.Append("  RoleID = " + RoleID);
+            sb.Append("\r\n");
+            sb.Append("  UserID = " + (UserID == null ? "null" : "'" + UserID + "'"));
+            sb.Append("\r\n");
+            return sb.ToString();
+        }
+
+        #endregion Methods
     }
 }

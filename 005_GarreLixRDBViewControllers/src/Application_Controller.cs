@@ -2,7 +2,6 @@ namespace GarreLix.RDB.View.Controllers
 {
 	using GarreLix.RDB.Data.MembershipPlus;
 	using GarreLix.RDB.Data.MembershipPlus.Demo;
-	using GarreLix.RDB.View.Models;
 	using GarreLix.RDB.View.Resources;
 	using System.Data;
 	using System.Web;

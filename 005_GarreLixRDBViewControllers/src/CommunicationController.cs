@@ -13,11 +13,6 @@ using System.Security.Principal;
 using System.Linq.Expressions;
 
 using System.Web.Mvc;
-using MembershipPlusUtilities;
-using MembershipPlusUtilities.MessageHelpers;
-using MembershipPlusUtilities.Exceptions;
-using MembershipPlusUtilities.DataAccess;
-using MembershipPlusUtilities.Web;
 using GarreLix.RDB.Data.MembershipPlus;
 using GarreLix.RDB.View.Resources;
 

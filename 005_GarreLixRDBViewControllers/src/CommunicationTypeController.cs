@@ -4,14 +4,7 @@
 using System.Web;
 using System.Web.UI;
 using System.Web.Mvc;
-using GarreLix.Base.Service.MembershipPlus.Implementation.Processors;
-using GarreLix.RDB.Base.Repo.MembershipPlus.Impementations.SilverBoxDB;
-using GarreLix.Base.Service.MembershipPlus.Interfaces;
-using GarreLix.Base.Shared.Patterns;
-using GarreLix.RDB.Base.Shared.Patterns;
-using GarreLix.RDB.Base.Shared.Utilities;
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Data.MembershipPlus.Containers;
 namespace GarreLix.RDB.View.Controllers {
 	/// <summary>
 	/// Each action sets a localized title and header plus the caller's context, then renders a view

@@ -5,21 +5,10 @@ using System.IO;
 using System.Text;
 
 using GarreLix.RDB.View.Resources;
-using SharedEvents = GarreLix.RDB.Event.SharedEvents;
-using MembershipPlusEvents = GarreLix.RDB.Event.MembershipPlusEvents;
-using FileResult = GarreLix.RDB.Model.MembershipPlus.FileResult;
 using CallContext = GarreLix.RDB.Data.MembershipPlus.CallContext;
-using TableError = GarreLix.RDB.Model.MembershipPlus.TableError;
-using TableResult = GarreLix.RDB.Model.MembershipPlus.TableResult;
-using EntityResult = GarreLix.RDB.Model.MembershipPlus.EntityResult;
-using ExecuteResult = GarreLix.RDB.Model.MembershipPlus.ExecuteResult;
-using EventCalendarResult = GarreLix.RDB.Model.MembershipPlus.EventCalendarResult;
-using OperatorResult = GarreLix.RDB.Model.MembershipPlus.OperatorResult;
 using MembershipPlusRepoBase = GarreLix.RDB.Data.MembershipPlus.MembershipPlusRepoBase;
 using EventCalendarRepoBase = GarreLix.RDB.Data.MembershipPlus.EventCalendarRepoBase;
 using MembershipPlusServiceImpl = GarreLix.RDB.Data.MembershipPlus.MembershipPlusServiceImpl;
-using ExceptionPackage = GarreLix.RDB.View.Resources.ExceptionPackage;
-using AjaxResponse = GarreLix.RDB.View.Controllers.AjaxResponse;
 
 namespace GarreLix.RDB.View.Controllers
 {

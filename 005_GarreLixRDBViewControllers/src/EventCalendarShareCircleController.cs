@@ -1,9 +1,7 @@
 #region Usages
 
 using System.Web.Mvc;
-using GarreLix.RDB.Demo.Data;
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Data.Shared;
 using GarreLix.RDB.View.Resources;
 
 #endregion

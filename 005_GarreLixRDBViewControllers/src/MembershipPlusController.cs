@@ -4,11 +4,7 @@ using System.Web.Security;
 
 using GarreLix.RDB.Data;
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Repo.Generic.Core;
-using GarreLix.RDB.Repo.Generic.Message;
-using GarreLix.RDB.Repo.MembershipPlus.Business;
 using GarreLix.RDB.View.Resources;
-using GarreLix.RDB.View.Infra;
 
 namespace GarreLix.RDB.View.Controllers
 {

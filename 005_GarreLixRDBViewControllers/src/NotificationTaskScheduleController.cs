@@ -1,6 +1,4 @@
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Shared;
-using UniShared;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Web.Mvc;

@@ -10,8 +10,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Data.Common;
 using GarreLix.RDB.Data.MembershipPlus;
-using UniResources;
-using UniResourceShared;
 using GarreLix.RDB.View.Resources;
 using GarreLix.RDB.Data.MembershipPlus.Demo;
 using System.ComponentModel.DataAnnotations;

@@ -2,14 +2,10 @@ using System;
 using System.IO;
 using System.Web;
 using System.Web.Mvc;
-using GarreLix.RDB.Kernel;
 using GarreLix.RDB.Data.MembershipPlus;
 using GarreLix.RDB.View;
 using GarreLix.RDB.View.Resources;
 using GarreLix.RDB.View.Controllers;
-using GarreLix.RDB.Shared.Data.MembershipPlus;
-using GarreLix.RDB.Shared.Service.MembershipPlus;
-using GarreLix.RDB.Shared.View.MembershipPlus;
 
 namespace GarreLix.RDB.View.Controllers {
    public class ShortMessageAttachmentController : MembershipPlusBaseController {

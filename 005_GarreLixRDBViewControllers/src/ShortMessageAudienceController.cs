@@ -1,6 +1,4 @@
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Repo.Demo;
-using GarreLix.RDB.Service;
 using GarreLix.RDB.View.Resources;
 using System.Web.Mvc;
 

@@ -147,7 +147,7 @@ namespace GarreLix.RDB.View.Controllers
             var result = _dbsub.RepoLoadEntityMsgData(_context, ID);
             
             if(!result.Item2 || result.Item1 == null)
-                return new HttpStatusCodeResult(HttpStatusCode.NotFound, "Not Found");
+                return new HttpStatusCodeResult((int)HttpStatusCode.NotFound, "Not Found");
             
             System.Security.Cryptography.MD5 md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
             

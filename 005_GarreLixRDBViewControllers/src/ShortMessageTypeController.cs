@@ -5,9 +5,6 @@ using System.Web.Mvc;
 using System.Web.Mvc.Ajax;
 
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Logic.MembershipPlus;
-using GarreLix.RDB.View.Helpers;
-using GarreLix.RDB.View.Models;
 
 namespace GarreLix.RDB.View.Controllers
 {

@@ -1,13 +1,9 @@
 using GarreLix.RDB.View.Resources;
-using GarreLix.RDB.Util.Core;
 using System;
 using System.Web;
 using System.Web.Mvc;
 using System.Text;
-using MembershipPlusShared.Client;
-using SharedResources;
 using GarreLix.RDB.Data.MembershipPlus;
-using MembershipPlusShared.Client.Services;
 
 namespace GarreLix.RDB.View.Controllers
 {

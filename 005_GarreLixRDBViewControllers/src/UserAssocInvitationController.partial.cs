@@ -6,9 +6,7 @@ using System.Web.Mvc;
 using System.Text;
 
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.View.Filters;
 using GarreLix.RDB.View.Resources;
-using GarreLix.RDB.View.Utils;
 
 #region MembershipPlus.View Controllers Business Logic
 

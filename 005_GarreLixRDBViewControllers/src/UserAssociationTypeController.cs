@@ -1,11 +1,6 @@
 using System.Web;
 using System.Web.Mvc;
 using GarreLix.RDB.Data.MembershipPlus;
-using UniCore.DB;
-using UniDB.Execution;
-using GarreLix.RDB.Service.AccessControl;
-using GarreLix.RDB.View.Models;
-using UniWeb.View.Controllers;
 using GarreLix.RDB.View.Resources;
 
 namespace GarreLix.RDB.View.Controllers

@@ -6,7 +6,6 @@ using System.Web.Mvc.Ajax;
 using System.Web.UI;
 using System.Web.Security;
 using crypto_pl = GarreLix.RDB.Data.MembershipPlus;
-using crypto_vd = GarreLix.RDB.ViewData.MembershipPlus;
 namespace GarreLix.RDB.View.Controllers {
     /// <summary>
     /// Each action builds the same call context, sets title and header, and passes the context to

@@ -7,7 +7,6 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.Mvc.Ajax;
 
-using UniSpace.Common;
 
 using GarreLix.RDB.Data.MembershipPlus;
 using GarreLix.RDB.View.Resources;

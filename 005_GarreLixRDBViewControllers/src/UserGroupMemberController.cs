@@ -1,7 +1,6 @@
 using System.Linq.Expressions;
 using System.Web;
 using System.Web.Mvc;
-using GarreLix.RDB.Service.MembershipPlus;
 using GarreLix.RDB.Data.MembershipPlus;
 namespace GarreLix.RDB.View.Controllers
 {

@@ -5,9 +5,7 @@ using System.Text;
 using System.Web.Mvc;
 using System.Web.Security;
 using System.Security.AccessControl;
-using GarreLix.RDB.ViewModel.MembershipPlus;
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Model.Service.MembershipPlus;
 using GarreLix.RDB.View.Resources;
 namespace GarreLix.RDB.View.Controllers
 {

@@ -7,7 +7,6 @@ using System.Xml.XPath;
 using System.Xml.Serialization;
 using System.IO;
 using System.Text;
-using GarreLix.Binding.Util;
 using GarreLix.RDB.Data.MembershipPlus;
 
 namespace GarreLix.RDB.View.Controllers

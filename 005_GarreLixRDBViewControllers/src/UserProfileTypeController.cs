@@ -1,13 +1,9 @@
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Dto.MembershipPlus;
-using GarreLix.RDB.Service.MembershipPlus;
 using GarreLix.RDB.View.Resources;
-using Microsoft.Owin.Security;
 using System.Web;
 using System.Web.Caching;
 using System.Web.Mvc;
 using System.Text;
-using MembershipPlusWeb.Hubs;
 
 namespace GarreLix.RDB.View.Controllers
 {

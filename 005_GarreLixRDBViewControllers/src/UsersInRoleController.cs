@@ -1,12 +1,8 @@
 using System.Web;
 using System.Web.Security;
 using System.Web.Mvc;
-using MembershipPlusRepo.Context;
 using GarreLix.RDB.Data.MembershipPlus;
-using MPlus;
-using GarreLix.RDB.Model.MembershipPlus;
 using GarreLix.RDB.View.Resources;
-using UniNLS;
 
 
 

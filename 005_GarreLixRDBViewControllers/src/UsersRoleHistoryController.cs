@@ -1,6 +1,5 @@
 using System;
 using System.Web.Mvc;
-using GarreLix.RDB.View.Support;
 using GarreLix.RDB.View.Resources;
 
 namespace GarreLix.RDB.View.Controllers

@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Data.MembershipPlus.Generic;
 using Microsoft.AspNet.SignalR;
 using GarreLix.RDB.View.SignalRHubs;
 using System.Configuration;
 using GarreLix.RDB.View.Config;
-using GarreLix.RDB.View.ViewModel;
 
 namespace GarreLix.RDB.View.App_Start
 {
@@ -122,18 +120,18 @@ namespace GarreLix.RDB.View.App_Start
                 // The flags are tested in a fixed order: added, then updated, then deleted. If
                 // several bits are set, only the first match is reported. For example, added plus
                 // updated is sent as "added".
-                if ((status & (int)EntityOpStatus.AddedLocally) != 0)
+                if ((status & (int)EntityOpStatus.Added) != 0)
                 {
                     // EntityValue holds the JSON text of the entity as a string, so the receiver
                     // has to parse it a second time. For an entity set that GetEntityData does not
                     // handle, it is null.
                     entityContent = new { EntitySet = setType.ToString(), EntityKey = entity.SignatureString, EntityOpStatus = "added", EntityValue = GetEntityData(setType, entity) };
                 }
-                else if ((status & (int)EntityOpStatus.UpdatedLocally) != 0)
+                else if ((status & (int)EntityOpStatus.Updated) != 0)
                 {
                     entityContent = new { EntitySet = setType.ToString(), EntityKey = entity.SignatureString, EntityOpStatus = "updated", EntityValue = GetEntityData(setType, entity) };
                 }
-                else if ((status & (int)EntityOpStatus.DeletedLocally) != 0)
+                else if ((status & (int)EntityOpStatus.Deleted) != 0)
                 {
                     entityContent = new { EntitySet = setType.ToString(), EntityKey = entity.SignatureString, EntityOpStatus = "deleted", EntityValue = GetEntityData(setType, entity) };
                 }
@@ -155,15 +153,15 @@ namespace GarreLix.RDB.View.App_Start
                 // The precedence order is the same as for clients: added, then updated, then
                 // deleted.
                 dynamic entityContent = null;
-                if ((status & (int)EntityOpStatus.AddedLocally) != 0)
+                if ((status & (int)EntityOpStatus.Added) != 0)
                 {
                     entityContent = new { EntitySet = setType.ToString(), EntityKey = entity.SignatureString, EntityOpStatus = "added", EntityValue = GetEntityData(setType, entity) };
                 }
-                else if ((status & (int)EntityOpStatus.UpdatedLocally) != 0)
+                else if ((status & (int)EntityOpStatus.Updated) != 0)
                 {
                     entityContent = new { EntitySet = setType.ToString(), EntityKey = entity.SignatureString, EntityOpStatus = "updated", EntityValue = GetEntityData(setType, entity) };
                 }
-                else if ((status & (int)EntityOpStatus.DeletedLocally) != 0)
+                else if ((status & (int)EntityOpStatus.Deleted) != 0)
                 {
                     entityContent = new { EntitySet = setType.ToString(), EntityKey = entity.SignatureString, EntityOpStatus = "deleted", EntityValue = GetEntityData(setType, entity) };
                 }
@@ -196,8 +194,8 @@ namespace GarreLix.RDB.View.App_Start
 
         /// <summary>
         /// Builds a "|"-separated list of every EntityOpStatus name whose bits overlap the given
-        /// status. For example, if status has the AddedLocally and UpdatedLocally bits set, the
-        /// result is "AddedLocally|UpdatedLocally". A status of zero gives an empty string. A
+        /// status. For example, if status has the Added and Updated bits set, the
+        /// result is "Added|Updated". A status of zero gives an empty string. A
         /// member whose value is zero is never listed, because masking with it gives zero.
         /// </summary>
         private static string GetStatus(int status)
@@ -245,9 +243,9 @@ namespace GarreLix.RDB.View.App_Start
                     // DataContractJsonSerializer writes UTF-8 by default, so the bytes are decoded
                     // as UTF-8 to get the JSON string.
                     return System.Text.Encoding.UTF8.GetString(mstrm.ToArray());
-                case EntitySetType.Application:
+                case EntitySetType.Application_:
                     // The entity type is Application_ with the trailing underscore, and it pairs
-                    // with EntitySetType.Application.
+                    // with EntitySetType.Application_.
                     jsonSzr = new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(Application_));
                     mstrm = new System.IO.MemoryStream();
 

@@ -1,0 +1,1 @@
+<%@ Application Inherits="GarreLix.RDB.View.MvcApplication" Language="C#" %>
