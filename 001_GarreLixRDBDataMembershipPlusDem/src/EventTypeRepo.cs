@@ -297,9 +297,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo {
   private IEnumerable<EventType> _Query(CallContext cntx, SortToken queryptr, int? maxcount = null, bool shallowCopy = true) {
    lock(SyncRoot) {
     if(queryptr == null) {
-     var query_params = DataList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
-     if(maxcount != null) query_params = query_params.Take(maxcount.Value);
-     return query_params;
+     var all_params = DataList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+     if(maxcount != null) all_params = all_params.Take(maxcount.Value);
+     return all_params;
     }
     bool is_final;
     var query_params = DataList.Select(d => d);

@@ -480,12 +480,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
           {
             // With no SortToken the list comes back in storage order, and maxcount just takes the
             // first n.
-            var queryres = (from d in DataList select shallowCopy ? d.ShallowCopy() : d) as IEnumerable<MemberCallback>;
+            var allres = (from d in DataList select shallowCopy ? d.ShallowCopy() : d) as IEnumerable<MemberCallback>;
             
             if (maxcount != null)
-              queryres = queryres.Take((int)maxcount);
+              allres = allres.Take((int)maxcount);
 
-            return queryres;
+            return allres;
           }
 
           IEnumerable<MemberCallback> queryres = (from d in DataList select d) as IEnumerable<MemberCallback>;

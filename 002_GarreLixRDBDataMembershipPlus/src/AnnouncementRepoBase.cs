@@ -119,10 +119,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			// This ID token goes only into _keys and is not offered as a top-level option.
 			// Together with the next one, it forms the key set handed to the three reference sorts
 			// below.
-			SortToken sorter = new SortToken(new QueryFromID(),new IDSort(),0);
+			SortToken sorter = new SortToken(new QueryFromID(new string[] { }),new IDSort(),0);
 			_keys.Add(sorter);
 			
-			sorter = new SortToken(new QueryFromID(),new IDSort(),1);
+			sorter = new SortToken(new QueryFromID(new string[] { }),new IDSort(),1);
 			sorters.Add(sorter);
 			_keys.Add(sorter);
 			
@@ -137,28 +137,28 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			sorter = new SortToken(new QueryFromTitle(new string[] {"ID"}),new TitleSort(),4);
 			sorters.Add(sorter);
 			
-			sorter = new SortToken(new QueryFromExpireDate(new string[] {"ID"}),new ExpireDateSort(true,true),5);
+			sorter = new SortToken(new QueryFromExpireDate(new string[] {"ID"}),new ExpireDateSort(true,true,false),5);
 			sorters.Add(sorter);
 			
-			sorter = new SortToken(new QueryFromLastModified(new string[] {"ID"}),new LastModifiedSort(true,true),6);
+			sorter = new SortToken(new QueryFromLastModified(new string[] {"ID"}),new LastModifiedSort(true,true,false),6);
 			sorters.Add(sorter);
 			
-			sorter = new SortToken(new QueryFromApplicationID(new string[] {"ID"}),new ApplicationIDSort(true),7);
+			sorter = new SortToken(new QueryFromApplicationID(new string[] {"ID"}),new ApplicationIDSort(true,false,false),7);
 			sorters.Add(sorter);
 			
-			sorter = new SortToken(new QueryFromCreatedUserID(new string[] {"ID"}),new CreatedUserIDSort(true),8);
+			sorter = new SortToken(new QueryFromCreatedUserID(new string[] {"ID"}),new CreatedUserIDSort(true,false,false),8);
 			sorters.Add(sorter);
 			
-			sorter = new SortToken(new QueryFromGroupID(new string[] {"ID"}),new GroupIDSort(true),9);
+			sorter = new SortToken(new QueryFromGroupID(new string[] {"ID"}),new GroupIDSort(true,false,false),9);
 			sorters.Add(sorter);
 			
-			sorter = new SortToken(new QueryFromApplication_Ref(_keys.ToArray()),new Application_RefSort(true),10);
+			sorter = new SortToken(new QueryFromApplication_Ref(_keys.ToArray()),new Application_RefSort(true,false,false),10);
 			sorters.Add(sorter);
 			
-			sorter = new SortToken(new QueryFromUserGroupRef(_keys.ToArray()),new UserGroupRefSort(true),11);
+			sorter = new SortToken(new QueryFromUserGroupRef(_keys.ToArray()),new UserGroupRefSort(true,false,false),11);
 			sorters.Add(sorter);
 			
-			sorter = new SortToken(new QueryFromUserRef(_keys.ToArray()),new UserRefSort(true),12);
+			sorter = new SortToken(new QueryFromUserRef(_keys.ToArray()),new UserRefSort(true,false,false),12);
 			sorters.Add(sorter);
 			
 			return sorters;

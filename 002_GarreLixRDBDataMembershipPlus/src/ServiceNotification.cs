@@ -12,13 +12,14 @@ namespace GarreLix.RDB.Data.MembershipPlus
     }
 
     /// <summary>
-    /// Bits of an update status that make a change worth telling subscribers about.
+    /// Bits of an update status that make a change worth telling subscribers about; they are the
+    /// EntityOpStatus bits Added, Updated and Deleted.
     /// </summary>
     [Flags]
     public enum CallerActionOption
     {
-        Create = 1,
-        Update = 2,
-        MarkForDelete = 4
+        Create = (int)EntityOpStatus.Added,
+        Update = (int)EntityOpStatus.Updated,
+        MarkForDelete = (int)EntityOpStatus.Deleted
     }
 }

@@ -49,7 +49,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						foreach (SortNode s in PrevBy.ThenBys)
 						{
 							SortNode node = s;
-							if (node as GarreLix.RDB.Data.CurrTableSortBase != null)
+							if (node as CurrTableSortBase != null)
 							{
 								options.Add(node);
 								break;
@@ -318,7 +318,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						foreach (SortNode s in PrevBy.ThenBys)
 						{
 							SortNode node = s;
-							if (node as GarreLix.RDB.Data.CurrTableSortBase != null)
+							if (node as CurrTableSortBase != null)
 							{
 								options.Add(node);
 								break;
@@ -528,7 +528,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						foreach (SortNode s in PrevBy.ThenBys)
 						{
 							SortNode node = s;
-							if (node as GarreLix.RDB.Data.CurrTableSortBase != null)
+							if (node as CurrTableSortBase != null)
 							{
 								options.Add(node);
 								break;
@@ -735,7 +735,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						foreach (SortNode s in PrevBy.ThenBys)
 						{
 							SortNode node = s;
-							if (node as GarreLix.RDB.Data.CurrTableSortBase != null)
+							if (node as CurrTableSortBase != null)
 							{
 								options.Add(node);
 								break;

@@ -85,7 +85,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 							try
 							{
 								SortNode nf;
-								st.Node.Append(ref rs, Sorter.Ascending, out nf);
+								st.Node.Append(ref rs, Sorter.Ascending, out nf, out suc);
 							}
 							catch (SCommonError e)
 							{
@@ -232,7 +232,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 							try
 							{
 								SortNode nf;
-								st.Node.Append(ref rs, Sorter.Ascending, out nf);
+								st.Node.Append(ref rs, Sorter.Ascending, out nf, out suc);
 							}
 							catch (SCommonError e)
 							{
@@ -365,7 +365,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 							try
 							{
 								SortNode nf;
-								st.Node.Append(ref rs, Sorter.Ascending, out nf);
+								st.Node.Append(ref rs, Sorter.Ascending, out nf, out suc);
 							}
 							catch (SCommonError e)
 							{
@@ -498,7 +498,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 							try
 							{
 								SortNode nf;
-								st.Node.Append(ref rs, Sorter.Ascending, out nf);
+								st.Node.Append(ref rs, Sorter.Ascending, out nf, out suc);
 							}
 							catch (SCommonError e)
 							{
@@ -633,7 +633,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 							try
 							{
 								SortNode nf;
-								st.Node.Append(ref rs, Sorter.Ascending, out nf);
+								st.Node.Append(ref rs, Sorter.Ascending, out nf, out suc);
 							}
 							catch (SCommonError e)
 							{

@@ -104,50 +104,50 @@ namespace GarreLix.RDB.Data.MembershipPlus
             // The first ID token, with index 0, goes only into allNodes and is never returned as a
             // head. A second ID token, with index 1, is both a head and a key for the back-track
             // provider.
-            SortToken node = new SortToken(new QueryFromID(), new UserRepoBase.IDSort(), 0);
+            SortToken node = new SortToken(new QueryFromID(new string[] { }), new UserRepoBase.IDSort(), 0);
             allNodes.Add(node);
-            node = new SortToken(new QueryFromID(), new UserRepoBase.IDSort(), 1);
+            node = new SortToken(new QueryFromID(new string[] { }), new UserRepoBase.IDSort(), 1);
             heads.Add(node);
             allNodes.Add(node);
             // Every field after ID is built with "ID" as its argument and is added to heads only.
             // That keeps allNodes, the back-track key set, limited to the two ID tokens.
-            node = new SortToken(new QueryFromPassword("ID"), new UserRepoBase.PasswordSort(), 2);
+            node = new SortToken(new QueryFromPassword(new string[] {"ID"}), new UserRepoBase.PasswordSort(), 2);
             heads.Add(node);
-            node = new SortToken(new QueryFromPasswordFormat("ID"), new UserRepoBase.PasswordFormatSort(), 3);
+            node = new SortToken(new QueryFromPasswordFormat(new string[] {"ID"}), new UserRepoBase.PasswordFormatSort(), 3);
             heads.Add(node);
-            node = new SortToken(new QueryFromPasswordQuestion("ID"), new UserRepoBase.PasswordQuestionSort(true), 4);
+            node = new SortToken(new QueryFromPasswordQuestion(new string[] {"ID"}), new UserRepoBase.PasswordQuestionSort(true, false, false), 4);
             heads.Add(node);
-            node = new SortToken(new QueryFromPasswordAnswer("ID"), new UserRepoBase.PasswordAnswerSort(true), 5);
+            node = new SortToken(new QueryFromPasswordAnswer(new string[] {"ID"}), new UserRepoBase.PasswordAnswerSort(true, false, false), 5);
             heads.Add(node);
-            node = new SortToken(new QueryFromPasswordSalt("ID"), new UserRepoBase.PasswordSaltSort(), 6);
+            node = new SortToken(new QueryFromPasswordSalt(new string[] {"ID"}), new UserRepoBase.PasswordSaltSort(), 6);
             heads.Add(node);
-            node = new SortToken(new QueryFromFirstName("ID"), new UserRepoBase.FirstNameSort(true), 7);
+            node = new SortToken(new QueryFromFirstName(new string[] {"ID"}), new UserRepoBase.FirstNameSort(true, false, false), 7);
             heads.Add(node);
-            node = new SortToken(new QueryFromLastName("ID"), new UserRepoBase.LastNameSort(true), 8);
+            node = new SortToken(new QueryFromLastName(new string[] {"ID"}), new UserRepoBase.LastNameSort(true, false, false), 8);
             heads.Add(node);
-            node = new SortToken(new QueryFromCreateOn("ID"), new UserRepoBase.CreateOnSort(), 9);
+            node = new SortToken(new QueryFromCreateOn(new string[] {"ID"}), new UserRepoBase.CreateOnSort(), 9);
             heads.Add(node);
-            node = new SortToken(new QueryFromUsername("ID"), new UserRepoBase.UsernameSort(), 10);
+            node = new SortToken(new QueryFromUsername(new string[] {"ID"}), new UserRepoBase.UsernameSort(), 10);
             heads.Add(node);
-            node = new SortToken(new QueryFromIsAnonymous("ID"), new UserRepoBase.IsAnonymousSort(), 11, true);
+            node = new SortToken(new QueryFromIsAnonymous(new string[] {"ID"}), new UserRepoBase.IsAnonymousSort(), 11, true);
             heads.Add(node);
-            node = new SortToken(new QueryFromIsApproved("ID"), new UserRepoBase.IsApprovedSort(), 12, true);
+            node = new SortToken(new QueryFromIsApproved(new string[] {"ID"}), new UserRepoBase.IsApprovedSort(), 12, true);
             heads.Add(node);
-            node = new SortToken(new QueryFromStatus("ID"), new UserRepoBase.StatusSort(), 13);
+            node = new SortToken(new QueryFromStatus(new string[] {"ID"}), new UserRepoBase.StatusSort(), 13);
             heads.Add(node);
-            node = new SortToken(new QueryFromTimeZone("ID"), new UserRepoBase.TimeZoneSort(true, true), 14);
+            node = new SortToken(new QueryFromTimeZone(new string[] {"ID"}), new UserRepoBase.TimeZoneSort(true, true, false), 14);
             heads.Add(node);
-            node = new SortToken(new QueryFromFailedPasswordAnswerAttemptCount("ID"), new UserRepoBase.FailedPasswordAnswerAttemptCountSort(true, true), 15);
+            node = new SortToken(new QueryFromFailedPasswordAnswerAttemptCount(new string[] {"ID"}), new UserRepoBase.FailedPasswordAnswerAttemptCountSort(true, true, false), 15);
             heads.Add(node);
-            node = new SortToken(new QueryFromFailedPasswordAnswerAttemptWindowStart("ID"), new UserRepoBase.FailedPasswordAnswerAttemptWindowStartSort(true, true), 16);
+            node = new SortToken(new QueryFromFailedPasswordAnswerAttemptWindowStart(new string[] {"ID"}), new UserRepoBase.FailedPasswordAnswerAttemptWindowStartSort(true, true, false), 16);
             heads.Add(node);
-            node = new SortToken(new QueryFromFailedPasswordAttemptCount("ID"), new UserRepoBase.FailedPasswordAttemptCountSort(true, true), 17);
+            node = new SortToken(new QueryFromFailedPasswordAttemptCount(new string[] {"ID"}), new UserRepoBase.FailedPasswordAttemptCountSort(true, true, false), 17);
             heads.Add(node);
-            node = new SortToken(new QueryFromFailedPasswordAttemptWindowStart("ID"), new UserRepoBase.FailedPasswordAttemptWindowStartSort(true, true), 18);
+            node = new SortToken(new QueryFromFailedPasswordAttemptWindowStart(new string[] {"ID"}), new UserRepoBase.FailedPasswordAttemptWindowStartSort(true, true, false), 18);
             heads.Add(node);
-            node = new SortToken(new QueryFromLastLoginDate("ID"), new UserRepoBase.LastLoginDateSort(true, true), 19);
+            node = new SortToken(new QueryFromLastLoginDate(new string[] {"ID"}), new UserRepoBase.LastLoginDateSort(true, true, false), 19);
             heads.Add(node);
-            node = new SortToken(new QueryFromLastPasswordChangedDate("ID"), new UserRepoBase.LastPasswordChangedDateSort(true, true), 20);
+            node = new SortToken(new QueryFromLastPasswordChangedDate(new string[] {"ID"}), new UserRepoBase.LastPasswordChangedDateSort(true, true, false), 20);
             heads.Add(node);
             // The back-track head, index 21, is added only on request. That is why the lookups in
             // GetRepoQuery and _buildSorter, which call without it, can never pick it.

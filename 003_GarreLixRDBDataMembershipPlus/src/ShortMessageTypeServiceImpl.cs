@@ -843,7 +843,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				RepoLoader.SetupRepoDatabase (cntx, MemberPlusDSB);
 				ShortMessageType = MemberPlusDSB.CreateShortMessageTypeRepo ();
 				ShortMessageType.RDBContext.OpenRepoConnection (cntx);
-				return ShortMessageType.RepoQueryAllLowerShortMessages (cntx, entity);
+				return ShortMessageType.RepoQueryAllLowerShortMessages (cntx, entity, null);
 			}
 			catch (Exception e) {
 				HandleException (e);

@@ -135,84 +135,240 @@ namespace GarreLix.RDB.Data.MembershipPlus
             public bool IsDisplayNameModified { get { return _isDisplayNameModified; } set { _isDisplayNameModified = value; } }
             #endregion Entity Property: DisplayName
 
-            #region Entity Collection: ChangedAnnouncements
+            #region Entity Collection: Announcements
+            private AnnouncementSet _Announcements = null;
+            [DataMember]
+            public AnnouncementSet Announcements
+            {
+                  get
+                  {
+                        if (_Announcements == null)
+                              _Announcements = new AnnouncementSet();
+                        return _Announcements;
+                  }
+                  set { _Announcements = value; }
+            }
+
             public IEnumerable<Announcement> AnnouncementEnum { get; set; }
 
             [DataMember]
             public Announcement[] ChangedAnnouncements { get; set; }
             #endregion
 
-            #region Entity Collection: ChangedCommunications
+            #region Entity Collection: Communications
+            private CommunicationSet _Communications = null;
+            [DataMember]
+            public CommunicationSet Communications
+            {
+                  get
+                  {
+                        if (_Communications == null)
+                              _Communications = new CommunicationSet();
+                        return _Communications;
+                  }
+                  set { _Communications = value; }
+            }
+
             public IEnumerable<Communication> CommunicationEnum { get; set; }
 
             [DataMember]
             public Communication[] ChangedCommunications { get; set; }
             #endregion
 
-            #region Entity Collection: ChangedEventCalendars
+            #region Entity Collection: EventCalendars
+            private EventCalendarSet _EventCalendars = null;
+            [DataMember]
+            public EventCalendarSet EventCalendars
+            {
+                  get
+                  {
+                        if (_EventCalendars == null)
+                              _EventCalendars = new EventCalendarSet();
+                        return _EventCalendars;
+                  }
+                  set { _EventCalendars = value; }
+            }
+
             public IEnumerable<EventCalendar> EventCalendarEnum { get; set; }
 
             [DataMember]
             public EventCalendar[] ChangedEventCalendars { get; set; }
             #endregion
 
-            #region Entity Collection: ChangedMemberNotifications
+            #region Entity Collection: MemberNotifications
+            private MemberNotificationSet _MemberNotifications = null;
+            [DataMember]
+            public MemberNotificationSet MemberNotifications
+            {
+                  get
+                  {
+                        if (_MemberNotifications == null)
+                              _MemberNotifications = new MemberNotificationSet();
+                        return _MemberNotifications;
+                  }
+                  set { _MemberNotifications = value; }
+            }
+
             public IEnumerable<MemberNotification> MemberNotificationEnum { get; set; }
 
             [DataMember]
             public MemberNotification[] ChangedMemberNotifications { get; set; }
             #endregion
 
-            #region Entity Collection: ChangedRoles
+            #region Entity Collection: Roles
+            private RoleSet _Roles = null;
+            [DataMember]
+            public RoleSet Roles
+            {
+                  get
+                  {
+                        if (_Roles == null)
+                              _Roles = new RoleSet();
+                        return _Roles;
+                  }
+                  set { _Roles = value; }
+            }
+
             public IEnumerable<Role> RoleEnum { get; set; }
 
             [DataMember]
             public Role[] ChangedRoles { get; set; }
             #endregion
 
-            #region Entity Collection: ChangedShortMessages
+            #region Entity Collection: ShortMessages
+            private ShortMessageSet _ShortMessages = null;
+            [DataMember]
+            public ShortMessageSet ShortMessages
+            {
+                  get
+                  {
+                        if (_ShortMessages == null)
+                              _ShortMessages = new ShortMessageSet();
+                        return _ShortMessages;
+                  }
+                  set { _ShortMessages = value; }
+            }
+
             public IEnumerable<ShortMessage> ShortMessageEnum { get; set; }
 
             [DataMember]
             public ShortMessage[] ChangedShortMessages { get; set; }
             #endregion
 
-            #region Entity Collection: ChangedSignalRHostStates
+            #region Entity Collection: SignalRHostStates
+            private SignalRHostStateSet _SignalRHostStates = null;
+            [DataMember]
+            public SignalRHostStateSet SignalRHostStates
+            {
+                  get
+                  {
+                        if (_SignalRHostStates == null)
+                              _SignalRHostStates = new SignalRHostStateSet();
+                        return _SignalRHostStates;
+                  }
+                  set { _SignalRHostStates = value; }
+            }
+
             public IEnumerable<SignalRHostState> SignalRHostStateEnum { get; set; }
 
             [DataMember]
             public SignalRHostState[] ChangedSignalRHostStates { get; set; }
             #endregion
 
-            #region Entity Collection: ChangedSignalRMessages
+            #region Entity Collection: SignalRMessages
+            private SignalRMessageSet _SignalRMessages = null;
+            [DataMember]
+            public SignalRMessageSet SignalRMessages
+            {
+                  get
+                  {
+                        if (_SignalRMessages == null)
+                              _SignalRMessages = new SignalRMessageSet();
+                        return _SignalRMessages;
+                  }
+                  set { _SignalRMessages = value; }
+            }
+
             public IEnumerable<SignalRMessage> SignalRMessageEnum { get; set; }
 
             [DataMember]
             public SignalRMessage[] ChangedSignalRMessages { get; set; }
             #endregion
 
-            #region Entity Collection: ChangedUserAppMembers
+            #region Entity Collection: UserAppMembers
+            private UserAppMemberSet _UserAppMembers = null;
+            [DataMember]
+            public UserAppMemberSet UserAppMembers
+            {
+                  get
+                  {
+                        if (_UserAppMembers == null)
+                              _UserAppMembers = new UserAppMemberSet();
+                        return _UserAppMembers;
+                  }
+                  set { _UserAppMembers = value; }
+            }
+
             public IEnumerable<UserAppMember> UserAppMemberEnum { get; set; }
 
             [DataMember]
             public UserAppMember[] ChangedUserAppMembers { get; set; }
             #endregion
 
-            #region Entity Collection: ChangedUserDetails
+            #region Entity Collection: UserDetails
+            private UserDetailSet _UserDetails = null;
+            [DataMember]
+            public UserDetailSet UserDetails
+            {
+                  get
+                  {
+                        if (_UserDetails == null)
+                              _UserDetails = new UserDetailSet();
+                        return _UserDetails;
+                  }
+                  set { _UserDetails = value; }
+            }
+
             public IEnumerable<UserDetail> UserDetailEnum { get; set; }
 
             [DataMember]
             public UserDetail[] ChangedUserDetails { get; set; }
             #endregion
 
-            #region Entity Collection: ChangedUserGroups
+            #region Entity Collection: UserGroups
+            private UserGroupSet _UserGroups = null;
+            [DataMember]
+            public UserGroupSet UserGroups
+            {
+                  get
+                  {
+                        if (_UserGroups == null)
+                              _UserGroups = new UserGroupSet();
+                        return _UserGroups;
+                  }
+                  set { _UserGroups = value; }
+            }
+
             public IEnumerable<UserGroup> UserGroupEnum { get; set; }
 
             [DataMember]
             public UserGroup[] ChangedUserGroups { get; set; }
             #endregion
 
-            #region Entity Collection: ChangedUserProfiles
+            #region Entity Collection: UserProfiles
+            private UserProfileSet _UserProfiles = null;
+            [DataMember]
+            public UserProfileSet UserProfiles
+            {
+                  get
+                  {
+                        if (_UserProfiles == null)
+                              _UserProfiles = new UserProfileSet();
+                        return _UserProfiles;
+                  }
+                  set { _UserProfiles = value; }
+            }
+
             public IEnumerable<UserProfile> UserProfileEnum { get; set; }
 
             [DataMember]

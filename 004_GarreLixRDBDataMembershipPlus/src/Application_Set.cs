@@ -187,6 +187,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             public List<Application_> Items { get { return _items; } set { _items = value; } }
 
             #region Constructor
+            public Application_Page() { }
+
             public Application_Page(int idx)
             {
                   _index = idx;

@@ -114,7 +114,20 @@ namespace GarreLix.RDB.Data.MembershipPlus
             public bool IsTypeNameModified { get { return _isTypeNameModified; } set { _isTypeNameModified = value; } }
             #endregion Entity Property: TypeName
 
-            #region Entity Collection: ChangedCommunications
+            #region Entity Collection: Communications
+            private CommunicationSet _Communications = null;
+            [DataMember]
+            public CommunicationSet Communications
+            {
+                  get
+                  {
+                        if (_Communications == null)
+                              _Communications = new CommunicationSet();
+                        return _Communications;
+                  }
+                  set { _Communications = value; }
+            }
+
             public IEnumerable<Communication> CommunicationEnum { get; set; }
 
             [DataMember]

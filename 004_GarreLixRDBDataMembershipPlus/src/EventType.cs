@@ -114,7 +114,20 @@ namespace GarreLix.RDB.Data.MembershipPlus
             public bool IsEventTypeNameModified { get { return _isEventTypeNameModified; } set { _isEventTypeNameModified = value; } }
             #endregion Entity Property: EventTypeName
 
-            #region Entity Collection: ChangedEventCalendars
+            #region Entity Collection: EventCalendars
+            private EventCalendarSet _EventCalendars = null;
+            [DataMember]
+            public EventCalendarSet EventCalendars
+            {
+                  get
+                  {
+                        if (_EventCalendars == null)
+                              _EventCalendars = new EventCalendarSet();
+                        return _EventCalendars;
+                  }
+                  set { _EventCalendars = value; }
+            }
+
             public IEnumerable<EventCalendar> EventCalendarEnum { get; set; }
 
             [DataMember]

@@ -13,6 +13,16 @@ namespace GarreLix.RDB.Data.MembershipPlus
     public class RoleUpdateResult
         : IUpdateResult
     {
+        /// <summary>
+        /// Names under which callers test OpStatus bits; the values are the bits of 001
+        /// OpStatusCodes.cs.
+        /// </summary>
+        public const int errarguement = 4;
+        public const int invalidated = 32;
+        public const int valuecorrupted = 64;
+        public const int conflict = 2048;
+        public const int othererr = 4096;
+
         #region Constructor ...
         public RoleUpdateResult()
             : base()

@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Text;
 using System.Runtime.Serialization;
-using GarreLix.Client;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
-using GarreLix.Client;
 
 
 namespace GarreLix.RDB.Data.MembershipPlus
@@ -227,6 +226,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
         private int _index = 0;
 
         public ShortMessagePage(int idx) { _index = idx; }
+        public ShortMessagePage() { }
 
         [DataMember]
         public int Index_ 

@@ -8,7 +8,6 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.ServiceModel.Activation;
 using System.ComponentModel.DataAnnotations;
-using GarreLix.RDB.Data.MembershipPlus.MembershipPlus;
 
 
 #endregion
@@ -454,6 +453,7 @@ LoadRoleRef();
 		{
 			_index = idx; 
 		}
+		public UserGroupAdminRolePage() { }
 		#region Serializable Members
 		[DataMember]
 		public int Index_

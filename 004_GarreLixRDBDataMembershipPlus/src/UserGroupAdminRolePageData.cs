@@ -2,9 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceModel.Activation;
-using GarreLix.RDB.Data.MembershipPlus.MembershipPlus;
 using System.ServiceModel;
-using GarreLix.RDB.Database.Common;
 using System.ServiceModel.Web;
 using System.Runtime.Serialization;
 using GarreLix.RDB.Data.MembershipPlus;

@@ -82,5 +82,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		/// Constructs a single page in a page block set (UserPage).
 		/// </summary>
 		public UserPage(int idx) { _index = idx; }
+		public UserPage() { }
     }
 }

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.IO.Compression;
 using System.Runtime.Serialization;
 
-using GarreLix.RDB.Data.Cryptography;
-using GarreLix.RDB.EntitySchema;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	/// <summary>

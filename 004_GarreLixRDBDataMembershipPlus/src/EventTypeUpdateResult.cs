@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace GarreLix.RDB.Data.MembershipPlus
+{
+    /// <summary>
+    /// Result of saving one EventType. UpdatedItem holds the saved state, and ConflictItem the
+    /// competing version when the save conflicts.
+    /// </summary>
+    [Serializable]
+    [DataContract(IsReference = false)]
+    public class EventTypeUpdateResult : IUpdateResult
+    {
+        private int _opStatus = 0;
+        [DataMember]
+        public int OpStatus { get { return _opStatus; } set { _opStatus = value; } }
+
+        private int _relatedOpStatus = 0;
+        [DataMember]
+        public int RelatedOpStatus { get { return _relatedOpStatus; } set { _relatedOpStatus = value; } }
+
+        private EventType _updatedItem;
+        [DataMember]
+        public EventType UpdatedItem { get { return _updatedItem; } set { _updatedItem = value; } }
+
+        private EventType _conflictItem;
+        [DataMember]
+        public EventType ConflictItem { get { return _conflictItem; } set { _conflictItem = value; } }
+
+        /// <summary>
+        /// "NULL" when nothing was saved, otherwise the saved item's ToString text.
+        /// </summary>
+        public string EntityInfo { get { return UpdatedItem == null ? "NULL" : UpdatedItem.ToString(); } }
+
+        public EventTypeUpdateResult() : base() { }
+    }
+}
