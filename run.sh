@@ -12,4 +12,16 @@ dotnet build 005_GarreLixRDBViewControllers/GarreLix.RDB.View.csproj -nologo -v:
 state="$root/host/run"; mkdir -p "$state"
 nginx -p "$state" -c "$root/host/nginx.conf" -g "pid $state/nginx.pid;"
 trap 'nginx -p "$state" -c "$root/host/nginx.conf" -g "pid $state/nginx.pid;" -s stop' EXIT
-fastcgi-mono-server4 /applications=/:"$root/005_GarreLixRDBViewControllers/" /socket=tcp:127.0.0.1:9000
+app="$root/005_GarreLixRDBViewControllers"
+# Started in the background, the server ignores Ctrl-C. On Ctrl-C or TERM a change of Web.config
+# makes ASP.NET end the application first (Application_End saves App_Data/MembershipPlus/Data/*.xtable);
+# a killed mono server would not run Application_End, and data added since the start would be lost.
+fastcgi-mono-server4 /applications=/:"$app/" /socket=tcp:127.0.0.1:9000 &
+server=$!
+stop() {
+  touch "$state/stop" "$app/Web.config"
+  for _ in $(seq 60); do [ -n "$(find "$app/App_Data/MembershipPlus/Data" -name UsersRoleHistory.xtable -newer "$state/stop")" ] && break; sleep 0.5; done
+  kill $server; wait $server || true
+}
+trap 'stop; exit 130' INT TERM
+wait $server

@@ -99,7 +99,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             /// Kept so that calls made without a compiled filter reuse one parameter object.
             /// Expressions built on different parameter objects cannot be combined.
             /// </summary>
-            protected ParameterExpression curr_lambda_para = null;
+            protected ParameterExpression curr_lambda_para = Expression.Parameter(typeof(EventCalendar), "d");
 
             protected IExpressionNode LocalFilterExpr = null;
             public IExpressionNode CurrFilterExpr = null;
@@ -650,6 +650,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // FilterExprCode is kept from the cache or from Output, so it always matches the
                 // predicate in use.
                 CurrFilterExpr = pexpr;
+                // The query generators build their page predicates on curr_lambda_para and join
+                // them with the filter's body, so both must share the filter's parameter.
+                if (_currFilter != null) curr_lambda_para = _currFilter.Parameters[0];
             }
             //must be called before any query generator is created!!!
             public static string InitGlobalFilter(IExpressionNode pexpr)

@@ -600,7 +600,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
           // The reader is disposed only when the new directory is null or has no index
           // subdirectory; otherwise the old reader stays until SetupIndexer replaces it, because
           // indexerclosed is set just below.
-          if (value == null || !System.IO.Directory.Exists(_currdir + @"\" + subdir))
+          if (value == null || !System.IO.Directory.Exists(Path.Combine(_currdir, subdir)))
           {
             if (IReader != null)
             {
@@ -788,7 +788,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
       // searcher and parser from the last open are reused.
       if (IReader == null || indexerclosed)
       {
-        if (System.IO.Directory.Exists(CurrIndexDir + @"\" + subdir))
+        if (System.IO.Directory.Exists(Path.Combine(CurrIndexDir, subdir)))
         {
           if (IReader != null)
             IReader.Dispose();
@@ -799,7 +799,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
           {
             try
             {
-              Lucene.Net.Store.Directory luceneIndexDirectory = Lucene.Net.Store.FSDirectory.Open(new DirectoryInfo(CurrIndexDir + @"\" + subdir));
+              Lucene.Net.Store.Directory luceneIndexDirectory = Lucene.Net.Store.FSDirectory.Open(new DirectoryInfo(Path.Combine(CurrIndexDir, subdir)));
               IReader = Lucene.Net.Index.DirectoryReader.Open(luceneIndexDirectory);
 
               searcher = new Lucene.Net.Search.IndexSearcher(IReader);

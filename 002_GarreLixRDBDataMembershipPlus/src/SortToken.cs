@@ -226,9 +226,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
         /// <summary>
         /// boolean version
-        /// of "CurrDir"
+        /// of "CurrDir"; an entity access token sorts in the direction of the selected node after it
         /// </summary>
-        public bool Ascending { get { return _node != null ? _node.Ascending : true; } }
+        public bool Ascending { get { return _node == null ? true : _node.IsEntityAccess && _thenBy != null ? _thenBy.Ascending : _node.Ascending; } }
 
         /// <summary>
         /// if is sortee is nullable property field

@@ -232,8 +232,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     // The first token is matched among all top-level options; SingleOrDefault also
                     // throws if two options share the name.
                     List<SortToken> l = GetSortOptions();
-                    py = l.Where(eee => ((eee.Name == sorters[0].TkName) 
-                                && (eee.IsNodeSelected == true))).SingleOrDefault();
+                    py = l.Where(eee => (eee.Name == sorters[0].TkName)).SingleOrDefault();
                     if ((py == null))
                         throw new Exception("sort syntax error");
                     lead = py;
@@ -252,8 +251,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     }
                     else
                     {
-                        py = py.ThenBys.Where(eef => ((eef.Name == sorters[i].TkName) 
-                                    && (eef.IsNodeSelected == true))).SingleOrDefault();
+                        py = py.ThenBys.Where(eef => (eef.Name == sorters[i].TkName)).SingleOrDefault();
                         if ((py == null))
                             throw new Exception("sort syntax error");
                         IsDir = false;

@@ -94,7 +94,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 				if (value != _currdir) {
 					// index dir changed
 					_currdir = value;
-					if (value == null || !System.IO.Directory.Exists (_currdir + "\\" + subdir)) {
+					if (value == null || !System.IO.Directory.Exists (Path.Combine (_currdir, subdir))) {
 						if (IReader != null) {
 							IReader.Dispose ();
 							IReader = null;
@@ -213,11 +213,11 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 
 		private bool SetupIndexer (CallContext cntx) {
 			if (IReader == null || indexerclosed) {
-				if (System.IO.Directory.Exists (CurrIndexDir + "\\" + subdir)) {
+				if (System.IO.Directory.Exists (Path.Combine (CurrIndexDir, subdir))) {
 					if (IReader != null) IReader.Dispose ();
 					if (indexerclosed) {
 						try {
-							Lucene.Net.Store.Directory directory = FSDirectory.Open (new DirectoryInfo (CurrIndexDir + "\\" + subdir));
+							Lucene.Net.Store.Directory directory = FSDirectory.Open (new DirectoryInfo (Path.Combine (CurrIndexDir, subdir)));
 							IReader = DirectoryReader.Open (directory);
 							searcher = new IndexSearcher (IReader);
 							qparser = new QueryParser (Version.LUCENE_48, "Description",

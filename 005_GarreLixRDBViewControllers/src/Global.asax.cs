@@ -13,11 +13,13 @@ namespace GarreLix.RDB.View
     public class MvcApplication : HttpApplication
     {
         /// <summary>
-        /// The folder the Demo store's GetRepoInformation looks at.
+        /// The folder the Demo store's GetRepoInformation looks at. Kept from the start, because
+        /// MapPath gives null while the application shuts down (Application_End).
         /// </summary>
+        private static string dataPath;
         private static string DataPath
         {
-            get { return HostingEnvironment.MapPath("~/App_Data/MembershipPlus/Data"); }
+            get { return dataPath ??= HostingEnvironment.MapPath("~/App_Data/MembershipPlus/Data"); }
         }
 
         protected void Application_Start()
