@@ -3,8 +3,8 @@ using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
-using GarreLix.RDB.Data.MembershipPlus;
 using System.Xml.Linq;
+using GarreLix.RDB.Data.MembershipPlus;
 using Xunit;
 
 namespace GarreLix.RDB.View.Tests
@@ -204,7 +204,7 @@ namespace GarreLix.RDB.View.Tests
             Assert.Null(svc.LoadEntityByKey(cx, mc.ChannelID, "hub", app, user));
 
             new UserAppMemberService2().AddOrUpdateEntities(cx, new UserAppMemberSet(), new[] { new UserAppMember { ApplicationID = app, UserID = user, Email = "m@x.org", MemberStatus = "on" } });
-            Assert.Equal(1, svc.AddOrUpdateEntities(cx, new MemberCallbackSet(), new[] { mc }).ChangedEntities.Length);
+            Assert.Single(svc.AddOrUpdateEntities(cx, new MemberCallbackSet(), new[] { mc }).ChangedEntities);
             Assert.Equal("c1", svc.LoadEntityByKey(cx, mc.ChannelID, "hub", app, user).ConnectionID);
             Assert.Null(svc.LoadEntityByKey(cx, mc.ChannelID, "other-hub", app, user));
         }

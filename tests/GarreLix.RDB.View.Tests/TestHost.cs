@@ -28,6 +28,9 @@ namespace GarreLix.RDB.View.Tests
                 Directory.CreateDirectory(p);
                 AppDomain.CurrentDomain.SetData(".appPath", p + Path.DirectorySeparatorChar);
                 DepInjectBootstrap.RegisterServices();
+                // Mono stops reading this process's config once HttpRuntime is touched (the
+                // services' cache does), so the publication sections are read while they still can be.
+                var sections = new[] { DepInjectBootstrap.ClientsSubConfig, DepInjectBootstrap.PeersSubConfig };
                 appPath = p;
             }
         }
