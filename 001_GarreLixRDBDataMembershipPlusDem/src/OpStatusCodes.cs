@@ -98,38 +98,22 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
     public static class ApplicationUpdateStatus
     {
-        public const int Updated = 2;
-        public const int ConflictEntity = 4;
-        public const int ForeigkeyViolated = 32;
-        public const int RelatedUpperUpdateFailed = 2048;
-        public const int RelatedLowerUpdateFailed = 4096;
+        public const int Updated = 2, ConflictEntity = 4, ForeigkeyViolated = 32, RelatedUpperUpdateFailed = 2048, RelatedLowerUpdateFailed = 4096;
     }
 
     public static class ShortMessageTypeUpdateStatus
     {
-        public const int Updated = 2;
-        public const int ConflictEntity = 4;
-        public const int ForeigkeyViolated = 32;
-        public const int RelatedUpperUpdateFailed = 2048;
-        public const int RelatedLowerUpdateFailed = 4096;
+        public const int Updated = 2, ConflictEntity = 4, ForeigkeyViolated = 32, RelatedUpperUpdateFailed = 2048, RelatedLowerUpdateFailed = 4096;
     }
 
     public static class UserGroupUpdateStatus
     {
-        public const int Updated = 2;
-        public const int ConflictEntity = 4;
-        public const int ForeigkeyViolated = 32;
-        public const int RelatedUpperUpdateFailed = 2048;
-        public const int RelatedLowerUpdateFailed = 4096;
+        public const int Updated = 2, ConflictEntity = 4, ForeigkeyViolated = 32, RelatedUpperUpdateFailed = 2048, RelatedLowerUpdateFailed = 4096;
     }
 
     public static class UserUpdateStatus
     {
-        public const int Updated = 2;
-        public const int ConflictEntity = 4;
-        public const int ForeigkeyViolated = 32;
-        public const int RelatedUpperUpdateFailed = 2048;
-        public const int RelatedLowerUpdateFailed = 4096;
+        public const int Updated = 2, ConflictEntity = 4, ForeigkeyViolated = 32, RelatedUpperUpdateFailed = 2048, RelatedLowerUpdateFailed = 4096;
     }
 
     public static class ResultStatus

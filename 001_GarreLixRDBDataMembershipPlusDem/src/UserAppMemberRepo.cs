@@ -549,8 +549,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 		/// <param name="entity">Must be a persistent object i.e. one retrieved by one of the RepoQueryX functions</param>
 		/// <param name="excludedSets">
 		///  null will load all dependons, these are dependons
-		///  Application_2 (WithFilter)
-		///  User108 (WithFilter)
+		///  Application_ (WithFilter)
+		///  User (WithFilter)
 		///  </param>
 		/// <param name="futherDrillSets"></param>
 		public void RepoLoadDependOnsRecurs(CallContext cntx, UserAppMember entity, EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets)
@@ -636,7 +636,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 		/// <param name="entity">Must be persistent body, retrieved by one of RepoQuery functions</param>
 		/// <param name="excludedSets">
 		///  null loads all dependents recursively these are dependents
-		///  MemberCallback1 WithFilter
+		///  MemberCallback WithFilter
 		///  </param>
 		/// <param name="futherDrillSets"></param>
 		public void RepoLoadDependentsRecurs(CallContext cntx, UserAppMember entity, EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets)

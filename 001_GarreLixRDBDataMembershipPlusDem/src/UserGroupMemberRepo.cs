@@ -432,7 +432,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 							if (targetSet != null)
 							{
 								// A fresh list is built so the caller's array is not modified.
-								// Adding usergroupmember stops the drill from coming back to this
+								// Adding UserGroupMember stops the drill from coming back to this
 								// set.
 								var _exc_sets2 = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
 								_exc_sets2.Add(EntitySetType.UserGroupMember);

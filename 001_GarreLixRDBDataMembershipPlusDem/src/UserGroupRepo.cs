@@ -651,7 +651,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
         /// <summary>
         /// Loads upward references recursively. excludedSets stops cycles: a set that is already
-        /// being drilled is skipped, and every drill into dependents adds _UserGroup to the
+        /// being drilled is skipped, and every drill into dependents adds UserGroup to the
         /// exclusions.
         /// </summary>
         public void RepoLoadDependOnsRecurs(CallContext cntx, UserGroup entity, EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets)
@@ -684,7 +684,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
             }
-            // The parent-group branch is skipped when _UserGroup is excluded, which stops walking
+            // The parent-group branch is skipped when UserGroup is excluded, which stops walking
             // up through the dependents calls that add that exclusion.
             if (excludedSets == null || !excludedSets.Contains(EntitySetType.UserGroup))
             {
@@ -971,7 +971,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     item.Description = ann_repo.RepoLoadEntityDescription(cntx, item.ID).Item1;
                     item.IsDescriptionLoaded = true;
-                    // _UserGroup is excluded for the upward walk of each child, so the child does
+                    // UserGroup is excluded for the upward walk of each child, so the child does
                     // not load this group again.
                     var newexcludedSets = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
                     newexcludedSets.Add(EntitySetType.UserGroup);

@@ -457,7 +457,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				}
 				
 			}
-			// The operator link uses the same UserSet exclusion and the same drill entry as the
+			// The operator link uses the same User exclusion and the same drill entry as the
 			// UserID link.
 			if(excludedSets == null || !excludedSets.Contains(EntitySetType.User))
 			{

@@ -64,7 +64,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				foreach (QToken qtk in qexpr.FilterTks)
 					fstr += (fstr == "" ? "" : " ") + qtk.TkName;
 			}
-			if (set != null && !string.IsNullOrEmpty(set.SetFilter))
+			if (!string.IsNullOrEmpty(set.SetFilter))
 			{
 				if (string.IsNullOrEmpty(fstr)) fstr = set.SetFilter;
 				else fstr = "( " + fstr + " ) && ( " + set.SetFilter + " )";
@@ -458,8 +458,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
 			protected string[] _keys = null;
 			protected ParameterExpression curr_lambda_para = null;
-			protected IExpressionNode LocalFilterExpr = null;
-			public IExpressionNode CurrFilterExpr = null;
 			protected Expression<Func<CommunicationType, bool>> _currFilter = null;
 			protected Func<CommunicationType, bool> _currFilter0 = null;
 			public string FilterExprCode = "";
@@ -471,7 +469,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
 			public void InitQuery(IExpressionNode pexpr, bool refresh)
 			{
-				LocalFilterExpr = pexpr;
 				ArrayList exprl;
 				IExpressionNode key = pexpr == null ? _nullExprKey : pexpr;
 				if (refresh || !Predicates.TryGetValue(key, out exprl))
@@ -500,7 +497,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					FilterExprCode = exprl[1] as string;
 					_currFilter0 = exprl[2] as Func<CommunicationType, bool>;
 				}
-				CurrFilterExpr = pexpr;
 			}
 
 			/// <summary>

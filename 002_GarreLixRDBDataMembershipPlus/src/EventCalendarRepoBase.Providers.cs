@@ -90,8 +90,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             public abstract IEnumerable<EventCalendar> GenQuery(CallContext cntx, EventCalendar lastItem, out bool suc);
 
             /// <summary>
-            /// Column providers fill _keys with names. Reference providers fill _skeys with tokens,
-            /// and RepoSqlQuery turns those tokens into names when needed.
+            /// Column providers fill _keys with names. Reference providers fill _skeys with tokens.
             /// </summary>
             protected string[] _keys = null;
             protected SortToken[] _skeys = null;
@@ -100,10 +99,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
             /// Expressions built on different parameter objects cannot be combined.
             /// </summary>
             protected ParameterExpression curr_lambda_para = Expression.Parameter(typeof(EventCalendar), "d");
-
-            protected IExpressionNode LocalFilterExpr = null;
-            public IExpressionNode CurrFilterExpr = null;
-            public IExpressionNode BuildinFilterExpr = null;
 
             protected Expression<Func<EventCalendar, bool>> _currFilter = null;
             protected Func<EventCalendar, bool> _currFilter0 = null;
@@ -114,13 +109,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
             {
                 get { return sa; }
                 set { sa = value; }
-            }
-            public bool IsMainList
-            {
-                get
-                {
-                    return true;
-                }
             }
             public override IExpressionNode CreateParser()
             {
@@ -577,21 +565,17 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
             /// <summary>
             /// These caches are static and are shared by every provider instance of this entity
-            /// type. A filter cached here stays in use until it is removed or the global filter is
-            /// changed.
+            /// type.
             /// </summary>
             protected  static Dictionary<IExpressionNode, ArrayList> Predicates = new Dictionary<IExpressionNode, ArrayList>();
             protected static Dictionary<string, ArrayList> SeqFilters = new Dictionary<string, ArrayList>();
-            protected static Expression<Func<EventCalendar, bool>> BuildinFilter = null;
-            protected static Func<EventCalendar, bool> BuildinFilter0 = null;
            
             /// <summary>
-            /// Compiles pexpr, combined with the global filter, into _currFilter and its delegate.
-            /// The result is cached by filter node, and refresh forces a rebuild.
+            /// Compiles pexpr into _currFilter and its delegate. The result is cached by filter
+            /// node, and refresh forces a rebuild.
             /// </summary>
             public void InitQuery(IExpressionNode pexpr, bool refresh)
             {
-                LocalFilterExpr = pexpr;
                 ArrayList data;
                 IExpressionNode pkey = (pexpr != null ? pexpr : _nullExprKey);
                 if (refresh || !Predicates.TryGetValue(pkey, out data))
@@ -600,37 +584,14 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     Expression<Func<EventCalendar, bool>> filter = null;
                     if (pexpr != null)
                     {
-                        // The global filter's own parameter is used so both bodies can be placed
-                        // in one lambda.
-                        ParameterExpression d = (BuildinFilter == null ? Expression.Parameter(typeof(EventCalendar), "d") : BuildinFilter.Parameters[0]);
+                        ParameterExpression d = Expression.Parameter(typeof(EventCalendar), "d");
                         Expression func = pexpr.Output(d, out FilterExprCode);
                         filter = Expression.Lambda<Func<EventCalendar, bool>>(func, d);
                     }
                     else
                         filter = null;
-                    if (BuildinFilter == null)
-                    {
-                        _currFilter = filter;
-                        _currFilter0 = (_currFilter == null ? null : _currFilter.Compile());
-                    }
-                    else if (filter != null)
-                    {
-                        ParameterExpression d = BuildinFilter.Parameters[0];  // to avoid two same name but different type parameters compilation error
-                        // The global filter applies only to recorded items. An item with
-                        // IsRecorded false passes whatever the global filter says.
-                        UnaryExpression body1 = Expression.Not(Expression.PropertyOrField(d, "IsRecorded"));
-                        BinaryExpression body = Expression.OrElse(body1, BuildinFilter.Body);
-                        _currFilter = Expression.Lambda<Func<EventCalendar, bool>>(Expression.AndAlso(body, filter.Body), d);
-                        _currFilter0 = _currFilter.Compile();
-                    }
-                    else
-                    {
-                        ParameterExpression d = BuildinFilter.Parameters[0];  // to avoid two same name but different type parameters compilation error
-                        UnaryExpression body1 = Expression.Not(Expression.PropertyOrField(d, "IsRecorded"));
-                        BinaryExpression body = Expression.OrElse(body1, BuildinFilter.Body);
-                        _currFilter = Expression.Lambda<Func<EventCalendar, bool>>(body, d);
-                        _currFilter0 = _currFilter.Compile();
-                    }
+                    _currFilter = filter;
+                    _currFilter0 = (_currFilter == null ? null : _currFilter.Compile());
                     data.Add(_currFilter);
                     data.Add(FilterExprCode);
                     data.Add(_currFilter0);
@@ -647,166 +608,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     FilterExprCode = data[1] as string;
                     _currFilter0 = data[2] as Func<EventCalendar, bool>;
                 }
-                // FilterExprCode is kept from the cache or from Output, so it always matches the
-                // predicate in use.
-                CurrFilterExpr = pexpr;
                 // The query generators build their page predicates on curr_lambda_para and join
                 // them with the filter's body, so both must share the filter's parameter.
                 if (_currFilter != null) curr_lambda_para = _currFilter.Parameters[0];
-            }
-            //must be called before any query generator is created!!!
-            public static string InitGlobalFilter(IExpressionNode pexpr)
-            {
-                // null removes the global filter. The Predicates cache is not cleared in this
-                // case, so predicates already built with the old global filter stay cached.
-                if (pexpr == null)
-                {
-                    BuildinFilter = null;
-                    BuildinFilter0 = null;
-                    return "";
-                }
-                else
-                {
-                    // Cached predicates have the old global filter built into them, so they have
-                    // to be dropped before a new one is added.
-                    if (Predicates != null) Predicates.Clear();
-                    string expr;
-                    if (BuildinFilter == null)
-                    {
-                        ParameterExpression d = Expression.Parameter(typeof(EventCalendar), "d");
-                        Expression func = pexpr.Output(d, true, out expr);
-                        BuildinFilter = Expression.Lambda<Func<EventCalendar, bool>>(func, d);
-                        BuildinFilter0 = BuildinFilter.Compile();
-                    }
-                    else
-                    {
-                        ParameterExpression d = BuildinFilter.Parameters[0];
-                        Expression func = pexpr.Output(d, true, out expr);  // only one parameter is needed
-                        
-                        // Later calls add their filter with AND to the existing global filter,
-                        // never replacing it. Only a null call resets it.
-                        BinaryExpression body = Expression.AndAlso(BuildinFilter.Body, func);
-                        BuildinFilter = Expression.Lambda<Func<EventCalendar, bool>>(body, d);
-                        BuildinFilter0 = BuildinFilter.Compile();
-                    }
-                    return expr;
-                }
-            }
-            public void RemoveFilter(IExpressionNode key)
-            {
-                Predicates.Remove(key);
-            }
-
-            /// <summary>
-            /// Builds the SQL ORDER BY, the joins and the WHERE for this sort chain. Returns null
-            /// with suc false when the page predicate cannot be built.
-            /// </summary>
-            public SqlQueryExpr RepoSqlQuery(CallContext cntx, EventCalendarRepoBase repo, IRepoSpecs rspecs, EventCalendar lastItem, out bool suc, out SetRefTree joins)
-            {
-                // Reference providers carry key tokens only, so their names are worked out here
-                // once and kept.
-                if (_keys == null && _skeys != null)
-                {
-                    List<string> ll = new List<string>();
-                    foreach (SortToken t in _skeys)
-                        ll.Add(t.Name);
-                    _keys = ll.ToArray();
-                }
-                suc = true;
-                SqlQueryExpr query = new SqlQueryExpr();
-                joins = new SetRefTree();
-                Sorter.ToSql(cntx, rspecs, query, joins);
-                // Key columns are added as tie-breaks in the main direction, except for keys the
-                // chain already sorts on and keys reached through an entity reference.
-                if (_keys != null && _keys.Length > 0)
-                {
-                    IEnumerable<SortToken> ll = Sorter.ThenBys.Where(d => _keys.Contains(d.Name));
-                    SortToken[] eue = Sorter.ForwardPath;
-                    foreach (SortToken tk in ll)
-                    {
-                        if (tk.IsEntityAccess || (tk.PrevBy != null && tk.PrevBy.IsEntityAccess))
-                            continue;
-                        bool ignore = false;
-                        foreach (SortToken e in eue)
-                        {
-                            if (e.Name == tk.Name)
-                            {
-                                ignore = true;  // latest sorting is on this node.
-                                break;
-                            }
-                        }
-                        if (!ignore)
-                        {
-                            tk.CurrDir = Sorter.CurrDir;
-                            tk.ToSql(cntx, rspecs, query, joins);
-                        }
-                    }
-                }
-                Expression<Func<EventCalendar, bool>> pred = null;
-                Func<EventCalendar, bool> pred0 = null;
-
-                // The filter's own parameter is used when a filter exists, so the page predicate
-                // shares it.
-                ParameterExpression
-                    p = _currFilter == null ? (curr_lambda_para == null ? (curr_lambda_para = Expression.Parameter(typeof(EventCalendar), "d")) : curr_lambda_para) : _currFilter.Parameters[0];
-
-                IExpressionNode seqexpr = GenSeqPredicates(cntx, lastItem, _keys, p, out pred, out pred0, out suc);
-                if (!suc)
-                    return null;
-
-                if (seqexpr != null)
-                {
-                    string expr;
-                    // The page predicate is written first, and the user filter and the context
-                    // filter are then ANDed on, each in parentheses.
-                    seqexpr.ToSql(cntx, rspecs, query, joins, lastItem, false, out expr);
-                    if (CurrFilterExpr != null)
-                    {
-                        SqlQueryExpr query1 = new SqlQueryExpr();
-                        CurrFilterExpr.ToSql(cntx, rspecs, query1, joins, lastItem, false, out expr);
-                        query.FilterExpr.Insert(0, "( ");
-                        query.FilterExpr.Append(" ) And ( " + query1.FilterExpr + " )");
-                    }
-
-                    IExpressionNode svrexpr1 = cntx.ContextFilterExpr("EventCalendar") as IExpressionNode;
-                    if (cntx.ContextFilterExpr("EventCalendar") != null && cntx.ContextFilterExpr("EventCalendar") is IExpressionNode)
-                    {
-
-                        SqlQueryExpr query1 = new SqlQueryExpr();
-                        svrexpr1.ToSql(cntx, rspecs, query1, joins, lastItem, false, out expr);
-                        if (CurrFilterExpr != null)
-                            query.FilterExpr.Append(" And ( " + query1.FilterExpr + " )");
-                        else
-                        {
-                            query.FilterExpr.Insert(0, "( ");
-                            query.FilterExpr.Append(" ) And ( " + query1.FilterExpr + " )");
-                        }
-                    }
-                }
-                else if (CurrFilterExpr != null)
-                {
-                    string expr;
-                    CurrFilterExpr.ToSql(cntx, rspecs, query, joins, lastItem, false, out expr);
-                    if (cntx.ContextFilterExpr("EventCalendar") != null && cntx.ContextFilterExpr("EventCalendar") is IExpressionNode)
-                    {
-
-                        SqlQueryExpr query1 = new SqlQueryExpr();
-                        IExpressionNode svrexpr1 = cntx.ContextFilterExpr("EventCalendar") as IExpressionNode;
-                        svrexpr1.ToSql(cntx, rspecs, query1, joins, lastItem, false, out expr);
-                        query.FilterExpr.Insert(0, "( ");
-                        query.FilterExpr.Append(" ) And ( " + query1.FilterExpr + " )");
-                    }
-                }
-                else if (cntx.ContextFilterExpr("EventCalendar") != null && cntx.ContextFilterExpr("EventCalendar") is IExpressionNode)
-                {
-                    IExpressionNode svrexpr1 = cntx.ContextFilterExpr("EventCalendar") as IExpressionNode;
-                    string expr;
-                    svrexpr1.ToSql(cntx, rspecs, query, joins, lastItem, false, out expr);
-                }
-
-
-
-                return query;
             }
 
         }

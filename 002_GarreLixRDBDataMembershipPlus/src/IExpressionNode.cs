@@ -40,43 +40,29 @@ namespace GarreLix.RDB.Data.MembershipPlus
     {
         IExpressionNode Parent_ { get; set; }
         List<IExpressionNode> Children { get; set; }
-        IExpressionNode CurrentChild { get; set; }
-        object ParserContext { get; set; }
         int ContextID { get; set; }
         int StateID { get; set; }
-        bool ValueNode { get; }
-        bool CanSubParse { get; }
         bool IsCompleted { get; set; }
-        ExprMatchState MatchState { get; set; }
-        string Error { get; set; }
-        ExpressionSetCallbackHandler ExprEnterCallback { get; set; }
         ExpressionSetCallbackHandler ExprSetCallback { get; set; }
-        ExpressionResetHandler Resetter { get; set; }
         bool LoadOptionsAsync { get; set; }
         bool SpaceTrigger { get; set; }
         bool BlockMode { get; set; }
-        EOFTextToken EOF { get; set; }
         List<TextToken> Entries { get; }
         List<TextToken> Members { get; }
 
         IExpressionNode CreateNew();
         void SetState(TextToken token);
-        void UpdateState(TextToken next);
         void ResetState();
         void SetToken(TextToken token, IExpressionNode parser, int toStateId, TextToken next);
         void RemoveMember(TextToken tk);
-        bool IsExitOf(IExpressionNode InNode);
         void RaisePropertyChanged(IExpressionNode node);
         bool MatchOps(int pos, string TokenStr, out List<TextToken> Hits, out string Hints);
         bool ParseExpr(int pos, string InStr, TextToken NextToken, out int offset, out List<TextToken> Tokens, out int failPos);
 
         Expression Output(Expression d, out string strexpr);
         Expression Output(Expression d, bool translatestr, out string strexpr);
-        Expression Output(Expression d, Expression p, out string strexpr);
         Expression Output(Expression d, Expression p, bool translatestr, out string strexpr);
 
-        void ToSql(CallContext cntx, IRepoSpecs rspecs, SqlQueryExpr sqlexpr, SetRefTree joins, out string expr);
-        void ToSql(CallContext cntx, IRepoSpecs rspecs, SqlQueryExpr sqlexpr, SetRefTree joins, bool translatestr, out string expr);
         void ToSql(CallContext cntx, IRepoSpecs rspecs, SqlQueryExpr sqlexpr, SetRefTree joins, object entity, out string expr);
         void ToSql(CallContext cntx, IRepoSpecs rspecs, SqlQueryExpr sqlexpr, SetRefTree joins, object entity, bool translatestr, out string expr);
     }
@@ -87,9 +73,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
     /// </summary>
     public interface IRepoSpecs
     {
-        string _lq { get; }
         string _elq { get; }
-        string _rq { get; }
         string _erq { get; }
         string _lvq(string xtype, string dbtype);
         string _rvq(string xtype, string dbtype);

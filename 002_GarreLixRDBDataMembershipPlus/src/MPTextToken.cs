@@ -29,7 +29,7 @@ using CGStringResources = GarreLix.RDB.Data.MembershipPlus.Resources.StringResou
    LogicNot,       // !
    Comment,        // /* */
    AsynchWait,
-   Space = ZeroWidth, // the whitespace state, under its other name
+   Space = ZeroWidth, // whitespace tokens
   }
 
   public enum EditModeType {

@@ -16,11 +16,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		public abstract partial class QueryProvider : QueryProviderBase
 		{
 			public IEnumerable<ShortMessage> Source {get;set;}
-			public bool IsMainList {
-				get {
-					return true;
-				}
-			}
 			
 			public QueryProvider()
 			{
@@ -39,7 +34,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			protected IExpressionNode LocalFilterExpr = null;
 			
 			public IExpressionNode CurrFilterExpr = null;
-			public IExpressionNode BuildinFilterExpr = null;
 			protected Expression<Func<ShortMessage,bool>> _currFilter = null;
 			protected Func<ShortMessage,bool> _currFilter0 = null;
 			public string FilterExprCode = "";

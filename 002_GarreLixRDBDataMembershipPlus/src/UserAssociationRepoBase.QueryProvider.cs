@@ -17,14 +17,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			protected static System.Collections.Generic.Dictionary<IExpressionNode, System.Collections.ArrayList> Predicates = new System.Collections.Generic.Dictionary<IExpressionNode, System.Collections.ArrayList>();
 			protected static System.Collections.Generic.Dictionary<string, System.Collections.ArrayList> SeqFilters = new System.Collections.Generic.Dictionary<string, System.Collections.ArrayList>();
 			/// <summary>
-			/// Global filter that InitQuery folds into every local filter. BuildinFilter0 is its
-			/// compiled form.
-			/// </summary>
-			protected static System.Linq.Expressions.Expression<System.Func<UserAssociation, bool>> BuildinFilter = null;
-			protected static System.Func<UserAssociation, bool> BuildinFilter0 = null;
-			/// <summary>
 			/// Sets the current filter from pexpr, reusing the cached build unless refresh is true.
-			/// A null pexpr still yields the global filter part, if one is set.
 			/// </summary>
 			public void InitQuery(IExpressionNode pexpr, bool refresh)
 			{
@@ -38,38 +31,14 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					System.Linq.Expressions.Expression<System.Func<UserAssociation, bool>> pred = null;
 					if (pexpr != null)
 					{
-						// Reuses the global filter's parameter so both bodies can sit in one
-						// lambda. A lambda whose body refers to a different ParameterExpression
-						// fails when compiled.
-						parameter = (BuildinFilter == null) ? System.Linq.Expressions.Expression.Parameter(typeof(UserAssociation), "d") : (System.Linq.Expressions.ParameterExpression)(BuildinFilter.Parameters[0]);
+						parameter = System.Linq.Expressions.Expression.Parameter(typeof(UserAssociation), "d");
 						System.Linq.Expressions.Expression aexpr = pexpr.Output(parameter, out FilterExprCode);
 						pred = System.Linq.Expressions.Expression.Lambda<System.Func<UserAssociation, bool>>(aexpr, new System.Linq.Expressions.ParameterExpression[] { parameter });
 					}
 					else
 						pred = null;
-					if (BuildinFilter == null)
-					{
-						_currFilter = pred;
-						_currFilter0 = (_currFilter == null) ? null : (System.Func<UserAssociation, bool>)(_currFilter.Compile());
-					}
-					else if (pred != null)
-					{
-						System.Linq.Expressions.ParameterExpression bparam = BuildinFilter.Parameters[0];
-						// The global filter only limits records whose IsRecorded is true. Other
-						// records pass it: (!IsRecorded || global) && local.
-						System.Linq.Expressions.UnaryExpression b1 = System.Linq.Expressions.Expression.Not(System.Linq.Expressions.Expression.PropertyOrField(bparam, "IsRecorded"));
-						System.Linq.Expressions.BinaryExpression b2 = System.Linq.Expressions.Expression.OrElse(b1, BuildinFilter.Body);
-						_currFilter = System.Linq.Expressions.Expression.Lambda<System.Func<UserAssociation, bool>>(System.Linq.Expressions.Expression.AndAlso(b2, pred.Body), new System.Linq.Expressions.ParameterExpression[] { bparam });
-						_currFilter0 = (System.Func<UserAssociation, bool>)(_currFilter.Compile());
-					}
-					else
-					{
-						System.Linq.Expressions.ParameterExpression bparam = BuildinFilter.Parameters[0];
-						System.Linq.Expressions.UnaryExpression b1 = System.Linq.Expressions.Expression.Not(System.Linq.Expressions.Expression.PropertyOrField(bparam, "IsRecorded"));
-						System.Linq.Expressions.BinaryExpression b2 = System.Linq.Expressions.Expression.OrElse(b1, BuildinFilter.Body);
-						_currFilter = System.Linq.Expressions.Expression.Lambda<System.Func<UserAssociation, bool>>(b2, new System.Linq.Expressions.ParameterExpression[] { bparam });
-						_currFilter0 = (System.Func<UserAssociation, bool>)(_currFilter.Compile());
-					}
+					_currFilter = pred;
+					_currFilter0 = (_currFilter == null) ? null : (System.Func<UserAssociation, bool>)(_currFilter.Compile());
 					// Entry layout is [expression, code, delegate]. It must match the reads in the
 					// else branch below.
 					alist.Add(_currFilter);

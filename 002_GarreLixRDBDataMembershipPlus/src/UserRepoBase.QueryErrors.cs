@@ -7,7 +7,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		public abstract partial class QueryProvider : QueryProviderBase
 		{
 			/// <summary>
-			/// The last error a query step failed with that is not one of the known error types.
+			/// The last error a query step failed with.
 			/// </summary>
 			protected Exception _unkError = null;
 

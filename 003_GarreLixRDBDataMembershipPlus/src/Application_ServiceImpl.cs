@@ -1,11 +1,9 @@
-using System;
 using System.Collections.Generic;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	/// <summary>
-	/// Service for Application_ records over Application_RepoBase, in the form of the generated
-	/// services: reads are cached for Application_CacheTime seconds unless
+	/// Service for Application_ records over Application_RepoBase: reads are cached for Application_CacheTime seconds unless
 	/// cntx.DirectDataAccess is set, updates can be queued per caller (EntityServiceImplBase).
 	/// Subclasses decide in HandleException how errors reach the caller.
 	/// </summary>

@@ -7,13 +7,12 @@ using System.Threading;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	/// <summary>
-	/// What the generated service implementations (ShortMessageTypeServiceImpl,
-	/// CommunicationTypeServiceImpl ...) repeat in every operation, written once for the
-	/// implementations that derive from it: the repository family, the short-lived read cache
-	/// (read lock for hits, write lock and a second look for misses), the store call pattern
-	/// (context, connection, HandleException) and the per-caller queue behind
+	/// What every operation of an entity service shares, in the form ShortMessageTypeServiceImpl
+	/// and CommunicationTypeServiceImpl write out per operation: the repository family, the
+	/// short-lived read cache (read lock for hits, write lock and a second look for misses), the
+	/// store call pattern (context, connection, HandleException) and the per-caller queue behind
 	/// EnqueueNewOrUpdateEntities. TRepo is the entity's repository base, TEntity the entity.
-	/// Cache, lock and queue table are static per entity type, as in the generated classes.
+	/// Cache, lock and queue table are static per entity type.
 	/// </summary>
 	public abstract class EntityServiceImplBase<TRepo, TEntity> : MarshalByRefObject
 		where TRepo : class
@@ -80,7 +79,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
 		/// <summary>
 		/// Key suffix of LoadEntityGraphRecurs: "::ALL" for no exclusion list, "::NONE" for no
-		/// drill list, ">>ALL" for a drill set without related sets (as the generated services).
+		/// drill list, ">>ALL" for a drill set without related sets.
 		/// </summary>
 		internal static string GraphKey (EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets)
 		{
@@ -206,14 +205,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				return r;
 			}
 			catch (Exception e) {
-				if (transaction && MemberPlusDSB != null)
+				if (transaction)
 					MemberPlusDSB.RollbackRepoAction (cntx);
 				HandleException (e);
 				return failed;
 			}
 			finally {
-				if (MemberPlusDSB != null)
-					MemberPlusDSB.CloseRepoConnection (cntx);
+				MemberPlusDSB.CloseRepoConnection (cntx);
 			}
 		}
 
@@ -235,8 +233,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		}
 
 		/// <summary>
-		/// Set information: the sort tokens and, when a default sorter exists, the count under the
-		/// filter. The filter must parse into the given empty filter node as a whole.
+		/// The sort tokens of the set information.
 		/// </summary>
 		internal static List<QToken> SetSorters (List<SortToken> options)
 		{
@@ -246,6 +243,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			return l;
 		}
 
+		/// <summary>
+		/// The default sorter, if any; a given filter must parse into the empty filter node as a
+		/// whole and then sets up the query.
+		/// </summary>
 		internal static SortToken ParseSetFilter (List<SortToken> options, IExpressionNode emptyFilter, string filter, Action<SortToken, IExpressionNode> initQuery)
 		{
 			SortToken defaultTkn = options.Count > 0 ? options [0] : null;
@@ -274,7 +275,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		}
 
 		/// <summary>
-		/// Read once per instance, as in the generated services.
+		/// Read once per instance.
 		/// </summary>
 		bool? _disableAddOrUpdateOp = null;
 		internal bool DisableAddOrUpdateOp {

@@ -1,11 +1,9 @@
-using System;
 using System.Collections.Generic;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	/// <summary>
-	/// Service for EventType records over EventTypeRepoBase, in the form of the generated
-	/// services: reads are cached for EventTypeCacheTime seconds unless
+	/// Service for EventType records over EventTypeRepoBase: reads are cached for EventTypeCacheTime seconds unless
 	/// cntx.DirectDataAccess is set, updates can be queued per caller (EntityServiceImplBase).
 	/// Subclasses decide in HandleException how errors reach the caller.
 	/// </summary>

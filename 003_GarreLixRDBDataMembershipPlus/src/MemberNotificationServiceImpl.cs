@@ -4,8 +4,7 @@ using System.Collections.Generic;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	/// <summary>
-	/// Service for MemberNotification records over MemberNotificationRepoBase, in the form of the generated
-	/// services: reads are cached for MemberNotificationCacheTime seconds unless
+	/// Service for MemberNotification records over MemberNotificationRepoBase: reads are cached for MemberNotificationCacheTime seconds unless
 	/// cntx.DirectDataAccess is set, updates can be queued per caller (EntityServiceImplBase).
 	/// Subclasses decide in HandleException how errors reach the caller.
 	/// </summary>

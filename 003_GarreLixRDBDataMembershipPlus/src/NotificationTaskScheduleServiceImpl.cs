@@ -4,8 +4,7 @@ using System.Collections.Generic;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	/// <summary>
-	/// Service for NotificationTaskSchedule records over NotificationTaskScheduleRepoBase, in the form of the generated
-	/// services: reads are cached for NotificationTaskScheduleCacheTime seconds unless
+	/// Service for NotificationTaskSchedule records over NotificationTaskScheduleRepoBase: reads are cached for NotificationTaskScheduleCacheTime seconds unless
 	/// cntx.DirectDataAccess is set, updates can be queued per caller (EntityServiceImplBase).
 	/// Subclasses decide in HandleException how errors reach the caller.
 	/// </summary>

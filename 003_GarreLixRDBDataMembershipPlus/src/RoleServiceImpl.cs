@@ -4,8 +4,7 @@ using System.Collections.Generic;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	/// <summary>
-	/// Service for Role records over RoleRepoBase, in the form of the generated
-	/// services: reads are cached for RoleCacheTime seconds unless
+	/// Service for Role records over RoleRepoBase: reads are cached for RoleCacheTime seconds unless
 	/// cntx.DirectDataAccess is set, updates can be queued per caller (EntityServiceImplBase).
 	/// Subclasses decide in HandleException how errors reach the caller.
 	/// </summary>

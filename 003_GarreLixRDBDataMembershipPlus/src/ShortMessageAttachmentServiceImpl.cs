@@ -4,8 +4,7 @@ using System.Collections.Generic;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	/// <summary>
-	/// Service for ShortMessageAttachment records over ShortMessageAttachmentRepoBase, in the form of the generated
-	/// services: reads are cached for ShortMessageAttachmentCacheTime seconds unless
+	/// Service for ShortMessageAttachment records over ShortMessageAttachmentRepoBase: reads are cached for ShortMessageAttachmentCacheTime seconds unless
 	/// cntx.DirectDataAccess is set, updates can be queued per caller (EntityServiceImplBase).
 	/// Subclasses decide in HandleException how errors reach the caller.
 	/// </summary>

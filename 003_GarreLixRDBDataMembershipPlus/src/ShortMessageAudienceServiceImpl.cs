@@ -4,8 +4,7 @@ using System.Collections.Generic;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	/// <summary>
-	/// Service for ShortMessageAudience records over ShortMessageAudienceRepoBase, in the form of the generated
-	/// services: reads are cached for ShortMessageAudienceCacheTime seconds unless
+	/// Service for ShortMessageAudience records over ShortMessageAudienceRepoBase: reads are cached for ShortMessageAudienceCacheTime seconds unless
 	/// cntx.DirectDataAccess is set, updates can be queued per caller (EntityServiceImplBase).
 	/// Subclasses decide in HandleException how errors reach the caller.
 	/// </summary>

@@ -4,8 +4,7 @@ using System.Collections.Generic;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	/// <summary>
-	/// Service for SignalRHostState records over SignalRHostStateRepoBase, in the form of the generated
-	/// services: reads are cached for SignalRHostStateCacheTime seconds unless
+	/// Service for SignalRHostState records over SignalRHostStateRepoBase: reads are cached for SignalRHostStateCacheTime seconds unless
 	/// cntx.DirectDataAccess is set, updates can be queued per caller (EntityServiceImplBase).
 	/// Subclasses decide in HandleException how errors reach the caller.
 	/// </summary>

@@ -4,8 +4,7 @@ using System.Collections.Generic;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	/// <summary>
-	/// Service for UserAppMember records over UserAppMemberRepoBase, in the form of the generated
-	/// services: reads are cached for UserAppMemberCacheTime seconds unless
+	/// Service for UserAppMember records over UserAppMemberRepoBase: reads are cached for UserAppMemberCacheTime seconds unless
 	/// cntx.DirectDataAccess is set, updates can be queued per caller (EntityServiceImplBase).
 	/// Subclasses decide in HandleException how errors reach the caller.
 	/// </summary>

@@ -4,8 +4,7 @@ using System.Collections.Generic;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	/// <summary>
-	/// Service for UserAssocInvitation records over UserAssocInvitationRepoBase, in the form of the generated
-	/// services: reads are cached for UserAssocInvitationCacheTime seconds unless
+	/// Service for UserAssocInvitation records over UserAssocInvitationRepoBase: reads are cached for UserAssocInvitationCacheTime seconds unless
 	/// cntx.DirectDataAccess is set, updates can be queued per caller (EntityServiceImplBase).
 	/// Subclasses decide in HandleException how errors reach the caller.
 	/// </summary>

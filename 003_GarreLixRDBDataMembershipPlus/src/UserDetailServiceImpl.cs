@@ -4,8 +4,7 @@ using System.Collections.Generic;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	/// <summary>
-	/// Service for UserDetail records over UserDetailRepoBase, in the form of the generated
-	/// services: reads are cached for UserDetailCacheTime seconds unless
+	/// Service for UserDetail records over UserDetailRepoBase: reads are cached for UserDetailCacheTime seconds unless
 	/// cntx.DirectDataAccess is set, updates can be queued per caller (EntityServiceImplBase).
 	/// Subclasses decide in HandleException how errors reach the caller.
 	/// </summary>

@@ -4,8 +4,7 @@ using System.Collections.Generic;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	/// <summary>
-	/// Service for UserGroupMember records over UserGroupMemberRepoBase, in the form of the generated
-	/// services: reads are cached for UserGroupMemberCacheTime seconds unless
+	/// Service for UserGroupMember records over UserGroupMemberRepoBase: reads are cached for UserGroupMemberCacheTime seconds unless
 	/// cntx.DirectDataAccess is set, updates can be queued per caller (EntityServiceImplBase).
 	/// Subclasses decide in HandleException how errors reach the caller.
 	/// </summary>

@@ -1,11 +1,9 @@
-using System;
 using System.Collections.Generic;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	/// <summary>
-	/// Service for UserGroupType records over UserGroupTypeRepoBase, in the form of the generated
-	/// services: reads are cached for UserGroupTypeCacheTime seconds unless
+	/// Service for UserGroupType records over UserGroupTypeRepoBase: reads are cached for UserGroupTypeCacheTime seconds unless
 	/// cntx.DirectDataAccess is set, updates can be queued per caller (EntityServiceImplBase).
 	/// Subclasses decide in HandleException how errors reach the caller.
 	/// </summary>

@@ -4,8 +4,7 @@ using System.Collections.Generic;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	/// <summary>
-	/// Service for UsersInRole records over UsersInRoleRepoBase, in the form of the generated
-	/// services: reads are cached for UsersInRoleCacheTime seconds unless
+	/// Service for UsersInRole records over UsersInRoleRepoBase: reads are cached for UsersInRoleCacheTime seconds unless
 	/// cntx.DirectDataAccess is set, updates can be queued per caller (EntityServiceImplBase).
 	/// Subclasses decide in HandleException how errors reach the caller.
 	/// </summary>

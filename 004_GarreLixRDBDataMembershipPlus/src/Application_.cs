@@ -66,8 +66,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
             [DataMember]
             public bool IsDeleted { get { return _isDeleted; } set { _isDeleted = value; } }
 
-            public bool IsOperationHandled = false;
-
             public Application_() : base() { }
 
             #region Entity Property: ID (string)
@@ -374,15 +372,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
             [DataMember]
             public UserProfile[] ChangedUserProfiles { get; set; }
             #endregion
-
-            /// <summary>
-            /// Only the key is compared. A null argument gives false.
-            /// </summary>
-            public bool IsEntityIdentical(Application_ other)
-            {
-                  if (other == null) return false;
-                  return ID == other.ID;
-            }
 
             public bool IsEntityTheSame(Application_ other)
             {

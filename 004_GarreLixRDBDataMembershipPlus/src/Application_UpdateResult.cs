@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace GarreLix.RDB.Data.MembershipPlus
@@ -27,11 +26,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
         private Application_ _conflictItem;
         [DataMember]
         public Application_ ConflictItem { get { return _conflictItem; } set { _conflictItem = value; } }
-
-        /// <summary>
-        /// "NULL" when nothing was saved, otherwise the saved item's ToString text.
-        /// </summary>
-        public string EntityInfo { get { return UpdatedItem == null ? "NULL" : UpdatedItem.ToString(); } }
 
         public Application_UpdateResult() : base() { }
     }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
 
@@ -66,8 +65,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
             private bool _isDeleted = false;
             [DataMember]
             public bool IsDeleted { get { return _isDeleted; } set { _isDeleted = value; } }
-
-            public bool IsOperationHandled = false;
 
             public Communication() : base() { }
 
@@ -212,7 +209,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
             #region Entity Reference: Application_Ref
             Application_ _Application_Ref = null;
 
-            public System.Func<Application_> DelLoadApplication_Ref = null;
             public System.Func<Application_> AutoLoadApplication_Ref = null;
 
             [DataMember]
@@ -230,21 +226,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
                   }
                   set { _Application_Ref = value; }
             }
-
-            public void LoadApplication_Ref()
-            {
-                  if (ApplicationID == null || _Application_Ref != null)
-                        return;
-
-                  if (DelLoadApplication_Ref != null)
-                        _Application_Ref = DelLoadApplication_Ref();
-            }
             #endregion Entity Reference: Application_Ref
 
             #region Entity Reference: CommunicationTypeRef
             CommunicationType _CommunicationTypeRef = null;
 
-            public System.Func<CommunicationType> DelLoadCommunicationTypeRef = null;
             public System.Func<CommunicationType> AutoLoadCommunicationTypeRef = null;
 
             [DataMember]
@@ -259,21 +245,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
                   }
                   set { _CommunicationTypeRef = value; }
             }
-
-            public void LoadCommunicationTypeRef()
-            {
-                  if (_CommunicationTypeRef != null)
-                        return;
-
-                  if (DelLoadCommunicationTypeRef != null)
-                        _CommunicationTypeRef = DelLoadCommunicationTypeRef();
-            }
             #endregion Entity Reference: CommunicationTypeRef
 
             #region Entity Reference: UserRef
             User _UserRef = null;
 
-            public System.Func<User> DelLoadUserRef = null;
             public System.Func<User> AutoLoadUserRef = null;
 
             [DataMember]
@@ -291,25 +267,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                   }
                   set { _UserRef = value; }
             }
-
-            public void LoadUserRef()
-            {
-                  if (UserID == null || _UserRef != null)
-                        return;
-
-                  if (DelLoadUserRef != null)
-                        _UserRef = DelLoadUserRef();
-            }
             #endregion Entity Reference: UserRef
-
-            /// <summary>
-            /// Only the key is compared. A null argument gives false.
-            /// </summary>
-            public bool IsEntityIdentical(Communication other)
-            {
-                  if (other == null) return false;
-                  return ID == other.ID;
-            }
 
             public bool IsEntityTheSame(Communication other)
             {

@@ -65,8 +65,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
             [DataMember]
             public bool IsDeleted { get { return _isDeleted; } set { _isDeleted = value; } }
 
-            public bool IsOperationHandled = false;
-
             public EventType() : base() { }
 
             #region Entity Property: ID (int)
@@ -133,15 +131,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
             [DataMember]
             public EventCalendar[] ChangedEventCalendars { get; set; }
             #endregion
-
-            /// <summary>
-            /// Only the key is compared. A null argument gives false.
-            /// </summary>
-            public bool IsEntityIdentical(EventType other)
-            {
-                  if (other == null) return false;
-                  return ID == other.ID;
-            }
 
             public bool IsEntityTheSame(EventType other)
             {

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace GarreLix.RDB.Data.MembershipPlus
@@ -50,16 +49,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
         {
             get { return _isLastPage; }
             set { _isLastPage = value; }
-        }
-
-        /// <summary>
-        /// Not a DataMember, so the items are not sent.
-        /// </summary>
-        private List<EventType> _items = null;
-        public List<EventType> Items
-        {
-            get { return _items; }
-            set { _items = value; }
         }
 
         public EventTypePage(int idx)

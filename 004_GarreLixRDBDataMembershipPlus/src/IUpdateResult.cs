@@ -5,6 +5,5 @@ namespace GarreLix.RDB.Data.MembershipPlus
     /// </summary>
     public interface IUpdateResult
     {
-        string EntityInfo { get; }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
 
@@ -71,8 +70,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
             private bool _isDeleted = false;
             [DataMember]
             public bool IsDeleted { get { return _isDeleted; } set { _isDeleted = value; } }
-
-            public bool IsOperationHandled = false;
 
             public MemberCallback() : base() { }
 
@@ -259,7 +256,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
             #region Entity Reference: UserAppMemberRef
             UserAppMember _UserAppMemberRef = null;
 
-            public System.Func<UserAppMember> DelLoadUserAppMemberRef = null;
             public System.Func<UserAppMember> AutoLoadUserAppMemberRef = null;
 
             [DataMember]
@@ -277,25 +273,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                   }
                   set { _UserAppMemberRef = value; }
             }
-
-            public void LoadUserAppMemberRef()
-            {
-                  if (ApplicationID == null || UserID == null || _UserAppMemberRef != null)
-                        return;
-
-                  if (DelLoadUserAppMemberRef != null)
-                        _UserAppMemberRef = DelLoadUserAppMemberRef();
-            }
             #endregion Entity Reference: UserAppMemberRef
-
-            /// <summary>
-            /// Only the key is compared. A null argument gives false.
-            /// </summary>
-            public bool IsEntityIdentical(MemberCallback other)
-            {
-                  if (other == null) return false;
-                  return ChannelID == other.ChannelID && HubID == other.HubID && ApplicationID == other.ApplicationID && UserID == other.UserID;
-            }
 
             public bool IsEntityTheSame(MemberCallback other)
             {

@@ -230,16 +230,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
             set { _isLastPage = value; }
         }
 
-        /// <summary>
-        /// Not a DataMember, so the items are not sent.
-        /// </summary>
-        private List<MemberCallback> _items = null;
-        public List<MemberCallback> Items
-        {
-            get { return _items; }
-            set { _items = value; }
-        }
-
         public MemberCallbackPage(int idx)
         {
             _index = idx;

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace GarreLix.RDB.Data.MembershipPlus
@@ -50,15 +49,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
         {
             get { return _itemCount; }
             set { _itemCount = value; }
-        }
-
-        /// <summary>
-        /// Compares only the key values; ItemCount is ignored.
-        /// </summary>
-        public bool IsTheSameAs(MemberCallbackSetConstraints constraints)
-        {
-            return ApplicationIDWrap.KeyValue == constraints.ApplicationIDWrap.KeyValue &&
-                   UserIDWrap.KeyValue == constraints.UserIDWrap.KeyValue;
         }
     }
 }

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using System.IO;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Json;
 using System.Text;
 
 namespace GarreLix.RDB.Data.MembershipPlus
@@ -61,8 +59,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
         [DataMember]
         public bool IsDeleted { get { return _isDeleted; } set { _isDeleted = value; } }
 
-        public bool IsOperationHandled = false;
-
         bool _isPersisted = false;
         bool _startAutoUpdating = false;
         int _updateIndex = -1;
@@ -76,31 +72,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
         public MemberNotificationType()
         {
-        }
-
-        // for deserialization
-        public MemberNotificationType(SerializationInfo info, StreamingContext context)
-        {
-            DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(MemberNotificationType));
-            MemoryStream stream = new MemoryStream();
-            byte[] ba = (byte[])info.GetValue("data", typeof(byte[]));
-            stream.Write(ba, 0, ba.Length);
-            stream.Position = 0;
-            MemberNotificationType deserialized = serializer.ReadObject(stream) as MemberNotificationType;
-
-            this.IsPersisted = false;
-            this.StartAutoUpdating = false;
-            MergeChanges(deserialized, this);
-            this.StartAutoUpdating = true;
-        }
-
-        // called during serialization
-        public void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(MemberNotificationType));
-            MemoryStream stream = new MemoryStream();
-            serializer.WriteObject(stream, this.ShallowCopy());
-            info.AddValue("data", stream.ToArray(), typeof(byte[]));
         }
 
         #endregion
@@ -146,14 +117,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
         #region ------------ Comparing Methods ------------
 
-        public bool IsEntityIdentical(MemberNotificationType other)
-        {
-            if (other == null)
-                return false;
-            if (ID != other.ID) return false;
-            return true;
-        }
-
         public bool IsEntityTheSame(MemberNotificationType other)
         {
             if (other == null)
@@ -185,13 +148,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 to.TypeName = from.TypeName;
                 to.IsTypeNameModified = from.IsTypeNameModified;
             }
-        }
-
-        public void UpdateChanges(MemberNotificationType newdata)
-        {
-            int c = 0;
-            if (TypeName != newdata.TypeName) { TypeName = newdata.TypeName; IsTypeNameModified = true; c++; }
-            IsEntityChanged = (c > 0);
         }
 
         public void NormalizeValues()

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace GarreLix.RDB.Data.MembershipPlus
@@ -12,7 +11,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		private MemberNotificationType _firstItem;
 		private MemberNotificationType _lastItem;
 		private bool _isLastPage;
-		private List<MemberNotificationType> _items;
 
 		public MemberNotificationTypePage(Int32 idx)
 		{
@@ -52,11 +50,5 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		public MemberNotificationType LastItem { get => this._lastItem; set => this._lastItem = value; }
 		[DataMember]
 		public bool IsLastPage { get => this._isLastPage; set => this._isLastPage = value; }
-
-		public List<MemberNotificationType> Items
-		{
-			get { return this._items; }
-			set { this._items = value; }
-		}
 	}
 }

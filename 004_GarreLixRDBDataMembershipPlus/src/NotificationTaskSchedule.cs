@@ -1,8 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using System.IO;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Json;
 using System.Text;
 
 namespace GarreLix.RDB.Data.MembershipPlus
@@ -70,8 +68,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
         [DataMember]
         public bool IsDeleted { get { return _isDeleted; } set { _isDeleted = value; } }
 
-        public bool IsOperationHandled = false;
-
         bool _isPersisted = false;
         bool _startAutoUpdating = false;
         int _updateIndex = -1;
@@ -86,31 +82,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
         public NotificationTaskSchedule()
         {
-        }
-
-        // for deserialization
-        public NotificationTaskSchedule(SerializationInfo info, StreamingContext context)
-        {
-            DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(NotificationTaskSchedule));
-            MemoryStream stream = new MemoryStream();
-            byte[] ba = (byte[])info.GetValue("data", typeof(byte[]));
-            stream.Write(ba, 0, ba.Length);
-            stream.Position = 0;
-            NotificationTaskSchedule deserialized = serializer.ReadObject(stream) as NotificationTaskSchedule;
-
-            this.IsPersisted = false;
-            this.StartAutoUpdating = false;
-            MergeChanges(deserialized, this);
-            this.StartAutoUpdating = true;
-        }
-
-        // called during serialization
-        public void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(NotificationTaskSchedule));
-            MemoryStream stream = new MemoryStream();
-            serializer.WriteObject(stream, this.ShallowCopy());
-            info.AddValue("data", stream.ToArray(), typeof(byte[]));
         }
 
         #endregion
@@ -203,28 +174,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
             }
             set { _UserRef = value; }
         }
-        public Func<User> DelLoadUserRef = null;
         public Func<User> AutoLoadUserRef = null;
-
-        public void LoadUserRef()
-        {
-            if (AssignerID == null || _UserRef != null) return;
-            if (DelLoadUserRef != null)
-                _UserRef = DelLoadUserRef();
-        }
 
         #endregion
 
         #region ------------ Comparing Methods ------------
-
-        public bool IsEntityIdentical(NotificationTaskSchedule other)
-        {
-            if (other == null)
-                return false;
-            if (EventID != other.EventID) return false;
-            if (NotificationID != other.NotificationID) return false;
-            return true;
-        }
 
         public bool IsEntityTheSame(NotificationTaskSchedule other)
         {
@@ -253,14 +207,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 to.AssignDate = from.AssignDate;
                 to.AssignerID = from.AssignerID;
             }
-        }
-
-        /// <summary>
-        /// No field is editable, so nothing is taken over and the entity counts as unchanged.
-        /// </summary>
-        public void UpdateChanges(NotificationTaskSchedule newdata)
-        {
-            IsEntityChanged = false;
         }
 
         public void NormalizeValues()

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
-using GarreLix.RDB.Data;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using System.IO;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Json;
 using System.Text;
 
 namespace GarreLix.RDB.Data.MembershipPlus
@@ -65,8 +63,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
         [DataMember]
         public bool IsDeleted { get { return _isDeleted; } set { _isDeleted = value; } }
 
-        public bool IsOperationHandled = false;
-
         bool _isPersisted = false;
         bool _startAutoUpdating = false;
         int _updateIndex = -1;
@@ -89,31 +85,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
         public Role()
         {
-        }
-
-        // for deserialization
-        public Role(SerializationInfo info, StreamingContext context)
-        {
-            DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(Role));
-            MemoryStream stream = new MemoryStream();
-            byte[] ba = (byte[])info.GetValue("data", typeof(byte[]));
-            stream.Write(ba, 0, ba.Length);
-            stream.Position = 0;
-            Role deserialized = serializer.ReadObject(stream) as Role;
-
-            this.IsPersisted = false;
-            this.StartAutoUpdating = false;
-            MergeChanges(deserialized, this);
-            this.StartAutoUpdating = true;
-        }
-
-        // called during serialization
-        public void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(Role));
-            MemoryStream stream = new MemoryStream();
-            serializer.WriteObject(stream, this.ShallowCopy());
-            info.AddValue("data", stream.ToArray(), typeof(byte[]));
         }
 
         #endregion
@@ -187,15 +158,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             }
             set { _Application_Ref = value; }
         }
-        public Func<Application_> DelLoadApplication_Ref = null;
         public Func<Application_> AutoLoadApplication_Ref = null;
-
-        public void LoadApplication_Ref()
-        {
-            if (_Application_Ref != null) return;
-            if (DelLoadApplication_Ref != null)
-                _Application_Ref = DelLoadApplication_Ref();
-        }
 
         /// <summary>
         /// The parent role; a top-level role (no ParentID) has none.
@@ -214,15 +177,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             }
             set { _UpperRef = value; }
         }
-        public Func<Role> DelLoadUpperRef = null;
         public Func<Role> AutoLoadUpperRef = null;
-
-        public void LoadUpperRef()
-        {
-            if (ParentID == null || _UpperRef != null) return;
-            if (DelLoadUpperRef != null)
-                _UpperRef = DelLoadUpperRef();
-        }
 
         #endregion
 
@@ -300,14 +255,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
         #region ------------ Comparing Methods ------------
 
-        public bool IsEntityIdentical(Role other)
-        {
-            if (other == null)
-                return false;
-            if (ID != other.ID) return false;
-            return true;
-        }
-
         public bool IsEntityTheSame(Role other)
         {
             if (other == null)
@@ -357,15 +304,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 to.ApplicationID = from.ApplicationID;
                 to.ParentID = from.ParentID;
             }
-        }
-
-        public void UpdateChanges(Role newdata)
-        {
-            int c = 0;
-            if (RolePriority != newdata.RolePriority) { RolePriority = newdata.RolePriority; IsRolePriorityModified = true; c++; }
-            if (Description != newdata.Description) { Description = newdata.Description; IsDescriptionModified = true; c++; }
-            if (DisplayName != newdata.DisplayName) { DisplayName = newdata.DisplayName; IsDisplayNameModified = true; c++; }
-            IsEntityChanged = (c > 0);
         }
 
         /// <summary>

@@ -14,8 +14,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
         : IUpdateResult
     {
         /// <summary>
-        /// Names under which callers test OpStatus bits; the values are the bits of 001
-        /// OpStatusCodes.cs.
+        /// The OpStatus bits callers test.
         /// </summary>
         public const int errarguement = 4;
         public const int invalidated = 32;

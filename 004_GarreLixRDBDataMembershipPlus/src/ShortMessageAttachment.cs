@@ -1,8 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using System.IO;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Json;
 using System.Text;
 
 namespace GarreLix.RDB.Data.MembershipPlus
@@ -64,8 +62,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
         [DataMember]
         public bool IsDeleted { get { return _isDeleted; } set { _isDeleted = value; } }
 
-        public bool IsOperationHandled = false;
-
         bool _isPersisted = false;
         bool _startAutoUpdating = false;
         int _updateIndex = -1;
@@ -87,31 +83,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
         public ShortMessageAttachment()
         {
-        }
-
-        // for deserialization
-        public ShortMessageAttachment(SerializationInfo info, StreamingContext context)
-        {
-            DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(ShortMessageAttachment));
-            MemoryStream stream = new MemoryStream();
-            byte[] ba = (byte[])info.GetValue("data", typeof(byte[]));
-            stream.Write(ba, 0, ba.Length);
-            stream.Position = 0;
-            ShortMessageAttachment deserialized = serializer.ReadObject(stream) as ShortMessageAttachment;
-
-            this.IsPersisted = false;
-            this.StartAutoUpdating = false;
-            MergeChanges(deserialized, this);
-            this.StartAutoUpdating = true;
-        }
-
-        // called during serialization
-        public void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(ShortMessageAttachment));
-            MemoryStream stream = new MemoryStream();
-            serializer.WriteObject(stream, this.ShallowCopy());
-            info.AddValue("data", stream.ToArray(), typeof(byte[]));
         }
 
         #endregion
@@ -177,27 +148,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
             }
             set { _ShortMessageRef = value; }
         }
-        public Func<ShortMessage> DelLoadShortMessageRef = null;
         public Func<ShortMessage> AutoLoadShortMessageRef = null;
-
-        public void LoadShortMessageRef()
-        {
-            if (_ShortMessageRef != null) return;
-            if (DelLoadShortMessageRef != null)
-                _ShortMessageRef = DelLoadShortMessageRef();
-        }
 
         #endregion
 
         #region ------------ Comparing Methods ------------
-
-        public bool IsEntityIdentical(ShortMessageAttachment other)
-        {
-            if (other == null)
-                return false;
-            if (ID != other.ID) return false;
-            return true;
-        }
 
         public bool IsEntityTheSame(ShortMessageAttachment other)
         {
@@ -252,16 +207,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 to.IsMsgDataModified = from.IsMsgDataModified;
                 to.MessageID = from.MessageID;
             }
-        }
-
-        public void UpdateChanges(ShortMessageAttachment newdata)
-        {
-            int c = 0;
-            if (DataLastModified != newdata.DataLastModified) { DataLastModified = newdata.DataLastModified; IsDataLastModifiedModified = true; c++; }
-            if (DataLink != newdata.DataLink) { DataLink = newdata.DataLink; IsDataLinkModified = true; c++; }
-            if (DataMimeType != newdata.DataMimeType) { DataMimeType = newdata.DataMimeType; IsDataMimeTypeModified = true; c++; }
-            if (MsgData != newdata.MsgData) { MsgData = newdata.MsgData; IsMsgDataModified = true; c++; }
-            IsEntityChanged = (c > 0);
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace GarreLix.RDB.Data.MembershipPlus
@@ -12,7 +11,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		private ShortMessageAttachment _firstItem;
 		private ShortMessageAttachment _lastItem;
 		private bool _isLastPage;
-		private List<ShortMessageAttachment> _items;
 
 		public ShortMessageAttachmentPage(Int32 idx)
 		{
@@ -52,11 +50,5 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		public ShortMessageAttachment LastItem { get => this._lastItem; set => this._lastItem = value; }
 		[DataMember]
 		public bool IsLastPage { get => this._isLastPage; set => this._isLastPage = value; }
-
-		public List<ShortMessageAttachment> Items
-		{
-			get { return this._items; }
-			set { this._items = value; }
-		}
 	}
 }

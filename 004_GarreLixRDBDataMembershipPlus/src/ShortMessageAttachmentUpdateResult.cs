@@ -52,17 +52,5 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		public ShortMessageAttachment UpdatedItem { get => this._updatedItem; set => this._updatedItem = value; }
 		[DataMember]
 		public ShortMessageAttachment ConflictItem { get => this._conflictItem; set => this._conflictItem = value; }
-
-		/// <summary>
-		/// This is not a data member, so it is computed on each side. It gives "NULL" when no
-		/// updated item is set.
-		/// </summary>
-		public string EntityInfo
-		{
-			get
-			{
-				return (this.UpdatedItem == null) ? "NULL" : this.UpdatedItem.ToString();
-			}
-		}
 	}
 }

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using System.IO;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Json;
 using System.Text;
 
 namespace GarreLix.RDB.Data.MembershipPlus
@@ -61,8 +59,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
         [DataMember]
         public bool IsDeleted { get { return _isDeleted; } set { _isDeleted = value; } }
 
-        public bool IsOperationHandled = false;
-
         bool _isPersisted = false;
         bool _startAutoUpdating = false;
         int _updateIndex = -1;
@@ -77,31 +73,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
         public ShortMessageType()
         {
-        }
-
-        // for deserialization
-        public ShortMessageType(SerializationInfo info, StreamingContext context)
-        {
-            DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(ShortMessageType));
-            MemoryStream stream = new MemoryStream();
-            byte[] ba = (byte[])info.GetValue("data", typeof(byte[]));
-            stream.Write(ba, 0, ba.Length);
-            stream.Position = 0;
-            ShortMessageType deserialized = serializer.ReadObject(stream) as ShortMessageType;
-
-            this.IsPersisted = false;
-            this.StartAutoUpdating = false;
-            MergeChanges(deserialized, this);
-            this.StartAutoUpdating = true;
-        }
-
-        // called during serialization
-        public void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(ShortMessageType));
-            MemoryStream stream = new MemoryStream();
-            serializer.WriteObject(stream, this.ShallowCopy());
-            info.AddValue("data", stream.ToArray(), typeof(byte[]));
         }
 
         #endregion
@@ -152,14 +123,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
         #region ------------ Comparing Methods ------------
 
-        public bool IsEntityIdentical(ShortMessageType other)
-        {
-            if (other == null)
-                return false;
-            if (ID != other.ID) return false;
-            return true;
-        }
-
         public bool IsEntityTheSame(ShortMessageType other)
         {
             if (other == null)
@@ -192,13 +155,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 to.TypeLabel = from.TypeLabel;
                 to.IsTypeLabelModified = from.IsTypeLabelModified;
             }
-        }
-
-        public void UpdateChanges(ShortMessageType newdata)
-        {
-            int c = 0;
-            if (TypeLabel != newdata.TypeLabel) { TypeLabel = newdata.TypeLabel; IsTypeLabelModified = true; c++; }
-            IsEntityChanged = (c > 0);
         }
 
         public void NormalizeValues()

@@ -1,8 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using System.IO;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Json;
 using System.Text;
 
 namespace GarreLix.RDB.Data.MembershipPlus
@@ -61,8 +59,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
         [DataMember]
         public bool IsDeleted { get { return _isDeleted; } set { _isDeleted = value; } }
 
-        public bool IsOperationHandled = false;
-
         bool _isPersisted = false;
         bool _startAutoUpdating = false;
         int _updateIndex = -1;
@@ -77,31 +73,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
         public SignalRHostState()
         {
-        }
-
-        // for deserialization
-        public SignalRHostState(SerializationInfo info, StreamingContext context)
-        {
-            DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(SignalRHostState));
-            MemoryStream stream = new MemoryStream();
-            byte[] ba = (byte[])info.GetValue("data", typeof(byte[]));
-            stream.Write(ba, 0, ba.Length);
-            stream.Position = 0;
-            SignalRHostState deserialized = serializer.ReadObject(stream) as SignalRHostState;
-
-            this.IsPersisted = false;
-            this.StartAutoUpdating = false;
-            MergeChanges(deserialized, this);
-            this.StartAutoUpdating = true;
-        }
-
-        // called during serialization
-        public void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(SignalRHostState));
-            MemoryStream stream = new MemoryStream();
-            serializer.WriteObject(stream, this.ShallowCopy());
-            info.AddValue("data", stream.ToArray(), typeof(byte[]));
         }
 
         #endregion
@@ -145,28 +116,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
             }
             set { _Application_Ref = value; }
         }
-        public Func<Application_> DelLoadApplication_Ref = null;
         public Func<Application_> AutoLoadApplication_Ref = null;
-
-        public void LoadApplication_Ref()
-        {
-            if (_Application_Ref != null) return;
-            if (DelLoadApplication_Ref != null)
-                _Application_Ref = DelLoadApplication_Ref();
-        }
 
         #endregion
 
         #region ------------ Comparing Methods ------------
-
-        public bool IsEntityIdentical(SignalRHostState other)
-        {
-            if (other == null)
-                return false;
-            if (HostName != other.HostName) return false;
-            if (ApplicationID != other.ApplicationID) return false;
-            return true;
-        }
 
         public bool IsEntityTheSame(SignalRHostState other)
         {
@@ -200,13 +154,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 to.IsLastMsgIdModified = from.IsLastMsgIdModified;
                 to.ApplicationID = from.ApplicationID;
             }
-        }
-
-        public void UpdateChanges(SignalRHostState newdata)
-        {
-            int c = 0;
-            if (LastMsgId != newdata.LastMsgId) { LastMsgId = newdata.LastMsgId; IsLastMsgIdModified = true; c++; }
-            IsEntityChanged = (c > 0);
         }
 
         public void NormalizeValues()

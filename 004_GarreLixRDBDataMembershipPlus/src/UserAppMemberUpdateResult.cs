@@ -27,14 +27,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
         [DataMember]
         public UserAppMember ConflictItem { get { return _conflictItem; } set { _conflictItem = value; } }
 
-        /// <summary>
-        /// "NULL" when nothing was saved.
-        /// </summary>
-        public string EntityInfo
-        {
-            get { return UpdatedItem == null ? "NULL" : UpdatedItem.ToString(); }
-        }
-
         public UserAppMemberUpdateResult() : base() { }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace GarreLix.RDB.Data.MembershipPlus
@@ -50,16 +49,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
         {
             get { return _isLastPage; }
             set { _isLastPage = value; }
-        }
-
-        /// <summary>
-        /// Has no DataMember, so the items are not sent.
-        /// </summary>
-        private List<UserAssocInvitation> _items = null;
-        public List<UserAssocInvitation> Items
-        {
-            get { return _items; }
-            set { _items = value; }
         }
 
         public UserAssocInvitationPage(int idx)

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Text;
 using System.Runtime.Serialization;
 using System.ComponentModel.DataAnnotations;
@@ -15,11 +14,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 	public class UserAssociation : IDbEntity
 	{
 		#region IDbEntity members
-
-		/// <summary>
-		/// The key fields joined by ':'; a null key gives an empty part.
-		/// </summary>
-		public string CacheKey { get { return FromUserID + ":" + ToUserID + ":" + TypeID; } }
 
 		[DataMember]
 		public bool IsPersisted { get { return _isPersisted; } set { _isPersisted = value; } }
@@ -342,12 +336,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		#endregion Entity references
 
 		#region Methods
-
-		public bool IsEntityTheSame(UserAssociation other)
-		{
-			if (other == null) return false;
-			return FromUserID == other.FromUserID && ToUserID == other.ToUserID && TypeID == other.TypeID;
-		}
 
 		/// <summary>
 		/// A persisted "to" takes only the fields modified in "from" and not yet in "to", so its own

@@ -63,14 +63,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		[DataMember]
 		public List<UserAssociationPage> PagesWindow { get { return _pagesWindow; } set { _pagesWindow = value; } }
 		private List<UserAssociationPage> _pagesWindow;
-
-		/// <summary>
-		/// Page size, block size and filter, e.g. "15.10." with no filter.
-		/// </summary>
-		public string CacheKey
-		{
-			get { return PageSize_ + "." + PageBlockSize + "." + (SetFilter == null ? "" : SetFilter); }
-		}
 	}
 
 	/// <summary>
@@ -80,20 +72,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 	[DataContract]
 	public class UserAssociationSetConstraints
 	{
-		/// <summary>
-		/// Built on first read and then kept; a missing wrap gives an empty part.
-		/// </summary>
-		public string CacheKey
-		{
-			get
-			{
-				if (_cacheKey == null)
-					_cacheKey = (FromUserIDWrap != null ? FromUserIDWrap.CacheKey : "") + "_" + (ToUserIDWrap != null ? ToUserIDWrap.CacheKey : "") + "_" + (TypeIDWrap != null ? TypeIDWrap.CacheKey : "") + "_";
-				return _cacheKey;
-			}
-		}
-		private string _cacheKey = null;
-
 		[DataMember]
 		public ForeignKeyData<string> FromUserIDWrap { get; set; }
 
@@ -105,11 +83,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
 		[DataMember]
 		public int ItemCount { get; set; }
-
-		public bool IsTheSameAs(UserAssociationSetConstraints constraints)
-		{
-			return FromUserIDWrap.KeyValue == constraints.FromUserIDWrap.KeyValue && ToUserIDWrap.KeyValue == constraints.ToUserIDWrap.KeyValue && TypeIDWrap.KeyValue == constraints.TypeIDWrap.KeyValue;
-		}
 	}
 
 	/// <summary>
@@ -189,10 +162,5 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
 		[DataMember]
 		public UserAssociation ConflictItem { get; set; }
-
-		/// <summary>
-		/// "NULL" when no item was set.
-		/// </summary>
-		public string EntityInfo { get { return UpdatedItem == null ? "NULL" : UpdatedItem.ToString(); } }
 	}
 }

@@ -16,8 +16,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 	{
 		#region IDbEntity members
 
-		public string CacheKey { get { return ID; } }
-
 		[DataMember]
 		public bool IsPersisted { get { return _isPersisted; } set { _isPersisted = value; } }
 		private bool _isPersisted = false;
@@ -440,12 +438,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			if (other == null) return false;
 			if (ID != other.ID) return false;
 			return true;
-		}
-
-		public bool IsEntityTheSame(UserGroup other)
-		{
-			if (other == null) return false;
-			return ID == other.ID;
 		}
 
 		/// <summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace GarreLix.RDB.Data.MembershipPlus
@@ -24,10 +23,5 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
 		[DataMember]
 		public UserGroupMember ConflictItem { get; set; }
-
-		/// <summary>
-		/// "NULL" when no item was set.
-		/// </summary>
-		public string EntityInfo { get { return UpdatedItem == null ? "NULL" : UpdatedItem.ToString(); } }
 	}
 }

@@ -63,14 +63,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		[DataMember]
 		public List<UserGroupPage> PagesWindow { get { return _pagesWindow; } set { _pagesWindow = value; } }
 		private List<UserGroupPage> _pagesWindow;
-
-		/// <summary>
-		/// Page size, block size and filter, e.g. "15.10." with no filter.
-		/// </summary>
-		public string CacheKey
-		{
-			get { return PageSize_ + "." + PageBlockSize + "." + (SetFilter == null ? "" : SetFilter); }
-		}
 	}
 
 	/// <summary>
@@ -80,20 +72,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 	[DataContract]
 	public class UserGroupSetConstraints
 	{
-		/// <summary>
-		/// Built on first read and then kept; a missing wrap gives an empty part.
-		/// </summary>
-		public string CacheKey
-		{
-			get
-			{
-				if (_cacheKey == null)
-					_cacheKey = (ApplicationIDWrap != null ? ApplicationIDWrap.CacheKey : "") + "_" + (GroupTypeIDWrap != null ? GroupTypeIDWrap.CacheKey : "") + "_" + (ParentIDWrap != null ? ParentIDWrap.CacheKey : "") + "_";
-				return _cacheKey;
-			}
-		}
-		private string _cacheKey = null;
-
 		[DataMember]
 		public ForeignKeyData<string> ApplicationIDWrap { get; set; }
 
@@ -105,11 +83,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
 		[DataMember]
 		public int ItemCount { get; set; }
-
-		public bool IsTheSameAs(UserGroupSetConstraints constraints)
-		{
-			return ApplicationIDWrap.KeyValue == constraints.ApplicationIDWrap.KeyValue && GroupTypeIDWrap.KeyValue == constraints.GroupTypeIDWrap.KeyValue && ParentIDWrap.KeyValue == constraints.ParentIDWrap.KeyValue;
-		}
 	}
 
 	/// <summary>
@@ -190,10 +163,5 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
 		[DataMember]
 		public UserGroup ConflictItem { get; set; }
-
-		/// <summary>
-		/// "NULL" when no item was set.
-		/// </summary>
-		public string EntityInfo { get { return UpdatedItem == null ? "NULL" : UpdatedItem.ToString(); } }
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Text;
 using System.Runtime.Serialization;
 using System.ComponentModel.DataAnnotations;
@@ -15,8 +14,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 	public class UserProfile : IDbEntity
 	{
 		#region IDbEntity members
-
-		public string CacheKey { get { return ID.ToString(); } }
 
 		[DataMember]
 		public bool IsPersisted { get { return _isPersisted; } set { _isPersisted = value; } }
@@ -338,12 +335,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		#endregion Entity references
 
 		#region Methods
-
-		public bool IsEntityTheSame(UserProfile other)
-		{
-			if (other == null) return false;
-			return ID == other.ID;
-		}
 
 		/// <summary>
 		/// A persisted "to" takes only the fields modified in "from" and not yet in "to", so its own

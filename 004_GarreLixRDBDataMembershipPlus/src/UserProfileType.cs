@@ -34,7 +34,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		private int _updateIndex = -1;
 
 		/// <summary>
-		/// The key fields, then only the fields flagged as modified, one "name = value" line each.
+		/// The key fields, one "name = value" line each.
 		/// </summary>
 		public string SignatureString
 		{
@@ -184,8 +184,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		}
 
 		/// <summary>
-		/// A persisted "to" takes only the fields modified in "from" and not yet in "to", so its own
-		/// edits win. Otherwise every field and flag is copied over.
+		/// No field is editable, so a persisted "to" is left as it is. Otherwise every field is copied over.
 		/// </summary>
 		public static void MergeChanges(UserProfileType from, UserProfileType to)
 		{
@@ -203,8 +202,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		}
 
 		/// <summary>
-		/// Fills required text fields left null with "" while tracking is off, and raises
-		/// IsEntityChanged when a field is flagged as modified.
+		/// Turns tracking back on; no field needs filling.
 		/// </summary>
 		public void NormalizeValues()
 		{
@@ -218,8 +216,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		}
 
 		/// <summary>
-		/// Copies the fields but no references or dependents. Large fields are copied only with
-		/// allData, and Modified flags and IsEntityChanged only with preserveState.
+		/// Copies the fields but no references or dependents, and IsEntityChanged only with preserveState.
 		/// </summary>
 		public UserProfileType ShallowCopy(bool allData = false, bool preserveState = false)
 		{

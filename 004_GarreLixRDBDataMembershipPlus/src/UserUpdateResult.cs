@@ -12,8 +12,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
     public class UserUpdateResult : IUpdateResult
     {
         /// <summary>
-        /// Names under which callers test OpStatus bits; the values are the bits of 001
-        /// OpStatusCodes.cs.
+        /// The OpStatus bits callers test.
         /// </summary>
         public const int errarguement = 4;
         public const int invalidated = 32;
@@ -45,14 +44,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
         private User _conflictItem;
         [DataMember]
         public User ConflictItem { get { return _conflictItem; } set { _conflictItem = value; } }
-
-        /// <summary>
-        /// "NULL" when nothing was saved.
-        /// </summary>
-        public string EntityInfo
-        {
-            get { return UpdatedItem == null ? "NULL" : UpdatedItem.ToString(); }
-        }
 
         public UserUpdateResult() : base() { }
     }

@@ -208,10 +208,5 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
 		[DataMember]
 		public UsersInRole ConflictItem { get; set; }
-
-		/// <summary>
-		/// "NULL" when no item was set.
-		/// </summary>
-		public string EntityInfo { get { return UpdatedItem == null ? "NULL" : UpdatedItem.ToString(); } }
 	}
 }

@@ -388,8 +388,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
     {
         #region IDbEntity members
 
-        public string CacheKey { get { return ID.ToString(); } }
-
         [DataMember]
         public bool IsPersisted { get { return _isPersisted; } set { _isPersisted = value; } }
         private bool _isPersisted = false;
@@ -406,7 +404,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
         private int _updateIndex = -1;
 
         /// <summary>
-        /// The key fields, then only the fields flagged as modified, one "name = value" line each.
+        /// The key fields, one "name = value" line each.
         /// </summary>
         public string SignatureString
         {
@@ -622,15 +620,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
         #region Methods
 
-        public bool IsEntityTheSame(UsersRoleHistory other)
-        {
-            if (other == null) return false;
-            return ID == other.ID;
-        }
-
         /// <summary>
-        /// A persisted "to" takes only the fields modified in "from" and not yet in "to", so its own
-        /// edits win. Otherwise every field and flag is copied over.
+        /// No field is editable, so a persisted "to" is left as it is. Otherwise every field is copied over.
         /// </summary>
         public static void MergeChanges(UsersRoleHistory from, UsersRoleHistory to)
         {
@@ -651,8 +642,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
         }
 
         /// <summary>
-        /// Fills required text fields left null with "" while tracking is off, and raises
-        /// IsEntityChanged when a field is flagged as modified.
+        /// Fills required text fields left null with "" while tracking is off.
         /// </summary>
         public void NormalizeValues()
         {
@@ -667,8 +657,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
         }
 
         /// <summary>
-        /// Copies the fields but no references or dependents. Large fields are copied only with
-        /// allData, and Modified flags and IsEntityChanged only with preserveState.
+        /// Copies the fields but no references or dependents, and IsEntityChanged only with preserveState.
         /// </summary>
         public UsersRoleHistory ShallowCopy(bool allData = false, bool preserveState = false)
         {

@@ -63,13 +63,5 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		[DataMember]
 		public List<UsersRoleHistoryPage> PagesWindow { get { return _pagesWindow; } set { _pagesWindow = value; } }
 		private List<UsersRoleHistoryPage> _pagesWindow;
-
-		/// <summary>
-		/// Page size, block size and filter, e.g. "15.10." with no filter.
-		/// </summary>
-		public string CacheKey
-		{
-			get { return PageSize_ + "." + PageBlockSize + "." + (SetFilter == null ? "" : SetFilter); }
-		}
 	}
 }

@@ -15,7 +15,7 @@ namespace Microsoft.AspNet.SignalR
     public interface IHubConnectionContext<T>
     {
         T All { get; }
-        T Group(string groupName, params string[] excludeConnectionIds);
+        T Group(string groupName);
     }
 
     internal class HubContext : IHubContext, IHubConnectionContext<object>
@@ -37,7 +37,7 @@ namespace Microsoft.AspNet.SignalR
             get { return new ClientProxy(_hubName, "*all*"); }
         }
 
-        public object Group(string groupName, params string[] excludeConnectionIds)
+        public object Group(string groupName)
         {
             return new ClientProxy(_hubName, groupName);
         }
@@ -48,7 +48,6 @@ namespace Microsoft.AspNet.SignalR
     /// </summary>
     internal class ClientProxy : DynamicObject
     {
-        private static readonly object _outLock = new object();
         private readonly string _hubName;
         private readonly string _target;
 
@@ -60,21 +59,9 @@ namespace Microsoft.AspNet.SignalR
 
         public override bool TryInvokeMember(InvokeMemberBinder binder, object[] args, out object result)
         {
-            string arg;
-            try
-            {
-                var szr = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
-                arg = args.Length == 1 ? szr.Serialize(args[0]) : szr.Serialize(args);
-            }
-            catch (Exception ex)
-            {
-                arg = "(not serializable: " + ex.Message + ")";
-            }
-            lock (_outLock)
-            {
-                Console.Out.WriteLine("SignalR hub=" + _hubName + " group=" + _target + " method=" + binder.Name + " arg=" + arg);
-                Console.Out.Flush();
-            }
+            var szr = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
+            var arg = args.Length == 1 ? szr.Serialize(args[0]) : szr.Serialize(args);
+            Console.WriteLine("SignalR hub=" + _hubName + " group=" + _target + " method=" + binder.Name + " arg=" + arg);
             result = System.Threading.Tasks.Task.FromResult<object>(null);
             return true;
         }

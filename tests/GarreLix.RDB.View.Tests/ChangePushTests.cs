@@ -72,14 +72,13 @@ namespace GarreLix.RDB.View.Tests
         /// <summary>
         /// DataEntityUpdated's rules: a set goes to clients / peers only when its entry is enabled
         /// (User is disabled for clients, allow-all false), added before updated before deleted,
-        /// nothing to the groups without one of the three bits, and the monitor lists every bit.
+        /// nothing to the groups without one of the three bits, and the monitor lists every bit (a
+        /// set published nowhere and a plain delete are in the test above).
         /// </summary>
         [Theory]
         [InlineData(EntitySetType.Announcement, 1 | 2, "NotificationHub group=Announcement", "added", "Added|Updated")]
         [InlineData(EntitySetType.User, 2 | 256, "DataSyncHub group=User", "updated", "Updated|Deleted")]
-        [InlineData(EntitySetType.Role, 256 | 64, "DataSyncHub group=Role", "deleted", "NewPrimaryKey|Deleted")]
         [InlineData(EntitySetType.Role, 1024, null, null, "NoOperation")]
-        [InlineData(EntitySetType.EventType, 1, null, null, "Added")]
         public void DataEntityUpdatedRules(EntitySetType set, int status, string group, string op, string monitorStatus)
         {
             var entities = new Dictionary<EntitySetType, IDbEntity>
@@ -87,7 +86,6 @@ namespace GarreLix.RDB.View.Tests
                 { EntitySetType.Announcement, new Announcement { ID = "a1", Title = "t" } },
                 { EntitySetType.User, new User { ID = "u1", Username = "u" } },
                 { EntitySetType.Role, new Role { ID = 7, RoleName = "r" } },
-                { EntitySetType.EventType, new EventType { ID = 3, EventTypeName = "e" } },
             };
             var lines = Pushed(() => MembershipPlusServiceImpl.RepoFamily.OnEntityUpdated(set, status, entities[set]));
 

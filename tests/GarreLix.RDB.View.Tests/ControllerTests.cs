@@ -38,11 +38,9 @@ namespace GarreLix.RDB.View.Tests
 
         public class TestFile : HttpPostedFileBase
         {
-            readonly byte[] data; readonly string type;
-            public TestFile(byte[] data, string type) { this.data = data; this.type = type; }
+            readonly byte[] data;
+            public TestFile(byte[] data) { this.data = data; }
             public override int ContentLength { get { return data.Length; } }
-            public override string ContentType { get { return type; } }
-            public override string FileName { get { return "upload"; } }
             public override Stream InputStream { get { return new MemoryStream(data); } }
         }
 
@@ -52,29 +50,18 @@ namespace GarreLix.RDB.View.Tests
             public TestFiles(params HttpPostedFileBase[] f) { files.AddRange(f); }
             public override int Count { get { return files.Count; } }
             public override HttpPostedFileBase this[int index] { get { return files[index]; } }
-            public override HttpPostedFileBase this[string name] { get { return files.Count > 0 ? files[0] : null; } }
-            public override string[] AllKeys { get { return files.ConvertAll(f => "file").ToArray(); } }
         }
 
         public class TestRequest : HttpRequestBase
         {
-            public string Method = "GET";
-            public NameValueCollection Query = new NameValueCollection(), Posted = new NameValueCollection(), Head = new NameValueCollection();
+            public NameValueCollection Query = new NameValueCollection(), Head = new NameValueCollection();
             public HttpFileCollectionBase Uploads = new TestFiles();
-            public override string HttpMethod { get { return Method; } }
-            public override string ContentType { get { return Method == "POST" ? "multipart/form-data" : ""; } set { } }
             public override NameValueCollection QueryString { get { return Query; } }
-            public override NameValueCollection Form { get { return Posted; } }
+            public override NameValueCollection Form { get { return new NameValueCollection(); } }
             public override NameValueCollection Headers { get { return Head; } }
-            public override NameValueCollection Params { get { var p = new NameValueCollection(Query); p.Add(Posted); return p; } }
+            public override NameValueCollection Params { get { return Query; } }
             public override HttpFileCollectionBase Files { get { return Uploads; } }
-            public override HttpCookieCollection Cookies { get { return new HttpCookieCollection(); } }
-            public override NameValueCollection ServerVariables { get { return new NameValueCollection(); } }
-            public override string AppRelativeCurrentExecutionFilePath { get { return "~/"; } }
-            public override string PathInfo { get { return ""; } }
-            public override bool IsAuthenticated { get { return false; } }
-            public override Uri Url { get { return new Uri("http://localhost/"); } }
-            public override string RawUrl { get { return "/"; } }
+            public override string ContentType { get { return ""; } set { } }
             public override void ValidateInput() { }
         }
 
@@ -93,19 +80,16 @@ namespace GarreLix.RDB.View.Tests
             public override HttpCachePolicyBase Cache { get { return CachePolicy; } }
             public override int StatusCode { get; set; } = 200;
             public override string StatusDescription { get; set; }
-            public override void AddHeader(string name, string value) { }
-            public override string ApplyAppPathModifier(string virtualPath) { return virtualPath; }
         }
 
         public class TestContext : HttpContextBase
         {
             public TestRequest Req = new TestRequest();
             public TestResponse Resp = new TestResponse();
-            readonly System.Collections.IDictionary items = new System.Collections.Hashtable();
             public override HttpRequestBase Request { get { return Req; } }
             public override HttpResponseBase Response { get { return Resp; } }
+            public override System.Collections.IDictionary Items { get; } = new System.Collections.Hashtable();
             public override IPrincipal User { get; set; } = new GenericPrincipal(new GenericIdentity(""), new string[0]);
-            public override System.Collections.IDictionary Items { get { return items; } }
         }
 
         /// <summary>Runs controller action as MVC does for a request; returns its result.</summary>
@@ -180,8 +164,7 @@ namespace GarreLix.RDB.View.Tests
             var id = NewShortMessage();
             var text = Encoding.UTF8.GetBytes("uploaded text \u00e9");
             var post = Get("ID=" + id);
-            post.Req.Method = "POST";
-            post.Req.Uploads = new TestFiles(new TestFile(text, "text/plain"));
+            post.Req.Uploads = new TestFiles(new TestFile(text));
             var up = Assert.IsType<ViewResult>(Call(new ShortMessageController(), "UpdateFileMsgData", post));
             Assert.Equal(id, up.ViewData["ID"]);
 

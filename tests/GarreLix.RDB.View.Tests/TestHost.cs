@@ -29,8 +29,9 @@ namespace GarreLix.RDB.View.Tests
                 AppDomain.CurrentDomain.SetData(".appPath", p + Path.DirectorySeparatorChar);
                 DepInjectBootstrap.RegisterServices();
                 // Mono stops reading this process's config once HttpRuntime is touched (the
-                // services' cache does), so the publication sections are read while they still can be.
-                var sections = new[] { DepInjectBootstrap.ClientsSubConfig, DepInjectBootstrap.PeersSubConfig };
+                // services' cache does), so the publication sections and DataSourceMonitoring are
+                // read while they still can be.
+                var read = new object[] { DepInjectBootstrap.ClientsSubConfig, DepInjectBootstrap.PeersSubConfig, DepInjectBootstrap.DataSourceMonitoring };
                 appPath = p;
             }
         }
