@@ -390,9 +390,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
 		public override Announcement RepoLoadEntityGraphRecurs(CallContext cntx, string _ID, EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets)
 		{
-			// The lookup result is used without a null check, so an unknown ID makes the next line
-			// throw.
+			// An unknown ID returns null.
 			var res = RepoLookupByKey(cntx, _ID);
+			if (res is null) return null;
 			res.Description = RepoLoadEntityDescription(cntx, _ID).Item1;
 			res.IsDescriptionLoaded = true;
 			RepoLoadDependOnsRecurs(cntx, res, excludedSets, futherDrillSets);
@@ -580,7 +580,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d)
 					;
 					if (maxcount is not null) res = res.Take(maxcount.Value);
-					return res;
+					return res.ToList();
 				}
 				else {
 					res = DataList
@@ -592,7 +592,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 					if (trueQuery) {
 						if (maxcount is not null) res = res.Take(maxcount.Value);
 						return res
-							.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d)
+							.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList()
 						;
 					}
 					else throw new Exception("syntax error");
@@ -690,7 +690,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d)
 					;
 					if (maxcount is not null) res = res.Take(maxcount.Value);
-					return res;
+					return res.ToList();
 				}
 				else {
 					res = DataList
@@ -705,7 +705,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 					if (trueQuery) {
 						if (maxcount is not null) res = res.Take(maxcount.Value);
 						return res
-							.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d)
+							.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList()
 						;
 					}
 					else throw new Exception("syntax error");
