@@ -568,11 +568,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
         }
 
         /// <summary>
-        /// The result is null for an unknown key, and it is passed to the loaders unchecked.
+        /// The result is null for an unknown key, in which case no loaders run.
         /// </summary>
         public override Application_ RepoLoadEntityGraphRecurs(CallContext cntx, String _ID,  EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets)
         {
             Application_ result = this.RepoLookupByKey(cntx, _ID);
+            if (result == null) return null;
 
             RepoLoadDependOnsRecurs(cntx, result, excludedSets, futherDrillSets);
             RepoLoadDependentsRecurs(cntx, result, excludedSets, futherDrillSets);
@@ -618,9 +619,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
             lock (SyncRoot)
             {
-                // With no queryptr the query is deferred and runs outside the lock when it is
-                // enumerated. The entity must not be null, because its ID is read.
-                if (queryptr == null) return AnnouncementRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                // The result is gathered inside the lock. The entity must not be null, because its ID
+                // is read.
+                if (queryptr == null) return AnnouncementRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 filteredList = AnnouncementRepo.DataList.Where(d => d.ApplicationID == entity.ID);
                 // The provider is re-pointed at the filtered source. A provider of another type
@@ -630,7 +631,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 bool evaled;
                 filteredList = kprovider.GenQuery(cntx, null, out evaled);
 
-                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 throw new Exception("syntax error");
             }
         }
@@ -655,7 +656,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
             lock (SyncRoot)
             {
-                if (queryptr == null) return CommunicationRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (queryptr == null) return CommunicationRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 filteredList = CommunicationRepo.DataList.Where(d => d.ApplicationID == entity.ID);
                 var kprovider = queryptr.Provider as CommunicationRepoBase.QueryProvider;
@@ -663,7 +664,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 bool evaled;
                 filteredList = kprovider.GenQuery(cntx, null, out evaled);
 
-                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 throw new Exception("syntax error");
             }
         }
@@ -684,7 +685,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
             lock (SyncRoot)
             {
-                if (queryptr == null) return EventCalendarRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (queryptr == null) return EventCalendarRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 filteredList = EventCalendarRepo.DataList.Where(d => d.ApplicationID == entity.ID);
                 var kprovider = queryptr.Provider as EventCalendarRepoBase.QueryProvider;
@@ -692,7 +693,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 bool evaled;
                 filteredList = kprovider.GenQuery(cntx, null, out evaled);
 
-                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 throw new Exception("syntax error");
             }
         }
@@ -713,7 +714,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
             lock (SyncRoot)
             {
-                if (queryptr == null) return MemberNotificationRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (queryptr == null) return MemberNotificationRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 filteredList = MemberNotificationRepo.DataList.Where(d => d.ApplicationID == entity.ID);
                 var kprovider = queryptr.Provider as MemberNotificationRepoBase.QueryProvider;
@@ -721,7 +722,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 bool evaled;
                 filteredList = kprovider.GenQuery(cntx, null, out evaled);
 
-                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 throw new Exception("syntax error");
             }
         }
@@ -742,7 +743,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
             lock (SyncRoot)
             {
-                if (queryptr == null) return RoleRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (queryptr == null) return RoleRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 filteredList = RoleRepo.DataList.Where(d => d.ApplicationID == entity.ID);
                 var kprovider = queryptr.Provider as RoleRepoBase.QueryProvider;
@@ -750,7 +751,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 bool evaled;
                 filteredList = kprovider.GenQuery(cntx, null, out evaled);
 
-                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 throw new Exception("syntax error");
             }
         }
@@ -771,7 +772,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
             lock (SyncRoot)
             {
-                if (queryptr == null) return ShortMessageRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (queryptr == null) return ShortMessageRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 filteredList = ShortMessageRepo.DataList.Where(d => d.ApplicationID == entity.ID);
                 var kprovider = queryptr.Provider as ShortMessageRepoBase.QueryProvider;
@@ -779,7 +780,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 bool evaled;
                 filteredList = kprovider.GenQuery(cntx, null, out evaled);
 
-                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 throw new Exception("syntax error");
             }
         }
@@ -800,7 +801,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
             lock (SyncRoot)
             {
-                if (queryptr == null) return SignalRHostStateRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (queryptr == null) return SignalRHostStateRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 filteredList = SignalRHostStateRepo.DataList.Where(d => d.ApplicationID == entity.ID);
                 var kprovider = queryptr.Provider as SignalRHostStateRepoBase.QueryProvider;
@@ -808,7 +809,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 bool evaled;
                 filteredList = kprovider.GenQuery(cntx, null, out evaled);
 
-                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 throw new Exception("syntax error");
             }
         }
@@ -829,7 +830,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
             lock (SyncRoot)
             {
-                if (queryptr == null) return SignalRMessageRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (queryptr == null) return SignalRMessageRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 filteredList = SignalRMessageRepo.DataList.Where(d => d.ApplicationID == entity.ID);
                 var kprovider = queryptr.Provider as SignalRMessageRepoBase.QueryProvider;
@@ -837,7 +838,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 bool evaled;
                 filteredList = kprovider.GenQuery(cntx, null, out evaled);
 
-                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 throw new Exception("syntax error");
             }
         }
@@ -858,7 +859,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
             lock (SyncRoot)
             {
-                if (queryptr == null) return UserAppMemberRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (queryptr == null) return UserAppMemberRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 filteredList = UserAppMemberRepo.DataList.Where(d => d.ApplicationID == entity.ID);
                 var kprovider = queryptr.Provider as UserAppMemberRepoBase.QueryProvider;
@@ -866,7 +867,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 bool evaled;
                 filteredList = kprovider.GenQuery(cntx, null, out evaled);
 
-                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 throw new Exception("syntax error");
             }
         }
@@ -887,7 +888,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
             lock (SyncRoot)
             {
-                if (queryptr == null) return UserDetailRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (queryptr == null) return UserDetailRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 filteredList = UserDetailRepo.DataList.Where(d => d.ApplicationID == entity.ID);
                 var kprovider = queryptr.Provider as UserDetailRepoBase.QueryProvider;
@@ -895,7 +896,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 bool evaled;
                 filteredList = kprovider.GenQuery(cntx, null, out evaled);
 
-                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 throw new Exception("syntax error");
             }
         }
@@ -916,7 +917,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
             lock (SyncRoot)
             {
-                if (queryptr == null) return UserGroupRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (queryptr == null) return UserGroupRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 filteredList = UserGroupRepo.DataList.Where(d => d.ApplicationID == entity.ID);
                 var kprovider = queryptr.Provider as UserGroupRepoBase.QueryProvider;
@@ -924,7 +925,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 bool evaled;
                 filteredList = kprovider.GenQuery(cntx, null, out evaled);
 
-                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 throw new Exception("syntax error");
             }
         }
@@ -945,7 +946,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
             lock (SyncRoot)
             {
-                if (queryptr == null) return UserProfileRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (queryptr == null) return UserProfileRepo.DataList.Where(d => d.ApplicationID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 filteredList = UserProfileRepo.DataList.Where(d => d.ApplicationID == entity.ID);
                 var kprovider = queryptr.Provider as UserProfileRepoBase.QueryProvider;
@@ -953,7 +954,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 bool evaled;
                 filteredList = kprovider.GenQuery(cntx, null, out evaled);
 
-                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                if (evaled) return filteredList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 throw new Exception("syntax error");
             }
         }
@@ -1249,7 +1250,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
         /// <summary>
         /// When no queryptr is given, maxcount caps the stored order. Otherwise it caps the
-        /// provider's sorted and filtered result. The sequence is deferred.
+        /// provider's sorted and filtered result. The items are gathered inside the lock.
         /// </summary>
         private System.Collections.Generic.IEnumerable<Application_> _Query(CallContext cntx, SortToken queryptr, int? maxcount = null, bool shallowCopy = true)
         {
@@ -1262,7 +1263,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     retList = DataList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
 
                     if (maxcount != null) retList = retList.Take(maxcount.Value);
-                    return retList;
+                    return retList.ToList();
                 }
 
                 IEnumerable<Application_> all_elems = from d in DataList select d;
@@ -1275,7 +1276,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 if (evaled)
                 {
                     if (maxcount != null) all_elems = all_elems.Take(maxcount.Value);
-                    return all_elems.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return all_elems.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 throw new Exception("syntax error");
