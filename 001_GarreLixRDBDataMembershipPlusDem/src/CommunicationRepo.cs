@@ -589,7 +589,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     // Take runs after the provider's filtering and ordering, so maxcount limits
                     // the final result rather than the source.
                     if (maxcount != null) resultset = resultset.Take(maxcount.Value);
-                    return resultset;
+                    return resultset.ToList();
                 }
 
                 resultset = DataList.Select(d => d);
@@ -600,7 +600,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 if (isSupported)
                 {
                     if (maxcount != null) resultset = resultset.Take(maxcount.Value);
-                    return resultset.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return resultset.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 throw new Exception("syntax error");
@@ -704,7 +704,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         ((constraints.UserIDWrap != null ? (d.UserID == constraints.UserIDWrap.KeyValue) : true))
                     ).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                     if (maxcount != null) resultset = resultset.Take(maxcount.Value);
-                    return resultset;
+                    return resultset.ToList();
                 }
 
                 resultset = DataList.Where(d =>
@@ -720,7 +720,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 if (isSupported)
                 {
                     if (maxcount != null) resultset = resultset.Take(maxcount.Value);
-                    return resultset.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return resultset.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 throw new Exception("syntax error");
