@@ -224,9 +224,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo {
 				IEnumerable<Communication> tmpres;
 				
 				if (queryptr == null) {
-					// The returned sequence is lazy, so it is evaluated after the lock has been
-					// released.
-					return CommunicationRepo.DataList.Where(d => d.TypeID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+					// The returned sequence is materialised while the lock is held.
+					return CommunicationRepo.DataList.Where(d => d.TypeID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 				}
 				tmpres = CommunicationRepo.DataList.Where(d => d.TypeID == entity.ID);
 				var q = (queryptr.Provider as CommunicationRepoBase.QueryProvider);
@@ -234,7 +233,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo {
 				bool valid;
 				tmpres = q.GenQuery(cntx, null, out valid);
 				if (valid)
-					return tmpres.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+					return tmpres.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 				throw new System.Exception("syntax error" );
 			}
 		}
@@ -299,7 +298,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo {
 				if (queryptr == null) {
 					tmpres = DataList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
 					if (maxcount.HasValue) tmpres = tmpres.Take(maxcount.Value);
-					return tmpres;
+					return tmpres.ToList();
 				}
 				tmpres = DataList.Select(d => d);
 				var q = (queryptr.Provider as QueryProvider);
@@ -309,7 +308,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo {
 				if (valid) {
 					
 					if (maxcount.HasValue) tmpres = tmpres.Take(maxcount.Value); 
-					return tmpres.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+					return tmpres.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 				}
 				throw new System.Exception("syntax error" );
 			}
