@@ -649,6 +649,7 @@ public class EventCalendarRepo: EventCalendarRepoBase
 	{
 		// RETRIEVE PRIMITIVE PROPERTIES
 		EventCalendar result = RepoLookupByKey(cntx, _ID);
+		if (result == null) return null;
 		// The description is fetched separately and flagged as loaded, so a later save keeps it.
 		result.Description = RepoLoadEntityDescription(cntx, _ID).Item1;
 		result.IsDescriptionLoaded = true;
@@ -948,9 +949,9 @@ public class EventCalendarRepo: EventCalendarRepoBase
 			{
 				if (queryptr == null)
 				{					
-					// The result is a deferred query; it is evaluated after the lock is released.
+					// The result is gathered before the lock is released.
 					return EventCalendarShareCircleRepo.DataList.Where(d => d.EventID == entity.ID).Select(d => shallowCopy ?
-					d.ShallowCopy(false, false) : d);
+					d.ShallowCopy(false, false) : d).ToList();
 				}
 				IEnumerable<EventCalendarShareCircle> newSource;
 				newSource =  EventCalendarShareCircleRepo.DataList.Where(d => d.EventID == entity.ID);
@@ -963,7 +964,7 @@ public class EventCalendarRepo: EventCalendarRepoBase
 				if (success)
 				{
 					return newSource.Select(d => shallowCopy ?
-					d.ShallowCopy(false, false) : d);
+					d.ShallowCopy(false, false) : d).ToList();
 				}
 				else
 				{
@@ -998,7 +999,7 @@ public class EventCalendarRepo: EventCalendarRepoBase
 				if (queryptr == null)
 				{					
 					return NotificationTaskScheduleRepo.DataList.Where(d => d.EventID == entity.ID).Select(d => shallowCopy ?
-					d.ShallowCopy(false, false) : d);
+					d.ShallowCopy(false, false) : d).ToList();
 				}
 				IEnumerable<NotificationTaskSchedule> newSource;
 				newSource =  NotificationTaskScheduleRepo.DataList.Where(d => d.EventID == entity.ID);
@@ -1009,7 +1010,7 @@ public class EventCalendarRepo: EventCalendarRepoBase
 				if (success)
 				{
 					return newSource.Select(d => shallowCopy ?
-					d.ShallowCopy(false, false) : d);
+					d.ShallowCopy(false, false) : d).ToList();
 				}
 				else
 				{
@@ -1117,7 +1118,7 @@ public class EventCalendarRepo: EventCalendarRepoBase
 					// A null maxcount returns every match.
 					if (maxcount != default(int?))
 						newSource = newSource.Take(maxcount.Value);
-					return newSource;
+					return newSource.ToList();
 				}
 				
 				newSource = DataList.Select(d => d);
@@ -1131,7 +1132,7 @@ public class EventCalendarRepo: EventCalendarRepoBase
 			{
 				if (maxcount != default(int?))
 					newSource = newSource.Take(maxcount.Value);
-				return newSource.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+				return newSource.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 			}
 			else
 			{
@@ -1252,7 +1253,7 @@ public class EventCalendarRepo: EventCalendarRepoBase
 
 					if (maxcount != default(int?))
 						newSource = newSource.Take(maxcount.Value);
-					return newSource;
+					return newSource.ToList();
 				}
 				
 				newSource = DataList.Where( d => 
@@ -1274,7 +1275,7 @@ public class EventCalendarRepo: EventCalendarRepoBase
 			{
 			if (maxcount != default(int?))
 					newSource = newSource.Take(maxcount.Value);
-				return newSource.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+				return newSource.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 			} else {
 				throw new Exception("syntax error");
 			}
