@@ -555,10 +555,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 							}
 						}                
 
-				// The leftover list is assigned and then cleared, so
-				// ChangedNotificationTaskSchedules always ends as null after a save.
+				// The leftover list is assigned, and cleared only when every schedule
+				// was saved, so ChangedNotificationTaskSchedules keeps the unsaved ones.
 				entity.ChangedNotificationTaskSchedules = remains.ToArray();
-				entity.ChangedNotificationTaskSchedules = null;
+				if(remains.Count == 0)
+					entity.ChangedNotificationTaskSchedules = null;
 			}
 			return updtret;
 		}
@@ -890,13 +891,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			
 			lock(SyncRoot)
 			{
-				// The returned query is deferred. The list is read when the caller enumerates it,
-				// after the lock has been released.
+				// The returned list is read while the lock is held.
 				if(queryptr == null)
 				{
 					return 
 					NotificationTaskScheduleRepo.DataList.Where(d=>d.NotificationID == entity.ID).
-					Select(d=>shallowCopy? d.ShallowCopy(false, false): d);				
+					Select(d=>shallowCopy? d.ShallowCopy(false, false): d).ToList();				
 				}
 				_NotificationTaskScheduleEnum = NotificationTaskScheduleRepo.DataList.Where(d=>d.NotificationID == entity.ID);
 				
@@ -911,7 +911,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				if(parsed)
 				{
 					return 
-					_NotificationTaskScheduleEnum.Select(d=>shallowCopy? d.ShallowCopy(false, false): d);				
+					_NotificationTaskScheduleEnum.Select(d=>shallowCopy? d.ShallowCopy(false, false): d).ToList();				
 				}
 				else
 					throw new Exception("syntax error");
@@ -1006,7 +1006,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 					lst = DataList.Select(d=>shallowCopy? d.ShallowCopy(false, false): d);
 					if(maxcount != null)
 						lst = lst.Take(maxcount.Value);
-					return lst;
+					return lst.ToList();
 				}
 				lst = DataList.Select(d=>d);
 				MemberNotificationRepoBase.QueryProvider provider 
@@ -1020,7 +1020,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				{
 					if(maxcount != null)
 						lst = lst.Take(maxcount.Value);
-					return lst.Select(d=>shallowCopy? d.ShallowCopy(false, false): d);
+					return lst.Select(d=>shallowCopy? d.ShallowCopy(false, false): d).ToList();
 				}
 				else
 					throw new Exception("syntax error");
@@ -1157,7 +1157,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				).Select(d=>shallowCopy? d.ShallowCopy(false, false): d);
 					if(maxcount != null)
 						lst = lst.Take(maxcount.Value);
-					return lst;
+					return lst.ToList();
 				}
 				lst = DataList.Where(d=>
 				(constraints.ApplicationIDWrap != null ? d.ApplicationID == constraints.ApplicationIDWrap.KeyValue: true)
@@ -1179,7 +1179,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 					// maxcount is applied after the query's filtering and sorting.
 					if(maxcount != null)
 						lst = lst.Take(maxcount.Value);
-					return lst.Select(d=>shallowCopy? d.ShallowCopy(false, false): d);
+					return lst.Select(d=>shallowCopy? d.ShallowCopy(false, false): d).ToList();
 				}
 				else
 					throw new Exception("syntax error");
