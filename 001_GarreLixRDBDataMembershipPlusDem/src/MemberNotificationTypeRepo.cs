@@ -234,6 +234,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             // RepoLookupByKey returns a copy, so loading the graph fills in that copy and leaves
             // the cached entity untouched.
             var item = RepoLookupByKey(cntx, _ID);
+            if (item == null) return null;
             RepoLoadDependOnsRecurs(cntx, item, excludedSets, futherDrillSets);
             RepoLoadDependentsRecurs(cntx, item, excludedSets, futherDrillSets);
 
@@ -278,7 +279,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 if (queryptr == null)
                 {
                     return MemberNotificationRepo.DataList.Where(d => d.TypeID == entity.ID)
-                                          .Select(d => shallowCopy ? d.ShallowCopy(false,false) : d);
+                                          .Select(d => shallowCopy ? d.ShallowCopy(false,false) : d).ToList();
                 }
                 else
                 {
@@ -292,7 +293,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     // shallowCopy decides whether callers get copies or the cached instances
                     // themselves. RepoQueryLowerMemberNotifications passes false and
                     // RepoQueryAllLowerMemberNotifications passes true.
-                    if (syntaxOk) return qresult.Select(d => shallowCopy ? d.ShallowCopy(false,false) : d);
+                    if (syntaxOk) return qresult.Select(d => shallowCopy ? d.ShallowCopy(false,false) : d).ToList();
                     else throw new Exception("syntax error");
                 }
             }
@@ -375,7 +376,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     // copies.
                     result = DataList.Select(d => shallowCopy ? d.ShallowCopy(false,false) : d);
                     if (maxcount != null) result = result.Take(maxcount.Value);
-                    return result;
+                    return result.ToList();
                 }
                 else
                 {
@@ -389,7 +390,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         // The limit is applied after the provider's query, so it takes the first
                         // maxcount items in query order.
                         if (maxcount != null) qresult = qresult.Take(maxcount.Value);
-                        return qresult.Select(d => shallowCopy ? d.ShallowCopy(false,false) : d);
+                        return qresult.Select(d => shallowCopy ? d.ShallowCopy(false,false) : d).ToList();
                     }
                     else throw new Exception("syntax error");
                 }
