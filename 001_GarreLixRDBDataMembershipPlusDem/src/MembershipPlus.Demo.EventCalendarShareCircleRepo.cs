@@ -571,7 +571,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     // With no query, maxcount simply keeps the first items in list order.
                     result_nonEnum = DataList.Select(d=>shallowCopy?d.ShallowCopy(false,false):d);//copy#8
                     if (maxcount != null) result_nonEnum = result_nonEnum.Take(maxcount.Value);
-                    return result_nonEnum;
+                    return result_nonEnum.ToList();
                 }
 
 			    result_nonEnum = DataList.Select(d=>d);
@@ -585,7 +585,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 if(syntax_ok)
                 {
                     if (maxcount != null) result_nonEnum = result_nonEnum.Take(maxcount.Value);
-                    return result_nonEnum.Select(d=>shallowCopy?d.ShallowCopy(false,false):d);//copy#9
+                    return result_nonEnum.Select(d=>shallowCopy?d.ShallowCopy(false,false):d).ToList();//copy#9
                 }
                 throw new Exception("syntax error");
             }
@@ -712,7 +712,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 // maxcount.
                 result_nonEnum = DataList.Where(d =>(constraints.AssocTypeIDWrap != null?(d.AssocTypeID==constraints.AssocTypeIDWrap.KeyValue):true)&&(constraints.EventIDWrap != null?(d.EventID==constraints.EventIDWrap.KeyValue):true)).Select(d=>shallowCopy? d.ShallowCopy(false,false):d);//copy#10
                 if(maxcount != null) result_nonEnum = result_nonEnum.Take(maxcount.Value);
-                return result_nonEnum;
+                return result_nonEnum.ToList();
             }
                 
             // The constraint filter runs first, and the query is applied on top of it.
@@ -726,7 +726,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             if(syntax_ok)
             {
                 if (maxcount != null) result_nonEnum = result_nonEnum.Take(maxcount.Value);
-                return result_nonEnum.Select(d=>shallowCopy? d.ShallowCopy(false,false):d);//copy#11
+                return result_nonEnum.Select(d=>shallowCopy? d.ShallowCopy(false,false):d).ToList();//copy#11
             }
             throw new Exception("syntax error");                
             }
