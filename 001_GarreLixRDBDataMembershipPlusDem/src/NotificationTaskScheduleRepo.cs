@@ -542,7 +542,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     // maxcount is applied after filtering and sorting, so it limits the result,
                     // not the input.
                     if (maxcount != null) q = q.Take(maxcount.Value);
-                    return q;
+                    return q.ToList();
                 }
                 var q0 = DataList.Select(d => d);
                 var acc = queryptr.Provider as QueryProvider;
@@ -552,7 +552,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 if (isSynthesized)
                 {
                     if (maxcount != null) q0 = q0.Take(maxcount.Value);
-                    return q0.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return q0.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
                 throw new Exception("syntax error");
             }
@@ -643,7 +643,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     where (constraints.EventIDWrap != null ? d.EventID == constraints.EventIDWrap.KeyValue : true) && (constraints.NotificationIDWrap != null ? d.NotificationID == constraints.NotificationIDWrap.KeyValue : true) && (constraints.AssignerIDWrap != null ? d.AssignerID == constraints.AssignerIDWrap.KeyValue : true)
                     select shallowCopy ? d.ShallowCopy(false, false) : d;
                     if (maxcount != null) q = q.Take(maxcount.Value);
-                    return q;
+                    return q.ToList();
                 }
                 var q0 =
                 from d in DataList
@@ -656,7 +656,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 if (isSynthesized)
                 {
                     if (maxcount != null) q0 = q0.Take(maxcount.Value);
-                    return q0.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return q0.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
                 throw new Exception("syntax error");
             }
