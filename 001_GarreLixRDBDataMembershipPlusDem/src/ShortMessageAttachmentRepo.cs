@@ -384,9 +384,10 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			)
 		{
 			var entity = RepoLookupByKey(cntx, _ID);
+			if (entity == null) return null;
 			
 			// Called outside the lock, so the item could be removed between the lookup and this
-			// load. A missing ID makes entity null here.
+			// load.
 			entity.MsgData = RepoLoadEntityMsgData(cntx, _ID).Item1; //* Yes! always 'LoadEntityGraph' shall do that
 			entity.IsMsgDataLoaded = true;
 
@@ -604,13 +605,13 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
 				if (queryptr == null)
 				{
-					// The query is deferred: it is returned while locked but enumerated after the
-					// lock is released, so DataList may change during enumeration.
+					// The result is built while locked, so later changes to DataList do not
+					// affect its enumeration.
 					var source = DataList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
 					if (maxcount != null) source = source.Take((int)maxcount);
 					// With shallowCopy false, callers of RepoQuery receive the stored objects
 					// themselves.
-					return source;
+					return source.ToList();
 				}
 
 				var src = DataList.Select(d => d);
@@ -624,7 +625,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				if (isPlusRepo)
 				{
 					if (maxcount != null) src = src.Take((int)maxcount);
-					return src.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+					return src.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 				}
 
 				throw new Exception("syntax error");
@@ -747,7 +748,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
 					if (maxcount != null) source = source.Take((int)maxcount);
 
-					return source;
+					return source.ToList();
 				}
 
 				source = DataList.Where(d =>
@@ -762,7 +763,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				if (isPlusRepo)
 				{
 					if (maxcount != null) source = source.Take((int)maxcount);
-					return source.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+					return source.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 				}
 
 				throw new Exception("syntax error");
