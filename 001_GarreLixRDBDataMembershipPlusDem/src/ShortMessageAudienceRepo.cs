@@ -441,8 +441,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
         }
 
         /// <summary>
-        /// The returned sequence is lazy. Filtering, Take and ShallowCopy run when the caller
-        /// enumerates it, after the lock has been released.
+        /// The returned sequence is built while the lock is held: filtering, Take and ShallowCopy
+        /// run before the lock is released.
         /// </summary>
         private IEnumerable<ShortMessageAudience> _Query(CallContext cntx, SortToken queryptr, int? maxcount = null, bool shallowCopy = true)
         {
@@ -454,7 +454,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     src = DataList.Select(d => shallowCopy ? d.ShallowCopy() : d);
                     if(maxcount.HasValue)
                         src = src.Take(maxcount.Value);
-                    return src;
+                    return src.ToList();
                 }
 
                 src = DataList.Select(d => d);
@@ -468,7 +468,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     if(maxcount.HasValue)
                         src = src.Take(maxcount.Value);
-                    return src.Select(d => shallowCopy ? d.ShallowCopy() : d);
+                    return src.Select(d => shallowCopy ? d.ShallowCopy() : d).ToList();
                 }
                 else
                     throw new Exception("syntax error");
@@ -577,7 +577,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
                     if(maxcount.HasValue)
                         src = src.Take(maxcount.Value);
-                    return src;
+                    return src.ToList();
                 }
 
                 src = DataList.Where(d => 
@@ -593,7 +593,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     if(maxcount.HasValue)
                         src = src.Take(maxcount.Value);
-                    return src.Select(d => shallowCopy ? d.ShallowCopy() : d);
+                    return src.Select(d => shallowCopy ? d.ShallowCopy() : d).ToList();
                 }
                 else
                     throw new Exception("syntax error");
