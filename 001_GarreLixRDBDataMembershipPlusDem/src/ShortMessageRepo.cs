@@ -781,6 +781,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
         public override ShortMessage RepoLoadEntityGraphRecurs(CallContext cntx, string _ID, EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets)
         {
             var entity = RepoLookupByKey(cntx, _ID);
+            if (entity == null)
+                return null;
             // MsgData is fetched separately because the lookup copy does not carry it. The copy is
             // then marked loaded.
             var data = RepoLoadEntityMsgData(cntx, _ID);
@@ -1136,7 +1138,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
 
                 if (queryptr == null)
-                    return ShortMessageAttachmentRepo.DataList.Where(d => d.MessageID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false,false) : d);
+                    return ShortMessageAttachmentRepo.DataList.Where(d => d.MessageID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false,false) : d).ToList();
 
                 IEnumerable<ShortMessageAttachment> qr = ShortMessageAttachmentRepo.DataList.Where(d => d.MessageID == entity.ID);
 
@@ -1151,7 +1153,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 qr = qp.GenQuery(cntx, null, out valid);
                 // An invalid query throws rather than returning an empty result.
                 if(valid)
-                    return qr.Select(d => shallowCopy ? d.ShallowCopy(false,false) : d);
+                    return qr.Select(d => shallowCopy ? d.ShallowCopy(false,false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1182,7 +1184,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
 
                 if (queryptr == null)
-                    return ShortMessageAudienceRepo.DataList.Where(d => d.MsgID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false,false) : d);
+                    return ShortMessageAudienceRepo.DataList.Where(d => d.MsgID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false,false) : d).ToList();
 
                 IEnumerable<ShortMessageAudience> qr = ShortMessageAudienceRepo.DataList.Where(d => d.MsgID == entity.ID);
 
@@ -1195,7 +1197,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 bool valid;
                 qr = qp.GenQuery(cntx, null, out valid);
                 if(valid)
-                    return qr.Select(d => shallowCopy ? d.ShallowCopy(false,false) : d);
+                    return qr.Select(d => shallowCopy ? d.ShallowCopy(false,false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1226,7 +1228,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
 
                 if (queryptr == null)
-                    return DataList.Where(d => d.ReplyToID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false,false) : d);
+                    return DataList.Where(d => d.ReplyToID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false,false) : d).ToList();
 
                 // Direct replies are the messages whose ReplyToID equals this message's ID.
                 IEnumerable<ShortMessage> qr = DataList.Where(d => d.ReplyToID == entity.ID);
@@ -1239,7 +1241,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 bool valid;
                 qr = qp.GenQuery(cntx, null, out valid);
                 if(valid)
-                    return qr.Select(d => shallowCopy ? d.ShallowCopy(false,false) : d);
+                    return qr.Select(d => shallowCopy ? d.ShallowCopy(false,false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1500,7 +1502,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         else
                         {
                             var remlist = new List<EntityAbs<ShortMessage>>();
-                            foreach (var r in d)
+                            foreach (var r in dx)
                             {
                                 // IsEntityIdentical decides the match. Only the first level below
                                 // a parent is checked against known_cn.
@@ -1624,7 +1626,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     if (maxcount != null)
                         res = res.Take(maxcount.Value);
 
-                    return res;
+                    return res.ToList();
                 }
 
                 var e = DataList.Select(d => d);
@@ -1639,7 +1641,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     if (maxcount != null)
                        qr = qr.Take(maxcount.Value);
 
-                    return qr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return qr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 throw new Exception("syntax error");
@@ -1751,7 +1753,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     var res = e.Select(d => shallowCopy ? d.ShallowCopy(false,false) : d);
                     if (maxcount != null)
                         res = res.Take(maxcount.Value);
-                    return res;
+                    return res.ToList();
                 }
 
 
@@ -1765,7 +1767,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     if (maxcount != null)
                         qr = qr.Take(maxcount.Value);
 
-                    return qr.Select(d => shallowCopy ? d.ShallowCopy(false,false) : d);
+                    return qr.Select(d => shallowCopy ? d.ShallowCopy(false,false) : d).ToList();
                 }
 
                 throw new Exception("syntax error");
