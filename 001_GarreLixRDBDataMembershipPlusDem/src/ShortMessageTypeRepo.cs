@@ -129,7 +129,7 @@ current.ShortMessageEnum = ShortMessageRepo.DataList.Where(d=>d.TypeID == genera
 						unsaved.RemoveAt(cnt);
 				}
 				entity.ChangedShortMessages = unsaved.ToArray();
-				entity.ChangedShortMessages = null;
+				if(unsaved.Count == 0) entity.ChangedShortMessages = null;
 			}
 			return upRes;
 		}
@@ -175,6 +175,8 @@ current.ShortMessageEnum = ShortMessageRepo.DataList.Where(d=>d.TypeID == genera
 		public override ShortMessageType RepoLoadEntityGraphRecurs(CallContext cntx, Int32 _ID, 
 			EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets){
 			var ent = RepoLookupByKey(cntx, _ID);
+			if(ent == null)
+				return null;
 			RepoLoadDependOnsRecurs(cntx, ent, excludedSets, futherDrillSets);
 			RepoLoadDependentsRecurs(cntx, ent, excludedSets, futherDrillSets);
 			return ent;
@@ -201,13 +203,13 @@ current.ShortMessageEnum = ShortMessageRepo.DataList.Where(d=>d.TypeID == genera
 			Boolean passed;
 			lock(SyncRoot){
 				if(queryptr == null)
-					return ShortMessageRepo.DataList.Where(d=>d.TypeID == entity.ID).Select(d=>shallowCopy ? d.ShallowCopy() : d);
+					return ShortMessageRepo.DataList.Where(d=>d.TypeID == entity.ID).Select(d=>shallowCopy ? d.ShallowCopy() : d).ToList();
 				tmp = ShortMessageRepo.DataList.Where(d=>d.TypeID == entity.ID);
 				var qprv = queryptr.Provider as ShortMessageRepoBase.QueryProvider;
 				qprv.Source = tmp;
 				tmp = qprv.GenQuery(cntx, null, out passed);
 				if(passed)
-					return tmp.Select(d=>shallowCopy ? d.ShallowCopy() : d);
+					return tmp.Select(d=>shallowCopy ? d.ShallowCopy() : d).ToList();
 				else
 					throw new Exception("syntax error");
 			}
@@ -272,7 +274,7 @@ current.ShortMessageEnum = ShortMessageRepo.DataList.Where(d=>d.TypeID == genera
 					// maxcount limits the result only when it is given.
 					if(maxcount != null)
 						temp1 = temp1.Take(maxcount.Value);
-					return temp1;
+					return temp1.ToList();
 				}
 				IEnumerable<ShortMessageType> tmp = DataList.Select(d=>d);
 				var qprv = queryptr.Provider as QueryProvider;
@@ -281,7 +283,7 @@ current.ShortMessageEnum = ShortMessageRepo.DataList.Where(d=>d.TypeID == genera
 				if(passed){
 					if(maxcount != null)
 						tmp = tmp.Take(maxcount.Value);
-					return tmp.Select(d=>shallowCopy ? d.ShallowCopy() : d);
+					return tmp.Select(d=>shallowCopy ? d.ShallowCopy() : d).ToList();
 				}
 				else
 					throw new Exception("syntax error");
