@@ -418,8 +418,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 		}
 
 		/// <summary>
-		/// The sequence returned is lazy and is enumerated by the caller after the lock has been
-		/// released. With shallowCopy false, callers get the live stored rows.
+		/// The sequence returned is built into a list while the lock is held. With shallowCopy
+		/// false, callers get the live stored rows.
 		/// </summary>
 		private IEnumerable<SignalRHostState> _Query(CallContext cntx, SortToken queryptr, int? maxcount = null, bool shallowCopy = true)
 		{
@@ -440,7 +440,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						ret = ret.Take(maxcount.Value);
 					}
 
-					return ret;
+					return ret.ToList();
 				}
 
 				IEnumerable<SignalRHostState> recs = DataList.Select(d => d);
@@ -457,7 +457,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						ret = ret.Take(maxcount.Value);
 					}
 
-					return ret.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+					return ret.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 				}
 				else
 					throw new Exception("syntax error");
@@ -593,7 +593,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						recs = recs.Take(maxcount.Value);
 					}
 
-					return recs;
+					return recs.ToList();
 				}
 
 				recs = DataList.Where(d => constraints.ApplicationIDWrap != null ? d.ApplicationID == constraints.ApplicationIDWrap.KeyValue : true);
@@ -610,7 +610,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						recs = recs.Take(maxcount.Value);
 					}
 
-					return recs.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+					return recs.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 				}
 				else
 					throw new Exception("syntax error");
