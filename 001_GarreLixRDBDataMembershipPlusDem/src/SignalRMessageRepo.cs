@@ -388,7 +388,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     if (maxcount != null)
                         src = src.Take(maxcount.Value);
 
-                    return src;
+                    return src.ToList();
                 }
 
                 var entquery = from d in DataList
@@ -405,8 +405,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     if (maxcount != null)
                         src0 = src0.Take(maxcount.Value);
-                    return from d in src0
-                           select shallowCopy ? d.ShallowCopy(false, false) : d;
+                    return (from d in src0
+                           select shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 throw new Exception("syntax error");
@@ -509,7 +509,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     if (maxcount != null)
                         src = src.Take(maxcount.Value);
 
-                    return src;
+                    return src.ToList();
                 }
 
                 var entquery = from d in DataList
@@ -528,8 +528,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     if (maxcount != null)
                         src0 = src0.Take(maxcount.Value);
 
-                    return from d in src0
-                           select shallowCopy ? d.ShallowCopy(false, false) : d;
+                    return (from d in src0
+                           select shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 throw new Exception("syntax error");
