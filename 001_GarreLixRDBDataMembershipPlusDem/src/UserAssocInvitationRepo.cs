@@ -346,6 +346,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						String _FromUserID, String _ToUserID, EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets)
         {
             var entity = RepoLookupByKey(cntx, _FromUserID, _ToUserID);
+            if (entity == null)
+                return null;
             // The message is lazy and is not filled in by the key lookup, so it is loaded
             // separately and marked as loaded.
             entity.InvitationMessage = RepoLoadEntityInvitationMessage(cntx, _FromUserID, _ToUserID).Item1;
@@ -514,11 +516,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			{
 			    if (queryptr == null) // handle case queryptr is null, short-circuit method
 				{
-				    var basequery = DataList.Select(d => shallowCopy ? d.ShallowCopy() : d);
+				    var basequery = DataList.Select(d => shallowCopy ? d.ShallowCopy() : d).ToList().AsEnumerable();
 				    
 				    if (maxcount != null)
                         basequery = basequery.Take((int)maxcount);
-                    return basequery;
+                    return basequery.ToList();
 				}
 
 			    IEnumerable<UserAssocInvitation> processed = DataList.Select(d => d);
@@ -531,7 +533,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     {
 						if (maxcount != null)
 							processed = processed.Take((int)maxcount);
-                        return processed.Select(d => shallowCopy ? d.ShallowCopy() : d);
+                        return processed.Select(d => shallowCopy ? d.ShallowCopy() : d).ToList();
 					} 
                     else 
 					    throw new Exception("syntax error");
@@ -629,7 +631,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
 				    if (maxcount != null)
                         basequery = basequery.Take((int)maxcount);
-                    return basequery;
+                    return basequery.ToList();
 				}
 
 			    IEnumerable<UserAssocInvitation> processed = DataList.Where(d => (constraints.FromUserIDWrap != null ? d.FromUserID == constraints.FromUserIDWrap.KeyValue : true))
@@ -644,7 +646,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				    {
 						if (maxcount != null)
 							processed = processed.Take((int)maxcount);
-				        return processed.Select(d => shallowCopy ? d.ShallowCopy() : d);
+				        return processed.Select(d => shallowCopy ? d.ShallowCopy() : d).ToList();
 					}
 				    else 
 					    throw new Exception("syntax error");
