@@ -472,8 +472,10 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 		                                                          EntitySetType[] excludedSets,
 		                                                          EntitySetRelation[] futherDrillSets)
 		{
-			// The lookup may return null, in which case the next line throws.
+			// The lookup may return null, in which case null is returned.
 			var entity = this.RepoLookupByKey(cntx, _FromUserID, _ToUserID, _TypeID);
+			if (entity == null)
+				return null;
 
 			// The memo is read separately because lookups do not mark it loaded; IsAssocMemoLoaded
 			// tells a later save to keep this memo.
@@ -735,8 +737,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 		{
 			lock(SyncRoot)
 			{
-				// The result is lazy and is only enumerated after the lock is released, so list
-				// changes from other threads can show up during enumeration.
+				// The result is built into a list while the lock is held, so list changes from
+				// other threads do not show up during enumeration.
 				IEnumerable<UserAssociation> query = DataList.Select(d => d);
 		
 				if(queryptr == null)
@@ -744,9 +746,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 					query = DataList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
 
 					if(maxcount != null)
-						return query.Take(maxcount.Value);
+						return query.Take(maxcount.Value).ToList();
 					else
-						return query;
+						return query.ToList();
 				}
             
 				var rootProvider = queryptr.Provider as UserAssociationRepoBase.QueryProvider;
@@ -759,7 +761,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
 				if(maxcount != null)
 					query = query.Take(maxcount.Value);
-				return query.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+				return query.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 			}
 		}
 
@@ -891,9 +893,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 					
 				                          ).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
 					if(maxcount != null)
-						return query.Take(maxcount.Value);
+						return query.Take(maxcount.Value).ToList();
 					else
-						return query;
+						return query.ToList();
 				}
 
 				query = DataList.Where(d => 
@@ -915,7 +917,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				{
 					if(maxcount != null)
 						query = query.Take(maxcount.Value);
-					return query.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+					return query.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 				}
 
 				throw new Exception("syntax error");
