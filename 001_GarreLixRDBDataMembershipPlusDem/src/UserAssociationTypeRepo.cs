@@ -259,8 +259,10 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
 		public override UserAssociationType RepoLoadEntityGraphRecurs(CallContext cntx, int _ID, EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets)
 		{
-			// If the key is not found, the entity is null and is passed on to the loaders as null.
+			// If the key is not found, null is returned and nothing is loaded.
 			var entity = this.RepoLookupByKey(cntx, _ID);
+			if (entity == null)
+				return null;
 			RepoLoadDependOnsRecurs(cntx, entity, excludedSets, futherDrillSets);
 			RepoLoadDependentsRecurs(cntx, entity, excludedSets, futherDrillSets);
 			return entity;
@@ -299,7 +301,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			if (queryptr == null)
 			{
 				return 
-					EventCalendarShareCircleRepo.DataList.Where(d => d.AssocTypeID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy() : d)
+					EventCalendarShareCircleRepo.DataList.Where(d => d.AssocTypeID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy() : d).ToList()
 					;
 			}
 			else
@@ -312,7 +314,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			if (isLimbo)
 			{
 				return result
-					.Select(d => shallowCopy ? d.ShallowCopy() : d)
+					.Select(d => shallowCopy ? d.ShallowCopy() : d).ToList()
 					;
 			}
 			}
@@ -338,7 +340,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			if (queryptr == null)
 			{
 				return 
-					UserAssociationRepo.DataList.Where(d => d.TypeID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy() : d)
+					UserAssociationRepo.DataList.Where(d => d.TypeID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy() : d).ToList()
 					;
 			}
 			else
@@ -351,7 +353,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			if (isLimbo)
 			{
 				return result
-					.Select(d => shallowCopy ? d.ShallowCopy() : d)
+					.Select(d => shallowCopy ? d.ShallowCopy() : d).ToList()
 					;
 			}
 			}
@@ -454,7 +456,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				// shallow copy, so only kept items are copied.
 				if (maxcount != null)
 					result = result.Take(maxcount.Value);
-				return result;
+				return result.ToList();
 			}
 			else
 			{
@@ -468,7 +470,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				if (maxcount != null)
 					itemset = itemset.Take(maxcount.Value);
 				return itemset
-					.Select(d => shallowCopy ? d.ShallowCopy() : d)
+					.Select(d => shallowCopy ? d.ShallowCopy() : d).ToList()
 					;
 			}
 			else
