@@ -681,13 +681,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 IEnumerable<UserDetail> query;
                 if (queryptr == null)
                 {
-                    // The lambda runs on enumeration, not here; the lazy sequence is returned
-                    // after the lock is released, so copying and Take happen outside SyncRoot
-                    // while the list may be changing.
+                    // The sequence is turned into a list before the lock is released, so copying
+                    // and Take happen inside SyncRoot.
                     query = DataList.Select(d => shallowCopy ? d.ShallowCopy(false) : d);
                     if (maxcount != null)
                         query = query.Take((int)maxcount);
-                    return query;
+                    return query.ToList();
                 }
                 else
                 {
@@ -701,8 +700,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         if (maxcount != null)
                             query = query.Take((int)maxcount);
                         // Take is applied before the copy projection, so only up to maxcount items
-                        // are copied; enumeration still happens after the lock is released.
-                        return query.Select(d => shallowCopy ? d.ShallowCopy(false) : d);
+                        // are copied, inside the lock.
+                        return query.Select(d => shallowCopy ? d.ShallowCopy(false) : d).ToList();
                     }
                     else
                     {
@@ -826,7 +825,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     .Select(d => shallowCopy ? d.ShallowCopy(false) : d);
                     if (maxcount != null)
                         query = query.Take((int)maxcount);
-                    return query;
+                    return query.ToList();
                 }
                 else
                 {
@@ -845,7 +844,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         // As in _Query, the filter, Take and copy all run when the caller
                         // enumerates, after SyncRoot is released, so the constraint values are
                         // read at that time too.
-                        return query.Select(d => shallowCopy ? d.ShallowCopy(false) : d);
+                        return query.Select(d => shallowCopy ? d.ShallowCopy(false) : d).ToList();
                     }
                     else
                     {
