@@ -281,12 +281,16 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				}
 				else 
 				{
-				    if(cntx.IgnoreInvalideItems) result.OpStatus |= (int)UpdateOpStatus.UpdateBlocked;
+				    if(cntx.IgnoreInvalideItems)
+				    {
+				        result.OpStatus |= (int)UpdateOpStatus.UpdateBlocked;
+				        return result;
+				    }
 				    else throw new Exception("Overwriting existing entity is not allowed");
 				}
 			}
 			
-			// After any path that reaches here, including Exists and UpdateBlocked, the caller's
+			// After any path that reaches here, including Exists, the caller's
 			// entity is marked as saved and clean.
 			entity.IsPersisted = true;
 			entity.IsEntityChanged = false;
@@ -489,7 +493,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				{
 					var tmp = from d in DataList select shallowCopy ? d.ShallowCopy() : d;
 					if(maxcount != null) tmp = tmp.Take(maxcount.Value);
-					return tmp;
+					return tmp.ToList();
 				}
 				else
 				{				
@@ -501,7 +505,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 					if(first) 
 					{
 						if(maxcount != null) tmp = tmp.Take(maxcount.Value);
-						return from d in tmp select shallowCopy ? d.ShallowCopy() : d;
+						return (from d in tmp select shallowCopy ? d.ShallowCopy() : d).ToList();
 					}
 					else throw new Exception("syntax error");
 				}
@@ -590,7 +594,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						where (constraints.GroupIDWrap != null ? d.GroupID == constraints.GroupIDWrap.KeyValue : true) && (constraints.RoleIDWrap != null ? d.RoleID == constraints.RoleIDWrap.KeyValue : true)
 						select shallowCopy ? d.ShallowCopy() : d;
 					if(maxcount != null) tmp = tmp.Take(maxcount.Value);
-					return tmp;
+					return tmp.ToList();
 				}
 				else
 				{
@@ -603,7 +607,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 					if(first) 
 					{
 						if(maxcount != null) tmp = tmp.Take(maxcount.Value);
-						return from d in tmp select shallowCopy ? d.ShallowCopy() : d;	
+						return (from d in tmp select shallowCopy ? d.ShallowCopy() : d).ToList();	
 					}					
 					else throw new Exception("syntax error");		
 				}
