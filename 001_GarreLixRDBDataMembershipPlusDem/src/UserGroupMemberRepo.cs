@@ -418,7 +418,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                          var repo = new UserGroupRepo();
                          if (entity.UserGroupRef == null) entity.UserGroupRef = LoadUpperUserGroupRef(cntx, entity);
                          
-                         if (!entity.UserGroupRef.IsGroupDescriptionLoaded) 
+                         if (entity.UserGroupRef != null && !entity.UserGroupRef.IsGroupDescriptionLoaded) 
                          {
                              entity.UserGroupRef.GroupDescription = repo.RepoLoadEntityGroupDescription(cntx, entity.UserGroupRef.ID).Item1;
                              entity.UserGroupRef.IsGroupDescriptionLoaded = true;
@@ -429,7 +429,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 		                if (futherDrillSets != null)
 		                {
 							var targetSet = futherDrillSets.Where(d => d.SetType == EntitySetType.UserGroup).SingleOrDefault();
-							if (targetSet != null)
+							if (targetSet != null && entity.UserGroupRef != null)
 							{
 								// A fresh list is built so the caller's array is not modified.
 								// Adding UserGroupMember stops the drill from coming back to this
@@ -528,7 +528,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 							// applied before, so both yield at most maxcount items.
 							queryResult = DataList.Select(d => shallowCopy ? d.ShallowCopy() : d);
 			                if (maxcount != null) queryResult = queryResult.Take(maxcount.Value);
-							return queryResult;
+							return queryResult.ToList();
 						}
 
                         queryResult = DataList.Select(d => d);
@@ -541,7 +541,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         if (success)
 			                {
 			                    if (maxcount != null) queryResult = queryResult.Take(maxcount.Value);
-		                        return queryResult.Select(d => shallowCopy ? d.ShallowCopy() : d);
+		                        return queryResult.Select(d => shallowCopy ? d.ShallowCopy() : d).ToList();
 			                }
 			            else throw new Exception("syntax error");
                     }
@@ -641,7 +641,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						{
 							var preResult = DataList.Where(d => (constraints.UserGroupIDWrap != null ? d.UserGroupID == constraints.UserGroupIDWrap.KeyValue : true) && (constraints.UserIDWrap != null ? d.UserID == constraints.UserIDWrap.KeyValue : true)).Select(d => shallowCopy ? d.ShallowCopy() : d);
 			                if (maxcount != null) preResult = preResult.Take(maxcount.Value);
-							return preResult;
+							return preResult.ToList();
 						}
 
 						var queryResult1 = DataList.Where(d => (constraints.UserGroupIDWrap != null ? d.UserGroupID == constraints.UserGroupIDWrap.KeyValue : true) && (constraints.UserIDWrap != null ? d.UserID == constraints.UserIDWrap.KeyValue : true));
@@ -653,7 +653,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         if (success)
 			                {
 								if (maxcount != null) queryResult2 = queryResult2.Take(maxcount.Value);
-		                        return queryResult2.Select(d => shallowCopy ? d.ShallowCopy() : d);
+		                        return queryResult2.Select(d => shallowCopy ? d.ShallowCopy() : d).ToList();
 			                }
 			            else throw new Exception("syntax error");
 
