@@ -369,8 +369,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             entity.IsGroupPassphraseModified = false;
 
             // Changed children are saved only after this entity has its final ID, which is stamped
-            // into each child's foreign key. skipped is meant to end up holding the failed items,
-            // but the property is set to null straight after, so the failures are not kept.
+            // into each child's foreign key. skipped ends up holding the failed items, and the
+            // property is set to null only when none failed, so the failures are kept.
             if (entity.ChangedAnnouncements != null)
             {
                 var del = 0;
@@ -390,7 +390,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         del++;
                 }
                 entity.ChangedAnnouncements = skipped.ToArray();
-                entity.ChangedAnnouncements = null;
+                if (skipped.Count == 0)
+                    entity.ChangedAnnouncements = null;
             }
             if (entity.ChangedEventCalendars != null)
             {
@@ -408,7 +409,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         del++;
                 }
                 entity.ChangedEventCalendars = skipped.ToArray();
-                entity.ChangedEventCalendars = null;
+                if (skipped.Count == 0)
+                    entity.ChangedEventCalendars = null;
             }
             if (entity.ChangedShortMessages != null)
             {
@@ -426,7 +428,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         del++;
                 }
                 entity.ChangedShortMessages = skipped.ToArray();
-                entity.ChangedShortMessages = null;
+                if (skipped.Count == 0)
+                    entity.ChangedShortMessages = null;
             }
             if (entity.ChangedUserGroupAdminRoles != null)
             {
@@ -444,7 +447,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         del++;
                 }
                 entity.ChangedUserGroupAdminRoles = skipped.ToArray();
-                entity.ChangedUserGroupAdminRoles = null;
+                if (skipped.Count == 0)
+                    entity.ChangedUserGroupAdminRoles = null;
             }
             if (entity.ChangedUserGroupMembers != null)
             {
@@ -462,7 +466,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         del++;
                 }
                 entity.ChangedUserGroupMembers = skipped.ToArray();
-                entity.ChangedUserGroupMembers = null;
+                if (skipped.Count == 0)
+                    entity.ChangedUserGroupMembers = null;
             }
             // Child groups are saved by recursion with ParentID set to this group, so a whole
             // changed subtree is written in one call.
@@ -481,7 +486,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         del++;
                 }
                 entity.ChangedUserGroups = skipped.ToArray();
-                entity.ChangedUserGroups = null;
+                if (skipped.Count == 0)
+                    entity.ChangedUserGroups = null;
             }
             
             return result;
@@ -744,8 +750,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
         }
         /// <summary>
         /// With a query pointer the provider filters or sorts the pre-filtered children. The
-        /// provider is shared state that is changed by setting Source. The result stays deferred
-        /// and is enumerated outside the lock.
+        /// provider is shared state that is changed by setting Source. The result is gathered
+        /// inside the lock.
         /// </summary>
         private IEnumerable<Announcement> _QueryLowerAnnouncements(CallContext cntx, UserGroup entity, SortToken queryptr, bool shallowCopy)
         {
@@ -756,7 +762,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     return AnnouncementRepo.DataList
                     .Where(d => d.GroupID == entity.ID)
-                    .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
                 else
                 {
@@ -769,7 +775,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     var success = false;
                     ptr = qryprvdr.GenQuery(cntx, null, out success);
                     if (success)
-                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                     else
                         throw new Exception("syntax error");
 
@@ -793,7 +799,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     return EventCalendarRepo.DataList
                     .Where(d => d.GroupID == entity.ID)
-                    .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
                 else
                 {
@@ -804,7 +810,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     var success = false;
                     ptr = qryprvdr.GenQuery(cntx, null, out success);
                     if (success)
-                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                     else
                         throw new Exception("syntax error");
 
@@ -828,7 +834,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     return ShortMessageRepo.DataList
                     .Where(d => d.GroupID == entity.ID)
-                    .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
                 else
                 {
@@ -839,7 +845,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     var success = false;
                     ptr = qryprvdr.GenQuery(cntx, null, out success);
                     if (success)
-                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                     else
                         throw new Exception("syntax error");
 
@@ -863,7 +869,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     return UserGroupAdminRoleRepo.DataList
                     .Where(d => d.GroupID == entity.ID)
-                    .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
                 else
                 {
@@ -874,7 +880,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     var success = false;
                     ptr = qryprvdr.GenQuery(cntx, null, out success);
                     if (success)
-                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                     else
                         throw new Exception("syntax error");
 
@@ -898,7 +904,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     return UserGroupMemberRepo.DataList
                     .Where(d => d.UserGroupID == entity.ID)
-                    .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
                 else
                 {
@@ -909,7 +915,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     var success = false;
                     ptr = qryprvdr.GenQuery(cntx, null, out success);
                     if (success)
-                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                     else
                         throw new Exception("syntax error");
 
@@ -933,7 +939,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     return DataList
                     .Where(d => d.ParentID == entity.ID)
-                    .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
                 else
                 {
@@ -944,7 +950,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     var success = false;
                     ptr = qryprvdr.GenQuery(cntx, null, out success);
                     if (success)
-                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                        return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                     else
                         throw new Exception("syntax error");
 
@@ -1199,9 +1205,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         else
                         {
                             var temp = new List<EntityAbs<UserGroup>>();
-                            // This enumerates cns again, which makes a second set of node objects
-                            // apart from the nodes that were added above.
-                            foreach(var node in cns)
+                            // This goes over the same node objects that were added above.
+                            foreach(var node in nodes)
                             {
                                 if(node.DataBehind.IsEntityIdentical(known_cn.DataBehind))
                                     temp.Add(known_cn);
@@ -1312,15 +1317,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 IEnumerable<UserGroup> ptr;
                 if (queryptr == null)
                 {
-                    // Query results here are deferred LINQ chains over the shared list. Returning
-                    // them ends the lock, and enumeration later runs unlocked against a list that
-                    // other calls may change.
+                    // Query results here are gathered into lists before the lock ends, so later
+                    // changes to the shared list do not reach them.
                     ptr = DataList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                     if (maxcount != null)
                         ptr = ptr.Take(maxcount.Value);
                     // With shallowCopy false, the caller gets the stored instances themselves, and
                     // changes to them alter the store directly.
-                    return ptr;
+                    return ptr.ToList();
                 }
 
                 ptr = DataList.Select(d => d);
@@ -1334,7 +1338,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         ptr = ptr.Take(maxcount.Value);
                     // Take is applied before the copy projection, so at most maxcount items are
                     // copied.
-                    return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
                 else
                     throw new Exception("syntax error");
@@ -1437,7 +1441,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         .Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                     if (maxcount != null)
                         ptr = ptr.Take(maxcount.Value);
-                    return ptr;
+                    return ptr.ToList();
                 }
 
                 ptr = DataList
@@ -1453,7 +1457,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     if (maxcount != null)
                         ptr = ptr.Take(maxcount.Value);
-                    return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
                 else
                     throw new Exception("syntax error");
