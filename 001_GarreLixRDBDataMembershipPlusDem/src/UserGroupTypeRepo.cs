@@ -185,7 +185,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedUserGroups = items.ToArray();
-                entity.ChangedUserGroups = null;
+                if (items.Count == 0)
+                    entity.ChangedUserGroups = null;
             }
             #endregion
 
@@ -259,6 +260,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
         public override UserGroupType RepoLoadEntityGraphRecurs(CallContext cntx, int _ID, EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets)
         {
             var result = RepoLookupByKey(cntx, _ID);
+            if (result == null)
+                return null;
 
             RepoLoadDependOnsRecurs(cntx, result, excludedSets, futherDrillSets);
             RepoLoadDependentsRecurs(cntx, result, excludedSets, futherDrillSets);
@@ -305,7 +308,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 Monitor.Enter(SyncRoot, ref lockTaken);
 
                 if (queryptr == null)
-                    return UserGroupRepo.DataList.Where(d => d.GroupTypeID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false,false) : d);
+                    return UserGroupRepo.DataList.Where(d => d.GroupTypeID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false,false) : d).ToList();
 
                 source = UserGroupRepo.DataList.Where(d => d.GroupTypeID == entity.ID);
                 var lqp = queryptr.Provider as UserGroupRepoBase.QueryProvider;
@@ -314,7 +317,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     bool ok;
                     source = lqp.GenQuery(cntx, null, out ok);
                     if (ok)
-                        return source.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                        return source.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 throw new Exception("syntax error");
@@ -413,7 +416,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     if (maxcount != null)
                         result = result.Take(maxcount.Value);
 
-                    return result;
+                    return result.ToList();
                 }
 
                 result = DataList.Select(d => d);
@@ -430,7 +433,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         if (maxcount != null)
                             result = result.Take(maxcount.Value);
 
-                        return result.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                        return result.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                     }
                 }
 
