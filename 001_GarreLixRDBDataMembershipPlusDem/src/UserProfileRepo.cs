@@ -590,10 +590,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             lock (SyncRoot)
             {
                 IEnumerable<UserProfile> res;
-                // With no query token the projected sequence is returned unmaterialised, so
-                // enumeration happens after the lock is released and sees whatever DataList holds
-                // at that moment.
-                if (queryptr == null) { res = DataList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d); if (maxcount != null) res = res.Take(maxcount.Value); return res; } else res = DataList.Select(d => d); // this line is created for later refactoring  
+                // With no query token the projected sequence is materialised while the lock is
+                // still held, so it reflects DataList at that moment.
+                if (queryptr == null) { res = DataList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d); if (maxcount != null) res = res.Take(maxcount.Value); return res.ToList(); } else res = DataList.Select(d => d); // this line is created for later refactoring  
                 if (queryptr != null)
                 {
                     var qu = queryptr.Provider as QueryProvider;
@@ -603,10 +602,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     if (suc)
                     {
                         if (maxcount != null) res = res.Take(maxcount.Value);
-                        // The Select is deferred, so copying (or not) runs when the caller
-                        // enumerates, outside the lock; RepoQuery passes shallowCopy false and
+                        // Copying (or not) runs inside the lock; RepoQuery passes shallowCopy false and
                         // therefore hands out the live stored instances.
-                        return res.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                        return res.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                     }
                     else throw new Exception("syntax error");
                 }
@@ -691,9 +689,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     res = DataList.Where(d => (constraints.ApplicationIDWrap != null ? d.ApplicationID == constraints.ApplicationIDWrap.KeyValue : true) && (constraints.TypeIDWrap != null ? d.TypeID == constraints.TypeIDWrap.KeyValue : true) && (constraints.UserIDWrap != null ? d.UserID == constraints.UserIDWrap.KeyValue : true)).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
                     if (maxcount != null) res = res.Take(maxcount.Value);
-                    // As with the unconstrained query, this sequence is lazy and is only evaluated
-                    // after the lock has been left.
-                    return res;
+                    // As with the unconstrained query, this sequence is materialised before the
+                    // lock is left.
+                    return res.ToList();
                 }
                 else res = DataList.Where(d => (constraints.ApplicationIDWrap != null ? d.ApplicationID == constraints.ApplicationIDWrap.KeyValue : true) && (constraints.TypeIDWrap != null ? d.TypeID == constraints.TypeIDWrap.KeyValue : true) && (constraints.UserIDWrap != null ? d.UserID == constraints.UserIDWrap.KeyValue : true)); // this line is created for later refactoring 
                 if (queryptr != null)
@@ -705,7 +703,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     if (suc)
                     {
                         if (maxcount != null) res = res.Take(maxcount.Value);
-                        return res.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                        return res.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                     }
                     else throw new Exception("syntax error");
                 }
