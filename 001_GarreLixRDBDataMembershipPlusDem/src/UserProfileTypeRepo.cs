@@ -177,9 +177,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 		
 				entity.ChangedUserProfiles=m.ToArray();
 				
-				// The list of unsaved children is discarded right after being built, so the entity
-				// always leaves with no pending changed profiles.
-				entity.ChangedUserProfiles=null;
+				// When every child was saved, the list is cleared so that the entity leaves with no
+				// pending changed profiles.
+				if(m.Count==0) entity.ChangedUserProfiles=null;
 			}
 	
 			return result;
@@ -278,16 +278,15 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			{
 				if(queryptr==null)
 				{
-					// The result is a lazy query; it is evaluated after the lock is released, so
-					// it sees whatever the list holds at that time.
-					return UserProfileRepo.DataList.Where(d=>d.TypeID==entity.ID).Select(d=>shallowCopy?d.ShallowCopy(false,false):d);
+					// The result is gathered while the lock is held.
+					return UserProfileRepo.DataList.Where(d=>d.TypeID==entity.ID).Select(d=>shallowCopy?d.ShallowCopy(false,false):d).ToList();
 				}
 
 				IEnumerable<UserProfile> rows= UserProfileRepo.DataList.Where(d=>d.TypeID==entity.ID);
 				var qprovider=(queryptr.Provider as UserProfileRepoBase.QueryProvider);
 				qprovider.Source=rows;
 				rows=qprovider.GenQuery(cntx,null,out var handled);
-				if(handled) return rows.Select(d=>shallowCopy?d.ShallowCopy(false,false):d);
+				if(handled) return rows.Select(d=>shallowCopy?d.ShallowCopy(false,false):d).ToList();
 				
 				throw new Exception("syntax error");
 			}
@@ -370,7 +369,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 					rows=DataList.Select(d=>shallowCopy?d.ShallowCopy(false,false):d);
 					if(maxcount!=null)
 						rows=rows.Take((Int32)maxcount);
-					return rows;
+					return rows.ToList();
 				}
 
 				rows=DataList.Select(d=>d);
@@ -383,7 +382,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 					if(maxcount!=null)
 						rows=rows.Take((Int32)maxcount);
 						
-					return rows.Select(d=>shallowCopy?d.ShallowCopy(false,false):d);
+					return rows.Select(d=>shallowCopy?d.ShallowCopy(false,false):d).ToList();
 				}
 				
 				throw new Exception("syntax error");
