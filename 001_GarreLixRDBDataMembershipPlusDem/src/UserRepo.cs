@@ -1139,6 +1139,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
         {
             // The account is copied first, and its graph is then loaded onto that copy.
             User entity = RepoLookupByKey(cntx, _ID);
+            if (entity == null)
+                return null;
 
             RepoLoadDependOnsRecurs(cntx, entity, excludedSets, futherDrillSets);
             RepoLoadDependentsRecurs(cntx, entity, excludedSets, futherDrillSets);
@@ -1179,7 +1181,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 {
                     // With shallowCopy false the stored child objects themselves are yielded. With
                     // true, copies are yielded.
-                    return AnnouncementRepo.DataList.Where(d => d.CreatedUserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return AnnouncementRepo.DataList.Where(d => d.CreatedUserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = AnnouncementRepo.DataList.Where(d => d.CreatedUserID == entity.ID);
@@ -1192,7 +1194,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 // GenQuery reporting failure is surfaced as an exception rather than an empty
                 // result.
@@ -1215,7 +1217,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return CommunicationRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return CommunicationRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = CommunicationRepo.DataList.Where(d => d.UserID == entity.ID);
@@ -1226,7 +1228,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1247,7 +1249,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return EventCalendarRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return EventCalendarRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = EventCalendarRepo.DataList.Where(d => d.UserID == entity.ID);
@@ -1258,7 +1260,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1279,7 +1281,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return EventCalendarRepo.DataList.Where(d => d.CreatedUserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return EventCalendarRepo.DataList.Where(d => d.CreatedUserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = EventCalendarRepo.DataList.Where(d => d.CreatedUserID == entity.ID);
@@ -1290,7 +1292,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1311,7 +1313,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return MemberNotificationRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return MemberNotificationRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = MemberNotificationRepo.DataList.Where(d => d.UserID == entity.ID);
@@ -1322,7 +1324,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1343,7 +1345,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return NotificationTaskScheduleRepo.DataList.Where(d => d.AssignerID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return NotificationTaskScheduleRepo.DataList.Where(d => d.AssignerID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = NotificationTaskScheduleRepo.DataList.Where(d => d.AssignerID == entity.ID);
@@ -1354,7 +1356,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1375,7 +1377,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return ShortMessageAudienceRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return ShortMessageAudienceRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = ShortMessageAudienceRepo.DataList.Where(d => d.UserID == entity.ID);
@@ -1386,7 +1388,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1407,7 +1409,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return ShortMessageRepo.DataList.Where(d => d.FromID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return ShortMessageRepo.DataList.Where(d => d.FromID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = ShortMessageRepo.DataList.Where(d => d.FromID == entity.ID);
@@ -1418,7 +1420,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1439,7 +1441,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return ShortMessageRepo.DataList.Where(d => d.ToID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return ShortMessageRepo.DataList.Where(d => d.ToID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = ShortMessageRepo.DataList.Where(d => d.ToID == entity.ID);
@@ -1450,7 +1452,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1471,7 +1473,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return UserAppMemberRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return UserAppMemberRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = UserAppMemberRepo.DataList.Where(d => d.UserID == entity.ID);
@@ -1482,7 +1484,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1503,7 +1505,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return UserAssociationRepo.DataList.Where(d => d.FromUserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return UserAssociationRepo.DataList.Where(d => d.FromUserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = UserAssociationRepo.DataList.Where(d => d.FromUserID == entity.ID);
@@ -1514,7 +1516,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1535,7 +1537,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return UserAssociationRepo.DataList.Where(d => d.ToUserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return UserAssociationRepo.DataList.Where(d => d.ToUserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = UserAssociationRepo.DataList.Where(d => d.ToUserID == entity.ID);
@@ -1546,7 +1548,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1567,7 +1569,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return UserAssocInvitationRepo.DataList.Where(d => d.FromUserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return UserAssocInvitationRepo.DataList.Where(d => d.FromUserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = UserAssocInvitationRepo.DataList.Where(d => d.FromUserID == entity.ID);
@@ -1578,7 +1580,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1599,7 +1601,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return UserAssocInvitationRepo.DataList.Where(d => d.ToUserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return UserAssocInvitationRepo.DataList.Where(d => d.ToUserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = UserAssocInvitationRepo.DataList.Where(d => d.ToUserID == entity.ID);
@@ -1610,7 +1612,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1631,7 +1633,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return UserDetailRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return UserDetailRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = UserDetailRepo.DataList.Where(d => d.UserID == entity.ID);
@@ -1642,7 +1644,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1663,7 +1665,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return UserGroupMemberRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return UserGroupMemberRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = UserGroupMemberRepo.DataList.Where(d => d.UserID == entity.ID);
@@ -1674,7 +1676,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1695,7 +1697,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return UserProfileRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return UserProfileRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = UserProfileRepo.DataList.Where(d => d.UserID == entity.ID);
@@ -1706,7 +1708,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1727,7 +1729,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return UsersInRoleRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return UsersInRoleRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = UsersInRoleRepo.DataList.Where(d => d.UserID == entity.ID);
@@ -1738,7 +1740,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1759,7 +1761,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return UsersInRoleRepo.DataList.Where(d => d.AdminID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return UsersInRoleRepo.DataList.Where(d => d.AdminID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = UsersInRoleRepo.DataList.Where(d => d.AdminID == entity.ID);
@@ -1770,7 +1772,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1791,7 +1793,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return UsersRoleHistoryRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return UsersRoleHistoryRepo.DataList.Where(d => d.UserID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = UsersRoleHistoryRepo.DataList.Where(d => d.UserID == entity.ID);
@@ -1802,7 +1804,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -1823,7 +1825,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 if (queryptr == null)
                 {
-                    return UsersRoleHistoryRepo.DataList.Where(d => d.OperatorID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return UsersRoleHistoryRepo.DataList.Where(d => d.OperatorID == entity.ID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 var sourceSet = UsersRoleHistoryRepo.DataList.Where(d => d.OperatorID == entity.ID);
@@ -1834,7 +1836,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var queriedResult = qp.GenQuery(cntx, null, out succeeded);
 
                 if (succeeded)
-                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 
                 throw new Exception("syntax error");
             }
@@ -2336,7 +2338,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     if(maxcount.HasValue)
                         temp0 = temp0.Take(maxcount.Value);
 
-                    return  temp0;
+                    return  temp0.ToList();
                 }
 
                 var sourceSet = DataList.Select(d => d);
@@ -2353,7 +2355,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     if (maxcount.HasValue)
                         queriedResult = queriedResult.Take(maxcount.Value);
 
-                    return  queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                    return  queriedResult.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
                 }
 
                 throw new Exception("syntax error");
