@@ -418,7 +418,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				if(entity.RoleRef == null) entity.RoleRef =  LoadUpperRoleRef(cntx, entity);
 				// The description is fetched separately only once, and the flag stops a repeat
 				// fetch.
-				if(!entity.RoleRef.IsDescriptionLoaded) 
+				if(entity.RoleRef != null && !entity.RoleRef.IsDescriptionLoaded) 
 				{
 					entity.RoleRef.Description = DrillRoleRepo.RepoLoadEntityDescription(cntx, entity.RoleRef.ID).Item1;
 					entity.RoleRef.IsDescriptionLoaded = true;
@@ -506,8 +506,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             return _Query(cntx, queryptr, maxcount , false);
         }
         /// <summary>
-        /// The returned sequence is lazy. Filtering and copying run when the caller enumerates it,
-        /// after the lock has been released.
+        /// The returned sequence is built into a list while the lock is held, so filtering and
+        /// copying finish before the lock is released.
         /// </summary>
         private IEnumerable<UsersRoleHistory> _Query(CallContext cntx, SortToken queryptr, int? maxcount = null, bool shallowCopy=true)
         {
@@ -519,7 +519,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     ltmpSource =(from d in DataList select shallowCopy? d.ShallowCopy(false, false): d);
                     // maxcount caps the result size; null means no cap.
                     if (maxcount != null) ltmpSource = ltmpSource.Take(maxcount.Value);
-                    return ltmpSource;
+                    return ltmpSource.ToList();
                 }
                 ltmpSource = from d in DataList select d;
                 var provider = queryptr.Provider as UsersRoleHistoryRepoBase.QueryProvider;
@@ -528,7 +528,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 if (hasBeenExecuted) {
                     if (maxcount != null) ltmpSource = ltmpSource.Take(maxcount.Value);
                     
-                    return ltmpSource.Select(d=> shallowCopy? d.ShallowCopy(false, false): d);
+                    return ltmpSource.Select(d=> shallowCopy? d.ShallowCopy(false, false): d).ToList();
                 }
                 throw new Exception("syntax error");
             }
@@ -612,7 +612,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     (constraints.UserIDWrap==null? true :d.UserID==constraints.UserIDWrap.KeyValue)) 
                     select shallowCopy? d.ShallowCopy(false, false): d;
                     if (maxcount != null) ltmpSource = ltmpSource.Take(maxcount.Value);
-                    return ltmpSource;
+                    return ltmpSource.ToList();
                 }
                 ltmpSource = from d in DataList where 
                     ((constraints.OperatorIDWrap==null? true :d.OperatorID==constraints.OperatorIDWrap.KeyValue) && 
@@ -625,7 +625,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 if (hasBeenExecuted) 
                 {
                     if (maxcount != null) ltmpSource = ltmpSource.Take(maxcount.Value);
-                    return ltmpSource.Select(d=>shallowCopy? d.ShallowCopy(false, false): d);
+                    return ltmpSource.Select(d=>shallowCopy? d.ShallowCopy(false, false): d).ToList();
                 }
                 else throw new Exception("syntax error");
             }
@@ -696,7 +696,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         // firstEl holds pairs of first and last items, so page n uses entries 2n
                         // and 2n+1.
                         firstEl.Add(entry.ShallowCopy(false, false));
-                        var last = (from p  in ltmpSource  select p).Skip((index + 1) * pgSize - 1).Take(1).Single();
+                        var last = (from p  in ltmpSource  select p).Skip(index * pagesize + pgSize - 1).Take(1).Single();
                         firstEl.Add(last.ShallowCopy(false, false));
                     }
                     var pages = new List<UsersRoleHistoryPage>();
