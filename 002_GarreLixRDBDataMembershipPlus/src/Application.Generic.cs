@@ -467,6 +467,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // A cached lambda can be reused only if it was built on this exact parameter
                 // instance. A lambda bound to a different d cannot be combined with the current
                 // filter body.
+                lock (SeqFilters)
                 if (!SeqFilters.TryGetValue(lastItemId, out al) || (al[2] as System.Linq.Expressions.ParameterExpression) != d)
                 {
                     IExpressionNode seqExpr = CreateParser();
@@ -641,6 +642,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             LocalFilterExpr = pexpr;
             System.Collections.ArrayList al;
             IExpressionNode key = (pexpr != null ? pexpr : _nullExprKey);
+            lock (Predicates)
+            {
             if (refresh || !Predicates.TryGetValue(key, out al))
             {
                 al = new System.Collections.ArrayList();
@@ -695,6 +698,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 FilterExprCode = al[1] as string;
                 _currFilter0 = al[2] as Func<Application_, bool>;
             }
+            }
             CurrFilterExpr = pexpr;
         }
         /// <summary>
@@ -707,12 +711,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
             {
                 BuildinFilter = null;
                 BuildinFilter0 = null;
+                lock (Predicates) Predicates.Clear();
                 return "";
             }
             // Cached predicates contain the old built-in filter inside them, so they must be
             // dropped every time it changes.
             if (Predicates != null)
-                Predicates.Clear();
+                lock (Predicates) Predicates.Clear();
             string code;
             if (BuildinFilter == null)
             {
@@ -735,7 +740,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
         }
         public void RemoveFilter(IExpressionNode key)
         {
-            Predicates.Remove(key);
+            lock (Predicates) Predicates.Remove(key);
         }
 
         /// <summary>
