@@ -443,7 +443,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                         && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>)
                                         && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
                             .Single()
-                            .MakeGenericMethod(new Type[] { typeof(Announcement), typeof(Func<Announcement, bool>) });
+                            .MakeGenericMethod(new Type[] { typeof(Announcement) });
                 }
                 // Any is a static extension method, so the instance argument is null.
                 var call = Expression.Call(null, met, fld, l);
@@ -489,7 +489,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                         && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>)
                                         && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
                             .Single()
-                            .MakeGenericMethod(new Type[] { typeof(Communication), typeof(Func<Communication, bool>) });
+                            .MakeGenericMethod(new Type[] { typeof(Communication) });
                 }
                 var call = Expression.Call(null, met, fld, l);
                 strexpr = translatestr ? String.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("Communication"), extentexpr) : "";
@@ -532,7 +532,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                         && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>)
                                         && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
                             .Single()
-                            .MakeGenericMethod(new Type[] { typeof(EventCalendar), typeof(Func<EventCalendar, bool>) });
+                            .MakeGenericMethod(new Type[] { typeof(EventCalendar) });
                 }
                 var call = Expression.Call(null, met, fld, l);
                 strexpr = translatestr ? String.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("EventCalendar"), extentexpr) : "";
@@ -575,7 +575,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                         && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>)
                                         && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
                             .Single()
-                            .MakeGenericMethod(new Type[] { typeof(MemberNotification), typeof(Func<MemberNotification, bool>) });
+                            .MakeGenericMethod(new Type[] { typeof(MemberNotification) });
                 }
                 var call = Expression.Call(null, met, fld, l);
                 strexpr = translatestr ? String.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("MemberNotification"), extentexpr) : "";
@@ -618,7 +618,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                         && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>)
                                         && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
                             .Single()
-                            .MakeGenericMethod(new Type[] { typeof(Role), typeof(Func<Role, bool>) });
+                            .MakeGenericMethod(new Type[] { typeof(Role) });
                 }
                 var call = Expression.Call(null, met, fld, l);
                 strexpr = translatestr ? String.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("Role"), extentexpr) : "";
@@ -661,7 +661,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                         && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>)
                                         && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
                             .Single()
-                            .MakeGenericMethod(new Type[] { typeof(ShortMessage), typeof(Func<ShortMessage, bool>) });
+                            .MakeGenericMethod(new Type[] { typeof(ShortMessage) });
                 }
                 var call = Expression.Call(null, met, fld, l);
                 strexpr = translatestr ? String.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("ShortMessage"), extentexpr) : "";
@@ -704,7 +704,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                         && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>)
                                         && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
                             .Single()
-                            .MakeGenericMethod(new Type[] { typeof(SignalRHostState), typeof(Func<SignalRHostState, bool>) });
+                            .MakeGenericMethod(new Type[] { typeof(SignalRHostState) });
                 }
                 var call = Expression.Call(null, met, fld, l);
                 strexpr = translatestr ? String.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("SignalRHostState"), extentexpr) : "";
@@ -747,7 +747,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                         && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>)
                                         && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
                             .Single()
-                            .MakeGenericMethod(new Type[] { typeof(SignalRMessage), typeof(Func<SignalRMessage, bool>) });
+                            .MakeGenericMethod(new Type[] { typeof(SignalRMessage) });
                 }
                 var call = Expression.Call(null, met, fld, l);
                 strexpr = translatestr ? String.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("SignalRMessage"), extentexpr) : "";
@@ -790,7 +790,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                         && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>)
                                         && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
                             .Single()
-                            .MakeGenericMethod(new Type[] { typeof(UserAppMember), typeof(Func<UserAppMember, bool>) });
+                            .MakeGenericMethod(new Type[] { typeof(UserAppMember) });
                 }
                 var call = Expression.Call(null, met, fld, l);
                 strexpr = translatestr ? String.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserAppMember"), extentexpr) : "";
@@ -833,7 +833,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                         && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>)
                                         && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
                             .Single()
-                            .MakeGenericMethod(new Type[] { typeof(UserDetail), typeof(Func<UserDetail, bool>) });
+                            .MakeGenericMethod(new Type[] { typeof(UserDetail) });
                 }
                 var call = Expression.Call(null, met, fld, l);
                 strexpr = translatestr ? String.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserDetail"), extentexpr) : "";
@@ -876,7 +876,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                         && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>)
                                         && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
                             .Single()
-                            .MakeGenericMethod(new Type[] { typeof(UserGroup), typeof(Func<UserGroup, bool>) });
+                            .MakeGenericMethod(new Type[] { typeof(UserGroup) });
                 }
                 var call = Expression.Call(null, met, fld, l);
                 strexpr = translatestr ? String.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserGroup"), extentexpr) : "";
@@ -919,7 +919,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                         && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>)
                                         && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
                             .Single()
-                            .MakeGenericMethod(new Type[] { typeof(UserProfile), typeof(Func<UserProfile, bool>) });
+                            .MakeGenericMethod(new Type[] { typeof(UserProfile) });
                 }
                 var call = Expression.Call(null, met, fld, l);
                 strexpr = translatestr ? String.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserProfile"), extentexpr) : "";
