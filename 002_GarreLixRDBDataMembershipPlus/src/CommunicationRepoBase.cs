@@ -1553,7 +1553,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     return null;
                 // The chain is continued from the node the reference reached, not from the
                 // reference itself.
-                if (sn.CurrThenBy != null)
+                if (sn != null && sn.CurrThenBy != null)
                 {
                     sn.CurrThenBy.UpdateQuery(ref results, out suc);
                     if (!suc)
@@ -1653,7 +1653,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 Sorter.Node.Append(ref results, Sorter.Ascending, out sn, out suc);
                 if (!suc)
                     return null;
-                if (sn.CurrThenBy != null)
+                if (sn != null && sn.CurrThenBy != null)
                 {
                     sn.CurrThenBy.UpdateQuery(ref results, out suc);
                     if (!suc)
@@ -1751,7 +1751,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 Sorter.Node.Append(ref results, Sorter.Ascending, out sn, out suc);
                 if (!suc)
                     return null;
-                if (sn.CurrThenBy != null)
+                if (sn != null && sn.CurrThenBy != null)
                 {
                     sn.CurrThenBy.UpdateQuery(ref results, out suc);
                     if (!suc)
