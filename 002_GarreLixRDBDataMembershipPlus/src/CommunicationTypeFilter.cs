@@ -200,7 +200,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // The join to Communications is one-to-many, so unique results are requested to
                 // avoid duplicate CommunicationType rows.
                 joins.UniqueRequired = true;
-                CommunicationTypeRepoBase rd_CommunicationTypeRepo = (cntx.CurrentDBContext as MembershipPlusRepoBase).CreateCommunicationTypeRepo();
+                CommunicationRepoBase rd_CommunicationRepo = (cntx.CurrentDBContext as MembershipPlusRepoBase).CreateCommunicationRepo();
 
                 CommunicationType obj_2 = entity as CommunicationType;
                 if (obj_2 != null)
@@ -256,7 +256,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // restored afterwards; if ToSql throws, it is left pointing at the child.
                 SetRefInfo currRef = joins.CurrentRef;
                 joins.CurrentRef = tmpRef;
-                tmpRef.SetRef = rd_CommunicationTypeRepo;
+                tmpRef.SetRef = rd_CommunicationRepo;
                 // For example, a path built by GetRefPath("_") gets a trailing "." so that nested
                 // column names can be appended.
                 sqlexpr.CurrentPath = tmpRef.GetRefPath("_") + ".";
