@@ -590,9 +590,9 @@ public class DateParser : DataParserBase
         {
             DateTime dt = Deserialize();
             expr = (translatestr ? string.Format(StringResources.UTCTimeFmt, dt.ToShortDateString() + " " + dt.ToShortTimeString()) : "");
-            // The literal is written through DateTime.ToString, so its text follows the current
-            // culture.
-            sqlexpr.FilterExpr.Append("'" + dt + "'");
+            // The literal is written through DateTime.ToString with the invariant culture, so its
+            // text is the same on every machine.
+            sqlexpr.FilterExpr.Append("'" + dt.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + "'");
         }
         else
         {
@@ -604,19 +604,13 @@ public class DateParser : DataParserBase
             object data = info.GetValue(entity, null);
             if (MemberType.IsGenericType && MemberType.GetGenericTypeDefinition() == typeof(System.Nullable<>))
             {
-                info = typeof(Nullable<DateTime>).GetProperty("HasValue"); 
-                bool bHasVal = (bool)info.GetValue(data, null);
-                if (bHasVal)
-                {
-                    info = typeof(Nullable<DateTime>).GetProperty("Value");
-                    data = info.GetValue(data, null);
-                }
-                else
+                bool bHasVal = data != null;
+                if (!bHasVal)
                     sqlexpr.ValueIsNull = true;
             }
 
             if(!sqlexpr.ValueIsNull)
-                sqlexpr.FilterExpr.Append("'" + data  + "'"); 
+                sqlexpr.FilterExpr.Append("'" + (data is DateTime ? ((DateTime)data).ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) : data) + "'"); 
             else
                 sqlexpr.FilterExpr.Append("NULL");
         }
