@@ -224,8 +224,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
         public override IExpressionNode CreateNew()
         {
-            // Only EOF is copied, so the new instance has no ValueFilter until one is assigned.
-            return new DiscreteValuePredicate<ValueType>() { EOF = this.EOF };
+            // The inner filter is cloned first so that EOF can be copied through it.
+            return new DiscreteValuePredicate<ValueType>() { ValueFilter = ValueFilter.Clone(), EOF = this.EOF };
         }
 
         public override void SetValue(object val)
