@@ -493,11 +493,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 {
                                     var methods = typeof(Queryable).GetMethods();
                                     // The Queryable overload takes Expression<Func<T,bool>>, so
-                                    // its generic arguments here are the element type and the
-                                    // delegate type; the lambda lp is passed as a quoted
+                                    // its only generic argument here is the element type; the
+                                    // lambda lp is passed as a quoted
                                     // expression tree, which lets a query provider translate the
                                     // Any call instead of running it in memory.
-                                    mi = methods.Where(m => m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof (IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof (Expression<>)).Single().MakeGenericMethod(typeof(EventCalendarShareCircle), typeof(Func<EventCalendarShareCircle, bool>));
+                                    mi = methods.Where(m => m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof (IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof (Expression<>)).Single().MakeGenericMethod(typeof(EventCalendarShareCircle));
                                 }
                                 var ret = Expression.Call(null, mi, pp, lp);
 
@@ -527,7 +527,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 else
                                 {
                                     var methods = typeof(Queryable).GetMethods();
-                                    mi = methods.Where(m => m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof (IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof (Expression<>)).Single().MakeGenericMethod(typeof(NotificationTaskSchedule), typeof(Func<NotificationTaskSchedule, bool>));
+                                    mi = methods.Where(m => m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof (IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof (Expression<>)).Single().MakeGenericMethod(typeof(NotificationTaskSchedule));
                                 }
                                 var ret = Expression.Call(null, mi, pp, lp);
 
