@@ -264,7 +264,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // toggle asc or desc
                 if (sorters[i].TkName.ToLower() == "asc" || sorters[i].TkName.ToLower() == "desc")
                 {
-                    st.CurrDir = (sorters[i].TkName == "asc" ? st.Directions[0] : st.Directions[1]);
+                    st.CurrDir = (sorters[i].TkName.ToLower() == "asc" ? st.Directions[0] : st.Directions[1]);
                     IsDir = true;
                 }
                 else
@@ -551,6 +551,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         // ParameterExpression. A lambda body built on another parameter cannot be
                         // combined with the current filter, so it is rebuilt and written back into
                         // the same entry.
+                        lock (SeqFilters)
                         if (!SeqFilters.TryGetValue(tgtstr, out l) || l[2] as ParameterExpression != d)
                         {
                             IExpressionNode filt = CreateParser();
@@ -813,6 +814,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     // A dictionary key cannot be null, so a shared placeholder node stands for "no
                     // local filter".
                     var exprkey = pexpr != null ? pexpr : _nullExprKey;
+                    lock (Predicates)
                     if (refresh || !Predicates.TryGetValue(exprkey, out l))
                     {
                         l = new ArrayList();
@@ -876,8 +878,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 /// </summary>
                 public static  String InitGlobalFilter(IExpressionNode pexpr)
                 {
+                    lock (Predicates)
                     if (pexpr == null)
                     {
+                        if(Predicates != null) Predicates.Clear();
                         BuildinFilter = null;
                         BuildinFilter0 = null;
                         return "";
@@ -885,8 +889,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     else
                     {
                         // Cached local filters have the old built-in filter folded in, so all of
-                        // them are dropped. Clearing with null clears only the built-in filter and
-                        // leaves the cache as it is.
+                        // them are dropped. Clearing with null drops them as well.
                         if(Predicates != null) Predicates.Clear();
                         String fltr0;
                         if (BuildinFilter == null)
@@ -912,7 +915,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
                 public void RemoveFilter(IExpressionNode key)
                 {
-                    Predicates.Remove(key);
+                    lock (Predicates) Predicates.Remove(key);
                 }
 
 
@@ -1495,7 +1498,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     Sorter.Node.Append<EventCalendarShareCircle>(ref rlist, Sorter.Ascending, out ns, out suc);
                     if (!suc) return null;
                     // pthen by sorters for tie case ordering
-                    if (ns.CurrThenBy != null)
+                    if (ns != null && ns.CurrThenBy != null)
                     {
                         ns.CurrThenBy.UpdateQuery<EventCalendarShareCircle>(ref rlist, out suc);
                         if (!suc) return null;
@@ -1591,7 +1594,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     Sorter.Node.Append<EventCalendarShareCircle>(ref rlist, Sorter.Ascending, out ns, out suc);
                     if (!suc) return null;
                     // pthen by sorters for tie case ordering
-                    if (ns.CurrThenBy != null)
+                    if (ns != null && ns.CurrThenBy != null)
                     {
                         ns.CurrThenBy.UpdateQuery<EventCalendarShareCircle>(ref rlist, out suc);
                         if (!suc) return null;
