@@ -1009,9 +1009,8 @@ namespace GarreLix.RDB.Data.MembershipPlus {
         /// group early.
         /// </summary>
         void closeGroup( TextToken NextToken ) {
-            // This condition is always true, because EditMode cannot equal both values, so the
-            // method returns before regrouping.
-            if( TextToken.EditMode != TextToken.EditModeType.None ||
+            // Regrouping runs only when no edit is in progress or while block parsing.
+            if( TextToken.EditMode != TextToken.EditModeType.None &&
                 TextToken.EditMode != TextToken.EditModeType.BlockParsing )
                 return;
             if( _followbys != null && curr_followby < _followbys.Count ) {
