@@ -457,7 +457,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
     /// </summary>
     public void ShiftPosition(int delta)
     {
-        ContextID += delta;
+        _contextId += delta;
         if (Entries != null)
         {
             foreach (TextToken tk in Entries)
@@ -476,10 +476,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
         if (_expr.First == null)
             return;
+        _expr.First.ContextID += delta;
         if (_expr.First is UnitPredicateBase)
         {
             UnitPredicateBase uexpr = _expr.First as UnitPredicateBase;
-            uexpr.ContextID += delta;
             if (uexpr.Entries != null)
             {
                 foreach (TextToken entry in uexpr.Entries)
