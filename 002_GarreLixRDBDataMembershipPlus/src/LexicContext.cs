@@ -529,8 +529,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
         }
 
         /// <summary>
-        /// Shared across threads without a lock; each resource id is looked up once and the result
-        /// is kept for the process lifetime.
+        /// Shared across threads under a lock on itself; each resource id is looked up once and the
+        /// result is kept for the process lifetime.
         /// </summary>
         private static Dictionary<string, string> __tcache = new Dictionary<string, string>();
 
@@ -543,6 +543,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
         {
             string str = null;
 
+            lock (__tcache)
+            {
             if (__tcache.TryGetValue(resid, out str))
                 return str;
 
@@ -552,6 +554,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             else str = defstr == null ? resid : defstr;
 
             __tcache.Add(resid, str);
+            }
             return str;
         }
     }
