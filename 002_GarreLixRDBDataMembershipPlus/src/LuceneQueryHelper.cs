@@ -791,7 +791,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
         if (System.IO.Directory.Exists(Path.Combine(CurrIndexDir, subdir)))
         {
           if (IReader != null)
+          {
             IReader.Dispose();
+            IReader = null;
+          }
 
           // A reader that exists while indexerclosed is false is disposed above and not reopened,
           // and false is returned.
@@ -810,10 +813,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
             }
             catch (Exception e)
             {
-              // The flag is cleared even when opening fails, so the next call sees a closed state
-              // without a reader and goes to the directory check again instead of retrying the
-              // open.
-              indexerclosed = false;
+              // The flag stays set when opening fails, so the next call tries to open the index
+              // again.
+              indexerclosed = true;
               throw new Exception("Failed to load indices ...", e);
             }
           }
