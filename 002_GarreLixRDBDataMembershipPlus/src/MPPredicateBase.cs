@@ -483,6 +483,7 @@ using CGStringResources = GarreLix.RDB.Data.MembershipPlus.Resources.StringResou
 
   protected virtual bool IsQuoteValueEnded(int pos, String str, out int ibreak, out String separator) {
    ibreak = -1;
+   litteral = false;
    // A leading '"' or either left-quote variant opens a quoted value; IsQutoationMark also records
    // that character as LeftQuote.
    quoted = (str != null && str.Length > pos && IsQutoationMark(str[pos], true));
@@ -504,6 +505,7 @@ using CGStringResources = GarreLix.RDB.Data.MembershipPlus.Resources.StringResou
     var szinit = (litteral) ? 2 : 1;
     for (int nx = pos + szinit; nx < str.Length; nx++) {
      if (IsQutoationMark(str[nx], false)) {
+      if (litteral && nx + 1 < str.Length && str[nx + 1] == '"') continue;
       int cntesc = 0;
       // Counts consecutive escape characters just before the closing candidate, stopping at the
       // opening quote so the run never reaches past the value's start.
@@ -526,10 +528,10 @@ using CGStringResources = GarreLix.RDB.Data.MembershipPlus.Resources.StringResou
   }
 
   protected String Unquote(String str) {
-   // Fewer than three characters cannot hold both quotes plus content, so the text is returned
+   // Fewer than two characters cannot hold both quotes, so the text is returned
    // unchanged.
-   if (str.Length < 3) return str;
-   litteral = (str[0] == '@');
+   if (str.Length < 2) return str;
+   litteral = (str[0] == '@' && str.Length > 2);
    if (litteral) {
     if (!IsQutoationMark(str[1], true) || !IsQutoationMark(str[str.Length-1], false)) return str;
     else {
