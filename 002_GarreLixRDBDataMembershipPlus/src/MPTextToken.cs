@@ -189,17 +189,17 @@ using CGStringResources = GarreLix.RDB.Data.MembershipPlus.Resources.StringResou
    if (pos < 0) pos = 0; 
    // A position at or beyond the last character appends, so inserting at the final index adds
    // after it rather than before it.
-   if (pos >= Token_.Length - 1) Token_ += str;
-   else Token_ = Token_.Insert(pos, str);
+   if (pos >= _token_.Length - 1) _token_ += str;
+   else _token_ = _token_.Insert(pos, str);
   }
 
   public void RemoveBlock(int pos, int count) {
    if (pos < 0) pos = 0; 
    // When the removal reaches or passes the end, the text is cut at pos instead, avoiding an
    // out-of-range Remove.
-   if (pos + count < Token_.Length) Token_ = Token_.Remove(pos, count);
-   else if (pos > 0) Token_ = Token_.Substring(0, pos);
-   else Token_ = "";
+   if (pos + count < _token_.Length) _token_ = _token_.Remove(pos, count);
+   else if (pos > 0) _token_ = _token_.Substring(0, Math.Min(pos, _token_.Length));
+   else _token_ = "";
   }
 
   /// <summary>
