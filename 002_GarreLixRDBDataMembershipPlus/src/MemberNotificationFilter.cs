@@ -334,7 +334,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                             m.GetParameters()[0].ParameterType.IsGenericType &&
                                             m.GetParameters()[1].ParameterType.IsGenericType &&
                                             m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
-                                            m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)).Single().MakeGenericMethod(typeof(NotificationTaskSchedule), typeof(Func<NotificationTaskSchedule, bool>));
+                                            m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)).Single().MakeGenericMethod(typeof(NotificationTaskSchedule));
               // Passing the lambda expression itself works for both overloads, because
               // Expression<Func<>> is what Queryable.Any takes and the LINQ expression API quotes
               // it automatically when binding the call.
