@@ -480,8 +480,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // The continuation predicate takes key names, so the token names are copied in the
                 // same order the tokens were appended to the sort.
                 List<string> skeys = new List<string>();
-                foreach (var p in _skeys)
-                    skeys.Add(p.Name);
+                if (_skeys != null)
+                    foreach (var p in _skeys)
+                        skeys.Add(p.Name);
                 GenSeqPredicates(cntx, lastItem, skeys.ToArray(), param, out exps, out pred0, out suc);
                 if (!suc)
                     return null;
