@@ -87,7 +87,8 @@ namespace GarreLix.RDB.Data.MembershipPlus {
                 }
 
                 List<string> keys = new List<string>();
-                foreach (var key in _skeys) keys.Add(key.Name);
+                if (_skeys != null)
+                    foreach (var key in _skeys) keys.Add(key.Name);
                 // The names of the extra sort keys are passed on so the paging predicates cover
                 // the same columns, in the same order, as the sort built above.
                 GenSeqPredicates(cntx, lastItem, keys.ToArray(), p, out AffPred, out pred0, out suc);
@@ -212,7 +213,8 @@ namespace GarreLix.RDB.Data.MembershipPlus {
                 }
 
                 List<string> keys = new List<string>();
-                foreach (var key in _skeys) keys.Add(key.Name);
+                if (_skeys != null)
+                    foreach (var key in _skeys) keys.Add(key.Name);
                 // Paging predicates follow the extra key names in the order the sort keys were
                 // appended above.
                 GenSeqPredicates(cntx, lastItem, keys.ToArray(), p, out AffPred, out pred0, out suc);
