@@ -269,7 +269,9 @@ public abstract class QueryProvider : QueryProviderBase
     // A cached entry is rebuilt when it was built for a different ParameterExpression. Its body is
     // later combined with _currFilter.Body under parameter d, and mixing parameter objects
     // produces a lambda whose body refers to an unbound parameter.
-    if (!SeqFilters.TryGetValue(key, out cached) || (cached[2] as ParameterExpression) != d)
+    bool found;
+    lock (SeqFilters) found = SeqFilters.TryGetValue(key, out cached);
+    if (!found || (cached[2] as ParameterExpression) != d)
     { IExpressionNode parser = CreateParser();
       IExpressionNode parsed = ParseBlock(parser, seqexpr);
       if (parsed != null && parser == parsed)
@@ -283,9 +285,9 @@ public abstract class QueryProvider : QueryProviderBase
           // 3 the parser. The read branch below and the overwrite in the else branch depend on
           // this order.
           cached.Add(pred); cached.Add(pred0); cached.Add(d); cached.Add(parser);
-          SeqFilters.Add(key, cached);
+          lock (SeqFilters) SeqFilters[key] = cached;
         }
-        else { cached[0] = pred; cached[1] = pred0; cached[2] = d; cached[3] = parser; }
+        else { cached = new ArrayList { pred, pred0, d, parser }; lock (SeqFilters) SeqFilters[key] = cached; }
         node = parser;
       }
       else suc = false;
@@ -396,6 +398,7 @@ public abstract class QueryProvider : QueryProviderBase
     IExpressionNode key = pexpr != null ? pexpr : _nullExprKey;
     // Predicates are cached by node reference, not by content. A refresh is needed whenever the
     // same node object has been changed or the global filter has changed.
+    lock (Predicates)
     if (refresh || !Predicates.TryGetValue(key, out cached))
     { cached = new ArrayList();
       Expression<Func<UserGroupAdminRole, bool>> filter = null;
@@ -440,13 +443,14 @@ public abstract class QueryProvider : QueryProviderBase
   /// </summary>
   public static string InitGlobalFilter(IExpressionNode pexpr)
   { if (pexpr == null)
-    { BuildinFilter = null;
+    { if (Predicates != null) lock (Predicates) Predicates.Clear();
+      BuildinFilter = null;
       BuildinFilter0 = null;
       return "";
     }
     // Cached predicates were built with the previous global filter folded in, so they are dropped
     // here and rebuilt on their next use.
-    if (Predicates != null) Predicates.Clear();
+    if (Predicates != null) lock (Predicates) Predicates.Clear();
     string code;
     ParameterExpression para;
     Expression body;
@@ -463,7 +467,7 @@ public abstract class QueryProvider : QueryProviderBase
     BuildinFilter0 = BuildinFilter.Compile();
     return code;
   }
-  public void RemoveFilter(IExpressionNode key) { Predicates.Remove(key); }
+  public void RemoveFilter(IExpressionNode key) { lock (Predicates) Predicates.Remove(key); }
   /// <summary>
   /// Builds the SQL equivalent of GenQuery: ORDER BY from the sort chain plus key tie-breakers,
   /// then the continuation, local and context filters. Returns null with suc false when the
@@ -750,7 +754,7 @@ SortNode tail2Join;
 // Appending through the reference node orders by the referenced entity's chosen field. tail2Join
 // is the last node reached, whose then-bys continue the chain.
 Sorter.Node.Append(ref Enum, Sorter.Ascending, out tail2Join, out suc); if (!suc) return null;
-if (tail2Join.CurrThenBy != null) { tail2Join.CurrThenBy.UpdateQuery(ref Enum, out suc); if (!suc) return null; }
+if (tail2Join != null && tail2Join.CurrThenBy != null) { tail2Join.CurrThenBy.UpdateQuery(ref Enum, out suc); if (!suc) return null; }
 // All key tokens are appended so that rows with equal referenced values still get a unique, stable
 // order.
 if (_skeys != null && _skeys.Length > 0)
@@ -797,7 +801,7 @@ else
 }
 SortNode tail2Join;
 Sorter.Node.Append(ref Enum, Sorter.Ascending, out tail2Join, out suc); if (!suc) return null;
-if (tail2Join.CurrThenBy != null) { tail2Join.CurrThenBy.UpdateQuery(ref Enum, out suc); if (!suc) return null; }
+if (tail2Join != null && tail2Join.CurrThenBy != null) { tail2Join.CurrThenBy.UpdateQuery(ref Enum, out suc); if (!suc) return null; }
 if (_skeys != null && _skeys.Length > 0)
 { foreach (var Node in _skeys)
   { Node.Node.Append(ref Enum, Sorter.Ascending, out tail2Join, out suc); if (!suc) return null; } }
