@@ -367,9 +367,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         StartDelim.Pos = pos;
                         StartDelim.TokenType = TextToken.Kind.Value;
                         StartDelim.LeftSkip = false;
-                        // Deleting the value resets it to 0 and returns to the "." stage, not to
-                        // Val.
-                        StartDelim.Attach(t => { MilliSeconds = 0; State = Stage.DotChar; Entries.Remove(t); RemoveMember(t); });
+                        // Deleting the value resets it to 0 and returns to the Val stage, since
+                        // the "." is still present.
+                        StartDelim.Attach(t => { MilliSeconds = 0; State = Stage.Val; Entries.Remove(t); RemoveMember(t); });
                         Tokens.Add(StartDelim);
                         offset += StartDelim.Size;
                         LexicContext.SkipSpace(pos, InStr, Tokens, BlockMode, ref offset);
