@@ -494,6 +494,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					// A cached lambda can be reused only if it was built over the same parameter
 					// object. An expression tree cannot combine bodies bound to different
 					// parameters, so a different d forces a rebuild into the same slot.
+					lock(SeqFilters)
 					if(!SeqFilters.TryGetValue(lkey, out preds) || (preds[2] as ParameterExpression) != d)
 					{
 						IExpressionNode pexpr0 = CreateParser();
@@ -797,6 +798,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				LocalFilterExpr = pexpr;
 				ArrayList pres;
 				IExpressionNode pkey = pexpr != null ? pexpr : _nullExprKey; // to query all
+				lock(Predicates)
 				if(refresh || !Predicates.TryGetValue(pkey, out pres))
 				{
 					pres = new ArrayList();
@@ -865,7 +867,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					return "";
 				}
 				if(Predicates != null)
-					Predicates.Clear();
+					lock(Predicates) Predicates.Clear();
 				string exprcode;
 				if(BuildinFilter == null)
 				{
@@ -886,7 +888,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			}
 			
 			public void RemoveFilter(IExpressionNode key)
-				{ Predicates.Remove(key); }
+				{ lock(Predicates) Predicates.Remove(key); }
 			
 			/// <summary>
 			/// Builds the SQL order, filter and join parts for one page. The order comes first,
