@@ -463,8 +463,9 @@ namespace GarreLix.RDB.Data.MembershipPlus {
                 // is thrown. For example, "1.5e3" passes and "abc" throws.
                 if (!string.IsNullOrEmpty(valexpr))
                 {
+                    valexpr = valexpr.Trim("[] ".ToCharArray());
                     double num;
-                    if (!double.TryParse(valexpr.Trim("[] ".ToCharArray()), NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out num))
+                    if (!double.TryParse(valexpr, NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out num))
                         throw new ArgumentException("The value is not a valid number.");
                 }
             }
