@@ -326,7 +326,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
             if(sqlexpr.PathAppended) {
                 int i = sqlexpr.CurrentPath.LastIndexOf('.');
                 if(i==-1) setpath="";
-                else setpath = sqlexpr.CurrentPath.Substring(0, i);
+                else setpath = sqlexpr.CurrentPath.Substring(0, i + 1);
             }else
                 setpath = rspecs.mapSchema(SetPath_) + rspecs._elq + SetName_ + rspecs._erq + ".";
             // The SQL test runs on the foreign-key column, not on the navigation property used by
