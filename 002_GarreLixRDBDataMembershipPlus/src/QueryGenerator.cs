@@ -73,6 +73,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // Bool levels compare with != and then pin the value with addcol, since > and < do
                 // not apply to bool. A descending level uses <.
                 var cmp = fwdPath[i+j].IsBool ? " != " : (fwdPath[i+j].Ascending ? " > " : " < ");
+                var prefixStart = result.Length;
 
                 // Construct a forward path for equal valued properties.
                 //
@@ -144,7 +145,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		        if (fwdPath[i+j].Ascending) //When "isnull", value comes last
 	                    currorop = currorop + path + " is not null || ";
 	            	else
-			    currorop = currorop ?? "";
+			    result = result.Substring(0, prefixStart);
 		    }
 		    else
 		    {
@@ -301,7 +302,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     // The parse resumes after the last token of the piece, offset by tpos.
                     intPos = tmpTokens[tmpTokens.Count - 1].Pos + tpos;
 
-                    orig = tmpTokens[0].ExprNode;
+                    orig = tmpTokens[tmpTokens.Count - 1].ExprNode;
                 }
 
                 // When no tokens were produced, the original parser is returned.
