@@ -554,6 +554,8 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 
 				// A cached entry is rebuilt when its lambda parameter differs from p. A predicate
 				// built on another parameter cannot be combined with the current filter body.
+				lock(SeqFilters)
+				{
 				if(!SeqFilters.TryGetValue(key,out cache) || ((cache[2] as ParameterExpression)!=p))
 				{
 				IExpressionNode e = CreateParser();
@@ -599,6 +601,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 				pred = cache[0] as Expression<Func<SignalRHostState,bool>>;
 				pred0 = cache[1] as Func<SignalRHostState,bool>;
 				e0 = cache[3] as IExpressionNode;
+				}
 				}
 
 				return e0;
@@ -762,6 +765,8 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 
 
 
+				lock(Predicates)
+				{
 				if( refresh || !Predicates.TryGetValue(k,out cache) )
 				{
 				cache = new ArrayList();
@@ -824,6 +829,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 				FilterExprCode = cache[1] as string;
 				_currFilter0 = cache[2] as Func<SignalRHostState,bool>;
 				}
+				}
 
 
 
@@ -842,10 +848,11 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 			{
 			BuildinFilter = null;
 			BuildinFilter0 = null;
+			if(Predicates!=null) lock(Predicates) Predicates.Clear();
 			return "";
 			}
 
-			if(Predicates!=null) Predicates.Clear();
+			if(Predicates!=null) lock(Predicates) Predicates.Clear();
 			string fec;
 
 
@@ -874,7 +881,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 
 		public void RemoveFilter( IExpressionNode key )
 		{
-				Predicates.Remove( key );
+				lock(Predicates) Predicates.Remove( key );
 		}
 
 		/// <summary>
@@ -1415,9 +1422,8 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 			Sorter.Node.Append<SignalRHostState>( ref qs,Sorter.Ascending,out next,out suc );
 			if(!suc) return null;
 
-			// next is used without a null check. It stays null when the reference node has no
-			// Next, so a chain ending at Application_Ref is not handled here.
-			if( next.CurrThenBy!=null )
+			// next stays null when the reference node has no Next, so it is checked before use.
+			if( next!=null && next.CurrThenBy!=null )
 			{
 			next.CurrThenBy.UpdateQuery<SignalRHostState>( ref qs, out suc );
 			if(!suc) return null;
