@@ -336,10 +336,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 }
                 else
                 {
-                    // This passes two type arguments to a method that has one generic parameter,
-                    // so MakeGenericMethod throws ArgumentException here. Only the Enumerable path
-                    // above is taken as written.
-                    mi = (from m in typeof(Queryable).GetMethods() where m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && (m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)) select m).Single().MakeGenericMethod(new Type[] { typeof(Role), typeof(Func<Role, bool>) });
+                    // Queryable.Any has one generic parameter, so only the element type is
+                    // passed to MakeGenericMethod.
+                    mi = (from m in typeof(Queryable).GetMethods() where m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && (m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)) select m).Single().MakeGenericMethod(new Type[] { typeof(Role) });
                 }
                 MethodCallExpression memberaccess = Expression.Call(null, mi, new Expression[] { t_enumexpr, expr });
                 strexpr = translatestr ? String.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("Role", null), memberexpr) : "";
@@ -362,7 +361,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 }
                 else
                 {
-                    mi = (from m in typeof(Queryable).GetMethods() where m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && (m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)) select m).Single().MakeGenericMethod(new Type[] { typeof(UserGroupAdminRole), typeof(Func<UserGroupAdminRole, bool>) });
+                    mi = (from m in typeof(Queryable).GetMethods() where m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && (m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)) select m).Single().MakeGenericMethod(new Type[] { typeof(UserGroupAdminRole) });
                 }
                 MethodCallExpression memberaccess = Expression.Call(null, mi, new Expression[] { t_enumexpr, expr });
                 strexpr = translatestr ? String.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserGroupAdminRole", null), memberexpr) : "";
@@ -385,7 +384,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 }
                 else
                 {
-                    mi = (from m in typeof(Queryable).GetMethods() where m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && (m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)) select m).Single().MakeGenericMethod(new Type[] { typeof(UsersInRole), typeof(Func<UsersInRole, bool>) });
+                    mi = (from m in typeof(Queryable).GetMethods() where m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && (m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)) select m).Single().MakeGenericMethod(new Type[] { typeof(UsersInRole) });
                 }
                 MethodCallExpression memberaccess = Expression.Call(null, mi, new Expression[] { t_enumexpr, expr });
                 strexpr = translatestr ? String.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UsersInRole", null), memberexpr) : "";
@@ -408,7 +407,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 }
                 else
                 {
-                    mi = (from m in typeof(Queryable).GetMethods() where m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && (m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)) select m).Single().MakeGenericMethod(new Type[] { typeof(UsersRoleHistory), typeof(Func<UsersRoleHistory, bool>) });
+                    mi = (from m in typeof(Queryable).GetMethods() where m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && (m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)) select m).Single().MakeGenericMethod(new Type[] { typeof(UsersRoleHistory) });
                 }
                 MethodCallExpression memberaccess = Expression.Call(null, mi, new Expression[] { t_enumexpr, expr });
                 strexpr = translatestr ? String.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UsersRoleHistory", null), memberexpr) : "";
