@@ -602,6 +602,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					// A cached entry is reused only when it was built with this same parameter
 					// object. A body bound to another parameter could not be combined into one
 					// lambda with d, so a mismatch rebuilds the entry.
+					lock (SeqFilters)
+					{
 					if (!SeqFilters.TryGetValue(predKey, out SeqFilter) 
 						|| (SeqFilter[2] as ParameterExpression) != d 
 					)
@@ -649,6 +651,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						pred = SeqFilter[0] as Expression<Func<ShortMessageAudience, bool>>;
 					    pred0 = SeqFilter[1] as Func<ShortMessageAudience, bool>;
 						parser = (SeqFilter[3] as IExpressionNode );
+					}
 					}
 					
 					return parser;
@@ -904,6 +907,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				IExpressionNode filter = pexpr != null ? pexpr : _nullExprKey;
 				ArrayList l = null;
                 
+				lock (Predicates)
+				{
 				if (refresh || !Predicates.TryGetValue(filter, out l))
 				{
 					l = new ArrayList();
@@ -1010,6 +1015,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					FilterExprCode = l[1] as string;
 					_currFilter0 = l[2] as Func<ShortMessageAudience, bool>;
 				}
+				}
 				
 				CurrFilterExpr = pexpr;
 			}
@@ -1029,7 +1035,7 @@ public static string InitGlobalFilter(IExpressionNode pexpr)
 			    
 				// Cached predicates contain the set-wide body that was current when they were
 				// built. Clearing them forces a rebuild against the new filter.
-				if (Predicates != null) Predicates.Clear();
+				if (Predicates != null) lock (Predicates) Predicates.Clear();
 				string filterExpr;
 				ParameterExpression pxr;
 				Expression expb;
@@ -1070,7 +1076,7 @@ public static string InitGlobalFilter(IExpressionNode pexpr)
             
             public void RemoveFilter(IExpressionNode key)
             {
-                Predicates.Remove(key);
+                lock (Predicates) Predicates.Remove(key);
             }
 
 
