@@ -523,7 +523,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 										(m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>)) &&
 										(m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))).Single();
 
-					meth = meth.MakeGenericMethod(new Type[] { typeof(ShortMessageAttachment), typeof(Func<ShortMessageAttachment, Boolean>) });
+					meth = meth.MakeGenericMethod(new Type[] { typeof(ShortMessageAttachment) });
 				}
 
 				var call = Expression.Call(null, meth, new Expression[]{ enxt, expr });
@@ -572,7 +572,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 										(m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>)) &&
 										(m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))).Single();
 
-					meth = meth.MakeGenericMethod(new Type[] { typeof(ShortMessageAudience), typeof(Func<ShortMessageAudience, Boolean>) });
+					meth = meth.MakeGenericMethod(new Type[] { typeof(ShortMessageAudience) });
 				}
 
 				var call = Expression.Call(null, meth, new Expression[]{ enxt, expr });
@@ -622,7 +622,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 										(m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>)) &&
 										(m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))).Single();
 
-					meth = meth.MakeGenericMethod(new Type[] { typeof(ShortMessage), typeof(Func<ShortMessage, Boolean>) });
+					meth = meth.MakeGenericMethod(new Type[] { typeof(ShortMessage) });
 				}
 
 				var call = Expression.Call(null, meth, new Expression[]{ enxt, expr });
