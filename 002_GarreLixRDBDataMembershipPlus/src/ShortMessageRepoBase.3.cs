@@ -460,7 +460,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				// Token names become the key list for GenSeqPredicates, in the same order the
 				// orderings were appended.
 				var spks = new List<string>();
-				foreach (var k in _skeys)
+				foreach (var k in _skeys ?? new SortToken[0])
 				{
 					spks.Add(k.Name);
 				}
@@ -571,7 +571,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				}
 				// Token names become the key list for GenSeqPredicates.
 				var spks = new List<string>();
-				foreach (var k in _skeys)
+				foreach (var k in _skeys ?? new SortToken[0])
 				{
 					spks.Add(k.Name);
 				}
