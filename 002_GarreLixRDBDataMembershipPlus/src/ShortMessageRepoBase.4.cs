@@ -62,8 +62,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					ParameterExpression p = (_currFilter != null) ? _currFilter.Parameters[0] :
 					 (curr_lambda_para = curr_lambda_para ?? Expression.Parameter(typeof(ShortMessage), "d"));
 				    List<string> anames = new List<string>();
-				    // Throws if _skeys is null, even though the sort step above tolerates a null
+				    // A null _skeys adds no key names, as the sort step above tolerates a null
 				    // key array.
+				    if (_skeys != null)
 				    foreach (var key in _skeys)
 				        anames.Add(key.Name);
 
@@ -192,6 +193,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					ParameterExpression p = (_currFilter != null) ? _currFilter.Parameters[0] :
 					 (curr_lambda_para = curr_lambda_para ?? Expression.Parameter(typeof(ShortMessage), "d"));
 				    List<string> anames = new List<string>();
+				    if (_skeys != null)
 				    foreach (var key in _skeys)
 				        anames.Add(key.Name);
 
@@ -303,6 +305,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					ParameterExpression p = (_currFilter != null) ? _currFilter.Parameters[0] :
 					 (curr_lambda_para = curr_lambda_para ?? Expression.Parameter(typeof(ShortMessage), "d"));
 				    List<string> anames = new List<string>();
+				    if (_skeys != null)
 				    foreach (var key in _skeys)
 				        anames.Add(key.Name);
 
@@ -414,6 +417,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					ParameterExpression p = (_currFilter != null) ? _currFilter.Parameters[0] :
 					 (curr_lambda_para = curr_lambda_para ?? Expression.Parameter(typeof(ShortMessage), "d"));
 				    List<string> anames = new List<string>();
+				    if (_skeys != null)
 				    foreach (var key in _skeys)
 				        anames.Add(key.Name);
 
