@@ -205,7 +205,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 								 && m1.GetParameters()[1].ParameterType.IsGenericType 
 								 && m1.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>)
 								 && m1.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)
-								 select m1).Single().MakeGenericMethod(new Type[] {typeof(ShortMessage), typeof(Func<ShortMessage,bool>)});
+								 select m1).Single().MakeGenericMethod(new Type[] {typeof(ShortMessage)});
 				}
                 MethodCallExpression mx = Expression.Call(null, m, new Expression[] { obj1, lx });
 				strexpr = translatestr ? string.Format(Resources.StringResources.MemberAccessFmt, LexicContext.TranslateResource("ShortMessage"), childexpr) : "";
