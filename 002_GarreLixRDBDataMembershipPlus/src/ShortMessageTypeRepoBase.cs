@@ -718,6 +718,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			{
 				if (pexpr == null)
 				{
+					if (Predicates != null) Predicates.Clear();
 					BuildinFilter = null;
 					BuildinFilter0 = null;
 					return "";
