@@ -447,7 +447,8 @@ public abstract class SignalRMessageRepoBase : IJointSet
 
         /// <summary>
         /// These caches are static and shared by every provider instance and thread in the process.
-        /// Entries stay until RemoveFilter or InitGlobalFilter clears them.
+        /// Predicates entries stay until RemoveFilter or InitGlobalFilter clears them. SeqFilters
+        /// keeps only the most recent paging entry.
         /// </summary>
         protected static Dictionary<IExpressionNode, ArrayList> Predicates = new Dictionary<IExpressionNode, ArrayList>();
         protected static Dictionary<string, ArrayList> SeqFilters = new Dictionary<string, ArrayList>();
@@ -503,6 +504,7 @@ public abstract class SignalRMessageRepoBase : IJointSet
                 // against a different lambda parameter. A stored predicate bound to another
                 // ParameterExpression cannot be combined with a filter body that uses the current
                 // parameter, so reusing it would produce an invalid expression tree.
+                lock (SeqFilters)
                 if (!SeqFilters.TryGetValue(seqkey, out pres) || !object.ReferenceEquals(pres[2], d))
                 {
                     IExpressionNode paux = CreateParser();
@@ -531,6 +533,7 @@ public abstract class SignalRMessageRepoBase : IJointSet
                             pres.Add(d);
                             pres.Add(paux);
 
+                            SeqFilters.Clear();
                             SeqFilters.Add(seqkey, pres);
                         }
                         else
@@ -755,6 +758,7 @@ public abstract class SignalRMessageRepoBase : IJointSet
             // With refresh set, the cache entry is recomputed and overwritten even when one
             // exists, so a filter that has changed in place is not served from a stale compiled
             // predicate.
+            lock (Predicates)
             if (refresh || !Predicates.TryGetValue(key, out pres))
             {
                 pres = new ArrayList();
@@ -835,6 +839,7 @@ public abstract class SignalRMessageRepoBase : IJointSet
             {
                 BuildinFilter = null;
                 BuildinFilter0 = null;
+                lock (Predicates) Predicates.Clear();
                 return "";
             }
             else
@@ -843,7 +848,7 @@ public abstract class SignalRMessageRepoBase : IJointSet
                 // it. The cache is cleared so later InitQuery calls rebuild against the new global
                 // filter.
                 if (Predicates != null)
-                    Predicates.Clear();
+                    lock (Predicates) Predicates.Clear();
 
                 string filt;
 
@@ -873,7 +878,7 @@ public abstract class SignalRMessageRepoBase : IJointSet
 
         public void RemoveFilter(IExpressionNode key)
         {
-            Predicates.Remove(key);
+            lock (Predicates) Predicates.Remove(key);
         }
 
         #endregion
