@@ -19,6 +19,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             var copy = CreateNode();
             copy.Provider = Provider.CreateCopy();
             copy.IsTopChain = IsTopChain;
+            copy.Ascending = Ascending;
             copy.IsNullable = IsNullable;
             copy.IsBool = IsBool;
             copy.IsNullWrapped = IsNullWrapped;
