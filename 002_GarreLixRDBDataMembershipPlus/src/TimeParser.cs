@@ -114,9 +114,8 @@ public override IExpressionNode CreateNew()
  { base.ResetState();
    State=(BeginToken==null)?Stage.Hour:Stage.Begin;
    StateID=(int)State;
-   // After a reset milliParser is null; reaching the seconds stage again then needs a parser
-   // assigned first, or line 243 throws.
-   milliParser=null;
+   // After a reset milliParser is a fresh parser, ready for the seconds stage.
+   milliParser=new MillisecParser();
  }
 
  public override bool MatchOps(int pos, String TokenStr, out List<TextToken> Hits, out String Hints)
