@@ -234,14 +234,14 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 }
                 else
                 {
-                    // Queryable.Any takes the predicate as Expression<Func<...>>, so the generic
-                    // arguments differ from the Enumerable branch; the filter matches exactly one
+                    // Queryable.Any takes the predicate as Expression<Func<...>>, so the parameter
+                    // test differs from the Enumerable branch; the filter matches exactly one
                     // overload, and Single throws if none or several match.
                     MethodInfo[] mis = typeof(Queryable).GetMethods();
                     mi = mis.Where(m => m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && m.GetParameters()[0].ParameterType.IsGenericType
                             && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>)
                             && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                            .Single().MakeGenericMethod(typeof(MemberCallback), typeof(Func<MemberCallback, bool>));
+                            .Single().MakeGenericMethod(typeof(MemberCallback));
                 }
                 e = Expression.Call(null, mi, origin, clambda);
                 strexpr = translatestr ? String.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("MemberCallback", null), expr) : "";
