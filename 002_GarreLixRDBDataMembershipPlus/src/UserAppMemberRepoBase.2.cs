@@ -134,10 +134,12 @@ namespace GarreLix.RDB.Data.MembershipPlus
             }
             public static string InitGlobalFilter(IExpressionNode pexpr)
             {
-                // Passing null resets the global filter to none but leaves the cache untouched,
+                // Passing null resets the global filter to none, clears the cache,
                 // and returns an empty code string.
                 if (pexpr == null)
                 {
+                    if (Predicates != null)
+                        Predicates.Clear();
                     BuildinFilter = null;
                     BuildinFilter0 = null;
                     return "";
