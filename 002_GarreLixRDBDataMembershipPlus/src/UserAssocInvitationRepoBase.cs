@@ -840,6 +840,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 string packCode;
                 if (pexpr == null)
                 {
+                    if (Predicates != null) Predicates.Clear();
                     BuildinFilter = null;
                     BuildinFilter0 = null;
 					return "";
@@ -1519,7 +1520,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // node reached, and it is null when the link has nothing after it.
                 Sorter.Node.Append(ref enm, Sorter.Ascending, out lnode, out suc);
                 if (!suc) return null;
-                if (lnode.CurrThenBy != null)
+                if (lnode != null && lnode.CurrThenBy != null)
                 {
                     lnode.CurrThenBy.UpdateQuery(ref enm, out suc);
                     if (!suc) return null;
@@ -1609,7 +1610,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 SortNode lnode;
                 Sorter.Node.Append(ref enm, Sorter.Ascending, out lnode, out suc);
                 if (!suc) return null;
-                if (lnode.CurrThenBy != null)
+                if (lnode != null && lnode.CurrThenBy != null)
                 {
                     lnode.CurrThenBy.UpdateQuery(ref enm, out suc);
                     if (!suc) return null;
