@@ -185,7 +185,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // than tokens. Their order matches the order the keys were appended, which the
                 // seek predicate depends on.
                 List<string> strl = new List<string>();
-                foreach (var item in _skeys)
+                foreach (var item in _skeys ?? new SortToken[0])
                     strl.Add(item.Name);
                 GenSeqPredicates(cntx, lastItem, strl.ToArray(), exproot, out pred, out pred0, out suc);
                 if (!suc)
@@ -262,7 +262,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 else exproot = curr_lambda_para != null ? curr_lambda_para : curr_lambda_para = Expression.Parameter(typeof(Enttity), "d");
                 
                 List<string> strl = new List<string>();
-                foreach (var item in _skeys)
+                foreach (var item in _skeys ?? new SortToken[0])
                     strl.Add(item.Name);
                 GenSeqPredicates(cntx, lastItem, strl.ToArray(), exproot, out pred, out pred0, out suc);
                 if (!suc)
@@ -339,7 +339,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 else exproot = curr_lambda_para != null ? curr_lambda_para : curr_lambda_para = Expression.Parameter(typeof(Enttity), "d");
                 
                 List<string> strl = new List<string>();
-                foreach (var item in _skeys)
+                foreach (var item in _skeys ?? new SortToken[0])
                     strl.Add(item.Name);
                 GenSeqPredicates(cntx, lastItem, strl.ToArray(), exproot, out pred, out pred0, out suc);
                 if (!suc)
