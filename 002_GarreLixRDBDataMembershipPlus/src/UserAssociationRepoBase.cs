@@ -220,18 +220,17 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				else if( sorters[i].TkName.ToLower() == "asc" ||
 					sorters[i].TkName.ToLower() == "desc" )
 				{
-					// Only lowercase "asc" picks Directions[0]. Any other casing that passed the
-					// case-insensitive test above, such as "ASC", falls through to Directions[1].
-					cur_tk.CurrDir = (sorters[i].TkName == "asc") ?
+					// "asc" in any casing picks Directions[0]; "desc" picks Directions[1].
+					cur_tk.CurrDir = (sorters[i].TkName.ToLower() == "asc") ?
 						cur_tk.Directions[0] : cur_tk.Directions[1];
 					IsDir = true;
 				}
 				else
 				{
 					// After the first token, each name must be one of the ThenBys of the previous
-					// token. A name that is unknown at that point, or that matches more than one
-					// ThenBy, is rejected as a syntax error.
-					cur_tk = cur_tk.ThenBys.Where(t => t.Name == sorters[i].TkName).SingleOrDefault();
+					// token. A name that is unknown at that point is rejected as a syntax error;
+					// when several ThenBys share the name, the first one is taken.
+					cur_tk = cur_tk.ThenBys.Where(t => t.Name == sorters[i].TkName).FirstOrDefault();
 					if( cur_tk == null )
 						throw new Exception("sort syntax error");
 					IsDir = false;
