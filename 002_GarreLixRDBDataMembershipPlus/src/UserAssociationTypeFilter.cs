@@ -253,9 +253,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
 										mi.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
 										mi.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)
 							  select mi).Single();
-					// This passes two type arguments to a method found with one generic parameter.
-					// The call is kept as it stands.
-					method = method.MakeGenericMethod(typeof(EventCalendarShareCircle), typeof(Func<EventCalendarShareCircle, bool>));
+					// The method found has one generic parameter, the element type.
+					// It is instantiated for that type.
+					method = method.MakeGenericMethod(typeof(EventCalendarShareCircle));
 				}
 
 				var call = Expression.Call(null, method, new Expression[] { thisExpr, lambda });
@@ -313,7 +313,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 										mi.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
 										mi.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)
 							  select mi).Single();
-					method = method.MakeGenericMethod(typeof(UserAssociation), typeof(Func<UserAssociation, bool>));
+					method = method.MakeGenericMethod(typeof(UserAssociation));
 				}
 
 				var call = Expression.Call(null, method, new Expression[] { thisExpr, lambda });
