@@ -162,9 +162,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				{
 					if(sorters[i].TkName.ToLower() == "asc" || sorters[i].TkName.ToLower() == "desc")
 					{
-						// The test above ignores case, but this comparison does not, so "ASC"
-						// selects Directions[1].
-						cur.CurrDir = sorters[i].TkName == "asc" ? cur.Directions[0] : cur.Directions[1];
+						// Both the test above and this comparison ignore case.
+						cur.CurrDir = sorters[i].TkName.ToLower() == "asc" ? cur.Directions[0] : cur.Directions[1];
 						IsDir = true;
 					}
 					else
@@ -407,6 +406,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			}
 
 			private static IExpressionNode _nullExprKey = new UserAssociationTypeFilter();
+			private static readonly object _cacheLock = new object();
 			/// <summary>
 			/// These caches are static, so every provider instance of this entity type shares them.
 			/// </summary>
@@ -476,6 +476,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					ArrayList lst;
 					// Entries hold, in order, the expression, its compiled delegate, the parameter
 					// it was built on and the parser; the indexes used below depend on this order.
+					lock(_cacheLock)
+					{
 					if(!SeqFilters.TryGetValue(seqid, out lst) || (lst[2] as ParameterExpression) != d)
 					{
 						parser = CreateParser();
@@ -511,6 +513,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						pred = lst[0] as Expression<Func<UserAssociationType, bool>>;
 						pred0 = lst[1] as Func<UserAssociationType, bool>;
 						parser = lst[3] as IExpressionNode;
+					}
 					}
 				}		  
 
@@ -602,6 +605,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			public void InitQuery(IExpressionNode pexpr, bool refresh)
 			{
 				LocalFilterExpr = pexpr;
+				lock(_cacheLock)
+				{
 				ArrayList lst;
 				// A null filter is cached under a shared placeholder key, because a Dictionary
 				// cannot take a null key.
@@ -678,6 +683,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					FilterExprCode = lst[1] as string;
 					_currFilter0 = lst[2] as Func<UserAssociationType, bool>;
 				}					
+				}
 				CurrFilterExpr = pexpr;
 			}
             
@@ -691,11 +697,12 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				{
 					BuildinFilter = null;
 					BuildinFilter0 = null;
+					lock(_cacheLock) { if(Predicates != null) Predicates.Clear(); }
 					return "";
 				} 
 				// Cached local predicates were compiled against the old global filter, so they are
 				// dropped whenever a global filter is added.
-				if(Predicates != null) Predicates.Clear();
+				lock(_cacheLock) { if(Predicates != null) Predicates.Clear(); }
 				string codes; 
 				if(BuildinFilter == null)
 				{	 
@@ -724,7 +731,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			}
 			public void RemoveFilter(IExpressionNode key)
 			{
-				Predicates.Remove(key);
+				lock(_cacheLock) Predicates.Remove(key);
 			}
 			#endregion
 
