@@ -214,7 +214,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 		private bool SetupIndexer (CallContext cntx) {
 			if (IReader == null || indexerclosed) {
 				if (System.IO.Directory.Exists (Path.Combine (CurrIndexDir, subdir))) {
-					if (IReader != null) IReader.Dispose ();
+					if (IReader != null) { IReader.Dispose (); IReader = null; }
 					if (indexerclosed) {
 						try {
 							Lucene.Net.Store.Directory directory = FSDirectory.Open (new DirectoryInfo (Path.Combine (CurrIndexDir, subdir)));
@@ -227,7 +227,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 							indexerclosed = false;
 							return true;
 						} catch (Exception e) {
-							indexerclosed = false;
+							indexerclosed = true;
 							throw new Exception ("Failed to load indices ...", e);
 						}
 					}
