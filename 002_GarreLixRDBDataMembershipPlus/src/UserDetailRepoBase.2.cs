@@ -140,6 +140,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             {
                 if (pexpr == null)
                 {
+                    if (Predicates != null)
+                        Predicates.Clear();
                     BuildinFilter = null;
                     BuildinFilter0 = null;
                     return "";
