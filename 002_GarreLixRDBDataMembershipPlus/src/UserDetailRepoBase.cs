@@ -137,6 +137,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 					List<SortToken> keytks = GetSortOptions(false);
 					QFilter = keytks.Where(d => d.Name == "ID").SingleOrDefault();
 				}else BuildSorter(qexpr.OrderTks,out QFilter);
+				if(QFilter == null) QFilter = GetSortOptions(false).Where(d => d.Name == "ID").SingleOrDefault();
 				IExpressionNode result = new UserDetailFilter();
 				string fm = "";
 				if(qexpr != null && qexpr.FilterTks != null && qexpr.FilterTks.Count > 0){
