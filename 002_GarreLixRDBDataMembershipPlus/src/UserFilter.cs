@@ -628,7 +628,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(Announcement), typeof(Func<Announcement, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(Announcement) });
                 }
 
                 // The static Any call has a null instance. Its arguments are the collection source
@@ -672,7 +672,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(Communication), typeof(Func<Communication, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(Communication) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -710,7 +710,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(EventCalendar), typeof(Func<EventCalendar, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(EventCalendar) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -748,7 +748,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(EventCalendar), typeof(Func<EventCalendar, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(EventCalendar) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -786,7 +786,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(MemberNotification), typeof(Func<MemberNotification, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(MemberNotification) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -824,7 +824,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(NotificationTaskSchedule), typeof(Func<NotificationTaskSchedule, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(NotificationTaskSchedule) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -862,7 +862,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(ShortMessageAudience), typeof(Func<ShortMessageAudience, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(ShortMessageAudience) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -900,7 +900,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(ShortMessage), typeof(Func<ShortMessage, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(ShortMessage) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -938,7 +938,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(ShortMessage), typeof(Func<ShortMessage, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(ShortMessage) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -976,7 +976,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(UserAppMember), typeof(Func<UserAppMember, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(UserAppMember) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -1014,7 +1014,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(UserAssociation), typeof(Func<UserAssociation, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(UserAssociation) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -1052,7 +1052,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(UserAssociation), typeof(Func<UserAssociation, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(UserAssociation) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -1090,7 +1090,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(UserAssocInvitation), typeof(Func<UserAssocInvitation, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(UserAssocInvitation) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -1128,7 +1128,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(UserAssocInvitation), typeof(Func<UserAssocInvitation, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(UserAssocInvitation) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -1166,7 +1166,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(UserDetail), typeof(Func<UserDetail, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(UserDetail) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -1204,7 +1204,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(UserGroupMember), typeof(Func<UserGroupMember, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(UserGroupMember) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -1242,7 +1242,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(UserProfile), typeof(Func<UserProfile, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(UserProfile) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -1280,7 +1280,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(UsersInRole), typeof(Func<UsersInRole, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(UsersInRole) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -1318,7 +1318,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(UsersInRole), typeof(Func<UsersInRole, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(UsersInRole) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -1356,7 +1356,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(UsersRoleHistory), typeof(Func<UsersRoleHistory, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(UsersRoleHistory) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
@@ -1394,7 +1394,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType &&
                                 m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) &&
                                 m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>))
-                        .Single().MakeGenericMethod(new Type[] { typeof(UsersRoleHistory), typeof(Func<UsersRoleHistory, bool>) });
+                        .Single().MakeGenericMethod(new Type[] { typeof(UsersRoleHistory) });
                 }
 
                 mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
