@@ -483,10 +483,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 else
                 {
                 	minfs = typeof(Queryable).GetMethods();
-                	// The Queryable overload takes Expression<Func<T,bool>>, so two generic
-                	// arguments are supplied here, the element type and the delegate type, in that
-                	// order.
-                	minfo = minfs.Where(m => m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)).Single().MakeGenericMethod(typeof(Announcement), typeof(Func<Announcement, bool>));
+                	// The Queryable overload takes Expression<Func<T,bool>>; its only generic
+                	// argument is the element type.
+                	minfo = minfs.Where(m => m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)).Single().MakeGenericMethod(typeof(Announcement));
                 }
  
                 // Yields d.AnnouncementEnum.Any(x => ...), true when at least one related
@@ -521,7 +520,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 else
                 {
                 	minfs = typeof(Queryable).GetMethods();
-                	minfo = minfs.Where(m => m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)).Single().MakeGenericMethod(typeof(EventCalendar), typeof(Func<EventCalendar, bool>));
+                	minfo = minfs.Where(m => m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)).Single().MakeGenericMethod(typeof(EventCalendar));
                 }
  
                 MethodCallExpression mce = Expression.Call(null, minfo, oe, le);
@@ -554,7 +553,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 else
                 {
                 	minfs = typeof(Queryable).GetMethods();
-                	minfo = minfs.Where(m => m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)).Single().MakeGenericMethod(typeof(ShortMessage), typeof(Func<ShortMessage, bool>));
+                	minfo = minfs.Where(m => m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)).Single().MakeGenericMethod(typeof(ShortMessage));
                 }
  
                 MethodCallExpression mce = Expression.Call(null, minfo, oe, le);
@@ -587,7 +586,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 else
                 {
                 	minfs = typeof(Queryable).GetMethods();
-                	minfo = minfs.Where(m => m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)).Single().MakeGenericMethod(typeof(UserGroupAdminRole), typeof(Func<UserGroupAdminRole, bool>));
+                	minfo = minfs.Where(m => m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)).Single().MakeGenericMethod(typeof(UserGroupAdminRole));
                 }
  
                 MethodCallExpression mce = Expression.Call(null, minfo, oe, le);
@@ -620,7 +619,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 else
                 {
                 	minfs = typeof(Queryable).GetMethods();
-                	minfo = minfs.Where(m => m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)).Single().MakeGenericMethod(typeof(UserGroupMember), typeof(Func<UserGroupMember, bool>));
+                	minfo = minfs.Where(m => m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)).Single().MakeGenericMethod(typeof(UserGroupMember));
                 }
  
                 MethodCallExpression mce = Expression.Call(null, minfo, oe, le);
@@ -653,7 +652,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 else
                 {
                 	minfs = typeof(Queryable).GetMethods();
-                	minfo = minfs.Where(m => m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)).Single().MakeGenericMethod(typeof(UserGroup), typeof(Func<UserGroup, bool>));
+                	minfo = minfs.Where(m => m.Name == "Any" && m.GetParameters().Length == 2 && m.IsGenericMethod && m.GetParameters()[0].ParameterType.IsGenericType && m.GetParameters()[1].ParameterType.IsGenericType && m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)).Single().MakeGenericMethod(typeof(UserGroup));
                 }
  
                 MethodCallExpression mce = Expression.Call(null, minfo, oe, le);
