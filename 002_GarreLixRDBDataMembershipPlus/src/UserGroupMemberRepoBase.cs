@@ -417,6 +417,16 @@ namespace GarreLix.RDB.Data.MembershipPlus
        protected static Dictionary<IExpressionNode, ArrayList> Predicates = new Dictionary<IExpressionNode, ArrayList>();
        protected static Dictionary<String, ArrayList> SeqFilters = new Dictionary<String, ArrayList>();
 
+       private static bool TryGetPredicates(IExpressionNode k, out ArrayList l)
+         {
+            lock (Predicates) return Predicates.TryGetValue(k, out l) ;
+         }
+
+       private static bool TryGetSeqFilter(string k, out ArrayList l)
+         {
+            lock (SeqFilters) return SeqFilters.TryGetValue(k, out l) ;
+         }
+
        protected IExpressionNode LocalFilterExpr = null;
        public IExpressionNode CurrFilterExpr = null;
        public IExpressionNode BuildinFilterExpr = null;
@@ -451,7 +461,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                  // A cached entry is reused only when it was built against the same lambda
                  // parameter object. Expression trees bind parameters by reference, so a predicate
                  // built on another parameter could not be combined with the current filter body.
-                 if (!SeqFilters.TryGetValue(cacheKey, out seqList) || (seqList[2] as ParameterExpression) != parm)
+                 if (!TryGetSeqFilter(cacheKey, out seqList) || (seqList[2] as ParameterExpression) != parm)
                    {
                       IExpressionNode inode = CreateParser() ;
                       IExpressionNode seqfExpr = ParseBlock(inode, seqExprStr) ;
@@ -475,7 +485,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 seqList.Add(pred0) ;
                                 seqList.Add(parm) ;
                                 seqList.Add(inode) ;
-                                SeqFilters.Add(cacheKey, seqList) ;
+                                lock (SeqFilters) SeqFilters[cacheKey] = seqList ;
                              }
                            else
                              {
@@ -644,7 +654,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             IExpressionNode k = pexpr != null ? pexpr : _nullExprKey ;
             // When refresh is true the cached entry is skipped and rebuilt, which picks up a
             // built-in filter that has changed since the entry was stored.
-            if (refresh || !Predicates.TryGetValue(k, out predicateList))
+            if (refresh || !TryGetPredicates(k, out predicateList))
               {
                  predicateList = new ArrayList();
                  Expression<Func<UserGroupMember, bool>> _localFilter ;
@@ -688,9 +698,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
                  predicateList.Add (_currFilter);
                  predicateList.Add (FilterExprCode);
                  predicateList.Add (_currFilter0);
-                 // Add throws on a key that already exists, so the indexer is used when refreshing
-                 // an entry that is already cached.
-                 if (!refresh  || !Predicates.ContainsKey(k)) Predicates.Add(k, predicateList) ; else Predicates[k] = predicateList;
+                 // Add throws on a key that already exists, so the indexer is used when an entry
+                 // is already cached.
+                 lock (Predicates) { if (!Predicates.ContainsKey(k)) Predicates.Add(k, predicateList) ; else Predicates[k] = predicateList; }
               }
             else
               {
@@ -709,9 +719,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
        public static string InitGlobalFilter(IExpressionNode pexpr)
          {
             // Passing null resets the global filter and returns an empty code string. The
-            // Predicates cache is left as it is.
+            // Predicates cache is cleared too, since its entries used the previous filter.
             if (pexpr == null) 
               {
+                 lock (Predicates) Predicates.Clear();
                  BuildinFilter = null ;
                  BuildinFilter0 = null ;
                  return "";
@@ -720,7 +731,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
               {
                  // Every cached per-filter predicate was composed with the previous built-in
                  // filter, so the cache is cleared before the built-in filter changes.
-                 if (Predicates != null) Predicates.Clear();
+                 if (Predicates != null) lock (Predicates) Predicates.Clear();
                  string FilterExprCode ;
                  
                  // Successive calls add to the built-in filter through AndAlso rather than
@@ -748,7 +759,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
        public void RemoveFilter(IExpressionNode key)
        {
-          Predicates.Remove(key) ;
+          lock (Predicates) Predicates.Remove(key) ;
        }
 
        #region SQL specifications
