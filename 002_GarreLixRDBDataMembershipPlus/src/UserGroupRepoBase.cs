@@ -535,6 +535,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			/// </summary>
 			private static IExpressionNode _nullExprKey= new UserGroupFilter();
 			
+			// guards the shared filter caches and the built-in filter
+			private static readonly object _predicatesLock = new object();
+			
 			// lambda expression parameter free variable
 			protected ParameterExpression curr_lambda_para = null;
 			
@@ -603,6 +606,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					// entry is reused only when it was built on the same ParameterExpression.
 					// Otherwise its body would refer to a different parameter than the one the
 					// caller combines it with.
+					lock (_predicatesLock)
+					{
 					if ( SeqFilters.TryGetValue(filterKey, out pa) == false || pa[2] as ParameterExpression != d)
 					{
 						IExpressionNode filter = CreateParser();
@@ -646,6 +651,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						pred = pa[0] as Expression<Func<UserGroup, bool>>;
 						pred0 = pa[1] as Func<UserGroup, bool>;
 						r = pa[3] as IExpressionNode;
+					}
 					}
 				}
 				return r;
@@ -803,6 +809,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						if (obj.UpperRef == null)
 						{
 							term = false;
+							expr = false;
 							FullPath = "null";
 						}
 						else
@@ -895,6 +902,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
 				IExpressionNode key = (pexpr != null ? pexpr : _nullExprKey);
 				System.Collections.ArrayList pa = null;
+				lock (_predicatesLock)
+				{
 				if ( refresh || Predicates.TryGetValue(key, out pa) == false)
 				{
 					pa = new System.Collections.ArrayList ();
@@ -957,6 +966,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					FilterExprCode = pa[1] as string;
 					_currFilter0 = pa[2] as Func<UserGroup, bool>;
 				}
+				}
 				CurrFilterExpr = pexpr;
 			}
 
@@ -967,8 +977,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			/// </summary>
 			public static string InitGlobalFilter(IExpressionNode pexpr)
 			{
+				lock (_predicatesLock)
+				{
 				if (pexpr == null)
 				{
+					Predicates.Clear();
 					BuildinFilter = null;
 					BuildinFilter0 = null;
 					return "";
@@ -996,11 +1009,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					BuildinFilter0 = BuildinFilter.Compile ();
 				}
 				return exprCode;
+				}
 			}
 			
 			public void RemoveFilter(IExpressionNode key)
 			{
-				Predicates.Remove ( key );
+				lock (_predicatesLock)
+					Predicates.Remove ( key );
 			}
 			
 			#region ToSql Methods
@@ -1949,7 +1964,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				if (!suc)
 					return null;
 				
-				if (node.CurrThenBy != null)
+				if (node != null && node.CurrThenBy != null)
 				{
 					node.CurrThenBy.UpdateQuery(ref s, out suc);
 					if (!suc)
