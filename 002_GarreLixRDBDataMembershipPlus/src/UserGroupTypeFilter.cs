@@ -140,8 +140,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 							&& m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(IQueryable<>) 
 							&& m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>) select m).Single();
 						// Queryable.Any takes the lambda as Expression<Func<UserGroup,bool>>, so
-						// its two type arguments are the element and the delegate type.
-						miGeneric = miGeneric.MakeGenericMethod(typeof(UserGroup), typeof(Func<UserGroup, bool>));
+						// its single type argument is the element type.
+						miGeneric = miGeneric.MakeGenericMethod(typeof(UserGroup));
 						}
 					MethodCallExpression anyexp = Expression.Call(null, miGeneric, new Expression[]{objExpr, w});
 					strexpr = translatestr?string.Format(
