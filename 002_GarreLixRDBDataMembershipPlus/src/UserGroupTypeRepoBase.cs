@@ -586,6 +586,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				{
 					BuildinFilter = null;
 					BuildinFilter0 = null;
+					if (Predicates != null)
+						Predicates.Clear();
 					return "";
 				}
 				else
