@@ -139,8 +139,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
             {
                 if (pexpr == null)
                 {
-                    // Resetting with null leaves Predicates untouched, so cached entries keep the
-                    // previous global filter until they are refreshed.
+                    // Resetting with null also drops the cached entries, since they contain the
+                    // previous global filter; they are rebuilt on next use.
+                    if (Predicates != null) Predicates.Clear();
                     BuildinFilter = null;
                     BuildinFilter0 = null;
                     return "";
