@@ -57,6 +57,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             }
             if (_pros != "")
             {
+                if (QueryGenerator == null)
+                    QueryGenerator = GetSortOptions().Where(d => d.Name == "ID").SingleOrDefault();
                 var exp = QueryGenerator.Provider.ParseBlock(_filter, _pros);
 				// ParseBlock must return the root filter node itself; any other result means the
 				// joined text did not parse as one complete expression.
