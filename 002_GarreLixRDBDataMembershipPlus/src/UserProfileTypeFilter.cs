@@ -232,9 +232,8 @@ _UserProfile.OutterExpr = this;
 							&& m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(System.Linq.Expressions.Expression<>))
 					.Single();
 
-					// This passes two type arguments, yet Queryable.Any has one generic parameter,
-					// TSource.
-					anymethod = anymethod.MakeGenericMethod(new Type[] { typeof(UserProfile), typeof(System.Func<UserProfile, bool>) });
+					// Queryable.Any has one generic parameter, TSource.
+					anymethod = anymethod.MakeGenericMethod(new Type[] { typeof(UserProfile) });
 				}
 
 				MethodCallExpression exp2 = Expression.Call(null, anymethod, new Expression[] { tprop, lamexp });
