@@ -451,6 +451,7 @@ public abstract class QueryProviderBase : QueryGenerator
             /// </summary>
             protected static Dictionary<IExpressionNode, System.Collections.ArrayList> Predicates = new Dictionary<IExpressionNode, System.Collections.ArrayList>();
             protected static Dictionary<string, System.Collections.ArrayList> SeqFilters = new Dictionary<string, System.Collections.ArrayList>();
+            private static readonly object _cacheLock = new object();
 
             /// <summary>
             /// The global built-in filter is also static, so it applies to every query made through
@@ -518,6 +519,8 @@ public abstract class QueryProviderBase : QueryGenerator
                     var _key = lastItem.ID + "_" + "(" + cexpr + ")";
 
                     ArrayList fitems = null;
+                    lock (_cacheLock)
+                    {
                     // A cached entry is reused only if it was built on the same
                     // ParameterExpression. The lambda body refers to its parameter by identity, so
                     // joining it to a filter with a different parameter would fail.
@@ -566,6 +569,7 @@ public abstract class QueryProviderBase : QueryGenerator
                         pred = fitems[0] as Expression<Func<UserProfileType,bool>>;
                         pred0 = fitems[1] as Func<UserProfileType, bool>;
                         seqexpr = fitems[3] as IExpressionNode;
+                    }
                     }
 
                     return seqexpr;
@@ -707,6 +711,8 @@ public abstract class QueryProviderBase : QueryGenerator
 
                 ArrayList filt;
                 IExpressionNode _ckey = pexpr != null ? pexpr : _nullExprKey;
+                lock (_cacheLock)
+                {
                 if (refresh || !Predicates.TryGetValue(_ckey, out filt))
                 {
                     filt = new ArrayList();
@@ -775,6 +781,7 @@ public abstract class QueryProviderBase : QueryGenerator
                     FilterExprCode = filt[1] as string;
                     _currFilter0 = filt[2] as Func<UserProfileType,bool>;
                 }
+                }
 
                 // CurrFilterExpr is kept for SQL generation, which turns the node into SQL rather
                 // than using the lambda.
@@ -797,7 +804,7 @@ public abstract class QueryProviderBase : QueryGenerator
                 {
                     // Cached predicates already contain the old built-in filter, so they are
                     // cleared before it changes.
-                    if (Predicates != null) Predicates.Clear();
+                    lock (_cacheLock) { if (Predicates != null) Predicates.Clear(); }
 
                     string qcode;
                     
@@ -829,7 +836,7 @@ public abstract class QueryProviderBase : QueryGenerator
 
             public void RemoveFilter(IExpressionNode key)
             {
-                Predicates.Remove(key);
+                lock (_cacheLock) Predicates.Remove(key);
             }
             
 			/// <summary>
