@@ -377,6 +377,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				public static string InitGlobalFilter(IExpressionNode pexpr)
 				{
 					if (pexpr == null) {
+						if (Predicates != null) Predicates.Clear();
 						BuildinFilter = null;
 						BuildinFilter0 = null;
 
