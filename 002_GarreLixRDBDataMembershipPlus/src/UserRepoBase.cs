@@ -48,6 +48,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
             else
                 BuildSorter(qexpr.OrderTks, out sorter);
 
+            if (sorter == null)
+                sorter = UserRepoBase.GetSortOptions().Where(d => d.Name == "ID").SingleOrDefault();
+
             UserFilter l_filter = new UserFilter();
 
             string filterexpr = "";
@@ -75,8 +78,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             // whatever filter state it already had.
             if (filterexpr != "")
             {
-                // sorter is assumed to be non-null here. A qexpr whose OrderTks list is empty
-                // leaves sorter null, and the call fails if a filter is present.
+                // sorter is non-null here. A qexpr whose OrderTks list is empty also falls back
+                // to the ID head.
                 last_node = sorter.Provider.ParseBlock(l_filter, filterexpr);
 
                 // A complete parse returns the root node. Any other node means the text stopped
