@@ -619,6 +619,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // tree. The entry is rebuilt when the parameter differs, because an expression
                 // body is bound to the exact ParameterExpression it was built with, and it cannot
                 // be ANDed with a body that uses a different one.
+                lock(SeqFilters)
                 if(!SeqFilters.TryGetValue(key, out cached) || (cached[2] as System.Linq.Expressions.ParameterExpression) != d)
                 {
                     IExpressionNode parser = CreateParser();
@@ -644,8 +645,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
                             cached.Add(pred0);
                             cached.Add(d);
                             cached.Add(parser);
-                            // The dictionary is static and not locked, so concurrent callers share
-                            // and may race on it.
+                            // The dictionary is static and shared by all callers, so it is only
+                            // read and changed while its lock is held.
                             SeqFilters.Add(key, cached);
                         }
                         else
@@ -964,6 +965,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 {
                     BuildinFilter = null;
                     BuildinFilter0 = null;
+                    if(Predicates != null)
+                        Predicates.Clear();
                     return "";
                 }
 
