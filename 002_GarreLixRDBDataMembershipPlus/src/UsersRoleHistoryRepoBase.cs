@@ -577,6 +577,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					// A cached entry is reused only if it was built for the same parameter object.
 					// A lambda body built for another ParameterExpression cannot be combined with
 					// this caller's filter body.
+					lock(SeqFilters)
+					{
 					if(!SeqFilters.TryGetValue(key, out exprTree) || (exprTree[2] as ParameterExpression) != d)
 					{
             			
@@ -623,6 +625,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
         				pred0 = exprTree[1] as Func<UsersRoleHistory, bool>;
         				node = exprTree[3] as IExpressionNode;
         			}
+					}
         			
         			return node;
         		}
@@ -869,6 +872,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				ArrayList l; 
 				IExpressionNode _pexpr = (pexpr != null ? pexpr : _nullExprKey);
 
+                lock(Predicates)
+                {
                 if(refresh || !Predicates.TryGetValue(_pexpr, out l))
                 {
                 	l = new ArrayList();
@@ -936,6 +941,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 	FilterExprCode = l[1] as string;
                 	_currFilter0 = l[2] as Func<UsersRoleHistory, bool>;
                 }
+                }
                 
                 CurrFilterExpr = pexpr;
 			}
@@ -948,8 +954,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			public static string InitGlobalFilter(IExpressionNode pexpr) 
 			{
 					
+            	lock(Predicates)
+            	{
             	if(pexpr == null)
             	{
+            		Predicates.Clear();
             		BuildinFilter = null;
             		BuildinFilter0 = null;
             		return "";
@@ -981,6 +990,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				}
 			    
 			    return ds;
+            	}
 			}
 				
 			/// <summary>
@@ -988,7 +998,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			/// </summary>
 			public void RemoveFilter(IExpressionNode key)
 			{
-				Predicates.Remove(key);
+				lock(Predicates) Predicates.Remove(key);
 			}
 				
 	
@@ -1992,9 +2002,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				if(!suc)
 					return null;
 					
-				// This assumes Append produced a node; a link with no following column leaves
-				// nnode null.
-				if(nnode.CurrThenBy != null)
+				// A link with no following column leaves nnode null, and then nothing more is
+				// chained.
+				if(nnode != null && nnode.CurrThenBy != null)
 				{
 						nnode.CurrThenBy.UpdateQuery(ref Enum, out suc);
 						if(!suc) return null;
