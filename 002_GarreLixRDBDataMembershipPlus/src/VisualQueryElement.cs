@@ -59,8 +59,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
         }
 
         /// <summary>
-        /// Builds "( a op b op c )" by walking right operators from LeftExprNode until an operator
-        /// or its current op is missing, with "!" in front when negation is on.
+        /// Builds "( a op b op c )" by walking right operators from LeftExprNode until an operator,
+        /// its current op or its right operand is missing, with "!" in front when negation is on.
         /// </summary>
         public override string FilterExpression
         {
@@ -74,9 +74,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     var cFilter = LeftExprNode.FilterExpression;
                     while (zOp != null && zOp.CurrentOp != null)
                     {
-                        cFilter += " " + zOp.CurrentOp.OP + " ";
-                        // RightNode_ is weak, so a collected operand makes the next line throw.
+                        // RightNode_ is weak, so a collected or missing operand ends the walk.
                         v = zOp.RightNode_;
+                        if (v == null) break;
+                        cFilter += " " + zOp.CurrentOp.OP + " ";
                         cFilter += v.FilterExpression;
                         zOp = v.RightQOp;
                     }
