@@ -395,6 +395,7 @@ public abstract class CommunicationServiceImpl : MarshalByRefObject
 		_lock.EnterWriteLock();
 		
 		UpdateManager cm = null;
+		try {
 		if(!UpdateManagerTable.TryGetValue(cntx.CallerID, out cm))
 		{
 			cm = new UpdateManager(this);
@@ -404,8 +405,10 @@ public abstract class CommunicationServiceImpl : MarshalByRefObject
 		// Runs while _lock is held for writing, so workers calling RemoveUpdateManager wait until
 		// this enqueue has finished.
 		cm.EnqueueUpdates(entities);
+		} finally {
 		
 		_lock.ExitWriteLock();
+		}
 	}
 	////---------------------------------------------------------------------------
 	private Nullable<bool> _disableAddOrUpdateOp = null;
@@ -1659,12 +1662,15 @@ public abstract class CommunicationServiceImpl : MarshalByRefObject
 		CommunicationSetConstraintsColl __c = null;
 		if(!string.IsNullOrEmpty(nextId))
 		{
+			lock (__dicConstr)
+			{
 			if(__dicConstr.TryGetValue(nextId, out __c))
 			{
 				__dicConstr.Remove(nextId);
 				return __c;
 			}
 			else return null;
+			}
 		}
 		
 		// Refuses sets without a filter, so the grouping never scans an unfiltered set.
@@ -1712,7 +1718,7 @@ public abstract class CommunicationServiceImpl : MarshalByRefObject
 						cntx_page = new List<CommunicationSetConstraints>();
 						
 						__c = new CommunicationSetConstraintsColl();
-						__dicConstr[pageID] = __c;
+						lock (__dicConstr) __dicConstr[pageID] = __c;
 					}
 				}
 				else ((CommunicationSetConstraints)foundnd).ItemCount += 1;
