@@ -1725,10 +1725,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
             {
                 // A stored page is removed as it is returned, so a second request with the same id
                 // gets null. An unknown id also gets null.
-                if (__dicConstr.TryGetValue(nextId, out constraints))
+                lock (__dicConstr)
                 {
-                    __dicConstr.Remove(nextId);
-                    return constraints;
+                    if (__dicConstr.TryGetValue(nextId, out constraints))
+                    {
+                        __dicConstr.Remove(nextId);
+                        return constraints;
+                    }
                 }
                 return null;
             }
@@ -1797,7 +1800,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                             constraints.AvailableOnes = avails.ToArray();
                             avails = new List<EventCalendarSetConstraints>();
                             constraints = new EventCalendarSetConstraintsColl();
-                            __dicConstr[nextKey] = constraints;
+                            lock (__dicConstr)
+                            {
+                                __dicConstr[nextKey] = constraints;
+                            }
                         }
                     }
                     else
