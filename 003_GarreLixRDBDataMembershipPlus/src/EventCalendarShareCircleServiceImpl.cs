@@ -448,6 +448,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             // or be woken. Enqueues from all callers are therefore serialized, and so is every
             // cache lookup that uses _lock.
             _lock.EnterWriteLock();
+            try
+            {
             UpdateManager uman = null;
             if (!UpdateManagerTable.TryGetValue(cntx.CallerID, out uman))
             {
@@ -458,7 +460,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
             // Queued entities are written later by the manager's worker. Any result or conflict
             // from that write is not returned to this caller.
             uman.EnqueueUpdates(entities);
-            _lock.ExitWriteLock();
+            }
+            finally
+            {
+                _lock.ExitWriteLock();
+            }
         }
 
         /// <summary>
@@ -1719,6 +1725,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             EventCalendarShareCircleSetConstraintsColl coll = null;
             if (!String.IsNullOrEmpty(nextId))
             {
+                lock (__dicConstr)
                 if (__dicConstr.TryGetValue(nextId, out coll))
                 {
                     __dicConstr.Remove(nextId);
@@ -1780,7 +1787,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
                             coll.AvailableOnes = resultConstr.ToArray();
                             resultConstr = new List<EventCalendarShareCircleSetConstraints>();
                             coll = new EventCalendarShareCircleSetConstraintsColl();
-                            __dicConstr[pageId] = coll;
+                            lock (__dicConstr)
+                                __dicConstr[pageId] = coll;
                         }
                     }
                     else
