@@ -451,6 +451,8 @@ using System.Runtime.Caching;
             // The write lock is held across EnqueueUpdates, including its wait for a worker
             // signal. Cache lookups in other calls wait for that too.
             _lock.EnterWriteLock();
+            try
+            {
 
             UpdateManager m = null;
             // The first enqueue from a caller creates its manager and fixes the CallContext the
@@ -464,8 +466,11 @@ using System.Runtime.Caching;
             }
 
             m.EnqueueUpdates(entities);
-
-            _lock.ExitWriteLock();
+            }
+            finally
+            {
+                _lock.ExitWriteLock();
+            }
         }
 
         private bool? _disableAddOrUpdateOp = null;
