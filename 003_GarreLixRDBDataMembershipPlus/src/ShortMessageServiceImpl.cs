@@ -1136,12 +1136,12 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			bool qq = false;
 			bool lp = true;
 
-			// qexpr is dereferenced without a null check here, so callers must pass a query
-			// expression. maxRecords is part of the key, so different limits are cached apart.
+			// A null qexpr contributes an empty string to the key. maxRecords is part of the key,
+			// so different limits are cached apart.
 			string FirstKey =
 				Md5Key(
 					"QueryDatabaseLimited::" + cntx.CacheKey("ShortMessage") + "_" + set.CacheKey + "_" +
-						qexpr.CacheKey + "_max:" + maxRecords
+						(qexpr != null ? qexpr.CacheKey : "") + "_max:" + maxRecords
 			);
 
 			try
@@ -1619,7 +1619,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			string FirstKey =
 				Md5Key(
 					"ConstraintQueryLimited::" + cntx.CacheKey("ShortMessage") + "_" + set.CacheKey + "_" +
-						constraints.CacheKey + qexpr.CacheKey + "_max:" + maxRecords
+						constraints.CacheKey + (qexpr != null ? qexpr.CacheKey : "") + "_max:" + maxRecords
 			);
 
 			try
@@ -2441,10 +2441,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			// Unknown or already used ids return null.
 			if (!string.IsNullOrEmpty(nextId))
 			{
-				if (__dicConstr.TryGetValue(nextId, out res))
+				lock (__dicConstr)
 				{
-					__dicConstr.Remove(nextId);
-					return res;
+					if (__dicConstr.TryGetValue(nextId, out res))
+					{
+						__dicConstr.Remove(nextId);
+						return res;
+					}
 				}
 				return null;
 			}
@@ -2512,7 +2515,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 							res1.AvailableOnes = ls2.ToArray();
 							ls2 = new System.Collections.Generic.List<ShortMessageSetConstraints>();
 							res1 = new ShortMessageSetConstraintsColl();
-							__dicConstr[NextId] = res1;
+							lock (__dicConstr)
+								__dicConstr[NextId] = res1;
 						}
 					}
 					else
