@@ -227,6 +227,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				throw new Exception ("Add or update is disabled for the service!");
 			
 			_lock.EnterWriteLock ();
+			try {
 			UpdateManager u = null;
 			// The first enqueue from a caller creates its manager and fixes its CallContext. Later
 			// calls from the same CallerID reuse that context.
@@ -238,7 +239,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			// Called while holding _lock's write lock. Every other cached read or enqueue waits
 			// until the update task has been started or signalled.
 			u.EnqueueUpdates (entities);
-			_lock.ExitWriteLock ();
+			} finally {
+				_lock.ExitWriteLock ();
+			}
 		}
 
 		/// <summary>
@@ -681,7 +684,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			var throwUpwards = true;
 			// maxRecords is part of the key, so the same query with different limits is cached
 			// separately.
-			var cache_key = Md5Key ("QueryDatabaseLimited::" + cntx.CacheKey ("ShortMessageType") + "_" + set.CacheKey + "_" + qexpr.CacheKey + "_max:" + maxRecords);
+			var cache_key = Md5Key ("QueryDatabaseLimited::" + cntx.CacheKey ("ShortMessageType") + "_" + set.CacheKey + "_" + (qexpr != null ? qexpr.CacheKey : "") + "_max:" + maxRecords);
 			try {
 				_lock.EnterReadLock ();
 				mustExit = true;
