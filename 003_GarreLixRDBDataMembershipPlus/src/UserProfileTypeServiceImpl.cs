@@ -938,7 +938,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             // maxRecords is part of the key, so the same query with different limits is cached
             // separately.
             string md5key = Md5Key("QueryDatabaseLimited::" + 
-                cntx.CacheKey("UserProfileType") + "_" + set.CacheKey + "_" + qexpr.CacheKey + 
+                cntx.CacheKey("UserProfileType") + "_" + set.CacheKey + "_" + (qexpr==null ? "" : qexpr.CacheKey) + 
                 "_max:" + maxRecords);
             try
             {
