@@ -183,6 +183,7 @@ namespace GarreLix.RDB.View.Controllers
                 }
                 else
                 {
+                    if (string.IsNullOrEmpty(contentType) || !contentType.StartsWith("image/", StringComparison.OrdinalIgnoreCase) || contentType.IndexOf("svg", StringComparison.OrdinalIgnoreCase) >= 0) contentType = "application/octet-stream";
                     return File(RepoLoadEntityIconImgResult.Item1, contentType);
                 }
             }
