@@ -193,7 +193,9 @@ namespace GarreLix.RDB.View.Controllers
 
         private static string PhotoContentType(string contentType)
         {
-            if (!string.IsNullOrWhiteSpace(contentType) && contentType.Trim().StartsWith("image/", StringComparison.OrdinalIgnoreCase))
+            if (!string.IsNullOrWhiteSpace(contentType) && contentType.Trim().StartsWith("image/", StringComparison.OrdinalIgnoreCase)
+                && contentType.IndexOf("svg", StringComparison.OrdinalIgnoreCase) < 0
+                && contentType.IndexOf("xml", StringComparison.OrdinalIgnoreCase) < 0)
                 return contentType.Trim();
             return "application/octet-stream";
         }
