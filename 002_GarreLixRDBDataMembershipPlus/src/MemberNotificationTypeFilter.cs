@@ -163,7 +163,7 @@ _alterOptions.Add(opt);
 						            m.GetParameters()[1].ParameterType.IsGenericType &&
 						            m.GetParameters()[0].ParameterType.GetGenericTypeDefinition() == typeof(System.Linq.IQueryable<>) && 
 						            m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(System.Linq.Expressions.Expression<>)
-						).Single().MakeGenericMethod(typeof(Data.MembershipPlus.MemberNotification), typeof(System.Func<Data.MembershipPlus.MemberNotification,bool>)));			        
+						).Single().MakeGenericMethod(typeof(Data.MembershipPlus.MemberNotification)));			        
 					
 						var anyc = Expression.Call(null, afn, l, lambdax);
 						strexpr = (translatestr ?
