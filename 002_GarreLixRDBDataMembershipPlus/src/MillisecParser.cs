@@ -395,7 +395,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         StartDelim.Pos = pos;
                         StartDelim.TokenType = TextToken.Kind.Value;
                         StartDelim.LeftSkip = false;
-                        StartDelim.Attach(t => { MilliSeconds = 0; State = Stage.DotChar; Entries.Remove(t); RemoveMember(t); });
+                        StartDelim.Attach(t => { MilliSeconds = 0; State = Stage.Val; Entries.Remove(t); RemoveMember(t); });
                         Tokens.Add(StartDelim);
                         offset += StartDelim.Size;
                         LexicContext.SkipSpace(pos, InStr, Tokens, ref offset);
