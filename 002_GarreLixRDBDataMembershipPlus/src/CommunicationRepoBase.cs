@@ -833,10 +833,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
             //must be called before any query generator is created!!!
             public static string InitGlobalFilter(IExpressionNode pexpr)
             {
-                // null removes the global filter. The Predicates cache is not cleared in this
-                // case, so predicates already built with the old global filter stay cached.
+                // null removes the global filter and clears the Predicates cache, so predicates
+                // built with the old global filter are dropped.
                 if (pexpr == null)
                 {
+                    if (Predicates != null) Predicates.Clear();
                     BuildinFilter = null;
                     BuildinFilter0 = null;
                     return "";
