@@ -862,6 +862,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			{
 				if(pexpr == null)
 				{
+					if(Predicates != null)
+						lock(Predicates) Predicates.Clear();
 					BuildinFilter = null;
 					BuildinFilter0 = null;
 					return "";
