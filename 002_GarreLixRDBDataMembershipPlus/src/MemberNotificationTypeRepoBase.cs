@@ -739,6 +739,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		/// </summary>
 		public static string InitGlobalFilter(IExpressionNode pexpr) {
 			if (pexpr == null) {
+				if (Predicates != null)
+					Predicates.Clear();
 				BuildinFilter = null;
 				BuildinFilter0 = null;
 				return "";
