@@ -56,7 +56,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 
                 // The secondary sort chosen under the last primary node is applied next, before
                 // any extra sort keys, so the key order matches the chain.
-                if (last.CurrThenBy != null) {
+                if (last != null && last.CurrThenBy != null) {
                     last.CurrThenBy.UpdateQuery(ref Enum, out suc);
                     if (!suc) return null;
                 }
@@ -186,7 +186,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
                 Sorter.Node.Append(ref Enum, Sorter.Ascending, out last, out suc);
                 if (!suc) return null;
 
-                if (last.CurrThenBy != null) {
+                if (last != null && last.CurrThenBy != null) {
                     last.CurrThenBy.UpdateQuery(ref Enum, out suc);
                     if (!suc) return null;
                 }
