@@ -50,7 +50,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // sn is the node the primary Append ended on. Its chosen secondary ordering is
                 // applied before the extra sort tokens so that precedence stays primary, then that
                 // secondary, then the tokens.
-                if (sn.CurrThenBy != null)
+                if (sn != null && sn.CurrThenBy != null)
                 {
                     sn.CurrThenBy.UpdateQuery(ref e, out suc);
                     if (!suc) return null;
