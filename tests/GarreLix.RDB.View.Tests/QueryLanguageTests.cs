@@ -211,6 +211,8 @@ namespace GarreLix.RDB.View.Tests
             Func<string, string> rows = order => string.Join(",", svc.QueryDatabase(cntx, new CommunicationSet(), Query(order, "UserRef.", "Username", "ends with", "\"" + k + "\"")).Select(c => c.AddressInfo.Substring(0, 3)));
             Assert.Equal("ann,bob,cid", rows("UserRef FirstName asc"));
             Assert.Equal("cid,bob,ann", rows("UserRef FirstName desc"));
+            // a reference alone, with no field of the referenced entity after it, is a closed sort too
+            Assert.Equal(3, svc.QueryDatabase(cntx, new CommunicationSet(), Query("UserRef", "AddressInfo", "ends with", "\"@" + k + "\"")).Count());
             var q = Query("UserRef FirstName desc", "AddressInfo", "ends with", "\"@" + k + "\"");
             var set = new CommunicationSet { PageSize_ = 2 };
             var page1 = svc.GetPageItems(cntx, set, q, null).ToList();
