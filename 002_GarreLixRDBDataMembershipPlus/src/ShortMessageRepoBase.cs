@@ -732,11 +732,12 @@ namespace GarreLix.RDB.Data.MembershipPlus {
         public static string InitGlobalFilter(IExpressionNode pexpr)
         {
             string code;
-            // A null filter clears the global filter but leaves the Predicates cache as it is.
-            // Entries cached while a global filter was set keep their combined expressions until a
-            // refresh.
+            // A null filter clears the global filter and the Predicates cache, whose entries
+            // were combined with the old global filter.
             if (pexpr == null)
             {
+                if (Predicates != null)
+                    Predicates.Clear();
                 BuildinFilter = null;
                 BuildinFilter0 = null;
                 return "";
