@@ -1028,6 +1028,7 @@ public static string InitGlobalFilter(IExpressionNode pexpr)
 			{
 			    if (pexpr == null)
 			    {
+			        if (Predicates != null) lock (Predicates) Predicates.Clear();
 			        BuildinFilter = null;
 					BuildinFilter0 = null;
 					return "";
