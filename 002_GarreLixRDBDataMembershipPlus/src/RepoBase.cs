@@ -235,9 +235,8 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 				}
 				else {
 				if (sorters[i].TkName.ToLower() == "asc" || sorters[i].TkName.ToLower() == "desc")	{
-				// The keyword check ignores case, but only lowercase "asc" picks Directions[0].
-				// "ASC" therefore selects Directions[1].
-				key.CurrDir = sorters[i].TkName == "asc" ? key.Directions[0] : key.Directions[1];
+				// The keyword check ignores case, and "asc" in any casing picks Directions[0].
+				key.CurrDir = sorters[i].TkName.ToLower() == "asc" ? key.Directions[0] : key.Directions[1];
 				IsDir = true;
 				}
 				else {
