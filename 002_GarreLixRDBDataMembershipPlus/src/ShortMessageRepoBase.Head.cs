@@ -257,9 +257,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				{
 					if(sorters[i].TkName.ToLower() == "asc" || sorters[i].TkName.ToLower() == "desc")
 					{
-						// The direction is matched case-insensitively, but only the lowercase
-						// "asc" chooses Directions[0]. "ASC" falls through to Directions[1].
-						sorter.CurrDir = sorters[i].TkName == "asc"?sorter.Directions[0]:sorter.Directions[1];
+						// The direction is matched case-insensitively, so "asc" in any casing
+						// chooses Directions[0].
+						sorter.CurrDir = sorters[i].TkName.ToLower() == "asc"?sorter.Directions[0]:sorter.Directions[1];
 						IsDir = true;
 					}
 					else
