@@ -182,11 +182,11 @@ public abstract class SignalRMessageRepoBase : IJointSet
             }
             else
             {
-                // Direction tokens are matched without regard to case. Directions[0] is used only
-                // for an exact "asc"; any other casing selects Directions[1].
+                // Direction tokens are matched without regard to case. Directions[0] is used for
+                // "asc" in any casing; "desc" selects Directions[1].
                 if (sorters[i].TkName.ToLower() == "asc" || sorters[i].TkName.ToLower() == "desc")
                 {
-                    opt.CurrDir = sorters[i].TkName == "asc" ? opt.Directions[0] : opt.Directions[1];
+                    opt.CurrDir = sorters[i].TkName.ToLower() == "asc" ? opt.Directions[0] : opt.Directions[1];
                     IsDir = true;
                 }
                 else
