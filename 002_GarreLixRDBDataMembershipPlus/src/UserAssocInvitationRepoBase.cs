@@ -198,10 +198,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				   // IsDir reports whether the final token was a direction, so it is reset on
 				   // every later token and ends up describing only the last one.
 				   IsDir = false;
-				   // Detection ignores case, but the choice below compares against the exact
-				   // string "asc". Directions[0] is ascending and Directions[1] is descending.
+				   // Detection and choice both ignore case. Directions[0] is ascending and
+				   // Directions[1] is descending.
 				   if (sorters[i].TkName.ToLower() == "asc" || sorters[i].TkName.ToLower() == "desc") {
-					   sortKT.CurrDir = sorters[i].TkName == "asc"? sortKT.Directions[0]: sortKT.Directions[1]; IsDir = true;
+					   sortKT.CurrDir = sorters[i].TkName.ToLower() == "asc"? sortKT.Directions[0]: sortKT.Directions[1]; IsDir = true;
 				   }
 				   else {
 					   // The next column must appear in the current node's ThenBys. That list
