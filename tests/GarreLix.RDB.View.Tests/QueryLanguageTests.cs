@@ -220,6 +220,28 @@ namespace GarreLix.RDB.View.Tests
             Assert.Equal("cid,bob|ann", string.Join(",", page1.Select(c => c.AddressInfo.Substring(0, 3))) + "|" + string.Join(",", page2.Select(c => c.AddressInfo.Substring(0, 3))));
         }
 
+        [Fact]
+        public void DirectionWordsInUpperCaseSortLikeLowerCase()
+        {
+            TestHost.Start();
+            var db = MembershipPlusServiceImpl.RepoFamily.CreateNewRepo();
+            var k = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var ids = new List<string>();
+            foreach (var n in new[] { "ann", "bob", "cid" })
+            {
+                var u = new User { Username = n + k, FirstName = n, CreateOn = DateTime.UtcNow };
+                db.CreateUserRepo().RepoAddOrUpdate(cntx, u);
+                ids.Add(u.ID);
+            }
+            db.CreateUserAssocInvitationRepo().RepoAddOrUpdate(cntx, new UserAssocInvitation { FromUserID = ids[0], ToUserID = ids[1], CreateDate = new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc), CurrentStatus = "sent" });
+            db.CreateUserAssocInvitationRepo().RepoAddOrUpdate(cntx, new UserAssocInvitation { FromUserID = ids[0], ToUserID = ids[2], CreateDate = new DateTime(2020, 1, 2, 0, 0, 0, DateTimeKind.Utc), CurrentStatus = "sent" });
+            var svc = new UserAssocInvitationService2();
+            Func<string, string> rows = order => string.Join(",", svc.QueryDatabase(cntx, new UserAssocInvitationSet(), Query(order)).Where(i => i.FromUserID == ids[0]).Select(i => i.ToUserID == ids[1] ? "bob" : "cid"));
+            Assert.Equal("bob,cid", rows("CreateDate asc"));
+            Assert.Equal("bob,cid", rows("CreateDate ASC"));
+            Assert.Equal("cid,bob", rows("CreateDate DESC"));
+        }
+
         static string WriteIndex(string subdir, params Document[] docs)
         {
             var dir = Path.Combine(TestHost.AppPath, "App_Data", "MembershipPlus", "Indices");
