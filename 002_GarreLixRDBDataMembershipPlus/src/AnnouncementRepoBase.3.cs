@@ -189,7 +189,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 Sorter.Node.Append<Announcement>(ref PromisedEnum, Sorter.Ascending, out _last, out suc);
                 if (!suc)
                     return null;
-                if (_last.CurrThenBy != null)
+                if (_last != null && _last.CurrThenBy != null)
                 {
                     _last.CurrThenBy.UpdateQuery<Announcement>(ref PromisedEnum,out suc);
                     if (!suc)
@@ -302,7 +302,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 Sorter.Node.Append<Announcement>(ref PromisedEnum, Sorter.Ascending, out _last, out suc);
                 if (!suc)
                     return null;
-                if (_last.CurrThenBy != null)
+                if (_last != null && _last.CurrThenBy != null)
                 {
                     _last.CurrThenBy.UpdateQuery<Announcement>(ref PromisedEnum,out suc);
                     if (!suc)
@@ -408,7 +408,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 Sorter.Node.Append<Announcement>(ref PromisedEnum, Sorter.Ascending, out _last, out suc);
                 if (!suc)
                     return null;
-                if (_last.CurrThenBy != null)
+                if (_last != null && _last.CurrThenBy != null)
                 {
                     _last.CurrThenBy.UpdateQuery<Announcement>(ref PromisedEnum,out suc);
                     if (!suc)
