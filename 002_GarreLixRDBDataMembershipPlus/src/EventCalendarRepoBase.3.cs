@@ -101,7 +101,7 @@ public class QueryFromApplication_Ref : QueryProvider
         // orderings attach.
         Sorter.Node.Append(ref baseSeq, Sorter.Ascending, out node, out suc);
         if(!suc) return null;
-        if(node.CurrThenBy != null)
+        if(node != null && node.CurrThenBy != null)
         {
             // The current secondary ordering of the returned node is applied before the sort
             // tokens, so it ranks ahead of them.
@@ -154,7 +154,7 @@ public class QueryFromEventTypeRef : QueryProvider
         SortNode node;
         Sorter.Node.Append(ref baseSeq, Sorter.Ascending, out node, out suc);
         if(!suc) return null;
-        if(node.CurrThenBy != null)
+        if(node != null && node.CurrThenBy != null)
         {
             node.CurrThenBy.UpdateQuery(ref baseSeq, out suc);
             if(!suc) return null;
@@ -201,7 +201,7 @@ public class QueryFromUserGroupRef : QueryProvider
         SortNode node;
         Sorter.Node.Append(ref baseSeq, Sorter.Ascending, out node, out suc);
         if(!suc) return null;
-        if(node.CurrThenBy != null)
+        if(node != null && node.CurrThenBy != null)
         {
             node.CurrThenBy.UpdateQuery(ref baseSeq, out suc);
             if(!suc) return null;
@@ -248,7 +248,7 @@ public class QueryFromUser_UserID : QueryProvider
         SortNode node;
         Sorter.Node.Append(ref baseSeq, Sorter.Ascending, out node, out suc);
         if(!suc) return null;
-        if(node.CurrThenBy != null)
+        if(node != null && node.CurrThenBy != null)
         {
             node.CurrThenBy.UpdateQuery(ref baseSeq, out suc);
             if(!suc) return null;
