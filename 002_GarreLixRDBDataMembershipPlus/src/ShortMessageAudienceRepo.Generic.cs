@@ -1757,7 +1757,7 @@ public static string InitGlobalFilter(IExpressionNode pexpr)
 					Sorter.Node.Append<ShortMessageAudience>(ref enm, Sorter.Ascending, out n, out suc);
 					if (!suc) return null;
 					
-                    if (n.CurrThenBy != null)
+                    if (n != null && n.CurrThenBy != null)
 					{
 						n.CurrThenBy.UpdateQuery<ShortMessageAudience>(ref enm, out suc);
 					
@@ -1876,7 +1876,7 @@ public static string InitGlobalFilter(IExpressionNode pexpr)
 					Sorter.Node.Append<ShortMessageAudience>(ref enm, Sorter.Ascending, out n, out suc);
 					if (!suc) return null;
 					
-                    if (n.CurrThenBy != null)
+                    if (n != null && n.CurrThenBy != null)
 					{
 						n.CurrThenBy.UpdateQuery<ShortMessageAudience>(ref enm, out suc);
 					
