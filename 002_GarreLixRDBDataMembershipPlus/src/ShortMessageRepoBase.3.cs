@@ -532,7 +532,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				{
 					return null;
 				}
-				if (pn.CurrThenBy != null)
+				if (pn != null && pn.CurrThenBy != null)
 				{
 					// The secondary ordering comes from the node returned by the primary append.
 					pn.CurrThenBy.UpdateQuery<ShortMessage>(ref qry_all, out suc);
