@@ -33,7 +33,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				Sorter.Node.Append(ref enm, Sorter.Ascending, out sorter, out suc);
 				if (!suc) return null;
 				
-				if (sorter.CurrThenBy != null)
+				if (sorter != null && sorter.CurrThenBy != null)
 				{
 				  sorter.CurrThenBy.UpdateQuery(ref enm, out suc);
 				  if (!suc) return null;
@@ -165,7 +165,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				Sorter.Node.Append(ref enm, Sorter.Ascending, out sorter, out suc);
 				if (!suc) return null;
 				
-				if (sorter.CurrThenBy != null)
+				if (sorter != null && sorter.CurrThenBy != null)
 				{
 				  sorter.CurrThenBy.UpdateQuery(ref enm, out suc);
 				  if (!suc) return null;
@@ -277,7 +277,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				Sorter.Node.Append(ref enm, Sorter.Ascending, out sorter, out suc);
 				if (!suc) return null;
 				
-				if (sorter.CurrThenBy != null)
+				if (sorter != null && sorter.CurrThenBy != null)
 				{
 				  sorter.CurrThenBy.UpdateQuery(ref enm, out suc);
 				  if (!suc) return null;
@@ -389,7 +389,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				Sorter.Node.Append(ref enm, Sorter.Ascending, out sorter, out suc);
 				if (!suc) return null;
 				
-				if (sorter.CurrThenBy != null)
+				if (sorter != null && sorter.CurrThenBy != null)
 				{
 				  sorter.CurrThenBy.UpdateQuery(ref enm, out suc);
 				  if (!suc) return null;
