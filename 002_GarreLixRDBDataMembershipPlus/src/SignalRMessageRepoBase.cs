@@ -1561,7 +1561,7 @@ public abstract class SignalRMessageRepoBase : IJointSet
             if (!suc)
                 return null;
 
-            if (ns.CurrThenBy != null)
+            if (ns != null && ns.CurrThenBy != null)
             {
                 ns.CurrThenBy.UpdateQuery(ref eenum, out suc);
                 if (!suc)
