@@ -160,7 +160,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // appended, and its CurrThenBy chain is applied next.
                 Sorter.Node.Append(ref query, Sorter.Ascending, out currby, out suc);
                 if (!suc) return null;
-                if (currby.CurrThenBy != null)
+                if (currby != null && currby.CurrThenBy != null)
                 {
                     currby.CurrThenBy.UpdateQuery(ref query, out suc);
                     if (!suc) return null;
@@ -240,7 +240,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 SortNode currby;
                 Sorter.Node.Append(ref query, Sorter.Ascending, out currby, out suc);
                 if (!suc) return null;
-                if (currby.CurrThenBy != null)
+                if (currby != null && currby.CurrThenBy != null)
                 {
                     currby.CurrThenBy.UpdateQuery(ref query, out suc);
                     if (!suc) return null;
@@ -317,7 +317,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 SortNode currby;
                 Sorter.Node.Append(ref query, Sorter.Ascending, out currby, out suc);
                 if (!suc) return null;
-                if (currby.CurrThenBy != null)
+                if (currby != null && currby.CurrThenBy != null)
                 {
                     currby.CurrThenBy.UpdateQuery(ref query, out suc);
                     if (!suc) return null;
