@@ -72,7 +72,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // whether Enum is already ordered, so this call must come before the _skeys loop.
                 Sorter.Node.Append<UserProfile> (ref Enum, Sorter.Ascending, out next, out suc);
                 if (!suc) return null;
-                if (next.CurrThenBy != null)
+                if (next != null && next.CurrThenBy != null)
                 {
                     next.CurrThenBy.UpdateQuery<UserProfile> (ref Enum, out suc);
 					if(!suc) return null;
@@ -203,7 +203,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				}
                 Sorter.Node.Append<UserProfile> (ref Enum, Sorter.Ascending, out next, out suc);
                 if (!suc) return null;
-                if (next.CurrThenBy != null)
+                if (next != null && next.CurrThenBy != null)
                 {
                     next.CurrThenBy.UpdateQuery<UserProfile> (ref Enum, out suc);
 					if(!suc) return null;
@@ -312,7 +312,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				}
                 Sorter.Node.Append<UserProfile> (ref Enum, Sorter.Ascending, out next, out suc);
                 if (!suc) return null;
-                if (next.CurrThenBy != null)
+                if (next != null && next.CurrThenBy != null)
                 {
                     next.CurrThenBy.UpdateQuery<UserProfile> (ref Enum, out suc);
 					if(!suc) return null;
