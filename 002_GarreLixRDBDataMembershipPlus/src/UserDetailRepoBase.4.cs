@@ -341,7 +341,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				Sorter.Node.Append(ref res, Sorter.Ascending, out LLPtr, out suc);
 				if (!suc) return null;
 
-				if (LLPtr.CurrThenBy != null)
+				if (LLPtr != null && LLPtr.CurrThenBy != null)
 				{
 					LLPtr.CurrThenBy.UpdateQuery(ref res, out suc);
 					if (!suc) return null;
@@ -464,7 +464,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				Sorter.Node.Append(ref res, Sorter.Ascending, out LLPtr, out suc);
 				if (!suc) return null;
 
-				if (LLPtr.CurrThenBy != null)
+				if (LLPtr != null && LLPtr.CurrThenBy != null)
 				{
 					LLPtr.CurrThenBy.UpdateQuery(ref res, out suc);
 					if (!suc) return null;
