@@ -40,6 +40,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
  SortToken lead ;
          BuildSorter(qexpr.OrderTks, out lead) ;
+         if (lead == null) BuildSorter(new List<QToken> { new QToken() { TkName = "UserGroupID" }, new QToken() { TkName = "UserID" } }, out lead) ;
 
  IExpressionNode rootExpr = new UserGroupMemberFilter() ;
  string filter = "";
@@ -152,9 +153,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 {
                    if (sorters[i].TkName.ToLower() == "asc" || sorters[i].TkName.ToLower() == "desc")
                      { 
-                        // The comparison here is case-sensitive, so "ASC" passes the check above
-                        // but takes Directions[1].
-                        res.CurrDir = sorters[i].TkName == "asc" ? res.Directions[0] : res.Directions[1] ;
+                        res.CurrDir = sorters[i].TkName.ToLower() == "asc" ? res.Directions[0] : res.Directions[1] ;
                         IsDir = true ;
                      }
                    else
@@ -1372,7 +1371,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
          if (!suc) return null ;
          // backmbr is the node reached at the end of the reference chain, and its own next step
          // continues the ordering.
-         if (backmbr.CurrThenBy != null)  
+         if (backmbr != null && backmbr.CurrThenBy != null)  
            { 
               backmbr.CurrThenBy.UpdateQuery<UserGroupMember>(ref lst, out suc) ;
               if (!suc) return null ;
@@ -1451,7 +1450,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
          SortNode backmbr ;
          Sorter.Node.Append(ref lst, Sorter.Ascending, out backmbr, out suc) ;
          if (!suc) return null ;
-         if (backmbr.CurrThenBy != null)  
+         if (backmbr != null && backmbr.CurrThenBy != null)  
            { 
               backmbr.CurrThenBy.UpdateQuery<UserGroupMember>(ref lst, out suc) ;
               if (!suc) return null ;
