@@ -133,6 +133,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			}
 			else
 				BuildSorter(qexpr.OrderTks, out sorter);
+			if (sorter == null)
+				sorter = GetSortOptions().Where(d => d.Name == "ID").SingleOrDefault();
 			
 			IExpressionNode filter = new UserGroupFilter();
 			string filterExpr = "";
@@ -2081,7 +2083,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				if (!suc)
 					return null;
 				
-				if (node.CurrThenBy != null)
+				if (node != null && node.CurrThenBy != null)
 				{
 					node.CurrThenBy.UpdateQuery(ref s, out suc);
 					if (!suc)
@@ -2195,7 +2197,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				if (!suc)
 					return null;
 				
-				if (node.CurrThenBy != null)
+				if (node != null && node.CurrThenBy != null)
 				{
 					node.CurrThenBy.UpdateQuery(ref s, out suc);
 					if (!suc)
