@@ -80,6 +80,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             // Only the lead token of the chain is kept. Its provider carries the filter that is
             // parsed below.
             BuildSorter(qexpr.OrderTks, out first);
+            if(first == null)
+                BuildSorter(new List<QToken> { new QToken{ TkName = "RoleID" }, new QToken{ TkName = "UserID" } }, out first);
 
             IExpressionNode eext = new UsersInRoleFilter();
             
@@ -263,7 +265,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     // chain. Directions[0] is ascending and Directions[1] is descending.
                     if(sorters[i].TkName.ToLower() == "asc" || sorters[i].TkName.ToLower() == "desc")
                     {
-                        current.CurrDir = sorters[i].TkName == "asc" ? current.Directions[0] : current.Directions[1];
+                        current.CurrDir = sorters[i].TkName.ToLower() == "asc" ? current.Directions[0] : current.Directions[1];
                         IsDir = true;
                     }
                     else
@@ -2167,7 +2169,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 if(!suc)
                     return null;
 
-                if(sdummy.CurrThenBy != null)
+                if(sdummy != null && sdummy.CurrThenBy != null)
                 {
                     sdummy.CurrThenBy.UpdateQuery<UsersInRole>(ref enm, out suc);
     
@@ -2303,7 +2305,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 if(!suc)
                     return null;
 
-                if(sdummy.CurrThenBy != null)
+                if(sdummy != null && sdummy.CurrThenBy != null)
                 {
                     sdummy.CurrThenBy.UpdateQuery<UsersInRole>(ref enm, out suc);
     
