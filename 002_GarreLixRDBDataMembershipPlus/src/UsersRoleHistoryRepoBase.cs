@@ -68,6 +68,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             }
             else 
                 BuildSorter(qexpr.OrderTks, out querptr);
+            if (querptr == null)
+                querptr = GetSortOptions().Where(d => d.Name == "ID").SingleOrDefault();
 
             // The filter root is created before parsing because ParseBlock must fill this same
             // node. Any other result means the text did not parse as a single filter.
@@ -2123,7 +2125,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				if(!suc)
 					return null;
 					
-				if(nnode.CurrThenBy != null)
+				if(nnode != null && nnode.CurrThenBy != null)
 				{
 						nnode.CurrThenBy.UpdateQuery(ref Enum, out suc);
 						if(!suc) return null;
@@ -2240,7 +2242,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				if(!suc)
 					return null;
 					
-				if(nnode.CurrThenBy != null)
+				if(nnode != null && nnode.CurrThenBy != null)
 				{
 						nnode.CurrThenBy.UpdateQuery(ref Enum, out suc);
 						if(!suc) return null;
