@@ -71,6 +71,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				List< SortToken > lstall = GetSortOptions(false);
 				lead = lstall.Where(d => d.Name == "ID").SingleOrDefault();
 			} else BuildSorter(qexpr.OrderTks, out lead);											   
+			if(lead == null) lead = GetSortOptions(false).Where(d => d.Name == "ID").SingleOrDefault();
 			UserAssociationTypeFilter parser = new UserAssociationTypeFilter();
 			string filterstr = "";
 			if(qexpr != null && qexpr.FilterTks != null && qexpr.FilterTks.Count > 0)
