@@ -52,6 +52,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			}
 			else
 				BuildSorter(qexpr.OrderTks, out sorter);
+			if (sorter == null)
+				sorter = GetSortOptions(false).Where(d => d.Name == "ID").SingleOrDefault();
 			IExpressionNode filter = new UserGroupTypeFilter();
 			string filterStr = "";
 			// Filter tokens are joined with single spaces into one expression string, e.g.
