@@ -85,6 +85,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
                 _rtkn = Lead;
             }
+            if (_rtkn == null)
+                _rtkn = GetSortOptions().Where(x => x.Name == "ID").SingleOrDefault();
 
             var expr = new UserProfileTypeFilter();
                 
@@ -798,6 +800,7 @@ public abstract class QueryProviderBase : QueryGenerator
                 {
                     BuildinFilter = null;
                     BuildinFilter0 = null;
+                    lock (_cacheLock) { if (Predicates != null) Predicates.Clear(); }
                     return "";
                 }
                 else
