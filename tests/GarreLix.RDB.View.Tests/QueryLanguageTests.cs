@@ -264,6 +264,25 @@ namespace GarreLix.RDB.View.Tests
             Assert.Single(svc.GetPageItems(cntx, new UserAssocInvitationSet { PageSize_ = 1 }, Query("User_FromUserID"), null));
         }
 
+        [Fact]
+        public void UppercaseDirectionsAndFiltersWithNoSortTokensQueryAsTyped()
+        {
+            var k = AddUsers("ann", "bob", "cid");
+            var db = MembershipPlusServiceImpl.RepoFamily.CreateNewRepo();
+            int id = new Random().Next(1000000, int.MaxValue / 2);
+            foreach (var n in new[] { "b", "a", "c" })
+                db.CreateUserAssociationTypeRepo().RepoAddOrUpdate(cntx, new UserAssociationType { ID = id++, TypeName = n + k });
+            var svc = new UserAssociationTypeService2();
+            Func<QueryExpresion, string> rows = q => string.Join(",", svc.QueryDatabase(cntx, new UserAssociationTypeSet(), q).Where(t => t.TypeName.EndsWith(k)).Select(t => t.TypeName.Substring(0, 1)));
+            Assert.Equal("a,b,c", rows(Query("TypeName ASC")));
+            Assert.Equal("c,b,a", rows(Query("TypeName DESC")));
+            // filter tokens with an empty sort token list are ordered by ID
+            var unsorted = new QueryExpresion { OrderTks = new List<QToken>(), FilterTks = new[] { "TypeName", "ends with", "\"" + k + "\"" }.Select(s => new QToken { TkName = s }).ToList() };
+            Assert.Equal("b,a,c", rows(unsorted));
+            unsorted.FilterTks = new[] { "Username", "ends with", "\"" + k + "\"" }.Select(s => new QToken { TkName = s }).ToList();
+            Assert.Equal(3, Rows(new UserService2(), unsorted, k).Split(',').Length);
+        }
+
         static string WriteIndex(string subdir, params Document[] docs)
         {
             var dir = Path.Combine(TestHost.AppPath, "App_Data", "MembershipPlus", "Indices");
@@ -299,6 +318,20 @@ namespace GarreLix.RDB.View.Tests
 
             var empty = new UserDetailLuceneSearcher { CurrIndexDir = Path.Combine(TestHost.AppPath, "no-index") };
             Assert.Throws<Exception>(() => empty.SearchAll(cntx, "guitar"));
+        }
+
+        [Fact]
+        public void UserDetailSearcherOpensTheIndexOnceItIsBuiltAfterAFailedOpen()
+        {
+            TestHost.Start();
+            var root = Path.Combine(TestHost.AppPath, "late-index");
+            System.IO.Directory.CreateDirectory(Path.Combine(root, "UserDetails"));   // folder made, index not yet written
+            var us = new UserDetailLuceneSearcher { CurrIndexDir = root };
+            Assert.ThrowsAny<Exception>(() => us.SearchAll(cntx, "guitar"));
+            using (var fs = FSDirectory.Open(new DirectoryInfo(Path.Combine(root, "UserDetails"))))
+            using (var w = new IndexWriter(fs, new IndexWriterConfig(LuceneVersion.LUCENE_48, new StandardAnalyzer(LuceneVersion.LUCENE_48))))
+                w.AddDocument(Doc("u1", "Description", "plays the guitar"));
+            Assert.Equal(new[] { "u1" }, us.SearchAll(cntx, "guitar"));
         }
     }
 }
