@@ -120,6 +120,27 @@ namespace GarreLix.RDB.View.Tests
         }
 
         [Fact]
+        public void EntityGraphOfAMissingKeyIsNull()
+        {
+            var db = Db();
+            var cntx = new CallContext();
+            var k = "no-such-" + NewId();
+            int n = -new Random().Next(1000000, int.MaxValue / 2);
+            Assert.Null(db.CreateAnnouncementRepo().RepoLoadEntityGraphRecurs(cntx, k, null, null));
+            Assert.Null(db.CreateApplication_Repo().RepoLoadEntityGraphRecurs(cntx, k, null, null));
+            Assert.Null(db.CreateEventCalendarRepo().RepoLoadEntityGraphRecurs(cntx, k, null, null));
+            Assert.Null(db.CreateMemberNotificationTypeRepo().RepoLoadEntityGraphRecurs(cntx, n, null, null));
+            Assert.Null(db.CreateShortMessageAttachmentRepo().RepoLoadEntityGraphRecurs(cntx, k, null, null));
+            Assert.Null(db.CreateShortMessageRepo().RepoLoadEntityGraphRecurs(cntx, k, null, null));
+            Assert.Null(db.CreateShortMessageTypeRepo().RepoLoadEntityGraphRecurs(cntx, n, null, null));
+            Assert.Null(db.CreateUserAssocInvitationRepo().RepoLoadEntityGraphRecurs(cntx, k, k, null, null));
+            Assert.Null(db.CreateUserAssociationRepo().RepoLoadEntityGraphRecurs(cntx, k, k, n, null, null));
+            Assert.Null(db.CreateUserAssociationTypeRepo().RepoLoadEntityGraphRecurs(cntx, n, null, null));
+            Assert.Null(db.CreateUserGroupTypeRepo().RepoLoadEntityGraphRecurs(cntx, n, null, null));
+            Assert.Null(db.CreateUserRepo().RepoLoadEntityGraphRecurs(cntx, k, null, null));
+        }
+
+        [Fact]
         public void ForeignKeyToMissingRowIsRefused()
         {
             var db = Db();
