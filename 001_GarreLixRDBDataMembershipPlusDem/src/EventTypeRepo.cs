@@ -231,15 +231,15 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo {
   private IEnumerable<EventCalendar> _QueryLowerEventCalendars(CallContext cntx, EventType entity, SortToken queryptr, bool shallowCopy) {
    lock(SyncRoot) {
     if(queryptr == null) {
-     // The returned sequence is lazy, so it is evaluated after the lock has been released.
-     return EventCalendarRepo.DataList.Where(d => d.EventTypeID == entity.ID && d.EventTypeID != null).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+     // The returned list is gathered while the lock is held.
+     return EventCalendarRepo.DataList.Where(d => d.EventTypeID == entity.ID && d.EventTypeID != null).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
     }
     bool is_final;
     var query_params = EventCalendarRepo.DataList.Where(d => d.EventTypeID == entity.ID && d.EventTypeID != null);
     var executor = queryptr.Provider as EventCalendarRepoBase.QueryProvider;
     executor.Source = query_params;
     query_params = executor.GenQuery(cntx, null, out is_final);
-    if(is_final) return query_params.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+    if(is_final) return query_params.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
     else throw new Exception("syntax error");
    }
   }
@@ -299,7 +299,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo {
     if(queryptr == null) {
      var all_params = DataList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
      if(maxcount != null) all_params = all_params.Take(maxcount.Value);
-     return all_params;
+     return all_params.ToList();
     }
     bool is_final;
     var query_params = DataList.Select(d => d);
@@ -308,7 +308,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo {
     query_params = executor.GenQuery(cntx, null, out is_final);
     if(is_final) {
      if(maxcount != null) query_params = query_params.Take(maxcount.Value);
-     return query_params.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+     return query_params.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
     }
     else throw new Exception("syntax error");
    }
