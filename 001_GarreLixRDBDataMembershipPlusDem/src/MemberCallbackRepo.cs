@@ -485,7 +485,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             if (maxcount != null)
               allres = allres.Take((int)maxcount);
 
-            return allres;
+            return allres.ToList();
           }
 
           IEnumerable<MemberCallback> queryres = (from d in DataList select d) as IEnumerable<MemberCallback>;
@@ -502,7 +502,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
             // RepoQuery passes false and hands out the stored objects themselves, while
             // RepoQueryAll passes true and hands out copies.
-            return queryres.Select(d => shallowCopy ?  d.ShallowCopy() : d);
+            return queryres.Select(d => shallowCopy ?  d.ShallowCopy() : d).ToList();
           }
           else
             throw new Exception("syntax error");
@@ -598,7 +598,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             if (maxcount != null)
               queryres = queryres.Take((int)maxcount);
 
-            return queryres;
+            return queryres.ToList();
           }
           else
           {
@@ -614,7 +614,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
               if (maxcount != null)
                 queryres = queryres.Take((int)maxcount);
 
-              return queryres.Select(d => shallowCopy ? d.ShallowCopy() : d);
+              return queryres.Select(d => shallowCopy ? d.ShallowCopy() : d).ToList();
             }
             else
               throw new Exception("syntax error");
