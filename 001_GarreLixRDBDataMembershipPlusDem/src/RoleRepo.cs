@@ -476,7 +476,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     if (!success)
                         throw new Exception("syntax error");
                 }
-                return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
             }
         }
 
@@ -504,7 +504,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     if (!success)
                         throw new Exception("syntax error");
                 }
-                return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
             }
         }
 
@@ -532,7 +532,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     if (!success)
                         throw new Exception("syntax error");
                 }
-                return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
             }
         }
 
@@ -560,7 +560,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     if (!success)
                         throw new Exception("syntax error");
                 }
-                return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                return ptr.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
             }
         }
 
@@ -651,7 +651,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var ret = _Filter(cntx, source, queryptr, null);
                 if (maxcount != null)
                     ret = ret.Take(maxcount.Value);
-                return ret.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+                return ret.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
             }
         }
 
