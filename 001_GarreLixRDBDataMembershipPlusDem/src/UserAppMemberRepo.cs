@@ -608,14 +608,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 		{
 			lock (SyncRoot)
 			{
-				if (queryptr == null) return MemberCallbackRepo.DataList.Where(d => d.ApplicationID == entity.ApplicationID && d.UserID == entity.UserID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+				if (queryptr == null) return MemberCallbackRepo.DataList.Where(d => d.ApplicationID == entity.ApplicationID && d.UserID == entity.UserID).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 				var r = MemberCallbackRepo.DataList.Where(d => d.ApplicationID == entity.ApplicationID && d.UserID == entity.UserID);
 				// The provider filters the preset source. When GenQuery reports that the query
 				// could not be analyzed, a syntax error is thrown.
 				var provider = queryptr.Provider as MemberCallbackRepoBase.QueryProvider;
 				provider.Source = r;
 				r = provider.GenQuery(cntx, null, out bool analyz);
-				if (analyz) return r.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+				if (analyz) return r.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 				throw new Exception("syntax error");
 			}
 		}
@@ -697,11 +697,10 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			{
 				if (queryptr == null)
 				{
-					// The query is lazy. When it is enumerated after return, it reads the live
-					// list outside the lock.
+					// The result is gathered into a list while the lock is held.
 					var r = DataList.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
 					if (maxcount != null) r = r.Take(maxcount.Value);
-					return r;
+					return r.ToList();
 				}
 				else
 				{
@@ -713,7 +712,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 					if (analyz)
 					{
 						if (maxcount != null) r = r.Take(maxcount.Value);
-						return r.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+						return r.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 					}
 					throw new Exception("syntax error");
 				}
@@ -811,7 +810,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						(constraints.UserIDWrap != null ? d.UserID == constraints.UserIDWrap.KeyValue : true)
 					).Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
 					if (maxcount != null) r = r.Take(maxcount.Value);
-					return r;
+					return r.ToList();
 				}
 				else
 				{
@@ -826,7 +825,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 					if (analyz)
 					{
 						if (maxcount != null) r = r.Take(maxcount.Value);
-						return r.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d);
+						return r.Select(d => shallowCopy ? d.ShallowCopy(false, false) : d).ToList();
 					}
 					throw new Exception("syntax error");
 				}
