@@ -399,7 +399,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var ret = _Filter(cntx, source, queryptr, null);
                 if (maxcount != null)
                     ret = ret.Take(maxcount.Value);
-                return ret.Select(d => shallowCopy ? d.ShallowCopy() : d);
+                return ret.Select(d => shallowCopy ? d.ShallowCopy() : d).ToList();
             }
         }
 
