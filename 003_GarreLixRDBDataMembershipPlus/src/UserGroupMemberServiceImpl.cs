@@ -113,8 +113,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		{
 			UserGroupMemberSetConstraintsColl c = null;
 			if (!string.IsNullOrEmpty (nextId)) {
-				if (__dicConstr.TryGetValue (nextId, out c))
-					__dicConstr.Remove (nextId);
+				lock (__dicConstr)
+					if (__dicConstr.TryGetValue (nextId, out c))
+						__dicConstr.Remove (nextId);
 				return c;
 			}
 			if (string.IsNullOrEmpty (set.SetFilter))
@@ -146,7 +147,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						c.AvailableOnes = page.ToArray ();
 						page = new List<UserGroupMemberSetConstraints> ();
 						c = new UserGroupMemberSetConstraintsColl ();
-						__dicConstr [pageID] = c;
+						lock (__dicConstr)
+							__dicConstr [pageID] = c;
 					}
 				}
 				c.AvailableOnes = page.ToArray ();
