@@ -113,8 +113,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		{
 			UsersInRoleSetConstraintsColl c = null;
 			if (!string.IsNullOrEmpty (nextId)) {
-				if (__dicConstr.TryGetValue (nextId, out c))
-					__dicConstr.Remove (nextId);
+				lock (__dicConstr)
+					if (__dicConstr.TryGetValue (nextId, out c))
+						__dicConstr.Remove (nextId);
 				return c;
 			}
 			if (string.IsNullOrEmpty (set.SetFilter))
@@ -147,7 +148,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						c.AvailableOnes = page.ToArray ();
 						page = new List<UsersInRoleSetConstraints> ();
 						c = new UsersInRoleSetConstraintsColl ();
-						__dicConstr [pageID] = c;
+						lock (__dicConstr)
+							__dicConstr [pageID] = c;
 					}
 				}
 				c.AvailableOnes = page.ToArray ();
