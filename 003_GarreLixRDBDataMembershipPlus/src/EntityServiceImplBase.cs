@@ -363,6 +363,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			if (DisableAddOrUpdateOp)
 				throw new Exception ("Add or update is disabled for the service!");
 			_lock.EnterWriteLock ();
+			try {
 			UpdateManager u = null;
 			if (!UpdateManagerTable.TryGetValue (cntx.CallerID, out u)) {
 				u = new UpdateManager (this, same, merge, write);
@@ -370,7 +371,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				UpdateManagerTable.Add (cntx.CallerID, u);
 			}
 			u.EnqueueUpdates (entities);
-			_lock.ExitWriteLock ();
+			} finally {
+				_lock.ExitWriteLock ();
+			}
 		}
 
 		/// <summary>
