@@ -413,6 +413,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 throw new Exception("Add or update is disabled for the service!");
 
             _lock.EnterWriteLock();
+            try
+            {
             UpdateManager manager = null;
             // There is one UpdateManager per CallerID. Later calls from the same caller reuse it,
             // together with the context stored when it was created.
@@ -423,7 +425,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 UpdateManagerTable.Add(cntx.CallerID, manager);
             }
             manager.EnqueueUpdates(entities);
-            _lock.ExitWriteLock();
+            }
+            finally
+            {
+                _lock.ExitWriteLock();
+            }
         }
 
         #endregion
