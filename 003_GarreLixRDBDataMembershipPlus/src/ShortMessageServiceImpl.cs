@@ -488,6 +488,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			// The write lock stays held through EnqueueUpdates, including its wait for the
 			// worker's signal. Cached reads from other threads block until it is released.
 			_lock.EnterWriteLock();
+			try
+			{
 			UpdateManager man = null;
 
 				// A manager keeps the context from the first call for its CallerID. Later calls
@@ -500,7 +502,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				}
 
 			man.EnqueueUpdates(entities);
-			_lock.ExitWriteLock();
+			}
+			finally
+			{
+				_lock.ExitWriteLock();
+			}
 		}
 
 		/// <summary>
