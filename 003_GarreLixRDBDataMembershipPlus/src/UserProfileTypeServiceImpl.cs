@@ -402,6 +402,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 throw new Exception("Add or update is disabled for the service!");
 
             _lock.EnterWriteLock();
+            try
+            {
             UpdateManager man = null;
             // One manager per caller ID; later calls from the same caller reuse it and its queue.
             if (!UpdateManagerTable.TryGetValue(cntx.CallerID, out man))
@@ -413,7 +415,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
             // Runs while the write lock is held and blocks until the worker has started, so other
             // cache readers and writers wait for that time too.
             man.EnqueueUpdates(entities);
-            _lock.ExitWriteLock(); 
+            }
+            finally
+            {
+                _lock.ExitWriteLock();
+            }
         }
 
         /// <summary>
