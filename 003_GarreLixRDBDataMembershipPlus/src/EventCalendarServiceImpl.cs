@@ -392,6 +392,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
             //Classic pattern for concurrent access control -->
             _lock.EnterWriteLock();
+            try
+            {
             UpdateManager mgr = null;
             if (!UpdateManagerTable.TryGetValue(cntx.CallerID, out mgr))
             {
@@ -401,7 +403,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
             }
             mgr.EnqueueUpdates(entities);
 
-            _lock.ExitWriteLock();
+            }
+            finally
+            {
+                _lock.ExitWriteLock();
+            }
             //<-- Classic Pattern 
         }
         // -- Setup the variable to always check first, before process routines !!-----
@@ -872,8 +878,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             }
         }
         /// <summary>
-        /// Unlike the unlimited query, this key reads qexpr.CacheKey directly, so qexpr must not be
-        /// null here. maxRecords is part of the key, so 10 and 20 are cached separately.
+        /// maxRecords is part of the key, so 10 and 20 are cached separately.
         /// </summary>
         public IEnumerable<EventCalendar> QueryDatabaseLimited(CallContext cntx, EventCalendarSet set, QueryExpresion qexpr, int maxRecords)
         {
@@ -882,7 +887,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             bool lockWasTaken = false;
             bool wLockWasTaken = false;
             bool throwAnyException = true;
-            string key = Md5Key("QueryDatabaseLimited::" + cntx.CacheKey("EventCalendar") + '_' + set.CacheKey + '_' + qexpr.CacheKey + "_max:" + maxRecords);
+            string key = Md5Key("QueryDatabaseLimited::" + cntx.CacheKey("EventCalendar") + '_' + set.CacheKey + '_' + ((qexpr != null) ? qexpr.CacheKey : "") + "_max:" + maxRecords);
             try
             {
                 _lock.EnterReadLock();
@@ -1219,9 +1224,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             bool lockWasTaken = false;
             bool wLockWasTaken = false;
             bool throwAnyException = true;
-            // The constraints key and qexpr.CacheKey are both read directly, so both must be
-            // non-null.
-            string key = Md5Key("ConstraintQueryLimited::" + cntx.CacheKey("EventCalendar") + '_' + set.CacheKey + '_' + constraints.CacheKey + qexpr.CacheKey + "_max:" + maxRecords);
+            // The constraints key is read directly, so constraints must be non-null.
+            string key = Md5Key("ConstraintQueryLimited::" + cntx.CacheKey("EventCalendar") + '_' + set.CacheKey + '_' + constraints.CacheKey + ((qexpr != null) ? qexpr.CacheKey : "") + "_max:" + maxRecords);
             try
             {
                 _lock.EnterReadLock();
