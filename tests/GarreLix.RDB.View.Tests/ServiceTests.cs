@@ -271,6 +271,39 @@ namespace GarreLix.RDB.View.Tests
         }
 
         [Fact]
+        public void CachedLimitedQueriesTakeNoQueryExpression()
+        {
+            var cx = Cx(false);
+            Assert.Equal(new ShortMessageTypeService2().QueryDatabaseLimited(Cx(), new ShortMessageTypeSet(), null, 1000).Count(), new ShortMessageTypeService2().QueryDatabaseLimited(cx, new ShortMessageTypeSet(), null, 1000).Count());
+            Assert.NotNull(new UserProfileTypeService2().QueryDatabaseLimited(cx, new UserProfileTypeSet(), null, 5));
+            Assert.NotNull(new ShortMessageService2().QueryDatabaseLimited(cx, new ShortMessageSet(), null, 5));
+            Assert.NotNull(new ShortMessageService2().ConstraintQueryLimited(cx, new ShortMessageSet(), new ShortMessageSetConstraints(), null, 5));
+            Assert.NotNull(new EventCalendarService2().QueryDatabaseLimited(cx, new EventCalendarSet(), null, 5));
+            Assert.NotNull(new EventCalendarService2().ConstraintQueryLimited(cx, new EventCalendarSet(), new EventCalendarSetConstraints(), null, 5));
+        }
+
+        [Fact]
+        public void AFailedEnqueueLeavesTheReadCacheUsable()
+        {
+            var cx = Cx(false);
+            cx.CallerID = null;
+            Assert.Throws<ArgumentNullException>(() => new CommunicationService2().EnqueueNewOrUpdateEntities(cx, new CommunicationSet(), new Communication[0]));
+            Assert.Throws<ArgumentNullException>(() => new ShortMessageTypeService2().EnqueueNewOrUpdateEntities(cx, new ShortMessageTypeSet(), new ShortMessageType[0]));
+            Assert.Throws<ArgumentNullException>(() => new EventTypeService2().EnqueueNewOrUpdateEntities(cx, new EventTypeSet(), new EventType[0]));
+
+            // cached reads on another thread do not wait for a lock that the failed enqueue kept
+            var read = new Thread(() =>
+            {
+                new CommunicationService2().LoadEntityByKey(Cx(false), "no-such-communication");
+                new ShortMessageTypeService2().LoadEntityByKey(Cx(false), -5);
+                new EventTypeService2().LoadEntityByKey(Cx(false), -5);
+            });
+            read.IsBackground = true;
+            read.Start();
+            Assert.True(read.Join(10000));
+        }
+
+        [Fact]
         public void SetInfoCountsUnderAFilterAndUpdatesAndDeletes()
         {
             var cx = Cx();
