@@ -208,6 +208,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo {
   }
   public override EventType RepoLoadEntityGraphRecurs(CallContext cntx, KeyID _ID, EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets) {
    var entity = RepoLookupByKey(cntx, _ID);
+   if (entity == null) return null;
    RepoLoadDependOnsRecurs(cntx, entity, excludedSets, futherDrillSets);
    RepoLoadDependentsRecurs(cntx, entity, excludedSets, futherDrillSets);
    return entity;
