@@ -183,7 +183,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         // Directions[0] is ascending and Directions[1] is descending. A direction
                         // changes the current token and does not move along the chain, so "Name
                         // desc ID" is valid.
-                        tks.CurrDir = sorters[i].TkName == "asc" ? tks.Directions[0] : tks.Directions[1];
+                        tks.CurrDir = sorters[i].TkName.ToLower() == "asc" ? tks.Directions[0] : tks.Directions[1];
                         IsDir = true;
                     }
                     else
