@@ -184,7 +184,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     // already reached.
                     if (sorters[i].TkName.ToLower() == "asc" || sorters[i].TkName.ToLower() == "desc")
                     {
-                        tk.CurrDir = (sorters[i].TkName == "asc" ? tk.Directions[0] : tk.Directions[1]);
+                        tk.CurrDir = (sorters[i].TkName.ToLower() == "asc" ? tk.Directions[0] : tk.Directions[1]);
                         IsDir = true;
                     }
                     else
