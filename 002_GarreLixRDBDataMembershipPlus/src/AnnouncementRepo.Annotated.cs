@@ -34,6 +34,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				System.Linq.Expressions.ParameterExpression parameter;
 				System.Collections.ArrayList alist;
 				IExpressionNode _pexpr = (pexpr == null) ? _nullExprKey : (IExpressionNode)(pexpr);
+				lock (Predicates)
 				if (refresh || !Predicates.TryGetValue(_pexpr, out alist))
 				{
 					alist = new System.Collections.ArrayList();
@@ -102,7 +103,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				if (pexpr == null)
 				{
 					if (Predicates != null)
-						Predicates.Clear();
+						lock (Predicates) Predicates.Clear();
 					BuildinFilter = null;
 					BuildinFilter0 = null;
 					return "";
@@ -112,7 +113,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					// Cached local predicates embed the old global filter, so they are dropped and
 					// rebuilt on their next use.
 					if (Predicates != null)
-						Predicates.Clear();
+						lock (Predicates) Predicates.Clear();
 					string FilterExprCode;
 					System.Linq.Expressions.ParameterExpression parameter;
 					if (BuildinFilter == null)
@@ -135,7 +136,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			}
 			public void RemoveFilter(IExpressionNode key)
 			{
-				Predicates.Remove(key);
+				lock (Predicates) Predicates.Remove(key);
 			}
 			/// <summary>
 			/// Builds the SQL form of the query. It sorts first, then adds a paging predicate for
