@@ -518,6 +518,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					// parameter d. A predicate compiled against another ParameterExpression would
 					// not bind to the current query, so that slot is rebuilt in place instead of
 					// adding a duplicate key.
+					lock(SeqFilters)
 					if(!SeqFilters.TryGetValue(filterkey,out t)
 					   || (t[2] as System.Linq.Expressions.ParameterExpression) != d)
 					{
@@ -547,6 +548,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 								t.Add(pred0);
 								t.Add(d);
 								t.Add(pe);
+								SeqFilters.Clear();
 								SeqFilters.Add(filterkey,t);
 							}
 							else
@@ -797,8 +799,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						Node.CurrThenBy.Provider.Path = Path+"Application_Ref.";
 						var _itm = itm;
 						// The parent is loaded only when there is a context, a foreign key and no
-						// loaded reference. Otherwise a missing parent yields "null" and term =
-						// false.
+						// loaded reference. Otherwise a missing parent yields the literal "null"
+						// with term = false and expr = false.
 						if(cntx != null && _itm.ApplicationID != null && _itm.Application_Ref == null)
 						{
 							var r = (cntx.CurrentDBContext as MembershipPlusRepoBase).CreateAnnouncementRepo();
@@ -807,6 +809,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						if(_itm.Application_Ref == null)
 						{
 							term = false;
+							expr = false;
 							Code = "null";
 						}
 						else if(Node.CurrThenBy == null)
@@ -853,6 +856,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						if(_itm.UserGroupRef == null)
 						{
 							term = false;
+							expr = false;
 							Code = "null";
 						}
 						else if(Node.CurrThenBy == null)
@@ -897,6 +901,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						if(_itm.UserRef == null)
 						{
 							term = false;
+							expr = false;
 							Code = "null";
 						}
 						else if(Node.CurrThenBy == null)
