@@ -212,9 +212,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 Func<Announcement, bool> predE = null;
                 ParameterExpression pp = _currFilter!=null? _currFilter.Parameters[0]: (curr_lambda_para ?? (curr_lambda_para = Expression.Parameter(typeof(Announcement), "d")));
                 List<string> ln=new List<string>();
-                // Only the key names are passed to the continuation predicate builder. The loop
-                // dereferences _skeys without a null check, so this provider expects keys to be
-                // supplied.
+                // Only the key names are passed to the continuation predicate builder. A null
+                // _skeys adds no key names, as the sort step above tolerates a null key array.
+                if (_skeys != null)
                 foreach (SortToken d in _skeys)
                     ln.Add(d.Name);
                 // The continuation predicate is built over the same keys in the same order they
@@ -323,8 +323,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 Func<Announcement, bool> predE = null;
                 ParameterExpression pp = _currFilter!=null? _currFilter.Parameters[0]: (curr_lambda_para ?? (curr_lambda_para = Expression.Parameter(typeof(Announcement), "d")));
                 List<string> ln=new List<string>();
-                // The loop dereferences _skeys without a null check, so keys must be supplied for
-                // this provider.
+                // A null _skeys adds no key names, as the sort step above tolerates a null key
+                // array.
+                if (_skeys != null)
                 foreach (SortToken d in _skeys)
                     ln.Add(d.Name);
                 GenSeqPredicates(cntx, lastItem, ln.ToArray(), pp, out predA, out pred0, out suc);
@@ -429,8 +430,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 Func<Announcement, bool> predE = null;
                 ParameterExpression pp = _currFilter!=null? _currFilter.Parameters[0]: (curr_lambda_para ?? (curr_lambda_para = Expression.Parameter(typeof(Announcement), "d")));
                 List<string> ln=new List<string>();
-                // The loop dereferences _skeys without a null check, so keys must be supplied for
-                // this provider.
+                // A null _skeys adds no key names, as the sort step above tolerates a null key
+                // array.
+                if (_skeys != null)
                 foreach (SortToken d in _skeys)
                     ln.Add(d.Name);
                 GenSeqPredicates(cntx, lastItem, ln.ToArray(), pp, out predA, out pred0, out suc);
