@@ -490,6 +490,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                             al.Add(pred0);
                             al.Add(d);
                             al.Add(seqExpr);
+                            SeqFilters.Clear();
                             SeqFilters.Add(lastItemId, al);
                         }
                         else
