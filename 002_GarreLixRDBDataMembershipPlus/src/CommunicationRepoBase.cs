@@ -487,6 +487,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     // A cached entry is reused only if it was built on the same parameter object.
                     // A predicate on another parameter would give an invalid tree when ANDed with
                     // the current filter.
+                    lock (SeqFilters)
                     if (!SeqFilters.TryGetValue(idx, out data) || (data[2] as ParameterExpression) != d)
                     {
                         // A parser node of its own is needed because parsing fills the node in;
@@ -510,6 +511,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 data.Add(pred0);
                                 data.Add(d);
                                 data.Add(seqparser);
+                                SeqFilters.Clear();
                                 SeqFilters.Add(idx, data);
                             }
                             else
@@ -757,7 +759,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             /// <summary>
             /// These caches are static and are shared by every provider instance of this entity
             /// type. A filter cached here stays in use until it is removed or the global filter is
-            /// changed.
+            /// changed. SeqFilters keeps only the most recent paging entry.
             /// </summary>
             protected  static Dictionary<IExpressionNode, ArrayList> Predicates = new Dictionary<IExpressionNode, ArrayList>();
             protected static Dictionary<string, ArrayList> SeqFilters = new Dictionary<string, ArrayList>();
@@ -773,6 +775,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 LocalFilterExpr = pexpr;
                 ArrayList data;
                 IExpressionNode pkey = (pexpr != null ? pexpr : _nullExprKey);
+                lock (Predicates)
                 if (refresh || !Predicates.TryGetValue(pkey, out data))
                 {
                     data = new ArrayList();
@@ -837,7 +840,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // built with the old global filter are dropped.
                 if (pexpr == null)
                 {
-                    if (Predicates != null) Predicates.Clear();
+                    if (Predicates != null) lock (Predicates) Predicates.Clear();
                     BuildinFilter = null;
                     BuildinFilter0 = null;
                     return "";
@@ -846,7 +849,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 {
                     // Cached predicates have the old global filter built into them, so they have
                     // to be dropped before a new one is added.
-                    if (Predicates != null) Predicates.Clear();
+                    if (Predicates != null) lock (Predicates) Predicates.Clear();
                     string expr;
                     if (BuildinFilter == null)
                     {
@@ -871,7 +874,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             }
             public void RemoveFilter(IExpressionNode key)
             {
-                Predicates.Remove(key);
+                lock (Predicates) Predicates.Remove(key);
             }
 
             /// <summary>
@@ -1575,9 +1578,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
                 ParameterExpression
                     p = _currFilter == null ? (curr_lambda_para == null ? (curr_lambda_para = Expression.Parameter(typeof(Communication), "d")) : curr_lambda_para) : _currFilter.Parameters[0];
-                // The page predicate compares on the key names. _skeys is used without a null
-                // check here, so a reference provider must always have keys.
+                // The page predicate compares on the key names. A null _skeys adds no key names,
+                // as the sort step above tolerates a null key array.
                 List<string> l = new List<string>();
+                if (_skeys != null)
                 foreach (SortToken tk in _skeys)
                     l.Add(tk.Name);
                 IExpressionNode seqexpr = GenSeqPredicates(cntx, lastItem, l.ToArray(), p, out pred, out pred0, out suc);
@@ -1676,6 +1680,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 ParameterExpression
                     p = _currFilter == null ? (curr_lambda_para == null ? (curr_lambda_para = Expression.Parameter(typeof(Communication), "d")) : curr_lambda_para) : _currFilter.Parameters[0];
                 List<string> l = new List<string>();
+                if (_skeys != null)
                 foreach (SortToken tk in _skeys)
                     l.Add(tk.Name);
                 IExpressionNode seqexpr = GenSeqPredicates(cntx, lastItem, l.ToArray(), p, out pred, out pred0, out suc);
@@ -1774,6 +1779,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 ParameterExpression
                     p = _currFilter == null ? (curr_lambda_para == null ? (curr_lambda_para = Expression.Parameter(typeof(Communication), "d")) : curr_lambda_para) : _currFilter.Parameters[0];
                 List<string> l = new List<string>();
+                if (_skeys != null)
                 foreach (SortToken tk in _skeys)
                     l.Add(tk.Name);
                 IExpressionNode seqexpr = GenSeqPredicates(cntx, lastItem, l.ToArray(), p, out pred, out pred0, out suc);
