@@ -125,8 +125,8 @@ public class QueryFromApplication_Ref : QueryProvider
         Func<EventCalendar, bool> filter0 = null;
         ParameterExpression lambda_para = (_currFilter != null) ? (_currFilter.Parameters[0]) : (curr_lambda_para ?? (curr_lambda_para = Expression.Parameter(typeof(EventCalendar), "d")));
         // The continuation predicates are built from the sort token names, in the same order they
-        // were appended. A null _skeys would throw here, even though the loop above tolerates it.
-        GenSeqPredicates(cntx, lastItem, (_skeys.Select(d => d.Name).ToList()).ToArray(),  lambda_para, out predicates, out pred0, out suc); if(!suc) return null;
+        // were appended. A null _skeys gives no names, as the loop above tolerates it.
+        GenSeqPredicates(cntx, lastItem, ((_skeys ?? new SortToken[0]).Select(d => d.Name).ToList()).ToArray(),  lambda_para, out predicates, out pred0, out suc); if(!suc) return null;
         
         if(_currFilter != null){
             if(predicates != null){ predicates = Expression.Lambda<Func<EventCalendar, bool>>(Expression.AndAlso(predicates.Body, _currFilter.Body), lambda_para);
@@ -173,7 +173,7 @@ public class QueryFromEventTypeRef : QueryProvider
         Func<EventCalendar, bool> pred0 = null;
         Func<EventCalendar, bool> filter0 = null;
         ParameterExpression lambda_para = (_currFilter != null) ? (_currFilter.Parameters[0]) : (curr_lambda_para ?? (curr_lambda_para = Expression.Parameter(typeof(EventCalendar), "d")));
-        GenSeqPredicates(cntx, lastItem, (_skeys.Select(d => d.Name).ToList()).ToArray(),  lambda_para, out predicates, out pred0, out suc); if(!suc) return null;
+        GenSeqPredicates(cntx, lastItem, ((_skeys ?? new SortToken[0]).Select(d => d.Name).ToList()).ToArray(),  lambda_para, out predicates, out pred0, out suc); if(!suc) return null;
         
         if(_currFilter != null){
             if(predicates != null){ predicates = Expression.Lambda<Func<EventCalendar, bool>>(Expression.AndAlso(predicates.Body, _currFilter.Body), lambda_para);
@@ -220,7 +220,7 @@ public class QueryFromUserGroupRef : QueryProvider
         Func<EventCalendar, bool> pred0 = null;
         Func<EventCalendar, bool> filter0 = null;
         ParameterExpression lambda_para = (_currFilter != null) ? (_currFilter.Parameters[0]) : (curr_lambda_para ?? (curr_lambda_para = Expression.Parameter(typeof(EventCalendar), "d")));
-        GenSeqPredicates(cntx, lastItem, (_skeys.Select(d => d.Name).ToList()).ToArray(),  lambda_para, out predicates, out pred0, out suc); if(!suc) return null;
+        GenSeqPredicates(cntx, lastItem, ((_skeys ?? new SortToken[0]).Select(d => d.Name).ToList()).ToArray(),  lambda_para, out predicates, out pred0, out suc); if(!suc) return null;
         
         if(_currFilter != null){
             if(predicates != null){ predicates = Expression.Lambda<Func<EventCalendar, bool>>(Expression.AndAlso(predicates.Body, _currFilter.Body), lambda_para);
@@ -267,7 +267,7 @@ public class QueryFromUser_UserID : QueryProvider
         Func<EventCalendar, bool> pred0 = null;
         Func<EventCalendar, bool> filter0 = null;
         ParameterExpression lambda_para = (_currFilter != null) ? (_currFilter.Parameters[0]) : (curr_lambda_para ?? (curr_lambda_para = Expression.Parameter(typeof(EventCalendar), "d")));
-        GenSeqPredicates(cntx, lastItem, (_skeys.Select(d => d.Name).ToList()).ToArray(),  lambda_para, out predicates, out pred0, out suc); if(!suc) return null;
+        GenSeqPredicates(cntx, lastItem, ((_skeys ?? new SortToken[0]).Select(d => d.Name).ToList()).ToArray(),  lambda_para, out predicates, out pred0, out suc); if(!suc) return null;
         
         if(_currFilter != null){
             if(predicates != null){ predicates = Expression.Lambda<Func<EventCalendar, bool>>(Expression.AndAlso(predicates.Body, _currFilter.Body), lambda_para);
