@@ -89,8 +89,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 }
 
                 List<string> propnames = new List<string>();
-                // This loop reads _skeys directly, unlike the null-checked skeys above. A null
-                // _skeys throws here.
+                // A null _skeys adds no key names, as the sort step above tolerates a null key
+                // array.
+                if (_skeys != null)
                 foreach (SortToken t in _skeys) propnames.Add(t.Name);
 
                 // Builds the condition that places rows after lastItem under the sort keys in
