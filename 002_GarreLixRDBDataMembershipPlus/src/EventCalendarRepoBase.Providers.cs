@@ -138,6 +138,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     // A cached entry is reused only if it was built on the same parameter object.
                     // A predicate on another parameter would give an invalid tree when ANDed with
                     // the current filter.
+                    lock (SeqFilters)
                     if (!SeqFilters.TryGetValue(idx, out data) || (data[2] as ParameterExpression) != d)
                     {
                         // A parser node of its own is needed because parsing fills the node in;
@@ -161,6 +162,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 data.Add(pred0);
                                 data.Add(d);
                                 data.Add(seqparser);
+                                SeqFilters.Clear();
                                 SeqFilters.Add(idx, data);
                             }
                             else
@@ -578,6 +580,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             {
                 ArrayList data;
                 IExpressionNode pkey = (pexpr != null ? pexpr : _nullExprKey);
+                lock (Predicates)
                 if (refresh || !Predicates.TryGetValue(pkey, out data))
                 {
                     data = new ArrayList();
