@@ -577,6 +577,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                     l.Add(pred0);
                                     l.Add(d);
                                     l.Add(filt);
+                                    SeqFilters.Clear();
                                     SeqFilters.Add(tgtstr, l);
                                 }
                                 else
@@ -1522,9 +1523,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 typeof(EventCalendarShareCircle), "d");
                         d0 = curr_lambda_para;
                     }
-                    // _skeys must not be null here; the paging predicate is built over the same
-                    // key names as the tie ordering.
+                    // The paging predicate is built over the same key names as the tie ordering; a
+                    // null _skeys adds none, as the tie ordering above tolerates it.
                     var keys = new List<String>();
+                    if (_skeys != null)
                     foreach(SortToken t in _skeys) keys.Add(t.Name);
                     // apply forward path sorters for predicate ordering
                     GenSeqPredicates(cntx, lastItem, keys.ToArray(), d0, out origSeqPred, out pred0, out suc);
@@ -1619,6 +1621,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         d0 = curr_lambda_para;
                     }
                     var keys = new List<String>();
+                    if (_skeys != null)
                     foreach(SortToken t in _skeys) keys.Add(t.Name);
                     // apply forward path sorters for predicate ordering
                     GenSeqPredicates(cntx, lastItem, keys.ToArray(), d0, out origSeqPred, out pred0, out suc);
