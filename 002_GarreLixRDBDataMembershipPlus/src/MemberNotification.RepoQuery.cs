@@ -79,6 +79,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
         var useExpr = pexpr == null ? _nullExprKey : pexpr;
 
+        lock (Predicates)
         if ( refresh || ! Predicates.TryGetValue(useExpr, out exprData) )
         {
           exprData = new System.Collections.ArrayList();
@@ -154,7 +155,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
       {
         if ( pexpr == null )
         {
-          if ( Predicates != null ) Predicates.Clear();
+          if ( Predicates != null ) lock (Predicates) Predicates.Clear();
           BuildinFilter = null;
           BuildinFilter0 = null;
           return "";
@@ -163,7 +164,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
         {
           // Cached local filters have the previous global filter built into them, so they are
           // dropped before the global filter changes.
-          if ( Predicates != null ) Predicates.Clear();
+          if ( Predicates != null ) lock (Predicates) Predicates.Clear();
 
           string expr;
           if ( BuildinFilter == null )
@@ -192,7 +193,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
       /// </summary>
       public void RemoveFilter(IExpressionNode key)
       {
-        Predicates.Remove(key); 
+        lock (Predicates) Predicates.Remove(key); 
       }
 
       /// <summary>
