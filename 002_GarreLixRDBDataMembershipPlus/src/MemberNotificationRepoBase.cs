@@ -445,6 +445,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     // delegate, [2] the lambda parameter, [3] the parsed tree. The cache is reused
                     // only when the parameter instance matches, because a lambda built over
                     // another ParameterExpression cannot be combined with the caller's expression.
+                    lock (SeqFilters)
                     if ( ! SeqFilters.TryGetValue(seqkey, out ary) || 
                                     (ary[2] as ParameterExpression) != d )
                     {
@@ -466,7 +467,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                             // skip recompilation.
                             pred0 = pred.Compile();
                             if (ary == null)
-                            { ary = new System.Collections.ArrayList(); ary.Add(pred); ary.Add(pred0); ary.Add(d); ary.Add(exprTree); SeqFilters.Add(seqkey, ary); }
+                            { ary = new System.Collections.ArrayList(); ary.Add(pred); ary.Add(pred0); ary.Add(d); ary.Add(exprTree); SeqFilters.Clear(); SeqFilters.Add(seqkey, ary); }
                             else
                             { ary[0] = pred; ary[1] = pred0; ary[2] = d; ary[3] = exprTree; }
                             filterExpr = exprTree;
