@@ -455,7 +455,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 Sorter.Node.Append<DataObject>(ref src, Sorter.Ascending, out tn, out suc);
                 if (!suc)
                     return null;
-                if (tn.CurrThenBy != null)
+                if (tn != null && tn.CurrThenBy != null)
                 {
                     tn.CurrThenBy.UpdateQuery<DataObject>(ref src, out suc);
                     if (!suc)
