@@ -504,6 +504,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				// A cached entry is reused only when it was built with the same parameter object;
 				// expressions built over another ParameterExpression cannot be combined with the
 				// current filter body, so it is rebuilt.
+				lock (SeqFilters)
 				if (!SeqFilters.TryGetValue(block, out segs) || (segs[2] as ParameterExpression) != d) {
 
 					var cexpr = CreateParser();
@@ -523,6 +524,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 							// The slot order is fixed: 0 expression, 1 compiled delegate, 2
 							// parameter, 3 parsed node. The readers at the cache hit depend on it.
 							segs.Add(pred); segs.Add(pred0); segs.Add(d); segs.Add(cexpr);
+							SeqFilters.Clear();
 							SeqFilters.Add(block, segs);
 						}
 						else {
@@ -662,6 +664,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             LocalFilterExpr = pexpr;
             var k = (pexpr != null) ? pexpr : _nullExprKey;
             ArrayList curr;
+            lock (Predicates)
             if (refresh || !Predicates.TryGetValue(k, out curr))
             {
                 curr = new ArrayList();
@@ -740,7 +743,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		public static string InitGlobalFilter(IExpressionNode pexpr) {
 			if (pexpr == null) {
 				if (Predicates != null)
-					Predicates.Clear();
+					lock (Predicates) Predicates.Clear();
 				BuildinFilter = null;
 				BuildinFilter0 = null;
 				return "";
@@ -748,7 +751,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			else {
 				string fexpr;
 				if (Predicates != null)
-					Predicates.Clear();
+					lock (Predicates) Predicates.Clear();
 				if(BuildinFilter == null) {
 					var d = Expression.Parameter(typeof(MemberNotificationType), "d");
 					var predicate = pexpr.Output(d, true, out fexpr);
@@ -774,7 +777,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		protected static Func<MemberNotificationType, bool> BuildinFilter0 = null;
 
 		public void RemoveFilter(IExpressionNode key) {
-			Predicates.Remove(key);
+			lock (Predicates) Predicates.Remove(key);
 		}
 
         /// <summary>
