@@ -285,7 +285,7 @@ public abstract class QueryProvider : QueryProviderBase
           // 3 the parser. The read branch below and the overwrite in the else branch depend on
           // this order.
           cached.Add(pred); cached.Add(pred0); cached.Add(d); cached.Add(parser);
-          lock (SeqFilters) SeqFilters[key] = cached;
+          lock (SeqFilters) { SeqFilters.Clear(); SeqFilters[key] = cached; }
         }
         else { cached = new ArrayList { pred, pred0, d, parser }; lock (SeqFilters) SeqFilters[key] = cached; }
         node = parser;
@@ -544,7 +544,8 @@ public abstract class QueryProvider : QueryProviderBase
   private static IExpressionNode _nullExprKey = new UserGroupAdminRoleFilter();
   /// <summary>
   /// Static caches are shared by every provider instance of this entity type. An entry created by
-  /// one query is reused by any later query with the same key.
+  /// one query is reused by any later query with the same key. SeqFilters keeps only the most
+  /// recent paging entry.
   /// </summary>
   protected static Dictionary<IExpressionNode, ArrayList> Predicates = new Dictionary<IExpressionNode, ArrayList>();
   protected static Dictionary<string, ArrayList> SeqFilters = new Dictionary<string, ArrayList>();
@@ -770,7 +771,7 @@ else
  }
 // The continuation predicate for a reference sort is built over the key names held in _skeys.
 var col = new List<string>();
-foreach (var Node in _skeys) col.Add(Node.Name);
+if (_skeys != null) foreach (var Node in _skeys) col.Add(Node.Name);
 GenSeqPredicates(cntx, lastItem, col.ToArray(), p, out cpred, out pred0, out suc);
 if (!suc) return null;
 if (_currFilter != null)
@@ -814,7 +815,7 @@ else
 	p = curr_lambda_para;
  }
 var col = new List<string>();
-foreach (var Node in _skeys) col.Add(Node.Name);
+if (_skeys != null) foreach (var Node in _skeys) col.Add(Node.Name);
 GenSeqPredicates(cntx, lastItem, col.ToArray(), p, out cpred, out pred0, out suc);
 if (!suc) return null;
 if (_currFilter != null)
