@@ -516,6 +516,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 								preds.Add(pred0);
 								preds.Add(d);
 								preds.Add(pexpr0);
+								SeqFilters.Clear();
 								SeqFilters.Add(lkey, preds);
 							}
 							else
@@ -723,7 +724,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						string exprPString3;
 						// If there is no assigning user, the whole path becomes the literal "null"
 						// and is marked not terminal.
-						if(sci3.UserRef == null) { term = false; return "null"; }
+						if(sci3.UserRef == null) { term = false; expr = false; return "null"; }
 						if(Node.CurrThenBy == null)
 						{
 							term = false;
@@ -1446,8 +1447,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				Sorter.Node.Append(ref result, Sorter.Ascending, out curr, out suc);
 				if(!suc) return null;
 				// The node returned by the navigation's Append is the related entity's column
-				// node. Follow-on orders continue from it.
-				if(curr.CurrThenBy != null)
+				// node, or null when nothing follows the navigation. Follow-on orders continue from it.
+				if(curr != null && curr.CurrThenBy != null)
 				{
 					curr.CurrThenBy.UpdateQuery(ref result, out suc);
 					if(!suc) return null;
@@ -1471,6 +1472,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						: Expression.Parameter(typeof(NotificationTaskSchedule), "d"));
 				// Sequence filtering needs key names, so they are taken from the key nodes.
 				List<string> keys = new List<string>();
+				if(_skeys != null)
 				foreach(SortToken t in _skeys) 
 					keys.Add(t.Name);
 				IExpressionNode filterdex = GenSeqPredicates(cntx, lastItem, keys.ToArray(), d2, out pred, out pred0, out suc);
@@ -1540,7 +1542,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				SortNode curr;
 				Sorter.Node.Append(ref result, Sorter.Ascending, out curr, out suc);
 				if(!suc) return null;
-				if(curr.CurrThenBy != null)
+				if(curr != null && curr.CurrThenBy != null)
 				{
 					curr.CurrThenBy.UpdateQuery(ref result, out suc);
 					if(!suc) return null;
@@ -1563,6 +1565,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					? _currFilter.Parameters[0] : curr_lambda_para = (curr_lambda_para != null ? curr_lambda_para
 						: Expression.Parameter(typeof(NotificationTaskSchedule), "d"));
 				List<string> keys = new List<string>();
+				if(_skeys != null)
 				foreach(SortToken t in _skeys) 
 					keys.Add(t.Name);
 				IExpressionNode filterdex = GenSeqPredicates(cntx, lastItem, keys.ToArray(), d2, out pred, out pred0, out suc);
@@ -1632,7 +1635,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				SortNode curr;
 				Sorter.Node.Append(ref result, Sorter.Ascending, out curr, out suc);
 				if(!suc) return null;
-				if(curr.CurrThenBy != null)
+				if(curr != null && curr.CurrThenBy != null)
 				{
 					curr.CurrThenBy.UpdateQuery(ref result, out suc);
 					if(!suc) return null;
@@ -1655,6 +1658,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					? _currFilter.Parameters[0] : curr_lambda_para = (curr_lambda_para != null ? curr_lambda_para
 						: Expression.Parameter(typeof(NotificationTaskSchedule), "d"));
 				List<string> keys = new List<string>();
+				if(_skeys != null)
 				foreach(SortToken t in _skeys) 
 					keys.Add(t.Name);
 				IExpressionNode filterdex = GenSeqPredicates(cntx, lastItem, keys.ToArray(), d2, out pred, out pred0, out suc);
