@@ -580,6 +580,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 				cache.Add(pred0);
 				cache.Add(p);
 				cache.Add(e);
+				SeqFilters.Clear();
 				SeqFilters.Add(key,cache);
 				}
 				else
@@ -1459,7 +1460,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 			}
 
 			List<string> keys = new List<string>();
-			foreach( SortToken seq_tk in _skeys ) keys.Add(seq_tk.Name);
+			if( _skeys!=null ) foreach( SortToken seq_tk in _skeys ) keys.Add(seq_tk.Name);
 			IExpressionNode seq_expr = GenSeqPredicates( cntx, lastItem, keys.ToArray(), p,out pred, out pred0, out suc );
 
 
