@@ -370,6 +370,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				if (!suc) return null;
 				string key = lastItem.DistinctString + "_(" + filterExpr + ")";
 				ArrayList al = null;
+				lock (SeqFilters)
 				if (!SeqFilters.TryGetValue(key, out al) || (al[2] as ParameterExpression) != d)
 				{
 					IExpressionNode npexpr = CreateParser();
@@ -388,6 +389,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 							al.Add(pred0);
 							al.Add(d);
 							al.Add(npexpr);
+							SeqFilters.Clear();
 							SeqFilters.Add(key, al);
 						}
 						else
@@ -535,6 +537,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			{
 				ArrayList exprl;
 				IExpressionNode key = pexpr == null ? _nullExprKey : pexpr;
+				lock (Predicates)
 				if (refresh || !Predicates.TryGetValue(key, out exprl))
 				{
 					exprl = new ArrayList();
