@@ -630,6 +630,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 								SeqFilter.Add(pred0);
 								SeqFilter.Add(d);
 								SeqFilter.Add(parser);
+								SeqFilters.Clear();
 								SeqFilters.Add(predKey, SeqFilter);
 							}
 							else
@@ -1799,6 +1800,7 @@ public static string InitGlobalFilter(IExpressionNode pexpr)
 					// The sequence predicate needs key names, so they are read from the key
 					// tokens.
 					List<string> l = new List<string>();
+					if (_skeys != null)
 					foreach(SortToken c in _skeys)
 						l.Add(c.Name);
 				  	GenSeqPredicates(cntx, lastItem, l.ToArray(), 
@@ -1914,6 +1916,7 @@ public static string InitGlobalFilter(IExpressionNode pexpr)
 		                        : curr_lambda_para;
 
 					List<string> l = new List<string>();
+					if (_skeys != null)
 					foreach(SortToken c in _skeys)
 						l.Add(c.Name);
 				  	GenSeqPredicates(cntx, lastItem, l.ToArray(), 
