@@ -420,7 +420,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				}
 				// The secondary ordering comes from the node just appended, not from
 				// Sorter.CurrThenBy.
-				if (pn.CurrThenBy != null)
+				if (pn != null && pn.CurrThenBy != null)
 				{
 					pn.CurrThenBy.UpdateQuery<ShortMessage>(ref qry_all, out suc);
 					if (!suc)
