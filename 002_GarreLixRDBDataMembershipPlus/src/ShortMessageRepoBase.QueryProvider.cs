@@ -65,6 +65,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					// parameter d. A predicate compiled against another ParameterExpression would
 					// not bind to the current query, so that slot is rebuilt in place instead of
 					// adding a duplicate key.
+					lock(SeqFilters)
 					if(!SeqFilters.TryGetValue(filterkey,out t)
 					   || (t[2] as System.Linq.Expressions.ParameterExpression) != d)
 					{
@@ -94,6 +95,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 								t.Add(pred0);
 								t.Add(d);
 								t.Add(pe);
+								SeqFilters.Clear();
 								SeqFilters.Add(filterkey,t);
 							}
 							else
