@@ -404,6 +404,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
                 if (pItem.UpperRef == null)
                 {
                     term = false;
+                    expr = false;
                     return "null";
                 }
                 else if (Node.CurrThenBy == null)
@@ -493,6 +494,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
                 if (pItem.UserGroupRef == null)
                 {
                     term = false;
+                    expr = false;
                     return "null";
                 }
                 else if (Node.CurrThenBy == null)
@@ -582,6 +584,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
                 if (pItem.User_ToID == null)
                 {
                     term = false;
+                    expr = false;
                     return "null";
                 }
                 else if (Node.CurrThenBy == null)
@@ -663,6 +666,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
             ArrayList predRes;
             // Rebuild when asked to refresh or when this filter has no cache entry yet. Otherwise
             // reuse the stored expression, code text and compiled delegate.
+            lock (Predicates)
             if (refresh || !Predicates.TryGetValue(key, out predRes))
             {
                 predRes = new ArrayList();
@@ -737,7 +741,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
             if (pexpr == null)
             {
                 if (Predicates != null)
-                    Predicates.Clear();
+                    lock (Predicates) Predicates.Clear();
                 BuildinFilter = null;
                 BuildinFilter0 = null;
                 return "";
@@ -746,7 +750,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
             // A new global filter changes every combined predicate, so all cached per-filter
             // entries are dropped and get rebuilt on their next InitQuery.
             if (Predicates != null)
-                Predicates.Clear();
+                lock (Predicates) Predicates.Clear();
                     
             // Successive calls accumulate: each new global filter is joined to the existing one
             // with AndAlso on the same parameter, so after calls with A and then B the filter is A
@@ -770,7 +774,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
         }
 
         public void RemoveFilter(IExpressionNode key){
-            Predicates.Remove(key);
+            lock (Predicates) Predicates.Remove(key);
         }
                           
         public SqlQueryExpr RepoSqlQuery(CallContext cntx, ShortMessageRepoBase repo, IRepoSpecs rspecs, ShortMessage lastItem, out bool suc, out SetRefTree joins)
