@@ -462,6 +462,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					// The ArrayList layout is fixed: [0] is the expression, [1] is the compiled
 					// delegate, [2] is the parameter and [3] is the parsed root. The reads further
 					// down depend on this order.
+					lock (SeqFilters)
 					if (!SeqFilters.TryGetValue(key, out al) ||
 						(al[2] as ParameterExpression) != d)
 					{
@@ -483,6 +484,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 								al.Add(pred0);
 								al.Add(d);
 								al.Add(npexpr);
+								SeqFilters.Clear();
 								SeqFilters.Add(key, al);
 							}
 							else
@@ -648,6 +650,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				LocalFilterExpr = pexpr;
 				ArrayList exprl;
 				IExpressionNode key = pexpr == null ? _nullExprKey : pexpr;
+				lock (Predicates)
 				if (refresh || !Predicates.TryGetValue(key, out exprl))
 				{
 					exprl = new ArrayList();
@@ -718,14 +721,14 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			{
 				if (pexpr == null)
 				{
-					if (Predicates != null) Predicates.Clear();
+					if (Predicates != null) lock (Predicates) Predicates.Clear();
 					BuildinFilter = null;
 					BuildinFilter0 = null;
 					return "";
 				}
 				else
 				{
-					if (Predicates != null) Predicates.Clear();
+					if (Predicates != null) lock (Predicates) Predicates.Clear();
 					string campstr;
 					ParameterExpression pfrom;
 					Expression cac;
@@ -749,7 +752,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			}
 			public void RemoveFilter(IExpressionNode key)
 			{
-				Predicates.Remove(key);
+				lock (Predicates) Predicates.Remove(key);
 			}
 
 #region Sql query
