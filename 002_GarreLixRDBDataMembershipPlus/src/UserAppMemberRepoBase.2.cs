@@ -66,6 +66,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // Predicates is static, so the cache is shared by every provider instance; two
                 // callers passing the same expression node reuse one built filter unless refresh
                 // is true.
+                lock (Predicates)
                 if (refresh || !Predicates.TryGetValue(key, out Filters))
                 {
                     Filters = new System.Collections.ArrayList();
@@ -139,7 +140,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 if (pexpr == null)
                 {
                     if (Predicates != null)
-                        Predicates.Clear();
+                        lock (Predicates) Predicates.Clear();
                     BuildinFilter = null;
                     BuildinFilter0 = null;
                     return "";
@@ -148,7 +149,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // the global filter changes; otherwise later queries would reuse stale combined
                 // filters.
                 if (Predicates != null)
-                    Predicates.Clear();
+                    lock (Predicates) Predicates.Clear();
                 string FilterExprCode;
                 // Successive calls accumulate: each new global filter is ANDed onto the existing
                 // one rather than replacing it. Only a null argument clears it.
@@ -171,7 +172,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             }
             public void RemoveFilter(IExpressionNode key)
             {
-                Predicates.Remove(key);
+                lock (Predicates) Predicates.Remove(key);
             }
 
             /// <summary>
