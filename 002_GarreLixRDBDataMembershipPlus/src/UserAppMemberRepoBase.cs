@@ -609,6 +609,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     // A cached entry is reused only when it was built against this same lambda
                     // parameter; otherwise it is rebuilt and overwritten, because the stored
                     // predicate binds to that parameter.
+                    lock (SeqFilters)
                     if (((!SeqFilters.TryGetValue(id, out ss)) 
                                 || ((ss[2] as System.Linq.Expressions.ParameterExpression) != d)))
                     {
@@ -640,6 +641,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 ss.Add(pred0);
                                 ss.Add(d);
                                 ss.Add(r);
+                                SeqFilters.Clear();
                                 SeqFilters.Add(id, ss);
                             }
                             else
