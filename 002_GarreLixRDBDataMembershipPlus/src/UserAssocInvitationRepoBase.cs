@@ -503,6 +503,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     // ParameterExpression object. Expression trees refer to parameters by
                     // identity, so joining a predicate built with another parameter to _currFilter
                     // would produce an unbound lambda.
+                    lock (SeqFilters)
                     if (!SeqFilters.TryGetValue(seqk, out lst) || (lst[2] as ParameterExpression) != d)
                     {
                         IExpressionNode lexpr0 = CreateParser();
@@ -524,6 +525,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                             {
                                 lst = new ArrayList();
                                 lst.Add(pred); lst.Add(pred0); lst.Add(d); lst.Add(lexpr0);
+                                SeqFilters.Clear();
                                 SeqFilters.Add(seqk, lst);
                             }
                             else
@@ -773,6 +775,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 LocalFilterExpr = pexpr;
 				ArrayList expresions;
 				IExpressionNode key = (pexpr != null? pexpr: QueryProvider._nullExprKey);
+				lock (QueryProvider.Predicates)
 				if (refresh || !QueryProvider.Predicates.TryGetValue(key, out expresions))
 				{
 				    expresions = new ArrayList();
@@ -840,7 +843,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 string packCode;
                 if (pexpr == null)
                 {
-                    if (Predicates != null) Predicates.Clear();
+                    if (Predicates != null) lock (Predicates) Predicates.Clear();
                     BuildinFilter = null;
                     BuildinFilter0 = null;
 					return "";
@@ -848,7 +851,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 else {
                     // Cached predicates embed the previous global filter, so all of them are
                     // dropped before the new one is built.
-                    if (Predicates != null) Predicates.Clear();
+                    if (Predicates != null) lock (Predicates) Predicates.Clear();
                     if (BuildinFilter == null)
 				    {
 					    var d = Expression.Parameter(typeof(UserAssocInvitation), "d");
@@ -871,7 +874,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
             public void RemoveFilter(IExpressionNode key)
             {
-                QueryProvider.Predicates.Remove(key);
+                lock (QueryProvider.Predicates) QueryProvider.Predicates.Remove(key);
             }
 
             /// <summary>
