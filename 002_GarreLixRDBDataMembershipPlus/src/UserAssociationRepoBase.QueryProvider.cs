@@ -25,6 +25,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				System.Linq.Expressions.ParameterExpression parameter;
 				System.Collections.ArrayList alist;
 				IExpressionNode _pexpr = (pexpr == null) ? _nullExprKey : (IExpressionNode)(pexpr);
+				lock (Predicates)
 				if (refresh || !Predicates.TryGetValue(_pexpr, out alist))
 				{
 					alist = new System.Collections.ArrayList();
