@@ -510,6 +510,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					// parameter. An expression built on another ParameterExpression would not bind
 					// to p_lambda, so a mismatch rebuilds the entry and overwrites its slots in
 					// place.
+					lock (SeqFilters)
 					if( !SeqFilters.TryGetValue(code, out l) || (l[2] as ParameterExpression) != p_lambda )
 					{
 						// GenExpr
@@ -531,7 +532,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
 							// tree. The lookup branch below reads the slots by these same
 							// positions.
 							if( l == null )
+							{
+								SeqFilters.Clear();
 								SeqFilters.Add(code, new ArrayList {pred, pred0, p_lambda, el});
+							}
 							else
 							{
 								l[0] = pred;
