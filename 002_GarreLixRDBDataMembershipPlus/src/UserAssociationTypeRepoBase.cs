@@ -499,6 +499,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 							lst.Add(pred0);
 							lst.Add(d);
 							lst.Add(parser);
+							SeqFilters.Clear();
 							SeqFilters.Add(seqid, lst);
 						}
 						else
