@@ -54,6 +54,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 IExpressionNode nullExprKey = pexpr != null ? pexpr : _nullExprKey;
 
                 // With refresh set, the cached entry is rebuilt even when one exists.
+                lock (Predicates)
                 if (refresh || !Predicates.TryGetValue(nullExprKey, out filter_lambda))
                 {
                     filter_lambda = new System.Collections.ArrayList();
@@ -141,7 +142,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 if (pexpr == null)
                 {
                     if (Predicates != null)
-                        Predicates.Clear();
+                        lock (Predicates) Predicates.Clear();
                     BuildinFilter = null;
                     BuildinFilter0 = null;
                     return "";
@@ -150,7 +151,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // Cached per-query filters embed the previous global filter, so they are dropped
                 // before it changes.
                 if (Predicates != null)
-                    Predicates.Clear();
+                    lock (Predicates) Predicates.Clear();
 
                 string codestr = null;
                 if (BuildinFilter == null)
@@ -180,7 +181,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
             public void RemoveFilter(IExpressionNode key)
             {
-                Predicates.Remove(key);
+                lock (Predicates) Predicates.Remove(key);
             }
 
             public SqlQueryExpr RepoSqlQuery(CallContext cntx, UserDetailRepoBase repo, IRepoSpecs rspecs, UserDetail lastItem, out bool suc, out SetRefTree joins)
