@@ -462,6 +462,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 						// delegate at [1], the parameter at [2] and the parsed node at [3]. The
 						// entry is rebuilt when the stored parameter is not the same instance as
 						// para, because the lambda is bound to the parameter it was built with.
+						lock(SeqFilters)
 						if(!SeqFilters.TryGetValue(key,out info) || !System.Object.ReferenceEquals(info[2] as ParameterExpression,para)){
 							IExpressionNode z = CreateParser(); 
 							IExpressionNode node = this.ParseBlock(z,cexpr);
@@ -480,6 +481,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 								if(info == null){
 									info = new ArrayList();
 									info.Add(pred);info.Add(pred0);info.Add(para);info.Add(z);
+									SeqFilters.Clear();
 									SeqFilters.Add(key,info);
 								}else{ 
 									info[0] = pred;info[1] = pred0;info[2] = para;info[3] = z;
