@@ -484,7 +484,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 seqList.Add(pred0) ;
                                 seqList.Add(parm) ;
                                 seqList.Add(inode) ;
-                                lock (SeqFilters) SeqFilters[cacheKey] = seqList ;
+                                lock (SeqFilters) { SeqFilters.Clear() ; SeqFilters[cacheKey] = seqList ; }
                              }
                            else
                              {
