@@ -634,6 +634,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 								pa.Add(pred0);
 								pa.Add(d);
 								pa.Add(filter);
+								SeqFilters.Clear();
 								SeqFilters.Add(filterKey, pa);
 							}
 							else
