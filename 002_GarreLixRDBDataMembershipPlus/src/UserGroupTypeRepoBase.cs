@@ -362,6 +362,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					// parameter; a compiled predicate bound to a different ParameterExpression
 					// cannot be merged with the current filter body, so it is rebuilt and
 					// overwritten in place.
+					lock (SeqFilters)
 					if (!SeqFilters.TryGetValue(SeqFilterKey, out SeqFilter) || SeqFilter[2] as ParameterExpression != d)
 					{
 						var lexpr = this.CreateParser();
@@ -382,6 +383,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 								SeqFilter.Add(pred0);
 								SeqFilter.Add(d);
 								SeqFilter.Add(lexpr);
+								SeqFilters.Clear();
 								SeqFilters.Add(SeqFilterKey, SeqFilter);
 							}
 							else
@@ -522,6 +524,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				LocalFilterExpr = pexpr;
 				ArrayList filters = null;
 				var key = pexpr != null ? pexpr : _nullExprKey;
+				lock (Predicates)
 				if (refresh || !Predicates.TryGetValue(key, out filters))
 				{
 					filters = new ArrayList();
@@ -589,7 +592,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					BuildinFilter = null;
 					BuildinFilter0 = null;
 					if (Predicates != null)
-						Predicates.Clear();
+						lock (Predicates) Predicates.Clear();
 					return "";
 				}
 				else
@@ -597,7 +600,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					// Cached per-query predicates embed the old built-in filter, so they are
 					// dropped whenever a new global filter is added.
 					if (Predicates != null)
-						Predicates.Clear();
+						lock (Predicates) Predicates.Clear();
 					string filterExprCode;
 					if (BuildinFilter == null)
 					{
@@ -622,7 +625,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			
 			public void RemoveFilter(IExpressionNode key)
 			{
-				Predicates.Remove(key);
+				lock (Predicates) Predicates.Remove(key);
 			}
 			
 			public SqlQueryExpr RepoSqlQuery(CallContext cntx, UserGroupTypeRepoBase repo, IRepoSpecs rspecs, UserGroupType lastItem, out bool suc, out SetRefTree joins)
