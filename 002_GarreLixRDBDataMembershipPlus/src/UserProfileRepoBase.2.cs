@@ -39,6 +39,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // A refresh always rebuilds the entry. Otherwise the cached expression, code
                 // string and compiled delegate are reused, so a change to BuildinFilter is only
                 // seen after the cache is cleared or refreshed.
+                lock (Predicates)
                 if (refresh || !Predicates.TryGetValue(kv, out pvalue))
                 {
                     pvalue = new System.Collections.ArrayList();
@@ -141,7 +142,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 {
                     // Resetting with null also drops the cached entries, since they contain the
                     // previous global filter; they are rebuilt on next use.
-                    if (Predicates != null) Predicates.Clear();
+                    if (Predicates != null) lock (Predicates) Predicates.Clear();
                     BuildinFilter = null;
                     BuildinFilter0 = null;
                     return "";
@@ -150,7 +151,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 {
                     // Entries cached by InitQuery already contain the old global filter, so they
                     // are dropped here and rebuilt on next use.
-                    if (Predicates != null) Predicates.Clear();
+                    if (Predicates != null) lock (Predicates) Predicates.Clear();
 
                     string filterCode;
                     ParameterExpression __d;
@@ -192,7 +193,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
             public void RemoveFilter(IExpressionNode key) 
             {
-                Predicates.Remove(key);
+                lock (Predicates) Predicates.Remove(key);
             }
 
             /// <summary>
