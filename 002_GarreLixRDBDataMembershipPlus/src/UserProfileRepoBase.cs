@@ -436,6 +436,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					// parameter; an entry stored for a different parameter is rebuilt and
 					// overwritten in place, because its compiled body refers to that other
 					// parameter object.
+					lock (SeqFilters)
 					if (!SeqFilters.TryGetValue(tag, out al) || ((al[2] as System.Linq.Expressions.ParameterExpression) != d))
 					{
 						
@@ -464,6 +465,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 									al.Add(pred0);
                                     al.Add(d);
 									al.Add(_f);
+									SeqFilters.Clear();
 									SeqFilters.Add(tag, al);
 								}
 								else
