@@ -552,6 +552,7 @@ public abstract class QueryProviderBase : QueryGenerator
                                 fitems.Add(d);
                                 fitems.Add(expr);
 
+                                SeqFilters.Clear();
                                 SeqFilters.Add(_key, fitems);
                             }
                             else
