@@ -310,6 +310,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
 					// refresh forces a rebuild even when an entry exists, and the rebuilt entry
 					// then replaces the old one.
+					lock (Predicates)
 					if (refresh || !Predicates.TryGetValue(trypexpr, out preds)) {
 						preds = new ArrayList();
 						
@@ -377,7 +378,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				public static string InitGlobalFilter(IExpressionNode pexpr)
 				{
 					if (pexpr == null) {
-						if (Predicates != null) Predicates.Clear();
+						if (Predicates != null) lock (Predicates) Predicates.Clear();
 						BuildinFilter = null;
 						BuildinFilter0 = null;
 
@@ -385,7 +386,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					} else {
 						// Cached predicates have the previous global filter built into them, so
 						// the cache is emptied before that filter changes.
-						if (Predicates != null) Predicates.Clear();
+						if (Predicates != null) lock (Predicates) Predicates.Clear();
 						
 						string Note_BuildinFilter;
 						if (BuildinFilter == null) {
@@ -411,7 +412,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				/// </summary>
 				public void RemoveFilter(IExpressionNode key)
 				{
-					Predicates.Remove(key);
+					lock (Predicates) Predicates.Remove(key);
 				}
 				
                 public SqlQueryExpr RepoSqlQuery(CallContext cntx, UserRepoBase repo, IRepoSpecs rspecs, User lastItem, out bool suc, out SetRefTree joins)
