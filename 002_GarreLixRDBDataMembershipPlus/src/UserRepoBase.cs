@@ -983,6 +983,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     // A cached entry is reused only when it was built with this same lambda
                     // parameter. An expression tree built for another ParameterExpression cannot
                     // be joined with this one.
+                    lock (SeqFilters)
                     if (!SeqFilters.TryGetValue(key, out lba) || (lba[2] as ParameterExpression) != d)
                     {
                         IExpressionNode l_filter = CreateParser();
@@ -1006,6 +1007,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                                 lba.Add(pred0);
                                 lba.Add(d);
                                 lba.Add(l_filter);
+                                SeqFilters.Clear();
                                 SeqFilters.Add(key, lba);
                             }
                             else
