@@ -649,6 +649,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                             cached.Add(parser);
                             // The dictionary is static and shared by all callers, so it is only
                             // read and changed while its lock is held.
+                            SeqFilters.Clear();
                             SeqFilters.Add(key, cached);
                         }
                         else
@@ -898,6 +899,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // filter". The cache is keyed by node reference, not by filter text.
                 IExpressionNode key = pexpr != null ? pexpr : _nullExprKey;
 
+                lock(Predicates)
                 if(refresh || !Predicates.TryGetValue(key, out cached))
                 {
                     cached = new System.Collections.ArrayList();
@@ -968,14 +970,14 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     BuildinFilter = null;
                     BuildinFilter0 = null;
                     if(Predicates != null)
-                        Predicates.Clear();
+                        lock(Predicates) Predicates.Clear();
                     return "";
                 }
 
                 // All cached local filters are dropped, because each one has the old global filter
                 // built into it.
                 if(Predicates != null)
-                    Predicates.Clear();
+                    lock(Predicates) Predicates.Clear();
 
                 string code;
                 System.Linq.Expressions.ParameterExpression fp;
@@ -1003,7 +1005,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
             public void RemoveFilter(IExpressionNode key)
             {
-                Predicates.Remove(key);
+                lock(Predicates) Predicates.Remove(key);
             }
 
             /// <summary>
