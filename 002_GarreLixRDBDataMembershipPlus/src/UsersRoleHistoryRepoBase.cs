@@ -606,6 +606,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				    			exprTree.Add(d);
 								exprTree.Add(tnode);
 
+            					SeqFilters.Clear();
             					SeqFilters.Add(key, exprTree);
 							}
 							else
