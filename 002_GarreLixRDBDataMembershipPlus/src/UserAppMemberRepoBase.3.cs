@@ -330,7 +330,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				// same.
 				Sorter.Node.Append(ref ret, Sorter.Ascending, out SortNode iter_node, out suc);
 				if(!suc) return null;
-				if(iter_node.CurrThenBy != null)
+				if(iter_node != null && iter_node.CurrThenBy != null)
 				{
 					iter_node.CurrThenBy.UpdateQuery(ref ret, out suc);
 					if(!suc) return null;
@@ -419,7 +419,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				}
 				Sorter.Node.Append(ref ret, Sorter.Ascending, out SortNode iter_node, out suc);
 				if(!suc) return null;
-				if(iter_node.CurrThenBy != null)
+				if(iter_node != null && iter_node.CurrThenBy != null)
 				{
 					iter_node.CurrThenBy.UpdateQuery(ref ret, out suc);
 					if(!suc) return null;
