@@ -2033,7 +2033,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
                 // sdummy is the node at the end of the navigation path, and columns chosen after
                 // it are applied from there.
-                if(sdummy.CurrThenBy != null)
+                if(sdummy != null && sdummy.CurrThenBy != null)
                 {
                     sdummy.CurrThenBy.UpdateQuery<UsersInRole>(ref enm, out suc);
     
