@@ -1598,8 +1598,8 @@ public abstract class SignalRMessageRepoBase : IJointSet
             // The names of the main-table keys (see GetSortOptions) drive the paging predicate.
             // This provider has no _keys of its own; its keys are held in _skeys.
             List<String> rstrs = new List<string>();
-            // This line assumes _skeys is non-null. It is always set by the constructor from
-            // GetSortOptions.
+            // A null _skeys adds no key names, as the sort step above tolerates a null key array.
+            if (_skeys != null)
             foreach (SortToken sk in _skeys)
                 rstrs.Add(sk.Name);
 
