@@ -1551,6 +1551,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     para = curr_lambda_para;
                 }
                 List<string> keys = new List<string>();
+                if (_skeys != null)
                 foreach (var item in _skeys) keys.Add(item.Name);
                 IExpressionNode expr0 = GenSeqPredicates(cntx, lastItem, keys.ToArray(), para, out pred, out pred0, out suc);
                 if (!suc) return null;
@@ -1639,6 +1640,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     para = curr_lambda_para;
                 }
                 List<string> keys = new List<string>();
+                if (_skeys != null)
                 foreach (var item in _skeys) keys.Add(item.Name);
                 IExpressionNode expr0 = GenSeqPredicates(cntx, lastItem, keys.ToArray(), para, out pred, out pred0, out suc);
                 if (!suc) return null;
