@@ -1397,6 +1397,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
            }
          // Key names come from the back-link tokens because this provider was built from tokens.
          var keys = new List<string>();
+         if (_skeys != null)
          foreach (var c in _skeys) keys.Add(c.Name);
          GenSeqPredicates(cntx, lastItem, keys.ToArray(), p, out seqfilter, out seqfilter0, out suc) ;
          if (!suc) return null ;
@@ -1475,6 +1476,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
               p = curr_lambda_para ;
            }
          var keys = new List<string>();
+         if (_skeys != null)
          foreach (var c in _skeys) keys.Add(c.Name);
          GenSeqPredicates(cntx, lastItem, keys.ToArray(), p, out seqfilter, out seqfilter0, out suc) ;
          if (!suc) return null ;
