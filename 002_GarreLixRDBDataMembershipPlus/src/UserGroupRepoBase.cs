@@ -1998,8 +1998,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				}
 				
 				List<string>lastKeys = new List<string>();
-				// Unlike the scalar providers, _skeys must be non-null here, because it is
-				// enumerated without a check.
+				// A null _skeys adds no key names, as the sort step above tolerates a null key
+				// array.
+				if (_skeys != null)
 				foreach (SortToken key in _skeys)
 					lastKeys.Add(key.Name);
 				GenSeqPredicates(cntx, lastItem, lastKeys.ToArray(), param, out pred, out pred0, out suc);
@@ -2115,6 +2116,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				}
 				
 				List<string>lastKeys = new List<string>();
+				if (_skeys != null)
 				foreach (SortToken key in _skeys)
 					lastKeys.Add(key.Name);
 				GenSeqPredicates(cntx, lastItem, lastKeys.ToArray(), param, out pred, out pred0, out suc);
@@ -2229,6 +2231,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				}
 				
 				List<string>lastKeys = new List<string>();
+				if (_skeys != null)
 				foreach (SortToken key in _skeys)
 					lastKeys.Add(key.Name);
 				GenSeqPredicates(cntx, lastItem, lastKeys.ToArray(), param, out pred, out pred0, out suc);
