@@ -103,8 +103,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					p = curr_lambda_para;
 				}
                 sl = new List<string>();
-                // Unlike the guarded loop above, this loop has no null check on _skeys, so a null
-                // _skeys throws here.
+                // Like the guarded loop above, a null _skeys adds no key names.
+                if (_skeys != null)
                 foreach (var pkey in _skeys)
                 {
                     sk0 = pkey;
@@ -227,6 +227,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					p = curr_lambda_para;
 				}
                 sl = new List<string>();
+                if (_skeys != null)
                 foreach (var pkey in _skeys)
                 {
                     sk0 = pkey;
@@ -336,6 +337,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					p = curr_lambda_para;
 				}
                 sl = new List<string>();
+                if (_skeys != null)
                 foreach (var pkey in _skeys)
                 {
                     sk0 = pkey;
