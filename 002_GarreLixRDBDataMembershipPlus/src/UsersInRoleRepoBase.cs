@@ -2076,6 +2076,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // Paging needs key names, so they are taken from the tokens here.
                 List<string> kys = new List<string>();
 
+                if(_skeys != null)
                 foreach(SortToken atk in _skeys)
                 {
                     kys.Add(atk.Name);
@@ -2211,6 +2212,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
                 List<string> kys = new List<string>();
 
+                if(_skeys != null)
                 foreach(SortToken atk in _skeys)
                 {
                     kys.Add(atk.Name);
@@ -2347,6 +2349,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
                 List<string> kys = new List<string>();
 
+                if(_skeys != null)
                 foreach(SortToken atk in _skeys)
                 {
                     kys.Add(atk.Name);
