@@ -2038,6 +2038,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
 				// Paging keys are the names of the tie-break tokens.
 				List<string> lg = new List<string>();
+                if(_skeys != null)
                 foreach(SortToken tk in _skeys){lg.Add(tk.Name);}
 				GenSeqPredicates(cntx, lastItem, lg.ToArray(), pd, out _ssf, out _ssf0, out suc);
 
@@ -2155,6 +2156,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				}
 
 				List<string> lg = new List<string>();
+                if(_skeys != null)
                 foreach(SortToken tk in _skeys){lg.Add(tk.Name);}
 				GenSeqPredicates(cntx, lastItem, lg.ToArray(), pd, out _ssf, out _ssf0, out suc);
 
@@ -2272,6 +2274,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				}
 
 				List<string> lg = new List<string>();
+                if(_skeys != null)
                 foreach(SortToken tk in _skeys){lg.Add(tk.Name);}
 				GenSeqPredicates(cntx, lastItem, lg.ToArray(), pd, out _ssf, out _ssf0, out suc);
 
