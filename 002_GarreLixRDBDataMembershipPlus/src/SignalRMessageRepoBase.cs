@@ -669,6 +669,7 @@ public abstract class SignalRMessageRepoBase : IJointSet
                     if (ent.Application_Ref == null)
                     {
                         term = false;
+                        expr = false;
                         rstr1 = "null";
                     }
                     else
