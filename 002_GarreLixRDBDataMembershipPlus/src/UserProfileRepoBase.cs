@@ -743,7 +743,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						UserProfile it4 = lastItem;
 						// The user reference is fetched only when UserID is set. A profile with no
 						// user therefore has no referenced user to sort by, and "null" is returned
-						// with term set to false.
+						// with term and expr set to false.
 						if(cntx!=null && it4.UserID!=null && it4.UserRef == null)
 						{
 							MembershipPlusRepoBase repo = cntx.CurrentDBContext as MembershipPlusRepoBase;							
@@ -753,6 +753,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						if(it4.UserRef == null)
 						{
 							term = false;
+							expr = false;
 							return "null";
 						}
                         string strexpr04;
