@@ -838,6 +838,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         if(entity.User_AdminID == null)
                         {
                             term = false;
+                            expr = false;
                             return "null";
                         }
                         val = Node.CurrThenBy.Provider.GetEntityProperty(cntx, entity, Node.CurrThenBy, false, ref steps, ref term, out expr, out suc);
