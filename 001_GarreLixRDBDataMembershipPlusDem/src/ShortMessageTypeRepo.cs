@@ -227,20 +227,20 @@ current.ShortMessageEnum = ShortMessageRepo.DataList.Where(d=>d.TypeID == genera
 			if(excludedSets == null || !excludedSets.Contains(EntitySetType.ShortMessage)){
 				// Dependents are loaded as copies and attached to the entity as its changed short
 				// messages.
-				var c16 = _QueryLowerShortMessages(cntx, entity, null, true).ToArray();
-				ShortMessageRepo c16repo = new ShortMessageRepo();
-				foreach(var d in c16){
-					var tup = c16repo.RepoLoadEntityMsgData(cntx, d.ID);
+				var changedMessages = _QueryLowerShortMessages(cntx, entity, null, true).ToArray();
+				ShortMessageRepo shortMessageRepo = new ShortMessageRepo();
+				foreach(var d in changedMessages){
+					var tup = shortMessageRepo.RepoLoadEntityMsgData(cntx, d.ID);
 					d.MsgData = tup.Item1;
 					d.IsMsgDataLoaded = true;
 					var ext = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
 					// This type's set is excluded when loading each short message's own depend-ons
 					// so the walk does not come back to this type.
 					ext.Add(EntitySetType.ShortMessageType);
-					c16repo.RepoLoadDependOnsRecurs(cntx, d, ext.ToArray(), futherDrillSets);
-					c16repo.RepoLoadDependentsRecurs(cntx, d, excludedSets, futherDrillSets);
+					shortMessageRepo.RepoLoadDependOnsRecurs(cntx, d, ext.ToArray(), futherDrillSets);
+					shortMessageRepo.RepoLoadDependentsRecurs(cntx, d, excludedSets, futherDrillSets);
 				}
-				entity.ChangedShortMessages = c16;
+				entity.ChangedShortMessages = changedMessages;
 			}
 		}
 
