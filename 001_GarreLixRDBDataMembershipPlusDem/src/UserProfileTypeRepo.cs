@@ -304,10 +304,10 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			{
 				// Without a query the lower profiles are shallow copies, so loading their values
 				// below leaves the stored profiles untouched.
-				var qtorArrayUserProfileis=_QueryLowerUserProfiles(cntx, entity,null,true).ToArray();
+				var lowerProfiles=_QueryLowerUserProfiles(cntx, entity,null,true).ToArray();
 				
 				UserProfileRepo repoUserProfileRepo=new UserProfileRepo();
-				foreach(var x in qtorArrayUserProfileis)
+				foreach(var x in lowerProfiles)
 				{
 					 x.BinaryValue=repoUserProfileRepo.RepoLoadEntityBinaryValue(cntx,x.ID).Item1;
 					 x.IsBinaryValueLoaded=true;
@@ -324,7 +324,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 		
 				// The loaded children are attached through ChangedUserProfiles, the same property
 				// that RepoAddOrUpdate saves.
-				entity.ChangedUserProfiles=qtorArrayUserProfileis;
+				entity.ChangedUserProfiles=lowerProfiles;
 			}
 
 		}
