@@ -996,7 +996,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
 				if (numPages > 0)
 				{
-					var pguerries = new List<UserAssociation>();
+					var pageBounds = new List<UserAssociation>();
 					for (int i = 0; i < numPages; i++)
 					{
 						// Every page but the last is full; the last holds the remainder, or a full
@@ -1006,33 +1006,33 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 							(numPageMod == 0 ? pagesize : numPageMod);
 
 						// Each page is stored as its first and last item only, read by position,
-						// so pguerries holds two entries per page.
+						// so pageBounds holds two entries per page.
 						var p1 = (i == 0 ? 
 						          query.Take(1).Single() : 
 						          query.Skip(i * pagesize).Take(1).Single()
 						         );
-						pguerries.Add(p1.ShallowCopy(false, false));
+						pageBounds.Add(p1.ShallowCopy(false, false));
 
 						var p2 = (query.Skip(i * pagesize + toPick - 1).Take(1).Single());
-						pguerries.Add(p2.ShallowCopy(false, false));
+						pageBounds.Add(p2.ShallowCopy(false, false));
 					}
 
 					var pages = new List<UserAssociationPage>();
-					for (int i = 0; i < pguerries.Count; i += 2)
+					for (int i = 0; i < pageBounds.Count; i += 2)
 					{
 						var page = new UserAssociationPage();
 						page.Index_ = i / 2;
-						page.FirstItem = pguerries[i];
-						page.LastItem = pguerries[i + 1];
+						page.FirstItem = pageBounds[i];
+						page.LastItem = pageBounds[i + 1];
 				    
 						pages.Add(page);
 					}
 				
 					result.IsLastBlock = isLastBlock;
-					// pguerries has two entries per page, so this compares twice the page count
+					// pageBounds has two entries per page, so this compares twice the page count
 					// with maxblocks.
 					if (maxblocks != null && !result.IsLastBlock)
-						result.IsLastBlock = pguerries.Count < maxblocks.Value;
+						result.IsLastBlock = pageBounds.Count < maxblocks.Value;
 
 					if (result.IsLastBlock && pages.Count > 0)
 						pages[pages.Count - 1].IsLastPage = true;
