@@ -423,16 +423,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				 * exculdes keys, secondary keys, timestamp keys, and process flags			
 				*/
 				
-				bool temp_6350 = 
+				// patch is true when at least one of the five updatable fields was modified. Only
+				// those fields are merged into the stored item.
+				bool patch = 
 				entity.IsReadCountModified
 				|| entity.IsBoockmarkedModified
 				|| entity.IsNoticeDataModified
 				|| entity.IsProcessedModified
 				|| entity.IsProcessedDateModified;
-			
-				// patch is true when at least one of the five updatable fields was modified. Only
-				// those fields are merged into the stored item.
-				bool patch = temp_6350;
 
 				// Overwriting is allowed when the caller's entity came from the store, when
 				// OverrideExisting is set, or when nothing was modified. Otherwise the save is
