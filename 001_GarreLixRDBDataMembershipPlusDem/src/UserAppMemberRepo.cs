@@ -397,7 +397,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
 		private void _repoRemove(CallContext cntx, UserAppMember entity)
 		{
-			#region Psifiopoihsh twn lowers (MemberCallbacks) kai epanalhpsh gia auto (ksana remove) gia tyxon pedia pou den ksekinoun me fk proeleyshs
+			#region Removing the member callbacks of this entry
 			{
 				var repo = RDBContext.CreateMemberCallbackRepo();
 				// The member callbacks with the same key pair are removed before the entry itself.
