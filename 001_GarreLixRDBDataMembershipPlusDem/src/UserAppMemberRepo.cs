@@ -359,23 +359,23 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				int j = 0;
 				// The callbacks are worked through on a copy. Each one that is saved without a
 				// conflict is removed, so only the failed callbacks stay at index j and after.
-				var abcd = new List<MemberCallback>(entity.ChangedMemberCallbacks);
+				var pendingCallbacks = new List<MemberCallback>(entity.ChangedMemberCallbacks);
 				var repo = RDBContext.CreateMemberCallbackRepo();
 				for (int i = 0; i < entity.ChangedMemberCallbacks.Length; i++)
 				{
 					// j only moves forward when a callback fails. The count of steps comes from
 					// the original array, so every callback is tried exactly once.
-					var child = abcd[j];
+					var child = pendingCallbacks[j];
 					// Each callback gets the entry's final key, including a key that was changed
 					// by saving the related application or user above.
 					child.ApplicationID = entity.ApplicationID;
 					child.UserID = entity.UserID;
 					var createRelated1 = repo.RepoAddOrUpdate(cntx, child);
 
-					if (createRelated1.ConflictItem == null && createRelated1.UpdatedItem != null) abcd.RemoveAt(j);
+					if (createRelated1.ConflictItem == null && createRelated1.UpdatedItem != null) pendingCallbacks.RemoveAt(j);
 					else j++;
 				}
-				entity.ChangedMemberCallbacks = abcd.ToArray();
+				entity.ChangedMemberCallbacks = pendingCallbacks.ToArray();
 				// The remaining list is cleared right after it is assigned, so the entity comes
 				// back with no pending callbacks whether the saves succeeded or failed.
 				entity.ChangedMemberCallbacks = null;
