@@ -529,7 +529,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						nextExSets.Add(EntitySetType.ShortMessageAttachment);
 						if (setRelation.RelatedSets != null && setRelation.RelatedSets.Length > 0) nextExSets.AddRange(setRelation.RelatedSets);
 						repo_ShortMessageRef.RepoLoadDependentsRecurs(cntx, entity.ShortMessageRef
-							, nextExSets.ToArray() /* <- Excludes to prevent clycles */
+							, nextExSets.ToArray() /* <- Excludes to prevent cycles */
 							, futherDrillSets				
 							);
 					}
