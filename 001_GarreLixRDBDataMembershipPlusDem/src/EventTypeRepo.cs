@@ -1,8 +1,4 @@
-using StringIndex = System.Int32;
 using KeyID = System.Int32;
-using TENANTID = System.Int64;
-using USRID = System.Int64;
-using GRPID = System.Int32;
 using System;
 using System.Collections.Generic;
 using System.Linq;
