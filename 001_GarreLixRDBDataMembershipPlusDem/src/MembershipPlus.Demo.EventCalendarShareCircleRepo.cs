@@ -370,7 +370,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 		    // Returns a copy, or null when the key is absent. Loaders are not attached to the
 		    // copy.
 		    lock(SyncRoot)
-			    return DataList.Where(d => d.AssocTypeID == _AssocTypeID&&d.EventID == _EventID).Select(d=>d.ShallowCopy(false,false)).SingleOrDefault(); //copy#1
+			    return DataList.Where(d => d.AssocTypeID == _AssocTypeID&&d.EventID == _EventID).Select(d=>d.ShallowCopy(false,false)).SingleOrDefault();
 		}
 
         /// <summary>
@@ -417,7 +417,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 		{
 		    // Looks up by EventID and returns a copy of the calendar, or null if none matches.
 		    lock(SyncRoot)
-                return EventCalendarRepo.DataList.Where(d => d.ID == entity.EventID).Select(d=>d.ShallowCopy(false,false)).SingleOrDefault(); //copy#2
+                return EventCalendarRepo.DataList.Where(d => d.ID == entity.EventID).Select(d=>d.ShallowCopy(false,false)).SingleOrDefault();
 		}
         /// <summary> /// Loading the UpperUserAssociationTypeRef associate to repository entity //
         /// </summary>
@@ -427,7 +427,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 		public override UserAssociationType LoadUpperUserAssociationTypeRef(CallContext cntx, EventCalendarShareCircle entity)
 		{
 		    lock(SyncRoot)
-                return UserAssociationTypeRepo.DataList.Where(d => d.ID == entity.AssocTypeID).Select(d=>d.ShallowCopy(false,false)).SingleOrDefault(); //copy#3
+                return UserAssociationTypeRepo.DataList.Where(d => d.ID == entity.AssocTypeID).Select(d=>d.ShallowCopy(false,false)).SingleOrDefault();
 		}
 
         /// <summary>
@@ -569,7 +569,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			    if(queryptr == null)
                 {
                     // With no query, maxcount simply keeps the first items in list order.
-                    result_nonEnum = DataList.Select(d=>shallowCopy?d.ShallowCopy(false,false):d);//copy#8
+                    result_nonEnum = DataList.Select(d=>shallowCopy?d.ShallowCopy(false,false):d);
                     if (maxcount != null) result_nonEnum = result_nonEnum.Take(maxcount.Value);
                     return result_nonEnum.ToList();
                 }
@@ -585,7 +585,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 if(syntax_ok)
                 {
                     if (maxcount != null) result_nonEnum = result_nonEnum.Take(maxcount.Value);
-                    return result_nonEnum.Select(d=>shallowCopy?d.ShallowCopy(false,false):d).ToList();//copy#9
+                    return result_nonEnum.Select(d=>shallowCopy?d.ShallowCopy(false,false):d).ToList();
                 }
                 throw new Exception("syntax error");
             }
@@ -710,7 +710,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             {
                 // Filters by the constraint keys, then copies when requested, then applies
                 // maxcount.
-                result_nonEnum = DataList.Where(d =>(constraints.AssocTypeIDWrap != null?(d.AssocTypeID==constraints.AssocTypeIDWrap.KeyValue):true)&&(constraints.EventIDWrap != null?(d.EventID==constraints.EventIDWrap.KeyValue):true)).Select(d=>shallowCopy? d.ShallowCopy(false,false):d);//copy#10
+                result_nonEnum = DataList.Where(d =>(constraints.AssocTypeIDWrap != null?(d.AssocTypeID==constraints.AssocTypeIDWrap.KeyValue):true)&&(constraints.EventIDWrap != null?(d.EventID==constraints.EventIDWrap.KeyValue):true)).Select(d=>shallowCopy? d.ShallowCopy(false,false):d);
                 if(maxcount != null) result_nonEnum = result_nonEnum.Take(maxcount.Value);
                 return result_nonEnum.ToList();
             }
@@ -726,7 +726,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             if(syntax_ok)
             {
                 if (maxcount != null) result_nonEnum = result_nonEnum.Take(maxcount.Value);
-                return result_nonEnum.Select(d=>shallowCopy? d.ShallowCopy(false,false):d).ToList();//copy#11
+                return result_nonEnum.Select(d=>shallowCopy? d.ShallowCopy(false,false):d).ToList();
             }
             throw new Exception("syntax error");                
             }
@@ -821,11 +821,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         // Only the first and last items of each page are kept, as copies. This
                         // lets later calls page from a known boundary.
                         var first = i==0?result_nonEnum.Take(1).Single() : result_nonEnum.Skip(i * pagesize).Take(1).Single();
-                        fl.Add(first.ShallowCopy(false,false));//copy#12
+                        fl.Add(first.ShallowCopy(false,false));
                         // Example: page 2 of 23 items with pagesize 10 has pagez_size 3, so its
                         // last item is at 2*10+3-1 = 22.
                         var last = result_nonEnum.Skip(i * pagesize + pagez_size - 1).Take(1).Single();
-                        fl.Add(last.ShallowCopy(false,false));//copy#13
+                        fl.Add(last.ShallowCopy(false,false));
                         
                     }
 
@@ -889,7 +889,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 var intlist = result_nonEnum.Count() > pagesize ? result_nonEnum.Select(d=>d).Take(pagesize).ToList():result_nonEnum.ToList();
                 // Callers get copies. The copies are made from a list already taken under the
                 // lock.
-                return intlist.Select(d=>d.ShallowCopy(false,false));//copy#14
+                return intlist.Select(d=>d.ShallowCopy(false,false));
             }
         }
     }
