@@ -284,7 +284,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                                 ret.OpStatus |= 0x02;
                                 RDBContext.OnEntityUpdated(EntitySetType.NotificationTaskSchedule, ret.OpStatus, entity);
                             }
-                            else if ((ret.OpStatus & 8) == 0) ret.OpStatus |= 0x400; // entity matched a deleted item!
+                            else if ((ret.OpStatus & 8) == 0) ret.OpStatus |= 0x400; // an item with this key is stored and nothing was merged: 0x400 marks nothing changed
                             break;
                         }
                     }
