@@ -206,7 +206,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
         #endregion
 
-        #region Methods for AOA async updates helper class
+        #region Queued add-or-update helper class
 
         /// <summary>
         /// Per-caller write buffer: entities queued by one caller are collected and written in
@@ -363,7 +363,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
         #endregion
 
-        #region Methods for AOA async updates
+        #region Methods for queued and direct add-or-update
 
         /// <summary>
         /// Shared by all instances and keyed by caller ID; every access is made under the write
