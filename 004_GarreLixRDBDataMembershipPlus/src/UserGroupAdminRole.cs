@@ -1,4 +1,4 @@
-#region ECM Using directives
+#region Using directives
 using System;
 using System.Collections.Generic;
 using System.Linq;
