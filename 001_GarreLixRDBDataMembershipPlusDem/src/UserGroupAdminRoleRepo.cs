@@ -1,4 +1,3 @@
-using Data = GarreLix.RDB.Data.MembershipPlus.Demo;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -6,7 +5,6 @@ using System.Data.SqlClient;
 using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
-using MembershipPlusRepo = GarreLix.RDB.Data.MembershipPlus.Demo;
 
 namespace GarreLix.RDB.Data.MembershipPlus.Demo
 {
