@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Runtime.Caching;
 using System.Threading;
 using System.Linq.Expressions;
-using RepoLoader = GarreLix.RDB.Data.MembershipPlus.RepoLoader;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {
