@@ -525,7 +525,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				// remains starts as a copy of all changed schedules and shrinks as saves succeed.
 				remains = new List<NotificationTaskSchedule>(entity.ChangedNotificationTaskSchedules);
 				
-				var temp_xx_repo_1 = 	this.RDBContext.CreateNotificationTaskScheduleRepo();
+				var scheduleRepo = 	this.RDBContext.CreateNotificationTaskScheduleRepo();
 				                
 				                // count points at the first unsaved item. A success removes that
 				                // item, so the next one moves into the same index; a failure moves
@@ -533,14 +533,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				                // second fails, remains ends as that second item.
 				                for(int i = 0; i < entity.ChangedNotificationTaskSchedules.Length; i++)
 				                {
-							var temp_xx_entity_1 = remains[count];
+							var schedule = remains[count];
 							
 							// Every schedule is re-pointed at this notification's ID, which may
 							// have been generated just above.
-							temp_xx_entity_1.NotificationID = entity.ID;				
+							schedule.NotificationID = entity.ID;				
 							
 							NotificationTaskScheduleUpdateResult 
-							upd_2 = temp_xx_repo_1.RepoAddOrUpdate(cntx, temp_xx_entity_1);
+							upd_2 = scheduleRepo.RepoAddOrUpdate(cntx, schedule);
 				
 							if(upd_2.ConflictItem != null || upd_2.UpdatedItem == null)
 							{ // conflict or failed, we just move on to the next item
@@ -575,19 +575,19 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 		
 		private void _repoRemove(CallContext cntx, MemberNotification entity)
 		{
-			NotificationTaskScheduleRepoBase temp_xx_repo_0;
+			NotificationTaskScheduleRepoBase scheduleRepo;
 				
 			// Takes a snapshot with ToArray, because removing schedules changes the list that the
 			// query reads from.
 			NotificationTaskSchedule[] _NotificationTaskScheduleEnum = 
 				NotificationTaskScheduleRepo.DataList.Where(d=>d.NotificationID == entity.ID).ToArray();
 			
-			temp_xx_repo_0 = this.RDBContext.CreateNotificationTaskScheduleRepo();
+			scheduleRepo = this.RDBContext.CreateNotificationTaskScheduleRepo();
 			
 			// Schedules are removed before the notification, so no schedule is left pointing at a
 			// missing ID.
 			foreach(var item in _NotificationTaskScheduleEnum)
-				temp_xx_repo_0.RepoRemove(cntx, item);
+				scheduleRepo.RepoRemove(cntx, item);
 				
 			/* actual deletion */
 			int ind = -1;
@@ -778,16 +778,16 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				return;
 			if (excludedSets == null || !excludedSets.Contains(EntitySetType.Application_))
 			{
-				Application_Repo temp_xx_repo_1;
+				Application_Repo applicationRepo;
 				EntitySetRelation rel_1;
 				
-				temp_xx_repo_1 = new Application_Repo();
+				applicationRepo = new Application_Repo();
 				
 				// A parent that is already attached is kept, and only a missing one is fetched.
 				if (entity.Application_Ref == null) 
 					entity.Application_Ref = this.LoadUpperApplication_Ref(cntx, entity);
 				
-				temp_xx_repo_1.RepoLoadDependOnsRecurs(cntx, entity.Application_Ref, 
+				applicationRepo.RepoLoadDependOnsRecurs(cntx, entity.Application_Ref, 
 					excludedSets, futherDrillSets);
 
 				if(futherDrillSets != null)
@@ -806,22 +806,22 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						// branch.
 						if(rel_1.RelatedSets != null && rel_1.RelatedSets.Length > 0)
 							sets.AddRange(rel_1.RelatedSets);
-						temp_xx_repo_1.RepoLoadDependentsRecurs(cntx, entity.Application_Ref, 
+						applicationRepo.RepoLoadDependentsRecurs(cntx, entity.Application_Ref, 
 							sets.ToArray(), futherDrillSets);					 
 					}
 				}
 			}
 			if (excludedSets == null || !excludedSets.Contains(EntitySetType.MemberNotificationType))
 			{
-				MemberNotificationTypeRepo temp_xx_repo_2;
+				MemberNotificationTypeRepo notificationTypeRepo;
 				EntitySetRelation rel_2;
 				
-				temp_xx_repo_2 = new MemberNotificationTypeRepo();
+				notificationTypeRepo = new MemberNotificationTypeRepo();
 				
 				if (entity.MemberNotificationTypeRef == null) 
 					entity.MemberNotificationTypeRef = this.LoadUpperMemberNotificationTypeRef(cntx, entity);
 				
-				temp_xx_repo_2.RepoLoadDependOnsRecurs(cntx, entity.MemberNotificationTypeRef, 
+				notificationTypeRepo.RepoLoadDependOnsRecurs(cntx, entity.MemberNotificationTypeRef, 
 					excludedSets, futherDrillSets);
 
 				if(futherDrillSets != null)
@@ -836,22 +836,22 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						sets.Add(EntitySetType.MemberNotification);
 						if(rel_2.RelatedSets != null && rel_2.RelatedSets.Length > 0)
 							sets.AddRange(rel_2.RelatedSets);
-						temp_xx_repo_2.RepoLoadDependentsRecurs(cntx, entity.MemberNotificationTypeRef, 
+						notificationTypeRepo.RepoLoadDependentsRecurs(cntx, entity.MemberNotificationTypeRef, 
 							sets.ToArray(), futherDrillSets);					 
 					}
 				}
 			}
 			if (excludedSets == null || !excludedSets.Contains(EntitySetType.User))
 			{
-				UserRepo temp_xx_repo_3;
+				UserRepo userRepo;
 				EntitySetRelation rel_3;
 				
-				temp_xx_repo_3 = new UserRepo();
+				userRepo = new UserRepo();
 				
 				if (entity.UserRef == null) 
 					entity.UserRef = this.LoadUpperUserRef(cntx, entity);
 				
-				temp_xx_repo_3.RepoLoadDependOnsRecurs(cntx, entity.UserRef, 
+				userRepo.RepoLoadDependOnsRecurs(cntx, entity.UserRef, 
 					excludedSets, futherDrillSets);
 
 				if(futherDrillSets != null)
@@ -866,7 +866,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						sets.Add(EntitySetType.MemberNotification);
 						if(rel_3.RelatedSets != null && rel_3.RelatedSets.Length > 0)
 							sets.AddRange(rel_3.RelatedSets);
-						temp_xx_repo_3.RepoLoadDependentsRecurs(cntx, entity.UserRef, 
+						userRepo.RepoLoadDependentsRecurs(cntx, entity.UserRef, 
 							sets.ToArray(), futherDrillSets);					 
 					}
 				}
@@ -899,13 +899,13 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				_NotificationTaskScheduleEnum = NotificationTaskScheduleRepo.DataList.Where(d=>d.NotificationID == entity.ID);
 				
 				// queryptr.Provider must be a NotificationTaskScheduleRepoBase.QueryProvider.
-				NotificationTaskScheduleRepoBase.QueryProvider temp_xx_provider_0 = queryptr.Provider as NotificationTaskScheduleRepoBase.QueryProvider;
+				NotificationTaskScheduleRepoBase.QueryProvider provider = queryptr.Provider as NotificationTaskScheduleRepoBase.QueryProvider;
 				
-				temp_xx_provider_0.Source = _NotificationTaskScheduleEnum;
+				provider.Source = _NotificationTaskScheduleEnum;
 				bool parsed; // useful for debugging
 				
 				// Any parse failure throws "syntax error".
-				_NotificationTaskScheduleEnum = temp_xx_provider_0.GenQuery(cntx, null, out parsed);
+				_NotificationTaskScheduleEnum = provider.GenQuery(cntx, null, out parsed);
 				if(parsed)
 				{
 					return 
@@ -934,7 +934,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				NotificationTaskSchedule[] _NotificationTaskScheduleEnum = 
 					this._QueryLowerNotificationTaskSchedules(cntx, entity, null, true).ToArray();
 				
-				NotificationTaskScheduleRepo temp_xx_repo_0 = 
+				NotificationTaskScheduleRepo scheduleRepo = 
 					new NotificationTaskScheduleRepo();
 				
 				foreach(var item in _NotificationTaskScheduleEnum)
@@ -945,11 +945,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 					sets = excludedSets != null? new List<EntitySetType>(excludedSets): new List<EntitySetType>();
 					sets.Add(EntitySetType.MemberNotification);
 					
-					temp_xx_repo_0.RepoLoadDependOnsRecurs(cntx, item, 
+					scheduleRepo.RepoLoadDependOnsRecurs(cntx, item, 
 						sets.ToArray(), futherDrillSets);
 					// The dependents walk gets the caller's original exclusions, not the extended
 					// list.
-					temp_xx_repo_0.RepoLoadDependentsRecurs(cntx, item, 
+					scheduleRepo.RepoLoadDependentsRecurs(cntx, item, 
 						excludedSets, futherDrillSets);				 
 				}
 				
@@ -1082,14 +1082,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 				// cnstSets must not be null. Each set is evaluated on its own.
 				for(i = 0; i < cnstSets.Length; i ++)
 				{
-					var temp_xx_constraints_2 = cnstSets[i];
+					var cnstSet = cnstSets[i];
 					
 					lst = DataList.Where(d=>
-					(temp_xx_constraints_2.ApplicationIDWrap != null ? d.ApplicationID == temp_xx_constraints_2.ApplicationIDWrap.KeyValue: true)
+					(cnstSet.ApplicationIDWrap != null ? d.ApplicationID == cnstSet.ApplicationIDWrap.KeyValue: true)
 					&& 2==2
-					&& (temp_xx_constraints_2.TypeIDWrap != null ? d.TypeID == temp_xx_constraints_2.TypeIDWrap.KeyValue: true)
+					&& (cnstSet.TypeIDWrap != null ? d.TypeID == cnstSet.TypeIDWrap.KeyValue: true)
 					&& 2==2
-					&& (temp_xx_constraints_2.UserIDWrap != null ? d.UserID == temp_xx_constraints_2.UserIDWrap.KeyValue: true)
+					&& (cnstSet.UserIDWrap != null ? d.UserID == cnstSet.UserIDWrap.KeyValue: true)
 					&& 1==1
 					); 
 
