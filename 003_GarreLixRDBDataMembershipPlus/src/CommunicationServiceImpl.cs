@@ -1699,8 +1699,8 @@ public abstract class CommunicationServiceImpl : MarshalByRefObject
 							 ;
 				// Searches all groups found so far, not just the current page, so each combination
 				// is counted once in the whole result.
-				var foundnd = cntx_cnsts.Where(n => n.IsTheSameAs(existed)).SingleOrDefault();
-				if (foundnd == null)
+				var matchedGroup = cntx_cnsts.Where(n => n.IsTheSameAs(existed)).SingleOrDefault();
+				if (matchedGroup == null)
 				{
 					existed.ItemCount = (int) 1;
 					cntx_cnsts.Add(existed);
@@ -1721,7 +1721,7 @@ public abstract class CommunicationServiceImpl : MarshalByRefObject
 						lock (__dicConstr) __dicConstr[pageID] = __c;
 					}
 				}
-				else ((CommunicationSetConstraints)foundnd).ItemCount += 1;
+				else ((CommunicationSetConstraints)matchedGroup).ItemCount += 1;
 			}
 			
 			// The last, possibly partial, page goes into the current collection, which may be a
