@@ -1702,7 +1702,7 @@ public abstract class CommunicationServiceImpl : MarshalByRefObject
 				var matchedGroup = cntx_cnsts.Where(n => n.IsTheSameAs(existed)).SingleOrDefault();
 				if (matchedGroup == null)
 				{
-					existed.ItemCount = (int) 1;
+					existed.ItemCount = 1;
 					cntx_cnsts.Add(existed);
 					cntx_page.Add(existed);
 
@@ -1721,7 +1721,7 @@ public abstract class CommunicationServiceImpl : MarshalByRefObject
 						lock (__dicConstr) __dicConstr[pageID] = __c;
 					}
 				}
-				else ((CommunicationSetConstraints)matchedGroup).ItemCount += 1;
+				else matchedGroup.ItemCount += 1;
 			}
 			
 			// The last, possibly partial, page goes into the current collection, which may be a
