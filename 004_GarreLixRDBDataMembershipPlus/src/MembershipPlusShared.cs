@@ -14,8 +14,8 @@ namespace GarreLix.RDB.Data.MembershipPlus {
   [global::System.Serializable()]
   [DataContract()]
   public class CommunicationTypeUpdateResult : IUpdateResult {
-	  private int _opStatus = (int) 0;
-	  private int _relatedOpStatus = (int) 0;
+	  private int _opStatus = 0;
+	  private int _relatedOpStatus = 0;
 	  private CommunicationType _UpdatedItem;
 	  private CommunicationType _ConflictItem;
 	  [DataMember()] public int OpStatus { get { return _opStatus; } set { _opStatus = value; } }
@@ -78,8 +78,8 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 	  private string _Name;
 	  private string _EntityName;
 	  private bool _doesSetExist = false;
-	  private int _pageSize = (int) 15;
-	  private int _pageBlockSize = (int) 10;
+	  private int _pageSize = 15;
+	  private int _pageBlockSize = 10;
 	  private bool _syncTimeStampFieldExist = false;
 	  private long _entityCount = (long) 0;
 	  private string _SetFilter;
@@ -131,7 +131,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
   public class EventCalendarPageBlock {
 	  private long _totalEntities = (long) 0;
 	  private long _totalPages = (long) 0;
-	  private int _blockCount = (int) 0;
+	  private int _blockCount = 0;
 	  private bool _IsLastBlock;
 	  private EventCalendarPage[] _Pages;
 	  [DataMember()] public long TotalEntities { get { return _totalEntities; } set { _totalEntities = value; } }
@@ -145,7 +145,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
   [global::System.Serializable()]
   [DataContract()]
   public class EventCalendarPage {
-	  private int _index = (int) 0;
+	  private int _index = 0;
 	  private EventCalendar _FirstItem;
 	  private EventCalendar _LastItem;
 	  private bool _IsLastPage;
