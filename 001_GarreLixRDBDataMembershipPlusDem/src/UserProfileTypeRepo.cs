@@ -202,8 +202,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 			UserProfileRepoBase repoUserProfileRepo=RDBContext.CreateUserProfileRepo();
 			// Dependent profiles are collected into an array before removal, because removing them
 			// changes the list being filtered.
-			var dArrayUserProfileis=UserProfileRepo.DataList.Where(d=>d.TypeID==entity.ID).ToArray();
-			foreach(var x in dArrayUserProfileis) repoUserProfileRepo.RepoRemove(cntx,x);
+			var profilesOfType=UserProfileRepo.DataList.Where(d=>d.TypeID==entity.ID).ToArray();
+			foreach(var x in profilesOfType) repoUserProfileRepo.RepoRemove(cntx,x);
 
 			var index=-1;
 			for(int i=0;i<DataList.Count;i++)
