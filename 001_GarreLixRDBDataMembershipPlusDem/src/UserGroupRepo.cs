@@ -1034,17 +1034,17 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
             }
             if (excludedSets == null || !excludedSets.Contains(EntitySetType.UserGroupMember))
             {
-                var foreign_items_ugmebmrs = _QueryLowerUserGroupMembers(cntx, entity, null, true)
+                var foreign_items_ugmembers = _QueryLowerUserGroupMembers(cntx, entity, null, true)
                     .ToArray();
                 var ugmbr_repo = new UserGroupMemberRepo();
-                foreach(var item in foreign_items_ugmebmrs)
+                foreach(var item in foreign_items_ugmembers)
                 {
                     var newexcludedSets = excludedSets != null ? new List<EntitySetType>(excludedSets) : new List<EntitySetType>();
                     newexcludedSets.Add(EntitySetType.UserGroup);
                     ugmbr_repo.RepoLoadDependOnsRecurs(cntx, item, newexcludedSets.ToArray(), futherDrillSets);
                     ugmbr_repo.RepoLoadDependentsRecurs(cntx, item, excludedSets, futherDrillSets);
                 }
-                entity.ChangedUserGroupMembers = foreign_items_ugmebmrs;
+                entity.ChangedUserGroupMembers = foreign_items_ugmembers;
             }
             if (excludedSets == null || !excludedSets.Contains(EntitySetType.UserGroup))
             {
