@@ -810,21 +810,21 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 if (total_pages > 0)
                 {
                     var fl = new List<EventCalendarShareCircle>();
-                    var pagez_size = 0;
+                    var currentPageSize = 0;
         
                     for (Int32 i = 0; i < total_pages; i++)
                     {
         
                         // Every page but the last has pagesize items. The last has the remainder,
                         // or a full page when the remainder is 0.
-                        pagez_size = (i < (total_pages-1)) ? pagesize:(pages==0?pagesize:pages);
+                        currentPageSize = (i < (total_pages-1)) ? pagesize:(pages==0?pagesize:pages);
                         // Only the first and last items of each page are kept, as copies. This
                         // lets later calls page from a known boundary.
                         var first = i==0?result_nonEnum.Take(1).Single() : result_nonEnum.Skip(i * pagesize).Take(1).Single();
                         fl.Add(first.ShallowCopy(false,false));
-                        // Example: page 2 of 23 items with pagesize 10 has pagez_size 3, so its
+                        // Example: page 2 of 23 items with pagesize 10 has currentPageSize 3, so its
                         // last item is at 2*10+3-1 = 22.
-                        var last = result_nonEnum.Skip(i * pagesize + pagez_size - 1).Take(1).Single();
+                        var last = result_nonEnum.Skip(i * pagesize + currentPageSize - 1).Take(1).Single();
                         fl.Add(last.ShallowCopy(false,false));
                         
                     }
