@@ -595,9 +595,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     islastblock = true;
                 }
 
-                var xpbk = new SignalRMessagePageBlock();
-                xpbk.TotalEntities = (long)totalentities;
-                xpbk.TotalPages = (long)(totalentities % pagesize == 0 ? totalentities / pagesize : (totalentities / pagesize) + 1);
+                var pageBlock = new SignalRMessagePageBlock();
+                pageBlock.TotalEntities = (long)totalentities;
+                pageBlock.TotalPages = (long)(totalentities % pagesize == 0 ? totalentities / pagesize : (totalentities / pagesize) + 1);
 
                 if (totalPages > 0)
                 {
@@ -630,26 +630,26 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         prts.Add(x);
                     }
 
-                    xpbk.IsLastBlock = islastblock;
-                    if (maxblocks != null && !xpbk.IsLastBlock)
-                        xpbk.IsLastBlock = firstLastItems.Count < maxblocks.Value;
+                    pageBlock.IsLastBlock = islastblock;
+                    if (maxblocks != null && !pageBlock.IsLastBlock)
+                        pageBlock.IsLastBlock = firstLastItems.Count < maxblocks.Value;
 
                     // Only the final page of the last block is flagged as the last page.
-                    if (xpbk.IsLastBlock && prts.Count > 0)
+                    if (pageBlock.IsLastBlock && prts.Count > 0)
                         prts[prts.Count - 1].IsLastPage = true;
 
-                    xpbk.Pages = prts.ToArray();
-                    xpbk.BlockCount = prts.Count;
+                    pageBlock.Pages = prts.ToArray();
+                    pageBlock.BlockCount = prts.Count;
                 }
                 else
                 {
-                    xpbk.BlockCount = 0;
-                    xpbk.IsLastBlock = true;
+                    pageBlock.BlockCount = 0;
+                    pageBlock.IsLastBlock = true;
                     // An empty result still yields one blank page, with the block marked as last.
-                    xpbk.Pages = new SignalRMessagePage[] { new SignalRMessagePage(0) };
+                    pageBlock.Pages = new SignalRMessagePage[] { new SignalRMessagePage(0) };
                 }
 
-                return xpbk;
+                return pageBlock;
             }
         }
 
