@@ -672,9 +672,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     throw new Exception("syntax error");
 
                 // step2: generate page partition info
-                var lighList = src.Count() > pagesize ? src.Select(d => d).Take(pagesize).ToList() : src.ToList();
+                var pageItems = src.Count() > pagesize ? src.Select(d => d).Take(pagesize).ToList() : src.ToList();
 
-                return from d in lighList
+                return from d in pageItems
                        select d.ShallowCopy(false, false);
             }
         }
