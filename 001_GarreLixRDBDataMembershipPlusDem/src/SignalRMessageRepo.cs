@@ -596,8 +596,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 var pageBlock = new SignalRMessagePageBlock();
-                pageBlock.TotalEntities = (long)totalentities;
-                pageBlock.TotalPages = (long)(totalentities % pagesize == 0 ? totalentities / pagesize : (totalentities / pagesize) + 1);
+                pageBlock.TotalEntities = totalentities;
+                pageBlock.TotalPages = totalentities % pagesize == 0 ? totalentities / pagesize : (totalentities / pagesize) + 1;
 
                 if (totalPages > 0)
                 {
