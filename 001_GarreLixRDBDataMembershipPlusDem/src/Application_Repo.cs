@@ -210,7 +210,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 entity.IsDisplayNameModified = false;
 
 
-                #region changed 1
+                #region Saving changed Announcements
                 // Each changed dependent is re-pointed to this application's final ID before it is
                 // saved. This is needed because the ID may have just been generated or replaced by
                 // the stored one.
@@ -234,8 +234,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 // The change set is always cleared, so the same dependents are not saved again on
                 // the next call.
                 entity.ChangedAnnouncements = null;
-                #endregion changed 1
-                #region changed 2
+                #endregion Saving changed Announcements
+                #region Saving changed Communications
                 if (entity.ChangedCommunications != null)
                 {	
                     var k_newlist = new List<Communication>();
@@ -252,8 +252,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     entity.ChangedCommunications = k_newlist.ToArray();
                 }
                 entity.ChangedCommunications = null;
-                #endregion changed 2
-                #region changed 3
+                #endregion Saving changed Communications
+                #region Saving changed EventCalendars
                 if (entity.ChangedEventCalendars != null)
                 {	
                     var k_newlist = new List<EventCalendar>();
@@ -270,8 +270,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     entity.ChangedEventCalendars = k_newlist.ToArray();
                 }
                 entity.ChangedEventCalendars = null;
-                #endregion changed 3
-                #region changed 4
+                #endregion Saving changed EventCalendars
+                #region Saving changed MemberNotifications
                 if (entity.ChangedMemberNotifications != null)
                 {	
                     var k_newlist = new List<MemberNotification>();
@@ -288,8 +288,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     entity.ChangedMemberNotifications = k_newlist.ToArray();
                 }
                 entity.ChangedMemberNotifications = null;
-                #endregion changed 4
-                #region changed 5
+                #endregion Saving changed MemberNotifications
+                #region Saving changed Roles
                 if (entity.ChangedRoles != null)
                 {	
                     var k_newlist = new List<Role>();
@@ -306,8 +306,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     entity.ChangedRoles = k_newlist.ToArray();
                 }
                 entity.ChangedRoles = null;
-                #endregion changed 5
-                #region changed 6
+                #endregion Saving changed Roles
+                #region Saving changed ShortMessages
                 if (entity.ChangedShortMessages != null)
                 {	
                     var k_newlist = new List<ShortMessage>();
@@ -324,8 +324,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     entity.ChangedShortMessages = k_newlist.ToArray();
                 }
                 entity.ChangedShortMessages = null;
-                #endregion changed 6
-                #region changed 7
+                #endregion Saving changed ShortMessages
+                #region Saving changed SignalRHostStates
                 if (entity.ChangedSignalRHostStates != null)
                 {	
                     var k_newlist = new List<SignalRHostState>();
@@ -342,8 +342,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     entity.ChangedSignalRHostStates = k_newlist.ToArray();
                 }
                 entity.ChangedSignalRHostStates = null;
-                #endregion changed 7
-                #region changed 8
+                #endregion Saving changed SignalRHostStates
+                #region Saving changed SignalRMessages
                 if (entity.ChangedSignalRMessages != null)
                 {	
                     var k_newlist = new List<SignalRMessage>();
@@ -360,8 +360,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     entity.ChangedSignalRMessages = k_newlist.ToArray();
                 }
                 entity.ChangedSignalRMessages = null;
-                #endregion changed 8
-                #region changed 9
+                #endregion Saving changed SignalRMessages
+                #region Saving changed UserAppMembers
                 if (entity.ChangedUserAppMembers != null)
                 {	
                     var k_newlist = new List<UserAppMember>();
@@ -378,8 +378,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     entity.ChangedUserAppMembers = k_newlist.ToArray();
                 }
                 entity.ChangedUserAppMembers = null;
-                #endregion changed 9
-                #region changed 10
+                #endregion Saving changed UserAppMembers
+                #region Saving changed UserDetails
                 if (entity.ChangedUserDetails != null)
                 {	
                     var k_newlist = new List<UserDetail>();
@@ -396,8 +396,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     entity.ChangedUserDetails = k_newlist.ToArray();
                 }
                 entity.ChangedUserDetails = null;
-                #endregion changed 10
-                #region changed 11
+                #endregion Saving changed UserDetails
+                #region Saving changed UserGroups
                 if (entity.ChangedUserGroups != null)
                 {	
                     var k_newlist = new List<UserGroup>();
@@ -414,8 +414,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     entity.ChangedUserGroups = k_newlist.ToArray();
                 }
                 entity.ChangedUserGroups = null;
-                #endregion changed 11
-                #region changed 12
+                #endregion Saving changed UserGroups
+                #region Saving changed UserProfiles
                 if (entity.ChangedUserProfiles != null)
                 {	
                     var k_newlist = new List<UserProfile>();
@@ -432,7 +432,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                     entity.ChangedUserProfiles = k_newlist.ToArray();
                 }
                 entity.ChangedUserProfiles = null;
-                #endregion changed 12
+                #endregion Saving changed UserProfiles
 
                 return result;
             }
