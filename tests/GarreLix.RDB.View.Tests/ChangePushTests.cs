@@ -8,7 +8,7 @@ using Xunit;
 namespace GarreLix.RDB.View.Tests
 {
     /// <summary>
-    /// Change push (J6): a change in the store raises EntityUpdated, and DepInjectBootstrap sends it
+    /// Change push: a change in the store raises EntityUpdated, and DepInjectBootstrap sends it
     /// to the hub groups of the sets published in cud-subscriptions (App.config, the same sections
     /// as Web.config) and to the monitor hub (DataSourceMonitoring true). The SignalR stand-in writes
     /// one line per message to Console, which these tests read. Service-level subscribers

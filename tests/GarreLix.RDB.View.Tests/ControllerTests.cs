@@ -14,7 +14,7 @@ using Xunit;
 namespace GarreLix.RDB.View.Tests
 {
     /// <summary>
-    /// J2 (entity pages) and J3 (file fields) through the controllers as MVC calls them: the
+    /// Entity pages and file fields through the controllers as MVC calls them: the
     /// action is chosen, its parameters bound and its filters run by MVC's ControllerActionInvoker
     /// over a ControllerContext built on the small request/response doubles below. Only the
     /// rendering of the result is left out (it is kept for the checks).

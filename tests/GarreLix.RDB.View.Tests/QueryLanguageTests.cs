@@ -13,9 +13,9 @@ using Xunit;
 namespace GarreLix.RDB.View.Tests
 {
     /// <summary>
-    /// The query composer (J5: GetNextSorterOps / GetNextFilterOps over FilterExpr, the predicates
-    /// and the date, time and millisecond parsers), the sorted and paged queries it drives (J4) and
-    /// the Lucene searchers (J8).
+    /// The query composer (GetNextSorterOps / GetNextFilterOps over FilterExpr, the predicates
+    /// and the date, time and millisecond parsers), the sorted and paged queries it drives and
+    /// the Lucene searchers.
     /// </summary>
     public class QueryLanguageTests
     {

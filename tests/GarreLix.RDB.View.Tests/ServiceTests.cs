@@ -10,7 +10,7 @@ using Xunit;
 namespace GarreLix.RDB.View.Tests
 {
     /// <summary>
-    /// Part 003's data services (J4) called as the WCF host calls them (the SOAP classes
+    /// Part 003's data services called as the WCF host calls them (the SOAP classes
     /// XService2 over the store TestHost registers): the shared EntityServiceImplBase path
     /// (Role, EventType, MemberNotificationType, UserDetail, UserGroupMember, UsersInRole) and
     /// the services with their own code (EventCalendar, Communication, CommunicationType,

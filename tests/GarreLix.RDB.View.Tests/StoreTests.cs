@@ -9,7 +9,7 @@ using Xunit;
 namespace GarreLix.RDB.View.Tests
 {
     /// <summary>
-    /// Part 001's in-memory store as the program joins it (J1, J7): rows of related sets, the
+    /// Part 001's in-memory store as the program joins it: rows of related sets, the
     /// foreign key rule, and SaveDatabase / LoadDatabase of the .xtable files.
     /// </summary>
     public class StoreTests
