@@ -404,7 +404,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 		public override List<EventCalendarShareCircle> RepoLookupByNature(CallContext cntx, Int32 _AssocTypeID, String _EventID)
 		{
 		    lock(SyncRoot)
-			    //Return copy#1
+			    // Returns copies
 				return DataList.Where(d => d.AssocTypeID == _AssocTypeID&&d.EventID == _EventID).Select(d=>d.ShallowCopy(false,false)).ToList();
 		}
         
