@@ -38,89 +38,89 @@ namespace GarreLix.RDB.Data.MembershipPlus
       _options = new List<PredicateMap>();
       EntityType = typeof(MemberNotification);
       PredicateMap _opt;
-      StringPredicate __uvw;
+      StringPredicate __id;
       // A GUID key is exposed as a string predicate. xType_ and dbType_ tell the predicate how to
       // treat and type the value.
-      __uvw = new StringPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(string), "ID", "ID", false, false);
-      __uvw.xType_ = "GUID";
-      __uvw.dbType_ = "UniqueIdentifier NOT NULL";
-      __uvw.Parent_ = this;
-      _opt = new PredicateMap("dbo", "MemberNotifications", "ID", "ID", __uvw);
+      __id = new StringPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(string), "ID", "ID", false, false);
+      __id.xType_ = "GUID";
+      __id.dbType_ = "UniqueIdentifier NOT NULL";
+      __id.Parent_ = this;
+      _opt = new PredicateMap("dbo", "MemberNotifications", "ID", "ID", __id);
 
       _options.Add(_opt);
-      DateTimePredicate __xyz;
-      __xyz = new DateTimePredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(DateTime), "CreatedDate", "CreatedDate", false, false, DateTimeKind.Utc);
-      __xyz.Parent_ = this;
-      _opt = new PredicateMap("dbo", "MemberNotifications", "CreatedDate", "CreatedDate", __xyz);
+      DateTimePredicate __createdDate;
+      __createdDate = new DateTimePredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(DateTime), "CreatedDate", "CreatedDate", false, false, DateTimeKind.Utc);
+      __createdDate.Parent_ = this;
+      _opt = new PredicateMap("dbo", "MemberNotifications", "CreatedDate", "CreatedDate", __createdDate);
 
       _options.Add(_opt);
-      NumericPredicate __abc;
+      NumericPredicate __priorityLevel;
       // Typed values are parsed with Int16.Parse, so text that is out of range or not numeric
       // throws instead of being ignored.
-      __abc = new NumericPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(short), "PriorityLevel", "PriorityLevel", false, false, v => (object)Int16.Parse(v));
-      __abc.Parent_ = this;
-      _opt = new PredicateMap("dbo", "MemberNotifications", "PriorityLevel", "PriorityLevel", __abc);
+      __priorityLevel = new NumericPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(short), "PriorityLevel", "PriorityLevel", false, false, v => (object)Int16.Parse(v));
+      __priorityLevel.Parent_ = this;
+      _opt = new PredicateMap("dbo", "MemberNotifications", "PriorityLevel", "PriorityLevel", __priorityLevel);
 
       _options.Add(_opt);
-      StringPredicate __def;
-      __def = new StringPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(string), "Title", "Title", false, false);
-      __def.xType_ = "String";
-      __def.dbType_ = "NVarChar";
-      __def.Parent_ = this;
-      _opt = new PredicateMap("dbo", "MemberNotifications", "Title", "Title", __def);
+      StringPredicate __title;
+      __title = new StringPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(string), "Title", "Title", false, false);
+      __title.xType_ = "String";
+      __title.dbType_ = "NVarChar";
+      __title.Parent_ = this;
+      _opt = new PredicateMap("dbo", "MemberNotifications", "Title", "Title", __title);
 
       _options.Add(_opt);
-      BoolPredicate __ghi;
+      BoolPredicate __readOnce;
       // The nullable columns pass true for both flags and use bool? or DateTime? as their type.
-      __ghi = new BoolPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(bool?), "ReadOnce", "ReadOnce", true, true);
-      __ghi.Parent_ = this;
-      _opt = new PredicateMap("dbo", "MemberNotifications", "ReadOnce", "ReadOnce", __ghi);
+      __readOnce = new BoolPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(bool?), "ReadOnce", "ReadOnce", true, true);
+      __readOnce.Parent_ = this;
+      _opt = new PredicateMap("dbo", "MemberNotifications", "ReadOnce", "ReadOnce", __readOnce);
 
       _options.Add(_opt);
-      NumericPredicate __jkl;
-      __jkl = new NumericPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(short), "ReadCount", "ReadCount", false, false, v => (object)Int16.Parse(v));
-      __jkl.Parent_ = this;
-      _opt = new PredicateMap("dbo", "MemberNotifications", "ReadCount", "ReadCount", __jkl);
+      NumericPredicate __readCount;
+      __readCount = new NumericPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(short), "ReadCount", "ReadCount", false, false, v => (object)Int16.Parse(v));
+      __readCount.Parent_ = this;
+      _opt = new PredicateMap("dbo", "MemberNotifications", "ReadCount", "ReadCount", __readCount);
 
       _options.Add(_opt);
-      BoolPredicate __mno;
-      __mno = new BoolPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(bool?), "Boockmarked", "Boockmarked", true, true);
-      __mno.Parent_ = this;
-      _opt = new PredicateMap("dbo", "MemberNotifications", "Boockmarked", "Boockmarked", __mno);
+      BoolPredicate __boockmarked;
+      __boockmarked = new BoolPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(bool?), "Boockmarked", "Boockmarked", true, true);
+      __boockmarked.Parent_ = this;
+      _opt = new PredicateMap("dbo", "MemberNotifications", "Boockmarked", "Boockmarked", __boockmarked);
 
       _options.Add(_opt);
-      BoolPredicate __pqr;
-      __pqr = new BoolPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(bool?), "Processed", "Processed", true, true);
-      __pqr.Parent_ = this;
-      _opt = new PredicateMap("dbo", "MemberNotifications", "Processed", "Processed", __pqr);
+      BoolPredicate __processed;
+      __processed = new BoolPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(bool?), "Processed", "Processed", true, true);
+      __processed.Parent_ = this;
+      _opt = new PredicateMap("dbo", "MemberNotifications", "Processed", "Processed", __processed);
 
       _options.Add(_opt);
-      DateTimePredicate __stu;
-      __stu = new DateTimePredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(DateTime?), "ProcessedDate", "ProcessedDate", true, true, DateTimeKind.Utc);
-      __stu.Parent_ = this;
-      _opt = new PredicateMap("dbo", "MemberNotifications", "ProcessedDate", "ProcessedDate", __stu);
+      DateTimePredicate __processedDate;
+      __processedDate = new DateTimePredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(DateTime?), "ProcessedDate", "ProcessedDate", true, true, DateTimeKind.Utc);
+      __processedDate.Parent_ = this;
+      _opt = new PredicateMap("dbo", "MemberNotifications", "ProcessedDate", "ProcessedDate", __processedDate);
 
       _options.Add(_opt);
-      StringPredicate __vwx;
-      __vwx = new StringPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(string), "ApplicationID", "ApplicationID", false, false);
-      __vwx.xType_ = "GUID";
-      __vwx.dbType_ = "UniqueIdentifier NOT NULL";
-      __vwx.Parent_ = this;
-      _opt = new PredicateMap("dbo", "MemberNotifications", "ApplicationID", "ApplicationID", __vwx);
+      StringPredicate __applicationID;
+      __applicationID = new StringPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(string), "ApplicationID", "ApplicationID", false, false);
+      __applicationID.xType_ = "GUID";
+      __applicationID.dbType_ = "UniqueIdentifier NOT NULL";
+      __applicationID.Parent_ = this;
+      _opt = new PredicateMap("dbo", "MemberNotifications", "ApplicationID", "ApplicationID", __applicationID);
 
       _options.Add(_opt);
-      NumericPredicate __yza;
-      __yza = new NumericPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(int), "TypeID", "TypeID", false, false, v => (object)Int32.Parse(v));
-      __yza.Parent_ = this;
-      _opt = new PredicateMap("dbo", "MemberNotifications", "TypeID", "TypeID", __yza);
+      NumericPredicate __typeID;
+      __typeID = new NumericPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(int), "TypeID", "TypeID", false, false, v => (object)Int32.Parse(v));
+      __typeID.Parent_ = this;
+      _opt = new PredicateMap("dbo", "MemberNotifications", "TypeID", "TypeID", __typeID);
 
       _options.Add(_opt);
-      StringPredicate __bcd;
-      __bcd = new StringPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(string), "UserID", "UserID", false, false);
-      __bcd.xType_ = "GUID";
-      __bcd.dbType_ = "UniqueIdentifier NOT NULL";
-      __bcd.Parent_ = this;
-      _opt = new PredicateMap("dbo", "MemberNotifications", "UserID", "UserID", __bcd);
+      StringPredicate __userID;
+      __userID = new StringPredicate("dbo", "MemberNotifications", typeof(MemberNotification), typeof(string), "UserID", "UserID", false, false);
+      __userID.xType_ = "GUID";
+      __userID.dbType_ = "UniqueIdentifier NOT NULL";
+      __userID.Parent_ = this;
+      _opt = new PredicateMap("dbo", "MemberNotifications", "UserID", "UserID", __userID);
 
       _options.Add(_opt);
       // The lead text, ending in a dot, must match the strings in IsParentAccess and GetFilter
