@@ -114,8 +114,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // Aliases come from a '|'-separated resource string, and empty entries are
                 // dropped, so "a||b|" gives two aliases and an empty resource gives none. A new
                 // array is built on every read.
-                string[] braiintelligence = Resources.StringResources.AndBrf.Split('|');
-                alist.AddRange(braiintelligence.Where(d => !string.IsNullOrEmpty(d)));
+                string[] aliasParts = Resources.StringResources.AndBrf.Split('|');
+                alist.AddRange(aliasParts.Where(d => !string.IsNullOrEmpty(d)));
                 return alist.ToArray<string>();
             }
         }
@@ -131,8 +131,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             get
             {
                 List<string> alist = new List<string>();
-                string[] braiintelligence = Resources.StringResources.OrBrf.Split('|');
-                alist.AddRange(braiintelligence.Where(d => !string.IsNullOrEmpty(d)));
+                string[] aliasParts = Resources.StringResources.OrBrf.Split('|');
+                alist.AddRange(aliasParts.Where(d => !string.IsNullOrEmpty(d)));
                 return alist.ToArray<string>();
             }
         }
@@ -148,8 +148,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             get
             {
                 List<string> alist = new List<string>();
-                string[] braiintelligence = Resources.StringResources.NotBrf.Split('|');
-                alist.AddRange(braiintelligence.Where(d => !string.IsNullOrEmpty(d)));
+                string[] aliasParts = Resources.StringResources.NotBrf.Split('|');
+                alist.AddRange(aliasParts.Where(d => !string.IsNullOrEmpty(d)));
                 return alist.ToArray<string>();
             }
         }
@@ -182,8 +182,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             get
             {
                 List<string> alist = new List<string>();
-                string[] braiintelligence = Resources.StringResources.EqBrf.Split('|');
-                alist.AddRange(braiintelligence.Where(d => !string.IsNullOrEmpty(d)));
+                string[] aliasParts = Resources.StringResources.EqBrf.Split('|');
+                alist.AddRange(aliasParts.Where(d => !string.IsNullOrEmpty(d)));
                 return alist.ToArray<string>();
             }
         }
@@ -199,8 +199,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             get
             {
                 List<string> alist = new List<string>();
-                string[] braiintelligence = Resources.StringResources.NotEqsBrf.Split('|');
-                alist.AddRange(braiintelligence.Where(d => !string.IsNullOrEmpty(d)));
+                string[] aliasParts = Resources.StringResources.NotEqsBrf.Split('|');
+                alist.AddRange(aliasParts.Where(d => !string.IsNullOrEmpty(d)));
                 return alist.ToArray<string>();
             }
         }
@@ -216,8 +216,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             get
             {
                 List<string> alist = new List<string>();
-                string[] braiintelligence = Resources.StringResources.GtBrf.Split('|');
-                alist.AddRange(braiintelligence.Where(d => !string.IsNullOrEmpty(d)));
+                string[] aliasParts = Resources.StringResources.GtBrf.Split('|');
+                alist.AddRange(aliasParts.Where(d => !string.IsNullOrEmpty(d)));
                 return alist.ToArray<string>();
             }
         }
@@ -233,8 +233,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             get
             {
                 List<string> alist = new List<string>();
-                string[] braiintelligence = Resources.StringResources.GtEqBrf.Split('|');
-                alist.AddRange(braiintelligence.Where(d => !string.IsNullOrEmpty(d)));
+                string[] aliasParts = Resources.StringResources.GtEqBrf.Split('|');
+                alist.AddRange(aliasParts.Where(d => !string.IsNullOrEmpty(d)));
                 return alist.ToArray<string>();
             }
         }
@@ -250,8 +250,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             get
             {
                 List<string> alist = new List<string>();
-                string[] braiintelligence = Resources.StringResources.LtBrf.Split('|');
-                alist.AddRange(braiintelligence.Where(d => !string.IsNullOrEmpty(d)));
+                string[] aliasParts = Resources.StringResources.LtBrf.Split('|');
+                alist.AddRange(aliasParts.Where(d => !string.IsNullOrEmpty(d)));
                 return alist.ToArray<string>();
             }
         }
@@ -267,8 +267,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             get
             {
                 List<string> alist = new List<string>();
-                string[] braiintelligence = Resources.StringResources.LtEqBrf.Split('|');
-                alist.AddRange(braiintelligence.Where(d => !string.IsNullOrEmpty(d)));
+                string[] aliasParts = Resources.StringResources.LtEqBrf.Split('|');
+                alist.AddRange(aliasParts.Where(d => !string.IsNullOrEmpty(d)));
                 return alist.ToArray<string>();
             }
         }
@@ -284,8 +284,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             get
             {
                 List<string> alist = new List<string>();
-                string[] braiintelligence = Resources.StringResources.IsNullBrf.Split('|');
-                alist.AddRange(braiintelligence.Where(d => !string.IsNullOrEmpty(d)));
+                string[] aliasParts = Resources.StringResources.IsNullBrf.Split('|');
+                alist.AddRange(aliasParts.Where(d => !string.IsNullOrEmpty(d)));
                 return alist.ToArray<string>();
             }
         }
@@ -301,8 +301,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             get
             {
                 List<string> alist = new List<string>();
-                string[] braiintelligence = Resources.StringResources.IsNotNullBrf.Split('|');
-                alist.AddRange(braiintelligence.Where(d => !string.IsNullOrEmpty(d)));
+                string[] aliasParts = Resources.StringResources.IsNotNullBrf.Split('|');
+                alist.AddRange(aliasParts.Where(d => !string.IsNullOrEmpty(d)));
                 return alist.ToArray<string>();}
         }
         public override string Format { get { return Resources.StringResources.IsNotNullFmt; } }
@@ -317,8 +317,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             get
             {
                 List<string> alist = new List<string>();
-                string[] braiintelligence = Resources.StringResources.StartsWithBrf.Split('|');
-                alist.AddRange(braiintelligence.Where(d => !string.IsNullOrEmpty(d)));
+                string[] aliasParts = Resources.StringResources.StartsWithBrf.Split('|');
+                alist.AddRange(aliasParts.Where(d => !string.IsNullOrEmpty(d)));
                 return alist.ToArray<string>();
             }
         }
@@ -334,8 +334,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
             get
             {
                 List<string> alist = new List<string>();
-                string[] braiintelligence = Resources.StringResources.EndsWithBrf.Split('|');
-                alist.AddRange(braiintelligence.Where(d => !string.IsNullOrEmpty(d)));
+                string[] aliasParts = Resources.StringResources.EndsWithBrf.Split('|');
+                alist.AddRange(aliasParts.Where(d => !string.IsNullOrEmpty(d)));
                 return alist.ToArray<string>();
             }
         }
