@@ -63,7 +63,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					var eth = from et in Sorter.ThenBys
 							  where _keys.Contains(et.Name)
 							  select et;
-					var futill = Sorter.ForwardPath;
+					var forwardPath = Sorter.ForwardPath;
 					foreach (SortToken eti in eth)
 					{
 						// Tokens that access an entity, or follow one, are skipped here because
@@ -72,9 +72,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
 							continue;
 
 						bool agyu = false;
-						foreach (SortToken futi in futill)
+						foreach (SortToken pathToken in forwardPath)
 						{
-							if (futi.Name == eti.Name)
+							if (pathToken.Name == eti.Name)
 							{
 								agyu = true;
 								break;
@@ -214,16 +214,16 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					var eth = from et in Sorter.ThenBys
 							  where _keys.Contains(et.Name)
 							  select et;
-					var futill = Sorter.ForwardPath;
+					var forwardPath = Sorter.ForwardPath;
 					foreach (SortToken eti in eth)
 					{
 						if (eti.IsEntityAccess || (eti.PrevBy != null && eti.PrevBy.IsEntityAccess))
 							continue;
 
 						bool agyu = false;
-						foreach (SortToken futi in futill)
+						foreach (SortToken pathToken in forwardPath)
 						{
-							if (futi.Name == eti.Name)
+							if (pathToken.Name == eti.Name)
 							{
 								agyu = true;
 								break;
