@@ -71,19 +71,19 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						if (eti.IsEntityAccess || (eti.PrevBy != null && eti.PrevBy.IsEntityAccess))
 							continue;
 
-						bool agyu = false;
+						bool found = false;
 						foreach (SortToken pathToken in forwardPath)
 						{
 							if (pathToken.Name == eti.Name)
 							{
-								agyu = true;
+								found = true;
 								break;
 							}
 						}
 
 						// A key already on the forward path is already in the ordering, so
 						// appending it again would only add a redundant ThenBy.
-						if (!agyu)
+						if (!found)
 						{
 							SortNode Lptr;
 							// The token is aligned with the sorter's current direction so that the
@@ -220,17 +220,17 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						if (eti.IsEntityAccess || (eti.PrevBy != null && eti.PrevBy.IsEntityAccess))
 							continue;
 
-						bool agyu = false;
+						bool found = false;
 						foreach (SortToken pathToken in forwardPath)
 						{
 							if (pathToken.Name == eti.Name)
 							{
-								agyu = true;
+								found = true;
 								break;
 							}
 						}
 
-						if (!agyu)
+						if (!found)
 						{
 							SortNode Lptr;
 							eti.CurrDir = Sorter.CurrDir;
