@@ -362,13 +362,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		        Func<UserDetail, bool> pred0 = null;
                 Func<UserDetail, bool> pred2 = null;
 				var para = _currFilter != null ? _currFilter.Parameters[0] : (curr_lambda_para ?? (curr_lambda_para = Expression.Parameter(typeof(UserDetail), "d")));
-				var nmba = new List<string>();
+				var keyNames = new List<string>();
 				// _skeys is iterated here with the same null check used above, so a null key array
 				// yields no key names.
 				if (_skeys != null)
 					foreach (SortToken eth in _skeys)
-						nmba.Add(eth.Name);
-				GenSeqPredicates(cntx, lastItem, nmba.ToArray(), para, out pred1, out pred0, out suc);
+						keyNames.Add(eth.Name);
+				GenSeqPredicates(cntx, lastItem, keyNames.ToArray(), para, out pred1, out pred0, out suc);
 				if (!suc)
                     return null;
 
@@ -485,11 +485,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		        Func<UserDetail, bool> pred0 = null;
                 Func<UserDetail, bool> pred2 = null;
 				var para = _currFilter != null ? _currFilter.Parameters[0] : (curr_lambda_para ?? (curr_lambda_para = Expression.Parameter(typeof(UserDetail), "d")));
-				var nmba = new List<string>();
+				var keyNames = new List<string>();
 				if (_skeys != null)
 					foreach (SortToken eth in _skeys)
-						nmba.Add(eth.Name);
-				GenSeqPredicates(cntx, lastItem, nmba.ToArray(), para, out pred1, out pred0, out suc);
+						keyNames.Add(eth.Name);
+				GenSeqPredicates(cntx, lastItem, keyNames.ToArray(), para, out pred1, out pred0, out suc);
 				if (!suc)
                     return null;
 
