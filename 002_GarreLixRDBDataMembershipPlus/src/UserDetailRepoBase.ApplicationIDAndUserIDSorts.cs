@@ -128,7 +128,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             /// </summary>
             protected override void loadOptions()
             {
-                List<SortNode> tihoa =  new List<SortNode>(new SortNode[] { 
+                List<SortNode> thenBys =  new List<SortNode>(new SortNode[] { 
                         new IDSort(false, false, false, false)
                         , new CreateDateSort(false, false, false, false)
                         , new BirthDateSort(true, true, false, false)
@@ -140,9 +140,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         , new UserIDSort(false, false, false, false)}
                     );
 
-                // refls is the same list object as tihoa. The reference sorts added through it end
-                // up in tihoa and in _thenBys.
-                List<SortNode> refls = tihoa;
+                // refls is the same list object as thenBys. The reference sorts added through it end
+                // up in thenBys and in _thenBys.
+                List<SortNode> refls = thenBys;
 
                 refls.AddRange(new SortNode[] 
                         {
@@ -157,7 +157,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // can return to the current table.
                 if (!IsTopChain)
                 {
-                    foreach (SortNode s in tihoa)
+                    foreach (SortNode s in thenBys)
                     {
                         SortNode s0 = (SortNode)s;
                         s0.IsTopChain = false;
@@ -169,13 +169,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
                             SortNode n0 = (SortNode)n;
                             if (n0 is CurrTableSortBase)
                             {
-                                tihoa.Add(n0);
+                                thenBys.Add(n0);
                                 break;
                             }
                         }
                     }
                 }
-                _thenBys = tihoa.ToArray();
+                _thenBys = thenBys.ToArray();
             }
         }
 
@@ -310,11 +310,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
             /// <summary>
             /// Offers every column except ApplicationID, plus the two reference sorts. refls is the
-            /// same list as tihoa.
+            /// same list as thenBys.
             /// </summary>
             protected override void loadOptions()
             {
-                List<SortNode> tihoa =  new List<SortNode>(new SortNode[] { 
+                List<SortNode> thenBys =  new List<SortNode>(new SortNode[] { 
                         new IDSort(false, false, false, false)
                         , new CreateDateSort(false, false, false, false)
                         , new BirthDateSort(true, true, false, false)
@@ -326,7 +326,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         , new UserIDSort(false, false, false, false)}
                     );
 
-                List<SortNode> refls = tihoa;
+                List<SortNode> refls = thenBys;
 
                 refls.AddRange(new SortNode[] 
                         {
@@ -340,7 +340,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // sort taken from the previous node's options.
                 if (!IsTopChain)
                 {
-                    foreach (SortNode s in tihoa)
+                    foreach (SortNode s in thenBys)
                     {
                         SortNode s0 = (SortNode)s;
                         s0.IsTopChain = false;
@@ -352,13 +352,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
                             SortNode n0 = (SortNode)n;
                             if (n0 is CurrTableSortBase)
                             {
-                                tihoa.Add(n0);
+                                thenBys.Add(n0);
                                 break;
                             }
                         }
                     }
                 }
-                _thenBys = tihoa.ToArray();
+                _thenBys = thenBys.ToArray();
             }
         }
 
@@ -499,7 +499,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             /// </summary>
             protected override void loadOptions()
             {
-                List<SortNode> tihoa =  new List<SortNode>(new SortNode[] { 
+                List<SortNode> thenBys =  new List<SortNode>(new SortNode[] { 
                         new IDSort(false, false, false, false)
                         , new CreateDateSort(false, false, false, false)
                         , new BirthDateSort(true, true, false, false)
@@ -511,7 +511,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         , new ApplicationIDSort(false, false, false, false)}
                     );
 
-                List<SortNode> refls = tihoa;
+                List<SortNode> refls = thenBys;
 
                 refls.AddRange(new SortNode[] 
                         {
@@ -525,7 +525,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // current-table sort from PrevBy is added.
                 if (!IsTopChain)
                 {
-                    foreach (SortNode s in tihoa)
+                    foreach (SortNode s in thenBys)
                     {
                         SortNode s0 = (SortNode)s;
                         s0.IsTopChain = false;
@@ -537,13 +537,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
                             SortNode n0 = (SortNode)n;
                             if (n0 is CurrTableSortBase)
                             {
-                                tihoa.Add(n0);
+                                thenBys.Add(n0);
                                 break;
                             }
                         }
                     }
                 }
-                _thenBys = tihoa.ToArray();
+                _thenBys = thenBys.ToArray();
             }
         }
 
