@@ -303,17 +303,17 @@ namespace GarreLix.RDB.Data.MembershipPlus
         /// the MemberRef values assigned below, or joins would be added again instead of reused.
         /// Each pair is identical, one for root lookups and one for child lookups.
         /// </summary>
-        static Func<SetRefInfo, bool> ddx = (d) => d.MemberRef == "_Application_Ref_";
+        static Func<SetRefInfo, bool> isApplicationRefRoot = (d) => d.MemberRef == "_Application_Ref_";
 
-        static Func<SetRefInfo, bool> ddy = (d) => d.MemberRef == "_Application_Ref_";
+        static Func<SetRefInfo, bool> isApplicationRefChild = (d) => d.MemberRef == "_Application_Ref_";
 
-        static Func<SetRefInfo, bool> ddz = (d) => d.MemberRef == "_UserProfileTypeRef_";
+        static Func<SetRefInfo, bool> isProfileTypeRefRoot = (d) => d.MemberRef == "_UserProfileTypeRef_";
 
-        static Func<SetRefInfo, bool> dea = (d) => d.MemberRef == "_UserProfileTypeRef_";
+        static Func<SetRefInfo, bool> isProfileTypeRefChild = (d) => d.MemberRef == "_UserProfileTypeRef_";
 
-        static Func<SetRefInfo, bool> deb = (d) => d.MemberRef == "_UserRef_";
+        static Func<SetRefInfo, bool> isUserRefRoot = (d) => d.MemberRef == "_UserRef_";
 
-        static Func<SetRefInfo, bool> dec = (d) => d.MemberRef == "_UserRef_";
+        static Func<SetRefInfo, bool> isUserRefChild = (d) => d.MemberRef == "_UserRef_";
 
         public override void SqlChainTrans(CallContext cntx, IRepoSpecs rspecs, SqlQueryExpr sqlexpr, SetRefTree joins, object entity, bool translatestr, out string expr)
         {
@@ -341,7 +341,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             	// duplicates were ever added.
             	if (joins.CurrentRef == null)
             	{                   
-			        sf = joins.RefRoots.Where(ddx).SingleOrDefault();                         
+			        sf = joins.RefRoots.Where(isApplicationRefRoot).SingleOrDefault();                         
 			            
                     if (sf == null)
             		{
@@ -361,7 +361,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             	}
             	else
             	{
-					sf = joins.CurrentRef.ChildRefs.Where(ddy).SingleOrDefault();                         
+					sf = joins.CurrentRef.ChildRefs.Where(isApplicationRefChild).SingleOrDefault();                         
 			            
                     if (sf == null)
             		{
@@ -417,7 +417,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
             	if (joins.CurrentRef == null)
             	{                   
-			        sf = joins.RefRoots.Where(ddz).SingleOrDefault();                         
+			        sf = joins.RefRoots.Where(isProfileTypeRefRoot).SingleOrDefault();                         
 			            
                     if (sf == null)
             		{
@@ -437,7 +437,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             	}
             	else
             	{
-					sf = joins.CurrentRef.ChildRefs.Where(dea).SingleOrDefault();                         
+					sf = joins.CurrentRef.ChildRefs.Where(isProfileTypeRefChild).SingleOrDefault();                         
 			            
                     if (sf == null)
             		{
@@ -488,7 +488,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
             	if (joins.CurrentRef == null)
             	{                   
-			        sf = joins.RefRoots.Where(deb).SingleOrDefault();                         
+			        sf = joins.RefRoots.Where(isUserRefRoot).SingleOrDefault();                         
 			            
                     if (sf == null)
             		{
@@ -508,7 +508,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             	}
             	else
             	{
-					sf = joins.CurrentRef.ChildRefs.Where(dec).SingleOrDefault();                         
+					sf = joins.CurrentRef.ChildRefs.Where(isUserRefChild).SingleOrDefault();                         
 			            
                     if (sf == null)
             		{
