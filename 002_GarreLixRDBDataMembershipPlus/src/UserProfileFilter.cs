@@ -288,12 +288,12 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 return base.ChainTrans(d, p, translatestr, out strexpr);
         }
 
-        static ValueParser ddv = (v) =>
+        static ValueParser longParser = (v) =>
         {
             return long.Parse(v);
         };
 
-        static ValueParser ddw = (v) =>
+        static ValueParser intParser = (v) =>
         {
             return int.Parse(v);
         };
