@@ -327,12 +327,12 @@ namespace GarreLix.RDB.Data.MembershipPlus
             	joins.UniqueRequired = false;
             	
 			UserProfileRepoBase dbb = (cntx.CurrentDBContext as MembershipPlusRepoBase).CreateUserProfileRepo();
-            UserProfile cbb = entity as UserProfile;
+            UserProfile profile = entity as UserProfile;
             SetRefInfo sf;
                 
-                if (cbb != null)
+                if (profile != null)
                 {
-                    if (cbb.Application_Ref == null) cbb.Application_Ref = dbb.LoadUpperApplication_Ref(cntx, cbb);
+                    if (profile.Application_Ref == null) profile.Application_Ref = dbb.LoadUpperApplication_Ref(cntx, profile);
                 }
 
             	// With no current join the reference is registered as a root; otherwise it is a
@@ -397,7 +397,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				string ssexpr;			  
 				// The nested filter receives the loaded parent record, or null when no entity was
 				// given, so it can use values from it.
-				_Application_Ref.ToSql(cntx, rspecs, sqlexpr, joins, (UserProfile)null == cbb ? null : cbb.Application_Ref, translatestr, out ssexpr);
+				_Application_Ref.ToSql(cntx, rspecs, sqlexpr, joins, (UserProfile)null == profile ? null : profile.Application_Ref, translatestr, out ssexpr);
 				expr = translatestr ? string.Format(GarreLix.RDB.Data.MembershipPlus.Resources.StringResources.MemberAccessFmt, LexicContext.TranslateResource("Application_Ref", null), ssexpr) : "";
 
                 joins.CurrentRef = bb;
@@ -407,12 +407,12 @@ namespace GarreLix.RDB.Data.MembershipPlus
             	joins.UniqueRequired = false;
             	
 			UserProfileRepoBase dbb = (cntx.CurrentDBContext as MembershipPlusRepoBase).CreateUserProfileRepo();
-            UserProfile cbb = entity as UserProfile;
+            UserProfile profile = entity as UserProfile;
             SetRefInfo sf;
                 
-                if (cbb != null)
+                if (profile != null)
                 {
-                    if (cbb.UserProfileTypeRef == null) cbb.UserProfileTypeRef = dbb.LoadUpperUserProfileTypeRef(cntx, cbb);
+                    if (profile.UserProfileTypeRef == null) profile.UserProfileTypeRef = dbb.LoadUpperUserProfileTypeRef(cntx, profile);
                 }
 
             	if (joins.CurrentRef == null)
@@ -466,7 +466,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			    sqlexpr.PathAppended = true;
 			    
 				string ssexpr;			  
-				_UserProfileTypeRef.ToSql(cntx, rspecs, sqlexpr, joins, (UserProfile)null == cbb ? null : cbb.UserProfileTypeRef, translatestr, out ssexpr);
+				_UserProfileTypeRef.ToSql(cntx, rspecs, sqlexpr, joins, (UserProfile)null == profile ? null : profile.UserProfileTypeRef, translatestr, out ssexpr);
 				expr = translatestr ? string.Format(GarreLix.RDB.Data.MembershipPlus.Resources.StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserProfileTypeRef", null), ssexpr) : "";
 
                 joins.CurrentRef = bb;
@@ -476,14 +476,14 @@ namespace GarreLix.RDB.Data.MembershipPlus
             	joins.UniqueRequired = false;
             	
 			UserProfileRepoBase dbb = (cntx.CurrentDBContext as MembershipPlusRepoBase).CreateUserProfileRepo();
-            UserProfile cbb = entity as UserProfile;
+            UserProfile profile = entity as UserProfile;
             SetRefInfo sf;
                 
-                if (cbb != null)
+                if (profile != null)
                 {
                     // UserID may be null, so the user is only loaded when there is an id to load
                     // by; the other two references are loaded whenever they are null.
-                    if (cbb.UserID != null && cbb.UserRef == null) cbb.UserRef = dbb.LoadUpperUserRef(cntx, cbb);
+                    if (profile.UserID != null && profile.UserRef == null) profile.UserRef = dbb.LoadUpperUserRef(cntx, profile);
                 }
 
             	if (joins.CurrentRef == null)
@@ -537,7 +537,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			    sqlexpr.PathAppended = true;
 			    
 				string ssexpr;			  
-				_UserRef.ToSql(cntx, rspecs, sqlexpr, joins, (UserProfile)null == cbb ? null : cbb.UserRef, translatestr, out ssexpr);
+				_UserRef.ToSql(cntx, rspecs, sqlexpr, joins, (UserProfile)null == profile ? null : profile.UserRef, translatestr, out ssexpr);
 				expr = translatestr ? string.Format(GarreLix.RDB.Data.MembershipPlus.Resources.StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserRef", null), ssexpr) : "";
 
                 joins.CurrentRef = bb;
