@@ -608,12 +608,12 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					{
 						if (nd.IsEntityAccess || (nd.PrevBy != null && nd.PrevBy.IsEntityAccess))
 							continue;
-						bool baa = false;
+						bool found = false;
 						foreach (var fnd in fplst)
 						{
-							if (fnd.Name == nd.Name) { baa = true; break; }
+							if (fnd.Name == nd.Name) { found = true; break; }
 						}
-						if (!baa)
+						if (!found)
 						{
 							nd.CurrDir = Sorter.CurrDir;
 							SortNode cnd;
