@@ -234,19 +234,19 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         if (s.IsEntityAccess || (s.PrevBy != null && s.PrevBy.IsEntityAccess))
                             continue;
 
-                        bool foo = false;
+                        bool found = false;
                         // A key already in the sorter's forward path is not added again as a
                         // secondary ordering.
                         foreach (var s_ in fpath)
                         {
                             if (s_.Name == s.Name)
                             {
-                                foo = true;
+                                found = true;
                                 break;
                             }
                         }
 
-                        if (!foo)
+                        if (!found)
                         {
                             // Added key orderings follow the sorter's current direction.
                             s.CurrDir = Sorter.CurrDir;
@@ -392,17 +392,17 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         if (s.IsEntityAccess || (s.PrevBy != null && s.PrevBy.IsEntityAccess))
                             continue;
 
-                        bool foo = false;
+                        bool found = false;
                         foreach (var s_ in fpath)
                         {
                             if (s_.Name == s.Name)
                             {
-                                foo = true;
+                                found = true;
                                 break;
                             }
                         }
 
-                        if (!foo)
+                        if (!found)
                         {
                             s.CurrDir = Sorter.CurrDir;
                             SortNode thenby0;
@@ -522,17 +522,17 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         if (s.IsEntityAccess || (s.PrevBy != null && s.PrevBy.IsEntityAccess))
                             continue;
 
-                        bool foo = false;
+                        bool found = false;
                         foreach (var s_ in fpath)
                         {
                             if (s_.Name == s.Name)
                             {
-                                foo = true;
+                                found = true;
                                 break;
                             }
                         }
 
-                        if (!foo)
+                        if (!found)
                         {
                             s.CurrDir = Sorter.CurrDir;
                             SortNode thenby0;
@@ -643,17 +643,17 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         if (s.IsEntityAccess || (s.PrevBy != null && s.PrevBy.IsEntityAccess))
                             continue;
 
-                        bool foo = false;
+                        bool found = false;
                         foreach (var s_ in fpath)
                         {
                             if (s_.Name == s.Name)
                             {
-                                foo = true;
+                                found = true;
                                 break;
                             }
                         }
 
-                        if (!foo)
+                        if (!found)
                         {
                             s.CurrDir = Sorter.CurrDir;
                             SortNode thenby0;
@@ -764,17 +764,17 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         if (s.IsEntityAccess || (s.PrevBy != null && s.PrevBy.IsEntityAccess))
                             continue;
 
-                        bool foo = false;
+                        bool found = false;
                         foreach (var s_ in fpath)
                         {
                             if (s_.Name == s.Name)
                             {
-                                foo = true;
+                                found = true;
                                 break;
                             }
                         }
 
-                        if (!foo)
+                        if (!found)
                         {
                             s.CurrDir = Sorter.CurrDir;
                             SortNode thenby0;
@@ -885,17 +885,17 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         if (s.IsEntityAccess || (s.PrevBy != null && s.PrevBy.IsEntityAccess))
                             continue;
 
-                        bool foo = false;
+                        bool found = false;
                         foreach (var s_ in fpath)
                         {
                             if (s_.Name == s.Name)
                             {
-                                foo = true;
+                                found = true;
                                 break;
                             }
                         }
 
-                        if (!foo)
+                        if (!found)
                         {
                             s.CurrDir = Sorter.CurrDir;
                             SortNode thenby0;
@@ -1006,17 +1006,17 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         if (s.IsEntityAccess || (s.PrevBy != null && s.PrevBy.IsEntityAccess))
                             continue;
 
-                        bool foo = false;
+                        bool found = false;
                         foreach (var s_ in fpath)
                         {
                             if (s_.Name == s.Name)
                             {
-                                foo = true;
+                                found = true;
                                 break;
                             }
                         }
 
-                        if (!foo)
+                        if (!found)
                         {
                             s.CurrDir = Sorter.CurrDir;
                             SortNode thenby0;
@@ -1127,17 +1127,17 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         if (s.IsEntityAccess || (s.PrevBy != null && s.PrevBy.IsEntityAccess))
                             continue;
 
-                        bool foo = false;
+                        bool found = false;
                         foreach (var s_ in fpath)
                         {
                             if (s_.Name == s.Name)
                             {
-                                foo = true;
+                                found = true;
                                 break;
                             }
                         }
 
-                        if (!foo)
+                        if (!found)
                         {
                             s.CurrDir = Sorter.CurrDir;
                             SortNode thenby0;
@@ -1248,17 +1248,17 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         if (s.IsEntityAccess || (s.PrevBy != null && s.PrevBy.IsEntityAccess))
                             continue;
 
-                        bool foo = false;
+                        bool found = false;
                         foreach (var s_ in fpath)
                         {
                             if (s_.Name == s.Name)
                             {
-                                foo = true;
+                                found = true;
                                 break;
                             }
                         }
 
-                        if (!foo)
+                        if (!found)
                         {
                             s.CurrDir = Sorter.CurrDir;
                             SortNode thenby0;
