@@ -30,7 +30,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					suc = true;
 					// The item is read through GetItem so that a non-empty Path can reach a User
 					// nested inside the given object.
-					var petty = GetItem(item, false);
+					var entity = GetItem(item, false);
 
 					switch (Name) {
 						case "ID": 
@@ -47,12 +47,12 @@ namespace GarreLix.RDB.Data.MembershipPlus
 							
 	// A null value in the last item cannot be compared, so the literal "null" is returned and expr
 	// is cleared.
-	if(petty.PasswordQuestion == null) { expr = false; return  "null";}
+	if(entity.PasswordQuestion == null) { expr = false; return  "null";}
 							return "lastItem." + Path + "PasswordQuestion";
 						case "PasswordAnswer": 
  							term = true;
 							
-	if(petty.PasswordAnswer == null) { expr = false; return  "null";}
+	if(entity.PasswordAnswer == null) { expr = false; return  "null";}
 							return "lastItem." + Path + "PasswordAnswer";
 						case "PasswordSalt": 
  							term = true;
@@ -60,19 +60,19 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						case "FirstName": 
  							term = true;
 							
-	if(petty.FirstName == null) { expr = false; return  "null";}
+	if(entity.FirstName == null) { expr = false; return  "null";}
 							return "lastItem." + Path + "FirstName";
 						case "LastName": 
  							term = true;
 							
-	if(petty.LastName == null) { expr = false; return  "null";}
+	if(entity.LastName == null) { expr = false; return  "null";}
 							return "lastItem." + Path + "LastName";
 						// Dates are written as literals rather than member paths, in invariant
 						// culture with millisecond precision plus " Utc", for example "2014-03-05
 						// 14:07:09.123 Utc".
 						case "CreateOn": expr = false; 
  							term = true;
-							return  petty.CreateOn.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
+							return  entity.CreateOn.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
 						case "Username": 
  							term = true;
 							return  "lastItem." + Path + "Username";
@@ -88,40 +88,40 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						case "TimeZone": 
  							term = true;
 							 
-    if(petty.TimeZone == null) { expr = false; return  "null";}
+    if(entity.TimeZone == null) { expr = false; return  "null";}
 							return "lastItem." + Path + "TimeZone";
 						case "FailedPasswordAnswerAttemptCount": 
  							term = true;
 							 
-    if(petty.FailedPasswordAnswerAttemptCount == null) { expr = false; return  "null";}
+    if(entity.FailedPasswordAnswerAttemptCount == null) { expr = false; return  "null";}
 							return "lastItem." + Path + "FailedPasswordAnswerAttemptCount";
 						// expr is set to false before the null check, so it stays false whether
 						// the value is null or a date literal.
 						case "FailedPasswordAnswerAttemptWindowStart": expr = false; 
  							term = true;
 							 
-	if(petty.FailedPasswordAnswerAttemptWindowStart == null) { expr = false; return  "null";}
-							return  petty.FailedPasswordAnswerAttemptWindowStart.Value.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
+	if(entity.FailedPasswordAnswerAttemptWindowStart == null) { expr = false; return  "null";}
+							return  entity.FailedPasswordAnswerAttemptWindowStart.Value.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
 						case "FailedPasswordAttemptCount": 
  							term = true;
 							 
-    if(petty.FailedPasswordAttemptCount == null) { expr = false; return  "null";}
+    if(entity.FailedPasswordAttemptCount == null) { expr = false; return  "null";}
 							return "lastItem." + Path + "FailedPasswordAttemptCount";
 						case "FailedPasswordAttemptWindowStart": expr = false; 
  							term = true;
 							 
-	if(petty.FailedPasswordAttemptWindowStart == null) { expr = false; return  "null";}
-							return  petty.FailedPasswordAttemptWindowStart.Value.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
+	if(entity.FailedPasswordAttemptWindowStart == null) { expr = false; return  "null";}
+							return  entity.FailedPasswordAttemptWindowStart.Value.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
 						case "LastLoginDate": expr = false; 
  							term = true;
 							 
-	if(petty.LastLoginDate == null) { expr = false; return  "null";}
-							return  petty.LastLoginDate.Value.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
+	if(entity.LastLoginDate == null) { expr = false; return  "null";}
+							return  entity.LastLoginDate.Value.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
 						case "LastPasswordChangedDate": expr = false; 
  							term = true;
 							 
-	if(petty.LastPasswordChangedDate == null) { expr = false; return  "null";}
-							return  petty.LastPasswordChangedDate.Value.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
+	if(entity.LastPasswordChangedDate == null) { expr = false; return  "null";}
+							return  entity.LastPasswordChangedDate.Value.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
 						default:
 								suc = false;
 								return "";
@@ -148,7 +148,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					suc = true;
 					// When the previous sort token is an entity access, the User is read from the
 					// last Path segment only. Otherwise the full Path is walked.
-					var petty = GetItem(item, Node.PrevBy != null && Node.PrevBy.IsEntityAccess);
+					var entity = GetItem(item, Node.PrevBy != null && Node.PrevBy.IsEntityAccess);
 
 					switch (Node.Name) {
 						case "ID": 
@@ -166,13 +166,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						case "PasswordQuestion": 
  							term = true;
 							
-	if(petty.PasswordQuestion == null) { expr = false; return  "null";}
+	if(entity.PasswordQuestion == null) { expr = false; return  "null";}
 							if (Prefix) return "lastItem." + Path +  "PasswordQuestion";
 							else return Path + "PasswordQuestion";
 						case "PasswordAnswer": 
  							term = true;
 							
-	if(petty.PasswordAnswer == null) { expr = false; return  "null";}
+	if(entity.PasswordAnswer == null) { expr = false; return  "null";}
 							if (Prefix) return "lastItem." + Path +  "PasswordAnswer";
 							else return Path + "PasswordAnswer";
 						case "PasswordSalt": 
@@ -182,18 +182,18 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						case "FirstName": 
  							term = true;
 							
-	if(petty.FirstName == null) { expr = false; return  "null";}
+	if(entity.FirstName == null) { expr = false; return  "null";}
 							if (Prefix) return "lastItem." + Path +  "FirstName";
 							else return Path + "FirstName";
 						case "LastName": 
  							term = true;
 							
-	if(petty.LastName == null) { expr = false; return  "null";}
+	if(entity.LastName == null) { expr = false; return  "null";}
 							if (Prefix) return "lastItem." + Path +  "LastName";
 							else return Path + "LastName";
 						case "CreateOn": expr = false; 
  							term = true;
-							return  petty.CreateOn.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
+							return  entity.CreateOn.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
 						case "Username": 
  							term = true;
 							if (Prefix) return "lastItem." + Path +  "Username";
@@ -213,41 +213,41 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						case "TimeZone": 
  							term = true;
 							 
-    if(petty.TimeZone == null) { expr = false; return  "null";}
+    if(entity.TimeZone == null) { expr = false; return  "null";}
 							if (Prefix) return "lastItem." + Path +  "TimeZone";
 							else return Path + "TimeZone";
 						case "FailedPasswordAnswerAttemptCount": 
  							term = true;
 							 
-    if(petty.FailedPasswordAnswerAttemptCount == null) { expr = false; return  "null";}
+    if(entity.FailedPasswordAnswerAttemptCount == null) { expr = false; return  "null";}
 							if (Prefix) return "lastItem." + Path +  "FailedPasswordAnswerAttemptCount";
 							else return Path + "FailedPasswordAnswerAttemptCount";
 						case "FailedPasswordAnswerAttemptWindowStart": expr = false; 
  							term = true;
 							 
-	if(petty.FailedPasswordAnswerAttemptWindowStart == null) { expr = false; return  "null";}
-							return  petty.FailedPasswordAnswerAttemptWindowStart.Value.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
+	if(entity.FailedPasswordAnswerAttemptWindowStart == null) { expr = false; return  "null";}
+							return  entity.FailedPasswordAnswerAttemptWindowStart.Value.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
 						case "FailedPasswordAttemptCount": 
  							term = true;
 							 
-    if(petty.FailedPasswordAttemptCount == null) { expr = false; return  "null";}
+    if(entity.FailedPasswordAttemptCount == null) { expr = false; return  "null";}
 							if (Prefix) return "lastItem." + Path +  "FailedPasswordAttemptCount";
 							else return Path + "FailedPasswordAttemptCount";
 						case "FailedPasswordAttemptWindowStart": expr = false; 
  							term = true;
 							 
-	if(petty.FailedPasswordAttemptWindowStart == null) { expr = false; return  "null";}
-							return  petty.FailedPasswordAttemptWindowStart.Value.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
+	if(entity.FailedPasswordAttemptWindowStart == null) { expr = false; return  "null";}
+							return  entity.FailedPasswordAttemptWindowStart.Value.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
 						case "LastLoginDate": expr = false; 
  							term = true;
 							 
-	if(petty.LastLoginDate == null) { expr = false; return  "null";}
-							return  petty.LastLoginDate.Value.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
+	if(entity.LastLoginDate == null) { expr = false; return  "null";}
+							return  entity.LastLoginDate.Value.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
 						case "LastPasswordChangedDate": expr = false; 
  							term = true;
 							 
-	if(petty.LastPasswordChangedDate == null) { expr = false; return  "null";}
-							return  petty.LastPasswordChangedDate.Value.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
+	if(entity.LastPasswordChangedDate == null) { expr = false; return  "null";}
+							return  entity.LastPasswordChangedDate.Value.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + " Utc";
 						default:
 								suc = false;
 								return "";
