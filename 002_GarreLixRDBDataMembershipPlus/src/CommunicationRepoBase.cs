@@ -901,13 +901,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 if (_keys != null && _keys.Length > 0)
                 {
                     IEnumerable<SortToken> ll = Sorter.ThenBys.Where(d => _keys.Contains(d.Name));
-                    SortToken[] eue = Sorter.ForwardPath;
+                    SortToken[] forwardPath = Sorter.ForwardPath;
                     foreach (SortToken tk in ll)
                     {
                         if (tk.IsEntityAccess || (tk.PrevBy != null && tk.PrevBy.IsEntityAccess))
                             continue;
                         bool ignore = false;
-                        foreach (SortToken e in eue)
+                        foreach (SortToken e in forwardPath)
                         {
                             if (e.Name == tk.Name)
                             {
@@ -1037,13 +1037,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     IEnumerable<SortToken> ll = Sorter.ThenBys.Where(d => _keys.Contains(d.Name));
                     // Nodes already on the chain's path are skipped so the same column is not
                     // ordered twice.
-                    SortToken[] eue = Sorter.ForwardPath;
+                    SortToken[] forwardPath = Sorter.ForwardPath;
                     foreach (SortToken tk in ll)
                     {
                         if (tk.IsEntityAccess || (tk.PrevBy != null && tk.PrevBy.IsEntityAccess))
                             continue;
                         bool ignore = false;
-                        foreach (SortToken e in eue)
+                        foreach (SortToken e in forwardPath)
                         {
                             if (e.Name == tk.Name)
                             {
@@ -1144,13 +1144,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 if (_keys != null && _keys.Length > 0)
                 {
                     IEnumerable<SortToken> ll = Sorter.ThenBys.Where(d => _keys.Contains(d.Name));
-                    SortToken[] eue = Sorter.ForwardPath;
+                    SortToken[] forwardPath = Sorter.ForwardPath;
                     foreach (SortToken tk in ll)
                     {
                         if (tk.IsEntityAccess || (tk.PrevBy != null && tk.PrevBy.IsEntityAccess))
                             continue;
                         bool ignore = false;
-                        foreach (SortToken e in eue)
+                        foreach (SortToken e in forwardPath)
                         {
                             if (e.Name == tk.Name)
                             {
@@ -1245,13 +1245,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 if (_keys != null && _keys.Length > 0)
                 {
                     IEnumerable<SortToken> ll = Sorter.ThenBys.Where(d => _keys.Contains(d.Name));
-                    SortToken[] eue = Sorter.ForwardPath;
+                    SortToken[] forwardPath = Sorter.ForwardPath;
                     foreach (SortToken tk in ll)
                     {
                         if (tk.IsEntityAccess || (tk.PrevBy != null && tk.PrevBy.IsEntityAccess))
                             continue;
                         bool ignore = false;
-                        foreach (SortToken e in eue)
+                        foreach (SortToken e in forwardPath)
                         {
                             if (e.Name == tk.Name)
                             {
@@ -1346,13 +1346,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 if (_keys != null && _keys.Length > 0)
                 {
                     IEnumerable<SortToken> ll = Sorter.ThenBys.Where(d => _keys.Contains(d.Name));
-                    SortToken[] eue = Sorter.ForwardPath;
+                    SortToken[] forwardPath = Sorter.ForwardPath;
                     foreach (SortToken tk in ll)
                     {
                         if (tk.IsEntityAccess || (tk.PrevBy != null && tk.PrevBy.IsEntityAccess))
                             continue;
                         bool ignore = false;
-                        foreach (SortToken e in eue)
+                        foreach (SortToken e in forwardPath)
                         {
                             if (e.Name == tk.Name)
                             {
@@ -1447,13 +1447,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 if (_keys != null && _keys.Length > 0)
                 {
                     IEnumerable<SortToken> ll = Sorter.ThenBys.Where(d => _keys.Contains(d.Name));
-                    SortToken[] eue = Sorter.ForwardPath;
+                    SortToken[] forwardPath = Sorter.ForwardPath;
                     foreach (SortToken tk in ll)
                     {
                         if (tk.IsEntityAccess || (tk.PrevBy != null && tk.PrevBy.IsEntityAccess))
                             continue;
                         bool ignore = false;
-                        foreach (SortToken e in eue)
+                        foreach (SortToken e in forwardPath)
                         {
                             if (e.Name == tk.Name)
                             {
