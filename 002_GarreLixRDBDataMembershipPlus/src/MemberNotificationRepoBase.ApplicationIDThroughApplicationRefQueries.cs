@@ -50,7 +50,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 if (_keys != null && _keys.Length > 0)
                 {
                     var se = from d in Sorter.ThenBys where _keys.Contains(d.Name) select d;
-                    var eue = Sorter.ForwardPath;
+                    var forwardPath = Sorter.ForwardPath;
                     foreach (var e in se)
                     {
                         // Then-by keys that reach through a related entity, directly or through
@@ -62,7 +62,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         // A key already on the sorter's forward path is already an ordering level.
                         // Appending it again would duplicate an orderby without changing the
                         // result order.
-                        foreach (var f in eue)
+                        foreach (var f in forwardPath)
                         {
                             if (f.Name == e.Name)
                             {
@@ -175,13 +175,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 if (_keys != null && _keys.Length > 0)
                 {
                     var se = from d in Sorter.ThenBys where _keys.Contains(d.Name) select d;
-                    var eue = Sorter.ForwardPath;
+                    var forwardPath = Sorter.ForwardPath;
                     foreach (var e in se)
                     {
                         if (e.IsEntityAccess == true || ((e.PrevBy != null) && (e.PrevBy.IsEntityAccess == true)))
                             continue;
                         bool fDup = false;
-                        foreach (var f in eue)
+                        foreach (var f in forwardPath)
                         {
                             if (f.Name == e.Name)
                             {
@@ -269,13 +269,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 if (_keys != null && _keys.Length > 0)
                 {
                     var se = from d in Sorter.ThenBys where _keys.Contains(d.Name) select d;
-                    var eue = Sorter.ForwardPath;
+                    var forwardPath = Sorter.ForwardPath;
                     foreach (var e in se)
                     {
                         if (e.IsEntityAccess == true || ((e.PrevBy != null) && (e.PrevBy.IsEntityAccess == true)))
                             continue;
                         bool fDup = false;
-                        foreach (var f in eue)
+                        foreach (var f in forwardPath)
                         {
                             if (f.Name == e.Name)
                             {
@@ -363,13 +363,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 if (_keys != null && _keys.Length > 0)
                 {
                     var se = from d in Sorter.ThenBys where _keys.Contains(d.Name) select d;
-                    var eue = Sorter.ForwardPath;
+                    var forwardPath = Sorter.ForwardPath;
                     foreach (var e in se)
                     {
                         if (e.IsEntityAccess == true || ((e.PrevBy != null) && (e.PrevBy.IsEntityAccess == true)))
                             continue;
                         bool fDup = false;
-                        foreach (var f in eue)
+                        foreach (var f in forwardPath)
                         {
                             if (f.Name == e.Name)
                             {
