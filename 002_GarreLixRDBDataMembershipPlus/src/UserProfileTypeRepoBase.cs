@@ -20,7 +20,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
     
 	public abstract class UserProfileTypeRepoBase : IJointSet
     {
-		private MembershipPlusRepoBase boz;
+		private MembershipPlusRepoBase _rdbContext;
 
         public abstract string NextJoin(string membname, string psetid);
 
@@ -54,10 +54,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
         {
             get
             {
-                return boz;
+                return _rdbContext;
             }
             set {
-                boz = value;
+                _rdbContext = value;
             }
         }
 
