@@ -53,11 +53,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
   
         public MembershipPlusRepoBase RDBContext
         {
-            get { return this.btz; }
-            set { this.btz = value; }
+            get { return this._rdbContext; }
+            set { this._rdbContext = value; }
         }
 
-        private MembershipPlusRepoBase btz = null;
+        private MembershipPlusRepoBase _rdbContext = null;
 
         /// <summary>
         /// Turns a query expression into a configured sort chain with its filter attached. A null
