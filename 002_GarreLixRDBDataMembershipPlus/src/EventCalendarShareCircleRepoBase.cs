@@ -22,9 +22,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
        /// </summary>
        public abstract string NextJoin(string membname, string psetid);
 
-       private MembershipPlusRepoBase yr;
+       private MembershipPlusRepoBase _rdbContext;
 
-       public MembershipPlusRepoBase RDBContext { get { return yr; } set { yr = value; } }
+       public MembershipPlusRepoBase RDBContext { get { return _rdbContext; } set { _rdbContext = value; } }
 
        public abstract bool RepoDoesExist(
            CallContext cntx
