@@ -19,11 +19,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
 	{
 		public abstract string NextJoin(string membname, string psetid);
 				
-		private MembershipPlusRepoBase bbc;
+		private MembershipPlusRepoBase _rdbContext;
 		public MembershipPlusRepoBase RDBContext
 		{
-			get => bbc;
-			set => bbc = value;
+			get => _rdbContext;
+			set => _rdbContext = value;
 		}
 		#region Repo procedures
 		public abstract bool RepoDoesExist(CallContext cntx);
