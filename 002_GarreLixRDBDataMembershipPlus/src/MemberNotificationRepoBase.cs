@@ -14,8 +14,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 {
     public abstract partial class MemberNotificationRepoBase : IJointSet
     {
-        private MembershipPlusRepoBase acs;
-        public MembershipPlusRepoBase RDBContext { get { return this.acs;} set { this.acs = value; } }
+        private MembershipPlusRepoBase _rdbContext;
+        public MembershipPlusRepoBase RDBContext { get { return this._rdbContext;} set { this._rdbContext = value; } }
 
 #region "Repository basis methods for membership-servant, auto generated --------------------"
 
