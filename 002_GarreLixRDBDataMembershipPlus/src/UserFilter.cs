@@ -579,7 +579,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             Expression mex;
             System.Reflection.MethodInfo[] ars;
             System.Reflection.MethodInfo gm;
-            MethodCallExpression mxcx;
+            MethodCallExpression anyCall;
 
             if (_Announcement != null)
             {
@@ -634,13 +634,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 // The static Any call has a null instance. Its arguments are the collection source
                 // and the predicate lambda, so the result is true when at least one related record
                 // matches the sub-filter.
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 // The readable text is built only when translatestr is set; otherwise an empty
                 // string is returned so callers can skip resource lookups. MemberAccessFmt
                 // receives the localized relation name first and the inner condition text second.
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("Announcement"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_Communication != null)
             {
@@ -675,10 +675,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(Communication) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("Communication"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_EventCalendar_UserID != null)
             {
@@ -713,10 +713,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(EventCalendar) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("EventCalendar_UserID"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_EventCalendar_CreatedUserID != null)
             {
@@ -751,10 +751,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(EventCalendar) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("EventCalendar_CreatedUserID"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_MemberNotification != null)
             {
@@ -789,10 +789,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(MemberNotification) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("MemberNotification"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_NotificationTaskSchedule != null)
             {
@@ -827,10 +827,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(NotificationTaskSchedule) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("NotificationTaskSchedule"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_ShortMessageAudience != null)
             {
@@ -865,10 +865,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(ShortMessageAudience) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("ShortMessageAudience"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_ShortMessage_FromID != null)
             {
@@ -903,10 +903,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(ShortMessage) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("ShortMessage_FromID"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_ShortMessage_ToID != null)
             {
@@ -941,10 +941,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(ShortMessage) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("ShortMessage_ToID"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_UserAppMember != null)
             {
@@ -979,10 +979,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(UserAppMember) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserAppMember"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_UserAssociation_FromUserID != null)
             {
@@ -1017,10 +1017,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(UserAssociation) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserAssociation_FromUserID"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_UserAssociation_ToUserID != null)
             {
@@ -1055,10 +1055,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(UserAssociation) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserAssociation_ToUserID"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_UserAssocInvitation_FromUserID != null)
             {
@@ -1093,10 +1093,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(UserAssocInvitation) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserAssocInvitation_FromUserID"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_UserAssocInvitation_ToUserID != null)
             {
@@ -1131,10 +1131,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(UserAssocInvitation) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserAssocInvitation_ToUserID"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_UserDetail != null)
             {
@@ -1169,10 +1169,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(UserDetail) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserDetail"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_UserGroupMember != null)
             {
@@ -1207,10 +1207,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(UserGroupMember) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserGroupMember"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_UserProfile != null)
             {
@@ -1245,10 +1245,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(UserProfile) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UserProfile"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_UsersInRole_UserID != null)
             {
@@ -1283,10 +1283,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(UsersInRole) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UsersInRole_UserID"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_UsersInRole_AdminID != null)
             {
@@ -1321,10 +1321,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(UsersInRole) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UsersInRole_AdminID"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_UsersRoleHistory_UserID != null)
             {
@@ -1359,10 +1359,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(UsersRoleHistory) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UsersRoleHistory_UserID"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else if (_UsersRoleHistory_OperatorID != null)
             {
@@ -1397,10 +1397,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         .Single().MakeGenericMethod(new Type[] { typeof(UsersRoleHistory) });
                 }
 
-                mxcx = Expression.Call(null, gm, new Expression[] { mex, lmd });
+                anyCall = Expression.Call(null, gm, new Expression[] { mex, lmd });
 
                 strexpr = translatestr ? string.Format(StringResources.MemberAccessFmt, LexicContext.TranslateResource("UsersRoleHistory_OperatorID"), cex) : "";
-                return mxcx;
+                return anyCall;
             }
             else
 
