@@ -243,16 +243,16 @@ public abstract class SignalRMessageRepoBase : IJointSet
                 if (BackTracking && op.Node is CurrTableSortBase)
                     continue;
 
-                QToken stzp = new QToken();
-                stzp.TkName = op.Name;
+                QToken opToken = new QToken();
+                opToken.TkName = op.Name;
 
                 if (op.Node is CurrTableSortBase)
-                    stzp.DisplayAs = "this";
+                    opToken.DisplayAs = "this";
                 else
-                    stzp.DisplayAs = op.DisplayLabel;
+                    opToken.DisplayAs = op.DisplayLabel;
 
-                stzp.IsEntityAccess = op.IsEntityAccess;
-                rslt.Options.Add(stzp);
+                opToken.IsEntityAccess = op.IsEntityAccess;
+                rslt.Options.Add(opToken);
             }
 
             if (lead != null)
