@@ -263,17 +263,17 @@ public abstract class SignalRMessageRepoBase : IJointSet
         }
         else
         {
-            QToken stzx = new QToken();
-            stzx.TkName = "asc";
-            stzx.DisplayAs = StringResources.Ascending;
-            stzx.IsExternal = true;
-            rslt.Options.Add(stzx);
+            QToken dirToken = new QToken();
+            dirToken.TkName = "asc";
+            dirToken.DisplayAs = StringResources.Ascending;
+            dirToken.IsExternal = true;
+            rslt.Options.Add(dirToken);
 
-            stzx = new QToken();
-            stzx.TkName = "desc";
-            stzx.DisplayAs = StringResources.Descending;
-            stzx.IsExternal = true;
-            rslt.Options.Add(stzx);
+            dirToken = new QToken();
+            dirToken.TkName = "desc";
+            dirToken.DisplayAs = StringResources.Descending;
+            dirToken.IsExternal = true;
+            rslt.Options.Add(dirToken);
         }
 
         return rslt;
