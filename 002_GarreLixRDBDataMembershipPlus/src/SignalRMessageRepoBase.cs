@@ -1692,11 +1692,11 @@ public abstract class SignalRMessageRepoBase : IJointSet
 
         public override void UpdateQuery<T>(ref IEnumerable<T> Enum, out bool Suc)
         {
-            SortNode nssx;
-            Append(ref Enum, out nssx, out Suc);
+            SortNode next;
+            Append(ref Enum, out next, out Suc);
 
-            if (nssx != null && nssx.CurrThenBy != null && Suc)
-                nssx.CurrThenBy.UpdateQuery(ref Enum, out Suc);
+            if (next != null && next.CurrThenBy != null && Suc)
+                next.CurrThenBy.UpdateQuery(ref Enum, out Suc);
         }
 
         public override void Append<T>(ref IEnumerable<T> Enum, out SortNode next, out bool Suc)
@@ -1928,11 +1928,11 @@ public abstract class SignalRMessageRepoBase : IJointSet
 
         public override void UpdateQuery<T>(ref IEnumerable<T> Enum, out bool Suc)
         {
-            SortNode nssx;
-            Append(ref Enum, out nssx, out Suc);
+            SortNode next;
+            Append(ref Enum, out next, out Suc);
 
-            if (nssx != null && nssx.CurrThenBy != null && Suc)
-                nssx.CurrThenBy.UpdateQuery(ref Enum, out Suc);
+            if (next != null && next.CurrThenBy != null && Suc)
+                next.CurrThenBy.UpdateQuery(ref Enum, out Suc);
         }
 
         public override void Append<T>(ref IEnumerable<T> Enum, out SortNode next, out bool Suc)
@@ -2150,11 +2150,11 @@ public abstract class SignalRMessageRepoBase : IJointSet
 
         public override void UpdateQuery<T>(ref IEnumerable<T> Enum, out bool Suc)
         {
-            SortNode nssx;
-            Append(ref Enum, out nssx, out Suc);
+            SortNode next;
+            Append(ref Enum, out next, out Suc);
 
-            if (nssx != null && nssx.CurrThenBy != null && Suc)
-                nssx.CurrThenBy.UpdateQuery(ref Enum, out Suc);
+            if (next != null && next.CurrThenBy != null && Suc)
+                next.CurrThenBy.UpdateQuery(ref Enum, out Suc);
         }
 
         public override void Append<T>(ref IEnumerable<T> Enum, out SortNode next, out bool Suc)
@@ -2372,11 +2372,11 @@ public abstract class SignalRMessageRepoBase : IJointSet
 
         public override void UpdateQuery<T>(ref IEnumerable<T> Enum, out bool Suc)
         {
-            SortNode nssx;
-            Append(ref Enum, out nssx, out Suc);
+            SortNode next;
+            Append(ref Enum, out next, out Suc);
 
-            if (nssx != null && nssx.CurrThenBy != null && Suc)
-                nssx.CurrThenBy.UpdateQuery(ref Enum, out Suc);
+            if (next != null && next.CurrThenBy != null && Suc)
+                next.CurrThenBy.UpdateQuery(ref Enum, out Suc);
         }
 
         public override void Append<T>(ref IEnumerable<T> Enum, out SortNode next, out bool Suc)
@@ -2603,11 +2603,11 @@ public abstract class SignalRMessageRepoBase : IJointSet
 
         public override void UpdateQuery<T>(ref IEnumerable<T> Enum, out bool Suc)
         {
-            SortNode nssx;
-            Append(ref Enum, out nssx, out Suc);
+            SortNode next;
+            Append(ref Enum, out next, out Suc);
 
-            if (nssx != null && nssx.CurrThenBy != null && Suc)
-                nssx.CurrThenBy.UpdateQuery(ref Enum, out Suc);
+            if (next != null && next.CurrThenBy != null && Suc)
+                next.CurrThenBy.UpdateQuery(ref Enum, out Suc);
         }
 
         public override void Append<T>(ref IEnumerable<T> Enum, out SortNode next, out bool Suc)
