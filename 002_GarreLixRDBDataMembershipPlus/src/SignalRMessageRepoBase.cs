@@ -1839,18 +1839,18 @@ public abstract class SignalRMessageRepoBase : IJointSet
 
         protected override void loadOptions()
         {
-            List<SortNode> nsx = new List<SortNode>(new SortNode[]{
+            List<SortNode> thenBys = new List<SortNode>(new SortNode[]{
                         new MesssageDataSort(false, false, false, false),
 				        new TimeStampSort(false, false, false, false),
 				        new ApplicationIDSort(true, false, false, false)});
-			nsx.AddRange(new SortNode[]{
+			thenBys.AddRange(new SortNode[]{
 				new Application_RefSort(true, false, false)});
             // A node below the top level also gets a "this" option, taken from its parent's
             // choices, which leads back to the current table. Its sibling options are marked as no
             // longer being on the top chain.
             if (!IsTopChain)
             {
-                foreach (SortNode ndx in nsx)
+                foreach (SortNode ndx in thenBys)
                 {
                     SortNode nd = ndx;
                     nd.IsTopChain = false;
@@ -1863,13 +1863,13 @@ public abstract class SignalRMessageRepoBase : IJointSet
                         SortNode prn = prndx;
                         if (prn is CurrTableSortBase)
                         {
-                            nsx.Add(prn);
+                            thenBys.Add(prn);
                             break;
                         }
                     }
                 }
             }
-            _thenBys = nsx.ToArray();
+            _thenBys = thenBys.ToArray();
         }
     }
     public class MesssageDataSort : SortNode
@@ -2064,15 +2064,15 @@ public abstract class SignalRMessageRepoBase : IJointSet
 
         protected override void loadOptions()
         {
-            List<SortNode> nsx = new List<SortNode>(new SortNode[]{
+            List<SortNode> thenBys = new List<SortNode>(new SortNode[]{
 				new IDSort(false, false, false, false),
 				new TimeStampSort(false, false, false, false),
 				new ApplicationIDSort(true, false, false, false)});
-			nsx.AddRange(new SortNode[]{
+			thenBys.AddRange(new SortNode[]{
 				new Application_RefSort(true, false, false)});
             if (!IsTopChain)
             {
-                foreach (SortNode ndx in nsx)
+                foreach (SortNode ndx in thenBys)
                 {
                     SortNode nd = ndx;
                     nd.IsTopChain = false;
@@ -2085,13 +2085,13 @@ public abstract class SignalRMessageRepoBase : IJointSet
                         SortNode prn = prndx;
                         if (prn is CurrTableSortBase)
                         {
-                            nsx.Add(prn);
+                            thenBys.Add(prn);
                             break;
                         }
                     }
                 }
             }
-            _thenBys = nsx.ToArray();
+            _thenBys = thenBys.ToArray();
         }
     }
     public class TimeStampSort : SortNode
@@ -2286,15 +2286,15 @@ public abstract class SignalRMessageRepoBase : IJointSet
 
         protected override void loadOptions()
         {
-            List<SortNode> nsx = new List<SortNode>(new SortNode[]{
+            List<SortNode> thenBys = new List<SortNode>(new SortNode[]{
 				new IDSort(false, false, false, false),
 				new MesssageDataSort(false, false, false, false),
 				new ApplicationIDSort(true, false, false, false)});
-			nsx.AddRange(new SortNode[]{
+			thenBys.AddRange(new SortNode[]{
 				new Application_RefSort(true, false, false)});
             if (!IsTopChain)
             {
-                foreach (SortNode ndx in nsx)
+                foreach (SortNode ndx in thenBys)
                 {
                     SortNode nd = ndx;
                     nd.IsTopChain = false;
@@ -2307,13 +2307,13 @@ public abstract class SignalRMessageRepoBase : IJointSet
                         SortNode prn = prndx;
                         if (prn is CurrTableSortBase)
                         {
-                            nsx.Add(prn);
+                            thenBys.Add(prn);
                             break;
                         }
                     }
                 }
             }
-            _thenBys = nsx.ToArray();
+            _thenBys = thenBys.ToArray();
         }
     }
     public class ApplicationIDSort : SortNode
@@ -2506,15 +2506,15 @@ public abstract class SignalRMessageRepoBase : IJointSet
 
         protected override void loadOptions()
         {
-            List<SortNode> nsx = new List<SortNode>(new SortNode[]{
+            List<SortNode> thenBys = new List<SortNode>(new SortNode[]{
                         new IDSort(false, false, false, false),
 				        new MesssageDataSort(false, false, false, false),
 				        new TimeStampSort(false, false, false, false)});
-			nsx.AddRange(new SortNode[]{
+			thenBys.AddRange(new SortNode[]{
 				new Application_RefSort(true, false, false)});
             if (!IsTopChain)
             {
-                foreach (SortNode ndx in nsx)
+                foreach (SortNode ndx in thenBys)
                 {
                     SortNode nd = ndx;
                     nd.IsTopChain = false;
@@ -2527,13 +2527,13 @@ public abstract class SignalRMessageRepoBase : IJointSet
                         SortNode prn = prndx;
                         if (prn is CurrTableSortBase)
                         {
-                            nsx.Add(prn);
+                            thenBys.Add(prn);
                             break;
                         }
                     }
                 }
             }
-            _thenBys = nsx.ToArray();
+            _thenBys = thenBys.ToArray();
         }
     }
     public class Application_RefSort : SortNode
@@ -2723,15 +2723,15 @@ public abstract class SignalRMessageRepoBase : IJointSet
             // The next options after the reference are the Application's own sort options, built
             // in back-tracking mode.
             List<SortToken> tks = Application_RepoBase.GetSortOptions(true);
-            List<SortNode> nsx = new List<SortNode>();
+            List<SortNode> thenBys = new List<SortNode>();
 
             foreach (SortToken tk in tks)
             {
-                nsx.Add(tk.Node);
+                thenBys.Add(tk.Node);
                 tk.Node.IsTopChain = false;
             }
 
-            _thenBys = nsx.ToArray();
+            _thenBys = thenBys.ToArray();
         }
     }
 
