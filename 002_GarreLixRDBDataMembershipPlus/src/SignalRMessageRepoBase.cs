@@ -976,9 +976,9 @@ public abstract class SignalRMessageRepoBase : IJointSet
 
                 if (cntx.ContextFilterExpr("SignalRMessage") != null && cntx.ContextFilterExpr("SignalRMessage") is IExpressionNode)
                 {
-                    IExpressionNode contxprint = cntx.ContextFilterExpr("SignalRMessage") as IExpressionNode;
+                    IExpressionNode contextFilter = cntx.ContextFilterExpr("SignalRMessage") as IExpressionNode;
                     SqlQueryExpr fltsql = new SqlQueryExpr();
-                    contxprint.ToSql(cntx, rspecs, fltsql, joins, lastItem, false, out pobkup);
+                    contextFilter.ToSql(cntx, rspecs, fltsql, joins, lastItem, false, out pobkup);
 
                     // In this branch the user filter has already parenthesized the whole
                     // expression, so only the context clause is appended here.
@@ -999,9 +999,9 @@ public abstract class SignalRMessageRepoBase : IJointSet
 
                 if (cntx.ContextFilterExpr("SignalRMessage") != null && cntx.ContextFilterExpr("SignalRMessage") is IExpressionNode)
                 {
-                    IExpressionNode contxprint = cntx.ContextFilterExpr("SignalRMessage") as IExpressionNode;
+                    IExpressionNode contextFilter = cntx.ContextFilterExpr("SignalRMessage") as IExpressionNode;
                     SqlQueryExpr fltsql = new SqlQueryExpr();
-                    contxprint.ToSql(cntx, rspecs, fltsql, joins, lastItem, false, out pobkup);
+                    contextFilter.ToSql(cntx, rspecs, fltsql, joins, lastItem, false, out pobkup);
 
                     sqxp.FilterExpr.Insert(0, "( ");
                     sqxp.FilterExpr.Append(" ) And ( " + fltsql.FilterExpr + " )");
@@ -1011,8 +1011,8 @@ public abstract class SignalRMessageRepoBase : IJointSet
             {
                 string pobkup;
 
-                IExpressionNode contxprint = cntx.ContextFilterExpr("SignalRMessage") as IExpressionNode;
-                contxprint.ToSql(cntx, rspecs, sqxp, joins, lastItem, false, out pobkup);
+                IExpressionNode contextFilter = cntx.ContextFilterExpr("SignalRMessage") as IExpressionNode;
+                contextFilter.ToSql(cntx, rspecs, sqxp, joins, lastItem, false, out pobkup);
             }
 
             return sqxp;
