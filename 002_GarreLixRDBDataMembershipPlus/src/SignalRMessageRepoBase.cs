@@ -302,9 +302,9 @@ public abstract class SignalRMessageRepoBase : IJointSet
 
         IExpressionNode parspr = opt.Provider.ParseBlock(pnode, filterx);
 
-        List<TextToken> lsth;
+        List<TextToken> matchedTokens;
         string hintstr;
-        if (parspr == null || !parspr.MatchOps(0, tkstr.TrimStart(), out lsth, out hintstr))
+        if (parspr == null || !parspr.MatchOps(0, tkstr.TrimStart(), out matchedTokens, out hintstr))
             throw new Exception("syntax error");
 
         TokenOptions tkptr = new TokenOptions();
@@ -322,7 +322,7 @@ public abstract class SignalRMessageRepoBase : IJointSet
 
         tkptr.Options = new List<QToken>();
 
-        foreach (TextToken tt in lsth)
+        foreach (TextToken tt in matchedTokens)
         {
             QToken tk = new QToken() { TkType = tt.TokenType.ToString(), TkName = tt.Token_, DisplayAs = tt.Token_ };
             tkptr.Options.Add(tk);
