@@ -221,7 +221,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				// The join goes from one type to many messages, so the result must be made unique
 				// to avoid duplicate type rows.
 				joins.UniqueRequired = true;
-				var populm = (cntx.CurrentDBContext as MembershipPlusRepoBase).CreateShortMessageTypeRepo();
+				var shortMessageTypeRepo = (cntx.CurrentDBContext as MembershipPlusRepoBase).CreateShortMessageTypeRepo();
 				
 				// The loaded collection is cleared on a ShortMessageType entity and no child
 				// entity is handed down (null below). The nested filter therefore works only
@@ -272,7 +272,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				SetRefInfo orisri = joins.CurrentRef;
 				joins.CurrentRef = sri;
 				
-				sri.SetRef = populm;
+				sri.SetRef = shortMessageTypeRepo;
 				
 				
 					// The child's column names are prefixed with the join path, with parts joined
