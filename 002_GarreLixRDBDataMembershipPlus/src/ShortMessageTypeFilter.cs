@@ -269,7 +269,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				// CurrentRef is saved and set to this join so the child's columns resolve under
 				// it. It is restored after the child is done, even though it is not restored if
 				// ToSql throws.
-				SetRefInfo orisri = joins.CurrentRef;
+				SetRefInfo savedRef = joins.CurrentRef;
 				joins.CurrentRef = sri;
 				
 				sri.SetRef = shortMessageTypeRepo;
@@ -285,7 +285,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				_ShortMessage.ToSql(cntx, rspecs, sqlexpr, joins, null, translatestr, out childexpr);
 				expr = translatestr ? string.Format(Resources.StringResources.MemberAccessFmt, LexicContext.TranslateResource("ShortMessage"), childexpr) : "";
 				
-				joins.CurrentRef = orisri;
+				joins.CurrentRef = savedRef;
 				
 				} else 
 				base.SqlChainTrans(cntx, rspecs, sqlexpr, joins, entity, translatestr, out expr);
