@@ -823,11 +823,11 @@ namespace GarreLix.RDB.Data.MembershipPlus {
                     // operator can appear. Entries must have at least two elements here.
                     for( int i = 0; i < 2; i++ ) // 1 or 2
                         if( oldastf.Entries[i].Token_ == oldastf.Uop.Token_ ) {
-                            var uopue = oldastf.Entries[i];
-                            newastf._entries.Add( uopue );
-                            oldastf._entries.Remove( uopue );
+                            var uopEntry = oldastf.Entries[i];
+                            newastf._entries.Add( uopEntry );
+                            oldastf._entries.Remove( uopEntry );
                             newastf._entries.Sort();
-                            uopue.ExprNode = newastf;
+                            uopEntry.ExprNode = newastf;
                         }
                     oldastf.Uop = null;
                 }
