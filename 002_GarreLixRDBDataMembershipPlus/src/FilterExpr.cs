@@ -1222,26 +1222,26 @@ namespace GarreLix.RDB.Data.MembershipPlus {
             var final = default( string );
             // A separate buffer lets the whole clause be wrapped in "Not ( ... )" or "( ... )"
             // before it is appended to the caller's buffer.
-            var sej = new SqlQueryExpr();
-            sej.CurrentPath = sqlexpr.CurrentPath;
-            sej.PathAppended = sqlexpr.PathAppended;
-            SqlChainTrans( cntx, rspecs, sej, joins, entity, translatestr, out final );
+            var clauseSql = new SqlQueryExpr();
+            clauseSql.CurrentPath = sqlexpr.CurrentPath;
+            clauseSql.PathAppended = sqlexpr.PathAppended;
+            SqlChainTrans( cntx, rspecs, clauseSql, joins, entity, translatestr, out final );
             // Path state is cleared after the First predicate so the following predicates do not
             // reuse the first one's path.
-            sej.CurrentPath = "";
-            sej.PathAppended = false;
+            clauseSql.CurrentPath = "";
+            clauseSql.PathAppended = false;
             // When translatestr is false, no readable text is built and expr stays empty.
             expr = (translatestr ? final : "");
             if( _followbys != null && _followbys.Count > 0 ) {
                 for( int i = 0; i < _followbys.Count; i++ ) {
                     if( _followbys[i].BoolOperator.OP == "||" ) {
-                        sej.FilterExpr.Append( " Or " );
-                        _followbys[i].Expr.ToSql( cntx, rspecs, sej, joins, entity, out final );
+                        clauseSql.FilterExpr.Append( " Or " );
+                        _followbys[i].Expr.ToSql( cntx, rspecs, clauseSql, joins, entity, out final );
                         if( translatestr )
                             expr = string.Format( StringResources.OrFmt, expr, final );
                     } else {
-                        sej.FilterExpr.Append( " And " );
-                        _followbys[i].Expr.ToSql( cntx, rspecs, sej, joins, entity, out final );
+                        clauseSql.FilterExpr.Append( " And " );
+                        _followbys[i].Expr.ToSql( cntx, rspecs, clauseSql, joins, entity, out final );
                         if( translatestr )
                             expr = string.Format( StringResources.AndFmt, expr, final );
                     }
@@ -1251,8 +1251,8 @@ namespace GarreLix.RDB.Data.MembershipPlus {
             // SQL brackets are added whenever the node is negated or a group. Positive groups get
             // plain "( ... )".
             if( !Positive || IsGroup ) {
-                sej.FilterExpr.Insert( 0, ( Positive ? "" : "Not " ) + "( " );
-                sej.FilterExpr.Append( " )" );
+                clauseSql.FilterExpr.Insert( 0, ( Positive ? "" : "Not " ) + "( " );
+                clauseSql.FilterExpr.Append( " )" );
                 if( translatestr ) {
                     if( Positive )
                         expr = string.Format( braceop.Format, expr );
@@ -1262,7 +1262,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
                         expr = string.Format( nop.Format, string.Format( braceop.Format, expr ) );
                 }
             } 
-            sqlexpr.FilterExpr.Append( sej.FilterExpr + "" );
+            sqlexpr.FilterExpr.Append( clauseSql.FilterExpr + "" );
         }
 
         public virtual void SqlChainTrans(CallContext cntx, IRepoSpecs rspecs, SqlQueryExpr sqlexpr, SetRefTree joins, object entity, bool translatestr, out string expr) {
