@@ -895,7 +895,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
             var temp = default( FilterExpr );
             var newt = default( FilterExpr );
             var context = default( int );
-            var hishost = false;
+            var wasHost = false;
             var keeper = default( TextToken );
             if( !IsHost ) {
                 Parent_ = Context;
@@ -903,7 +903,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 				_context = null;
                 newt = this;
                 context = _contextId;
-                hishost = false;
+                wasHost = false;
             } else {
                 temp = Parent_ as FilterExpr;
 				newt = CreateNew() as FilterExpr;
@@ -933,7 +933,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 					Uop = null;
                 }
                 newt._entries.Sort();
-                hishost = true;
+                wasHost = true;
             }
             newt.IsGroup = true;
             newt.IsHost = true;
@@ -953,7 +953,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
             LexicContext.SkipSpace( pos, InStr, Tokens, ref offset );
             // The join entry plus the optional "!" are moved to the new group, and the chain is
             // relinked in the order join, then "!", then "(".
-            if( hishost ) { // here we have replaced context "(" with _first "("
+            if( wasHost ) { // here we have replaced context "(" with _first "("
                 if( keeper == null )
                     newt.SetToken( Entries[0], newt, -1, tk );
                 else {
@@ -967,7 +967,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
                 _contextId = -1;
             }
             SetToken( tk, newt, ( int )StateType.First, NextToken );
-            if( !hishost )
+            if( !wasHost )
                 _contextId = -1;
             var entryShift_ = 0;
             if( temp.Entries.Count > 0 ) {
