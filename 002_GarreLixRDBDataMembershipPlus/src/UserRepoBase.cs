@@ -254,12 +254,12 @@ namespace GarreLix.RDB.Data.MembershipPlus
         public static TokenOptions NextSorters(List<QToken> sorters)
         {
             SortToken cheaded;
-            SortToken cachor;
+            SortToken lead;
             Boolean dirs;
 
             // When the sorter text is not valid, this call throws instead of offering suggestions,
             // so callers have to pass a prefix that parses.
-            cheaded = UserRepoBase._buildSorter(sorters, out dirs, out cachor);
+            cheaded = UserRepoBase._buildSorter(sorters, out dirs, out lead);
 
             Boolean entity = false;
             IEnumerable<SortToken> jx;
@@ -304,11 +304,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     fs.Options.Add(m);
                 }
 
-                // cachor is non-null only when at least one field has been parsed, so an empty
+                // lead is non-null only when at least one field has been parsed, so an empty
                 // query can never be closed.
-                if (cachor != null)
+                if (lead != null)
                 {
-                    fs.CurrentExpr = cachor.SortExprCode;
+                    fs.CurrentExpr = lead.SortExprCode;
                     fs.CanBeClosed = true;
                 }
             }
