@@ -678,8 +678,8 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 								// context is present, so that the child can read the values of its
 								// fields.
 								if(cntx != null && it.Application_Ref == null){
-									UserDetailRepoBase thez = (cntx.CurrentDBContext as MembershipPlusRepoBase).CreateUserDetailRepo();
-									it.Application_Ref = thez.LoadUpperApplication_Ref(cntx, it);
+									UserDetailRepoBase repo = (cntx.CurrentDBContext as MembershipPlusRepoBase).CreateUserDetailRepo();
+									it.Application_Ref = repo.LoadUpperApplication_Ref(cntx, it);
 								}
 								string otstr;
 								if(Prefix){
@@ -700,8 +700,8 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 								Node.CurrThenBy.Provider.Path = Path + "UserRef.";
 								it = lastItem;
 								if(cntx != null && it.UserRef == null){
-									UserDetailRepoBase thez = (cntx.CurrentDBContext as MembershipPlusRepoBase).CreateUserDetailRepo();
-									it.UserRef = thez.LoadUpperUserRef(cntx, it);
+									UserDetailRepoBase repo = (cntx.CurrentDBContext as MembershipPlusRepoBase).CreateUserDetailRepo();
+									it.UserRef = repo.LoadUpperUserRef(cntx, it);
 								}
 								
 								if(Prefix){
