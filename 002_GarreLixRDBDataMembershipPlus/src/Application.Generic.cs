@@ -471,14 +471,14 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 if (!SeqFilters.TryGetValue(lastItemId, out al) || (al[2] as System.Linq.Expressions.ParameterExpression) != d)
                 {
                     IExpressionNode seqExpr = CreateParser();
-                    IExpressionNode iren1 = ParseBlock(seqExpr, seqFilter);
-                    if (iren1 != null && seqExpr == iren1)
+                    IExpressionNode parsed = ParseBlock(seqExpr, seqFilter);
+                    if (parsed != null && seqExpr == parsed)
                     {
                         // The last item is put into the tree as a constant, so its field values
                         // are fixed when the predicate is built.
                         System.Linq.Expressions.ConstantExpression lambda_item_con = System.Linq.Expressions.Expression.Constant(lastItem);
                         string outstr;
-                        System.Linq.Expressions.Expression expr = iren1.Output(d, lambda_item_con, false, out outstr);
+                        System.Linq.Expressions.Expression expr = parsed.Output(d, lambda_item_con, false, out outstr);
                         pred = System.Linq.Expressions.Expression.Lambda<Func<Application_, bool>>(expr, d);
                         pred0 = pred.Compile();
                         // The entry is replaced in place when the key exists but the parameter
