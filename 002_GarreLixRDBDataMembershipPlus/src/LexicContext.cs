@@ -72,14 +72,14 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
             foreach (CultureInfo cc in cs)
             {
-                string cs1l = cc.Name.ToLower();
+                string cultureName = cc.Name.ToLower();
                 CultureInfo fcc = null;
 
-                if (cs1l == "zh" || cs1l == "zh-chs" || cs1l == "zh-hans" || cs1l == "zh-cn")
+                if (cultureName == "zh" || cultureName == "zh-chs" || cultureName == "zh-hans" || cultureName == "zh-cn")
                     fcc = new CultureInfo("zh-CHS");
-                else if (cs1l == "zh-cht" || cs1l == "zh-hant" || cs1l == "zh-tw" || cs1l == "zh-hk" || cs1l == "zh-sg" || cs1l == "zh-mo")
+                else if (cultureName == "zh-cht" || cultureName == "zh-hant" || cultureName == "zh-tw" || cultureName == "zh-hk" || cultureName == "zh-sg" || cultureName == "zh-mo")
                     fcc = new CultureInfo("zh-CHT");
-                else if (cs1l.StartsWith("zh-"))
+                else if (cultureName.StartsWith("zh-"))
                     fcc = new CultureInfo("zh-CHS");
                 else fcc = cc;
 
