@@ -285,25 +285,25 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
         public static bool IsCompositeValue(string valstr, bool keepspace,out string[] vals, out string[] ops)
         {
-            var oamp = valstr.IndexOfAny("|&".ToCharArray());
-            if (!(oamp == -1))
+            var opIndex = valstr.IndexOfAny("|&".ToCharArray());
+            if (!(opIndex == -1))
             {
                 List<string> lops = new List<string>();
                 List<string> lvals = new List<string>();
-                while (!(oamp == -1))
+                while (!(opIndex == -1))
                 {
-                    string val = valstr.Substring(0, oamp).Trim();
-                    string op = valstr.Substring(oamp,1);
+                    string val = valstr.Substring(0, opIndex).Trim();
+                    string op = valstr.Substring(opIndex,1);
                     op += op;
 
                     lops.Add(op);
                     lvals.Add(val);
-                    if (oamp < valstr.Length - 1)
+                    if (opIndex < valstr.Length - 1)
                     {
-                        valstr = valstr.Substring(oamp+1);
+                        valstr = valstr.Substring(opIndex+1);
                         if(!keepspace)
                             valstr = valstr.Trim();
-                        oamp = valstr.IndexOfAny("|&".ToCharArray());                        
+                        opIndex = valstr.IndexOfAny("|&".ToCharArray());                        
                     }
                     else
                     {
