@@ -168,7 +168,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				var Direct = Asc.HasValue ? Asc.Value : this.Ascending;
 				// The key type is DateTime?, so the property must be exactly that type; with
 				// another type the "as" cast yields null and Compile throws.
-				Expression<Func<T, DateTime?>> ExEx;
+				Expression<Func<T, DateTime?>> keySelector;
 
 				// A parameter left by an earlier Append on the provider is reused, so the lambda
 				// binds to the same parameter as any accessor built on it.
@@ -178,15 +178,15 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				switch (Provider.Accessor == null)
 				{
 					case true:
-						ExEx = Expression.Lambda(Expression.PropertyOrField(a, "LastActivityDate"), a) as Expression<Func<T, DateTime?>>;
+						keySelector = Expression.Lambda(Expression.PropertyOrField(a, "LastActivityDate"), a) as Expression<Func<T, DateTime?>>;
 						break;
 					default:
-						ExEx = Expression.Lambda(Expression.PropertyOrField(Provider.Accessor, "LastActivityDate"), a) as Expression<Func<T, DateTime?>>;
+						keySelector = Expression.Lambda(Expression.PropertyOrField(Provider.Accessor, "LastActivityDate"), a) as Expression<Func<T, DateTime?>>;
 						break;
 				}
 				// The compiled delegate serves in-memory sequences; queryable sources get the
 				// expression tree so the provider can translate it.
-				var fx = ExEx.Compile();
+				var fx = keySelector.Compile();
 				// An already ordered source gets ThenBy so earlier keys stay primary; a fresh
 				// source gets OrderBy, which would otherwise replace them.
 				if (Enum is IOrderedQueryable<T>)
@@ -194,10 +194,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					switch (Direct)
 					{
 						case true:
-							Enum = (Enum as IOrderedQueryable<T>).ThenBy(ExEx);
+							Enum = (Enum as IOrderedQueryable<T>).ThenBy(keySelector);
 							break;
 						default:
-							Enum = (Enum as IOrderedQueryable<T>).ThenByDescending(ExEx);
+							Enum = (Enum as IOrderedQueryable<T>).ThenByDescending(keySelector);
 							break;
 					}//switch				
 				}//if
@@ -206,10 +206,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					switch (Direct)
 					{
 						case true:
-							Enum = (Enum as IQueryable<T>).OrderBy(ExEx);
+							Enum = (Enum as IQueryable<T>).OrderBy(keySelector);
 							break;
 						default:
-							Enum = (Enum as IQueryable<T>).OrderByDescending(ExEx);
+							Enum = (Enum as IQueryable<T>).OrderByDescending(keySelector);
 							break;
 					}//switch
 				}//if-else
@@ -251,17 +251,17 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				// Stores p on the provider, so later Append calls without an explicit parameter
 				// reuse it.
 				Provider.p = p;
-				var ExEx = Expression.Lambda(Expression.PropertyOrField(cac, "LastActivityDate"), p) as Expression<Func<T, DateTime?>>;
-				var fx = ExEx.Compile();
+				var keySelector = Expression.Lambda(Expression.PropertyOrField(cac, "LastActivityDate"), p) as Expression<Func<T, DateTime?>>;
+				var fx = keySelector.Compile();
 				if (Enum is IOrderedQueryable<T>)
 				{
 					switch (Direct)
 					{
 						case true:
-							Enum = (Enum as IOrderedQueryable<T>).ThenBy(ExEx);
+							Enum = (Enum as IOrderedQueryable<T>).ThenBy(keySelector);
 							break;
 						default:
-							Enum = (Enum as IOrderedQueryable<T>).ThenByDescending(ExEx);
+							Enum = (Enum as IOrderedQueryable<T>).ThenByDescending(keySelector);
 							break;
 					}//switch				
 				}//if
@@ -270,10 +270,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					switch (Direct)
 					{
 						case true:
-							Enum = (Enum as IQueryable<T>).OrderBy(ExEx);
+							Enum = (Enum as IQueryable<T>).OrderBy(keySelector);
 							break;
 						default:
-							Enum = (Enum as IQueryable<T>).OrderByDescending(ExEx);
+							Enum = (Enum as IQueryable<T>).OrderByDescending(keySelector);
 							break;
 					}//switch
 				}//if-else
@@ -418,19 +418,19 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				var Direct = Asc.HasValue ? Asc.Value : this.Ascending;
 				// The key is DateTime?; if the property type differs, the cast yields null and
 				// Compile throws.
-				Expression<Func<T, DateTime?>> ExEx;
+				Expression<Func<T, DateTime?>> keySelector;
 
 				var a = Provider.p ?? Expression.Parameter(typeof(T), "d");
 				switch (Provider.Accessor == null)
 				{
 					case true:
-						ExEx = Expression.Lambda(Expression.PropertyOrField(a, "LastStatusChange"), a) as Expression<Func<T, DateTime?>>;
+						keySelector = Expression.Lambda(Expression.PropertyOrField(a, "LastStatusChange"), a) as Expression<Func<T, DateTime?>>;
 						break;
 					default:
-						ExEx = Expression.Lambda(Expression.PropertyOrField(Provider.Accessor, "LastStatusChange"), a) as Expression<Func<T, DateTime?>>;
+						keySelector = Expression.Lambda(Expression.PropertyOrField(Provider.Accessor, "LastStatusChange"), a) as Expression<Func<T, DateTime?>>;
 						break;
 				}
-				var fx = ExEx.Compile();
+				var fx = keySelector.Compile();
 				// Existing ordering is extended rather than replaced, so this key only breaks ties
 				// left by earlier keys.
 				if (Enum is IOrderedQueryable<T>)
@@ -438,10 +438,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					switch (Direct)
 					{
 						case true:
-							Enum = (Enum as IOrderedQueryable<T>).ThenBy(ExEx);
+							Enum = (Enum as IOrderedQueryable<T>).ThenBy(keySelector);
 							break;
 						default:
-							Enum = (Enum as IOrderedQueryable<T>).ThenByDescending(ExEx);
+							Enum = (Enum as IOrderedQueryable<T>).ThenByDescending(keySelector);
 							break;
 					}//switch				
 				}//if
@@ -450,10 +450,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					switch (Direct)
 					{
 						case true:
-							Enum = (Enum as IQueryable<T>).OrderBy(ExEx);
+							Enum = (Enum as IQueryable<T>).OrderBy(keySelector);
 							break;
 						default:
-							Enum = (Enum as IQueryable<T>).OrderByDescending(ExEx);
+							Enum = (Enum as IQueryable<T>).OrderByDescending(keySelector);
 							break;
 					}//switch
 				}//if-else
@@ -490,17 +490,17 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				bool Direct = Asc.HasValue ? Asc.Value : this.Ascending;
 				// The parameter is kept on the provider for later Append calls on this chain.
 				Provider.p = p;
-				var ExEx = Expression.Lambda(Expression.PropertyOrField(cac, "LastStatusChange"), p) as Expression<Func<T, DateTime?>>;
-				var fx = ExEx.Compile();
+				var keySelector = Expression.Lambda(Expression.PropertyOrField(cac, "LastStatusChange"), p) as Expression<Func<T, DateTime?>>;
+				var fx = keySelector.Compile();
 				if (Enum is IOrderedQueryable<T>)
 				{
 					switch (Direct)
 					{
 						case true:
-							Enum = (Enum as IOrderedQueryable<T>).ThenBy(ExEx);
+							Enum = (Enum as IOrderedQueryable<T>).ThenBy(keySelector);
 							break;
 						default:
-							Enum = (Enum as IOrderedQueryable<T>).ThenByDescending(ExEx);
+							Enum = (Enum as IOrderedQueryable<T>).ThenByDescending(keySelector);
 							break;
 					}//switch				
 				}//if
@@ -509,10 +509,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					switch (Direct)
 					{
 						case true:
-							Enum = (Enum as IQueryable<T>).OrderBy(ExEx);
+							Enum = (Enum as IQueryable<T>).OrderBy(keySelector);
 							break;
 						default:
-							Enum = (Enum as IQueryable<T>).OrderByDescending(ExEx);
+							Enum = (Enum as IQueryable<T>).OrderByDescending(keySelector);
 							break;
 					}//switch
 				}//if-else
@@ -653,28 +653,28 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				var Direct = Asc.HasValue ? Asc.Value : this.Ascending;
 				// A string key, so in-memory ordering uses the default string comparer, while
 				// queryable ordering uses the database collation; the two can order differently.
-				Expression<Func<T, string>> ExEx;
+				Expression<Func<T, string>> keySelector;
 
 				var a = Provider.p ?? Expression.Parameter(typeof(T), "d");
 				switch (Provider.Accessor == null)
 				{
 					case true:
-						ExEx = Expression.Lambda(Expression.PropertyOrField(a, "MemberStatus"), a) as Expression<Func<T, string>>;
+						keySelector = Expression.Lambda(Expression.PropertyOrField(a, "MemberStatus"), a) as Expression<Func<T, string>>;
 						break;
 					default:
-						ExEx = Expression.Lambda(Expression.PropertyOrField(Provider.Accessor, "MemberStatus"), a) as Expression<Func<T, string>>;
+						keySelector = Expression.Lambda(Expression.PropertyOrField(Provider.Accessor, "MemberStatus"), a) as Expression<Func<T, string>>;
 						break;
 				}
-				var fx = ExEx.Compile();
+				var fx = keySelector.Compile();
 				if (Enum is IOrderedQueryable<T>)
 				{
 					switch (Direct)
 					{
 						case true:
-							Enum = (Enum as IOrderedQueryable<T>).ThenBy(ExEx);
+							Enum = (Enum as IOrderedQueryable<T>).ThenBy(keySelector);
 							break;
 						default:
-							Enum = (Enum as IOrderedQueryable<T>).ThenByDescending(ExEx);
+							Enum = (Enum as IOrderedQueryable<T>).ThenByDescending(keySelector);
 							break;
 					}//switch				
 				}//if
@@ -683,10 +683,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					switch (Direct)
 					{
 						case true:
-							Enum = (Enum as IQueryable<T>).OrderBy(ExEx);
+							Enum = (Enum as IQueryable<T>).OrderBy(keySelector);
 							break;
 						default:
-							Enum = (Enum as IQueryable<T>).OrderByDescending(ExEx);
+							Enum = (Enum as IQueryable<T>).OrderByDescending(keySelector);
 							break;
 					}//switch
 				}//if-else
@@ -722,17 +722,17 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				next = this;
 				bool Direct = Asc.HasValue ? Asc.Value : this.Ascending;
 				Provider.p = p;
-				var ExEx = Expression.Lambda(Expression.PropertyOrField(cac, "MemberStatus"), p) as Expression<Func<T, string>>;
-				var fx = ExEx.Compile();
+				var keySelector = Expression.Lambda(Expression.PropertyOrField(cac, "MemberStatus"), p) as Expression<Func<T, string>>;
+				var fx = keySelector.Compile();
 				if (Enum is IOrderedQueryable<T>)
 				{
 					switch (Direct)
 					{
 						case true:
-							Enum = (Enum as IOrderedQueryable<T>).ThenBy(ExEx);
+							Enum = (Enum as IOrderedQueryable<T>).ThenBy(keySelector);
 							break;
 						default:
-							Enum = (Enum as IOrderedQueryable<T>).ThenByDescending(ExEx);
+							Enum = (Enum as IOrderedQueryable<T>).ThenByDescending(keySelector);
 							break;
 					}//switch				
 				}//if
@@ -741,10 +741,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					switch (Direct)
 					{
 						case true:
-							Enum = (Enum as IQueryable<T>).OrderBy(ExEx);
+							Enum = (Enum as IQueryable<T>).OrderBy(keySelector);
 							break;
 						default:
-							Enum = (Enum as IQueryable<T>).OrderByDescending(ExEx);
+							Enum = (Enum as IQueryable<T>).OrderByDescending(keySelector);
 							break;
 					}//switch
 				}//if-else
