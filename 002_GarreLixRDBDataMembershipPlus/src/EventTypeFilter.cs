@@ -121,9 +121,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				// The nested filter is built against its own parameter "x" and wrapped into a
 				// predicate, giving "EventCalendarEnum.Any(x => ...)": true when at least one
 				// related calendar matches, false for an empty collection.
-				ParameterExpression Lpe = Expression.Parameter(typeof(EventCalendar), "x");
-				Expression BDX = _EventCalendar.Output(Lpe, null, translatestr, out substr);
-				LambdaExpression LF = Expression.Lambda<Func<EventCalendar, bool>>(BDX,Lpe);
+				ParameterExpression param = Expression.Parameter(typeof(EventCalendar), "x");
+				Expression body = _EventCalendar.Output(param, null, translatestr, out substr);
+				LambdaExpression LF = Expression.Lambda<Func<EventCalendar, bool>>(body,param);
 				// When a second path is supplied, Any is applied to it rather than to the
 				// collection reached from d.
 				Expression iteratorpath = p == null ? pathpoint : p;
