@@ -38,72 +38,72 @@ namespace GarreLix.RDB.Data.MembershipPlus
             _options = new List<PredicateMap>();
             EntityType = typeof(UserAssociation);
             PredicateMap pm = null;
-            UnitPredicateBase pab = null;
+            UnitPredicateBase predicate = null;
 
-            pab = new StringPredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(String), "FromUserID", "FromUserID", false, false);
-            ((StringPredicate)pab).xType_ = "GUID";
-            ((StringPredicate)pab).dbType_ = "UniqueIdentifier NOT NULL";
-            pab.Parent_ = this;
-            pm = new PredicateMap("dbo", "UserAssociations", "FromUserID", "FromUserID", pab);
+            predicate = new StringPredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(String), "FromUserID", "FromUserID", false, false);
+            ((StringPredicate)predicate).xType_ = "GUID";
+            ((StringPredicate)predicate).dbType_ = "UniqueIdentifier NOT NULL";
+            predicate.Parent_ = this;
+            pm = new PredicateMap("dbo", "UserAssociations", "FromUserID", "FromUserID", predicate);
             _options.Add(pm);
 
-            pab = new StringPredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(String), "ToUserID", "ToUserID", false, false);
-            ((StringPredicate)pab).xType_ = "GUID";
-            ((StringPredicate)pab).dbType_ = "UniqueIdentifier NOT NULL";
-            pab.Parent_ = this;
-            pm = new PredicateMap("dbo", "UserAssociations", "ToUserID", "ToUserID", pab);
+            predicate = new StringPredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(String), "ToUserID", "ToUserID", false, false);
+            ((StringPredicate)predicate).xType_ = "GUID";
+            ((StringPredicate)predicate).dbType_ = "UniqueIdentifier NOT NULL";
+            predicate.Parent_ = this;
+            pm = new PredicateMap("dbo", "UserAssociations", "ToUserID", "ToUserID", predicate);
             _options.Add(pm);
 
             // TypeID is not nullable, so its parser uses Int32.Parse and throws on text that is
             // not a whole number. The nullable counts below use TryParse and give null instead.
-            pab = new NumericPredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(Int32), "TypeID", "TypeID", false, false,
+            predicate = new NumericPredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(Int32), "TypeID", "TypeID", false, false,
                 (v) => Int32.Parse(v)
                 );
-            pab.Parent_ = this;
-            pm = new PredicateMap("dbo", "UserAssociations", "TypeID", "TypeID", pab);
+            predicate.Parent_ = this;
+            pm = new PredicateMap("dbo", "UserAssociations", "TypeID", "TypeID", predicate);
             _options.Add(pm);
 
-            pab = new DateTimePredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(DateTime), "CreateDate", "CreateDate", false, false, DateTimeKind.Utc);
-            pab.Parent_ = this;
-            pm = new PredicateMap("dbo", "UserAssociations", "CreateDate", "CreateDate", pab);
+            predicate = new DateTimePredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(DateTime), "CreateDate", "CreateDate", false, false, DateTimeKind.Utc);
+            predicate.Parent_ = this;
+            pm = new PredicateMap("dbo", "UserAssociations", "CreateDate", "CreateDate", predicate);
             _options.Add(pm);
 
-            pab = new NumericPredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(Nullable<Int32>), "AssocCount", "AssocCount", true, true,
+            predicate = new NumericPredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(Nullable<Int32>), "AssocCount", "AssocCount", true, true,
                 (v) => { Int32 i; if (Int32.TryParse(v, out i)) return i; return null; }
                 );
-            pab.Parent_ = this;
-            pm = new PredicateMap("dbo", "UserAssociations", "AssocCount", "AssocCount", pab);
+            predicate.Parent_ = this;
+            pm = new PredicateMap("dbo", "UserAssociations", "AssocCount", "AssocCount", predicate);
             _options.Add(pm);
 
-            pab = new StringPredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(String), "AssocMemo", "AssocMemo", true, false);
-            ((StringPredicate)pab).xType_ = "String";
-            ((StringPredicate)pab).dbType_ = "NVarChar";
-            pab.Parent_ = this;
-            pm = new PredicateMap("dbo", "UserAssociations", "AssocMemo", "AssocMemo", pab);
+            predicate = new StringPredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(String), "AssocMemo", "AssocMemo", true, false);
+            ((StringPredicate)predicate).xType_ = "String";
+            ((StringPredicate)predicate).dbType_ = "NVarChar";
+            predicate.Parent_ = this;
+            pm = new PredicateMap("dbo", "UserAssociations", "AssocMemo", "AssocMemo", predicate);
             _options.Add(pm);
 
-            pab = new NumericPredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(Nullable<Int32>), "InteractCount", "InteractCount", true, true,
+            predicate = new NumericPredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(Nullable<Int32>), "InteractCount", "InteractCount", true, true,
                 (v) => { Int32 i; if (Int32.TryParse(v, out i)) return i; return null; }
                 );
-            pab.Parent_ = this;
-            pm = new PredicateMap("dbo", "UserAssociations", "InteractCount", "InteractCount", pab);
+            predicate.Parent_ = this;
+            pm = new PredicateMap("dbo", "UserAssociations", "InteractCount", "InteractCount", predicate);
             _options.Add(pm);
 
-            pab = new DateTimePredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(Nullable<DateTime>), "LastAssoc", "LastAssoc", true, true, DateTimeKind.Utc);
-            pab.Parent_ = this;
-            pm = new PredicateMap("dbo", "UserAssociations", "LastAssoc", "LastAssoc", pab);
+            predicate = new DateTimePredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(Nullable<DateTime>), "LastAssoc", "LastAssoc", true, true, DateTimeKind.Utc);
+            predicate.Parent_ = this;
+            pm = new PredicateMap("dbo", "UserAssociations", "LastAssoc", "LastAssoc", predicate);
             _options.Add(pm);
 
-            pab = new DateTimePredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(Nullable<DateTime>), "LastInteract", "LastInteract", true, true, DateTimeKind.Utc);
-            pab.Parent_ = this;
-            pm = new PredicateMap("dbo", "UserAssociations", "LastInteract", "LastInteract", pab);
+            predicate = new DateTimePredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(Nullable<DateTime>), "LastInteract", "LastInteract", true, true, DateTimeKind.Utc);
+            predicate.Parent_ = this;
+            pm = new PredicateMap("dbo", "UserAssociations", "LastInteract", "LastInteract", predicate);
             _options.Add(pm);
 
-            pab = new NumericPredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(Nullable<Int32>), "Votes", "Votes", true, true,
+            predicate = new NumericPredicate("dbo", "UserAssociations", typeof(UserAssociation), typeof(Nullable<Int32>), "Votes", "Votes", true, true,
                 (v) => { Int32 i; if (Int32.TryParse(v, out i)) return i; return null; }
                 );
-            pab.Parent_ = this;
-            pm = new PredicateMap("dbo", "UserAssociations", "Votes", "Votes", pab);
+            predicate.Parent_ = this;
+            pm = new PredicateMap("dbo", "UserAssociations", "Votes", "Votes", predicate);
             _options.Add(pm);
 
 
