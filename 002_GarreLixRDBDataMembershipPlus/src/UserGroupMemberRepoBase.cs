@@ -188,7 +188,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 lstOptions = curr.ThenBys ;
                 isEntityAccess = curr.IsEntityAccess ;
              }
-           List<QToken> quatocards = new List<QToken>();
            var ret = new TokenOptions() 
            { 
               Hint = "",
