@@ -1,29 +1,8 @@
 using System;
 
 using U2 = System.Collections.Generic;
-using UX = System.Collections.Specialized;
-using UXL = System.Collections.Specialized;
-using UY = System.Configuration;
-using U = System;
-using UU = System.Data;
 using C = System.Linq;
 using CX = System.Linq.Expressions;
-using D = System.Diagnostics;
-using T = System.Threading;
-using R = System.Reflection;
-using UC = System.ComponentModel;
-using UM = System.Collections.Generic;
-using DC = System.Data.Common;
-using S = System.Text;
-using UT = System.Text.RegularExpressions;
-using UZ = System.IO;
-using UZS = System.Runtime.Serialization;
-using US = System.Runtime.Serialization;
-using UD = System.Threading.Tasks;
-using UP = System.Collections.ObjectModel;
-using UF = System.Collections;
-using CI = System.Linq.Expressions;
-using CT = System.Runtime.Serialization;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {
