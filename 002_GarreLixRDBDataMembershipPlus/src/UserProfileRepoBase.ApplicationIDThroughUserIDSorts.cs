@@ -1,8 +1,8 @@
 using System;
 
-using U2 = System.Collections.Generic;
-using C = System.Linq;
-using CX = System.Linq.Expressions;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {
@@ -28,7 +28,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		
 				protected override void loadOptions()
 				{
-					U2.List<SortNode> th = new U2.List<SortNode>(new SortNode[]{
+					List<SortNode> th = new List<SortNode>(new SortNode[]{
 									new IDSort(false, false, false, false),
 									new PropNameSort(false, false, false, false),
 									new LastAccessTimeSort(true, true, false, false),
@@ -138,7 +138,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				/// Applies this key, then recurses into the follow-on the caller picked, if there
 				/// is one. The recursion stops at the first step that reports failure.
 				/// </summary>
-				public override void UpdateQuery<T>(ref U2.IEnumerable<T> Enum, out bool Suc)
+				public override void UpdateQuery<T>(ref IEnumerable<T> Enum, out bool Suc)
 				{
 					SortNode c;
 					Append<T>(ref Enum, out c, out Suc);
@@ -146,7 +146,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						c.CurrThenBy.UpdateQuery<T>(ref Enum, out Suc);
 				}
 				
-				public override void Append<T>(ref U2.IEnumerable<T> Enum, out SortNode next, out bool Suc)
+				public override void Append<T>(ref IEnumerable<T> Enum, out SortNode next, out bool Suc)
 				{
 					Append<T>(ref Enum, null, out next, out Suc);
 				}
@@ -157,15 +157,15 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				/// chain. Provider.Accessor, when set, is the expression the property is read from
 				/// in place of the row itself.
 				/// </summary>
-				public override void Append<T>(ref U2.IEnumerable<T> Enum, bool? Asc, out SortNode next, out bool Suc)
+				public override void Append<T>(ref IEnumerable<T> Enum, bool? Asc, out SortNode next, out bool Suc)
 				{
 					Suc = true;
 					next = this;
 					var Ascending = Asc != null ? (bool)Asc : this.Ascending;
-					CX.Expression<Func<T, string>> eX;
-					CX.ParameterExpression d = (Provider.p == null) ? CX.Expression.Parameter(typeof(T), "d") : (CX.ParameterExpression)Provider.p;
+					Expression<Func<T, string>> eX;
+					ParameterExpression d = (Provider.p == null) ? Expression.Parameter(typeof(T), "d") : (ParameterExpression)Provider.p;
 					Func<T, string> cs;
-					eX = Provider.Accessor == null ? CX.Expression.Lambda(CX.Expression.PropertyOrField(d, "ApplicationID"), d) as CX.Expression<Func<T, string>> : CX.Expression.Lambda(CX.Expression.PropertyOrField(Provider.Accessor, "ApplicationID"), d) as CX.Expression<Func<T, string>>;
+					eX = Provider.Accessor == null ? Expression.Lambda(Expression.PropertyOrField(d, "ApplicationID"), d) as Expression<Func<T, string>> : Expression.Lambda(Expression.PropertyOrField(Provider.Accessor, "ApplicationID"), d) as Expression<Func<T, string>>;
 					// Compiled up front, because the delegate is needed for the IEnumerable
 					// branches while the expression tree is needed for the queryable ones.
 					cs = eX.Compile();
@@ -174,22 +174,22 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					// first makes a later key a ThenBy that refines the earlier order instead of
 					// replacing it. Queryables are tested before enumerables so the sort stays in
 					// the expression tree for the provider to translate.
-					if(Enum is C.IOrderedQueryable<T>)
+					if(Enum is IOrderedQueryable<T>)
 						Enum = Ascending
-						? C.Queryable.ThenBy(Enum as C.IOrderedQueryable<T>, eX)
-						: C.Queryable.ThenByDescending(Enum as C.IOrderedQueryable<T>, eX);
-					else if(Enum is C.IQueryable<T>)
+						? Queryable.ThenBy(Enum as IOrderedQueryable<T>, eX)
+						: Queryable.ThenByDescending(Enum as IOrderedQueryable<T>, eX);
+					else if(Enum is IQueryable<T>)
 						Enum = Ascending
-						? C.Queryable.OrderBy(Enum as C.IQueryable<T>, eX)
-						: C.Queryable.OrderByDescending(Enum as C.IQueryable<T>, eX);
-					else if(Enum is C.IOrderedEnumerable<T>)
+						? Queryable.OrderBy(Enum as IQueryable<T>, eX)
+						: Queryable.OrderByDescending(Enum as IQueryable<T>, eX);
+					else if(Enum is IOrderedEnumerable<T>)
 						Enum = Ascending
-						? C.Enumerable.ThenBy(Enum as C.IOrderedEnumerable<T>, cs)
-						: C.Enumerable.ThenByDescending(Enum as C.IOrderedEnumerable<T>, cs);
+						? Enumerable.ThenBy(Enum as IOrderedEnumerable<T>, cs)
+						: Enumerable.ThenByDescending(Enum as IOrderedEnumerable<T>, cs);
 					else
 						Enum = Ascending
-						? C.Enumerable.OrderBy(Enum, cs)
-						: C.Enumerable.OrderByDescending(Enum, cs);
+						? Enumerable.OrderBy(Enum, cs)
+						: Enumerable.OrderByDescending(Enum, cs);
 				}
 				
 				/// <summary>
@@ -197,7 +197,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				/// expression under p. Storing p in Provider.p lets later nodes in the chain build
 				/// their lambdas on the same parameter.
 				/// </summary>
-				public override void Append<T>(CX.ParameterExpression p, CX.Expression cac, ref U2.IEnumerable<T> Enum, bool? Asc, out SortNode next, out bool Suc)
+				public override void Append<T>(ParameterExpression p, Expression cac, ref IEnumerable<T> Enum, bool? Asc, out SortNode next, out bool Suc)
 				{
 					Suc = true;
 					next = this;
@@ -205,24 +205,24 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					Provider.p = p;
 					// The as-cast gives null if the member type is not string, and the Compile
 					// call on the next line would then throw.
-					var eX = CX.Expression.Lambda(CX.Expression.PropertyOrField(cac, "ApplicationID"), p) as CX.Expression<Func<T, string>>;
+					var eX = Expression.Lambda(Expression.PropertyOrField(cac, "ApplicationID"), p) as Expression<Func<T, string>>;
 					var cs = eX.Compile();
-					if(Enum is C.IOrderedQueryable<T>)
+					if(Enum is IOrderedQueryable<T>)
 						Enum = Ascending
-						? C.Queryable.ThenBy(Enum as C.IOrderedQueryable<T>, eX)
-						: C.Queryable.ThenByDescending(Enum as C.IOrderedQueryable<T>, eX);
-					else if(Enum is C.IQueryable<T>)
+						? Queryable.ThenBy(Enum as IOrderedQueryable<T>, eX)
+						: Queryable.ThenByDescending(Enum as IOrderedQueryable<T>, eX);
+					else if(Enum is IQueryable<T>)
 						Enum = Ascending
-						? C.Queryable.OrderBy(Enum as C.IQueryable<T>, eX)
-						: C.Queryable.OrderByDescending(Enum as C.IQueryable<T>, eX);
-					else if(Enum is C.IOrderedEnumerable<T>)
+						? Queryable.OrderBy(Enum as IQueryable<T>, eX)
+						: Queryable.OrderByDescending(Enum as IQueryable<T>, eX);
+					else if(Enum is IOrderedEnumerable<T>)
 						Enum = Ascending
-						? C.Enumerable.ThenBy(Enum as C.IOrderedEnumerable<T>, cs)
-						: C.Enumerable.ThenByDescending(Enum as C.IOrderedEnumerable<T>, cs);
+						? Enumerable.ThenBy(Enum as IOrderedEnumerable<T>, cs)
+						: Enumerable.ThenByDescending(Enum as IOrderedEnumerable<T>, cs);
 					else
 						Enum = Ascending
-						? C.Enumerable.OrderBy(Enum, cs)
-						: C.Enumerable.OrderByDescending(Enum, cs);
+						? Enumerable.OrderBy(Enum, cs)
+						: Enumerable.OrderByDescending(Enum, cs);
 				}
 				
 				/// <summary>
@@ -244,7 +244,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				/// </summary>
 				protected override void loadOptions()
 				{
-					U2.List<SortNode> th = new U2.List<SortNode>(new SortNode[]{
+					List<SortNode> th = new List<SortNode>(new SortNode[]{
 									new IDSort(false, false, false, false),
 									new PropNameSort(false, false, false, false),
 									new LastAccessTimeSort(true, true, false, false),
@@ -334,7 +334,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					}
 				}
 			
-				public override void UpdateQuery<T>(ref U2.IEnumerable<T> Enum, out bool Suc)
+				public override void UpdateQuery<T>(ref IEnumerable<T> Enum, out bool Suc)
 				{
 					SortNode c;
 					Append<T>(ref Enum, out c, out Suc);
@@ -342,7 +342,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						c.CurrThenBy.UpdateQuery<T>(ref Enum, out Suc);
 				}
 				
-				public override void Append<T>(ref U2.IEnumerable<T> Enum, out SortNode next, out bool Suc)
+				public override void Append<T>(ref IEnumerable<T> Enum, out SortNode next, out bool Suc)
 				{
 					Append<T>(ref Enum, null, out next, out Suc);
 				}
@@ -351,59 +351,59 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				/// The key type is int here. The expression must cast to Func&lt;T,int&gt;, so the
 				/// TypeID member has to be an int, not a nullable int.
 				/// </summary>
-				public override void Append<T>(ref U2.IEnumerable<T> Enum, bool? Asc, out SortNode next, out bool Suc)
+				public override void Append<T>(ref IEnumerable<T> Enum, bool? Asc, out SortNode next, out bool Suc)
 				{
 					Suc = true;
 					next = this;
 					var Ascending = Asc != null ? (bool)Asc : this.Ascending;
-					CX.Expression<Func<T, int>> eX;
-					CX.ParameterExpression d = (Provider.p == null) ? CX.Expression.Parameter(typeof(T), "d") : (CX.ParameterExpression)Provider.p;
+					Expression<Func<T, int>> eX;
+					ParameterExpression d = (Provider.p == null) ? Expression.Parameter(typeof(T), "d") : (ParameterExpression)Provider.p;
 					Func<T, int> cs;
-					eX = Provider.Accessor == null ? CX.Expression.Lambda(CX.Expression.PropertyOrField(d, "TypeID"), d) as CX.Expression<Func<T, int>> : CX.Expression.Lambda(CX.Expression.PropertyOrField(Provider.Accessor, "TypeID"), d) as CX.Expression<Func<T, int>>;
+					eX = Provider.Accessor == null ? Expression.Lambda(Expression.PropertyOrField(d, "TypeID"), d) as Expression<Func<T, int>> : Expression.Lambda(Expression.PropertyOrField(Provider.Accessor, "TypeID"), d) as Expression<Func<T, int>>;
 					cs = eX.Compile();
-					if(Enum is C.IOrderedQueryable<T>)
+					if(Enum is IOrderedQueryable<T>)
 						Enum = Ascending
-						? C.Queryable.ThenBy(Enum as C.IOrderedQueryable<T>, eX)
-						: C.Queryable.ThenByDescending(Enum as C.IOrderedQueryable<T>, eX);
-					else if(Enum is C.IQueryable<T>)
+						? Queryable.ThenBy(Enum as IOrderedQueryable<T>, eX)
+						: Queryable.ThenByDescending(Enum as IOrderedQueryable<T>, eX);
+					else if(Enum is IQueryable<T>)
 						Enum = Ascending
-						? C.Queryable.OrderBy(Enum as C.IQueryable<T>, eX)
-						: C.Queryable.OrderByDescending(Enum as C.IQueryable<T>, eX);
-					else if(Enum is C.IOrderedEnumerable<T>)
+						? Queryable.OrderBy(Enum as IQueryable<T>, eX)
+						: Queryable.OrderByDescending(Enum as IQueryable<T>, eX);
+					else if(Enum is IOrderedEnumerable<T>)
 						Enum = Ascending
-						? C.Enumerable.ThenBy(Enum as C.IOrderedEnumerable<T>, cs)
-						: C.Enumerable.ThenByDescending(Enum as C.IOrderedEnumerable<T>, cs);
+						? Enumerable.ThenBy(Enum as IOrderedEnumerable<T>, cs)
+						: Enumerable.ThenByDescending(Enum as IOrderedEnumerable<T>, cs);
 					else
 						Enum = Ascending
-						? C.Enumerable.OrderBy(Enum, cs)
-						: C.Enumerable.OrderByDescending(Enum, cs);
+						? Enumerable.OrderBy(Enum, cs)
+						: Enumerable.OrderByDescending(Enum, cs);
 				}
 				
-				public override void Append<T>(CX.ParameterExpression p, CX.Expression cac, ref U2.IEnumerable<T> Enum, bool? Asc, out SortNode next, out bool Suc)
+				public override void Append<T>(ParameterExpression p, Expression cac, ref IEnumerable<T> Enum, bool? Asc, out SortNode next, out bool Suc)
 				{
 					Suc = true;
 					next = this;
 					var Ascending = Asc != null ? (bool)Asc : this.Ascending;
 					Provider.p = p;
 					// This cast has the same int requirement as the other Append overload.
-					var eX = CX.Expression.Lambda(CX.Expression.PropertyOrField(cac, "TypeID"), p) as CX.Expression<Func<T, int>>;
+					var eX = Expression.Lambda(Expression.PropertyOrField(cac, "TypeID"), p) as Expression<Func<T, int>>;
 					var cs = eX.Compile();
-					if(Enum is C.IOrderedQueryable<T>)
+					if(Enum is IOrderedQueryable<T>)
 						Enum = Ascending
-						? C.Queryable.ThenBy(Enum as C.IOrderedQueryable<T>, eX)
-						: C.Queryable.ThenByDescending(Enum as C.IOrderedQueryable<T>, eX);
-					else if(Enum is C.IQueryable<T>)
+						? Queryable.ThenBy(Enum as IOrderedQueryable<T>, eX)
+						: Queryable.ThenByDescending(Enum as IOrderedQueryable<T>, eX);
+					else if(Enum is IQueryable<T>)
 						Enum = Ascending
-						? C.Queryable.OrderBy(Enum as C.IQueryable<T>, eX)
-						: C.Queryable.OrderByDescending(Enum as C.IQueryable<T>, eX);
-					else if(Enum is C.IOrderedEnumerable<T>)
+						? Queryable.OrderBy(Enum as IQueryable<T>, eX)
+						: Queryable.OrderByDescending(Enum as IQueryable<T>, eX);
+					else if(Enum is IOrderedEnumerable<T>)
 						Enum = Ascending
-						? C.Enumerable.ThenBy(Enum as C.IOrderedEnumerable<T>, cs)
-						: C.Enumerable.ThenByDescending(Enum as C.IOrderedEnumerable<T>, cs);
+						? Enumerable.ThenBy(Enum as IOrderedEnumerable<T>, cs)
+						: Enumerable.ThenByDescending(Enum as IOrderedEnumerable<T>, cs);
 					else
 						Enum = Ascending
-						? C.Enumerable.OrderBy(Enum, cs)
-						: C.Enumerable.OrderByDescending(Enum, cs);
+						? Enumerable.OrderBy(Enum, cs)
+						: Enumerable.OrderByDescending(Enum, cs);
 				}
 				
 				public override void ToSql(CallContext cntx, IRepoSpecs rspecs, SqlQueryExpr sqlexpr, SetRefTree joins)
@@ -420,7 +420,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				/// </summary>
 				protected override void loadOptions()
 				{
-					U2.List<SortNode> th = new U2.List<SortNode>(new SortNode[]{
+					List<SortNode> th = new List<SortNode>(new SortNode[]{
 									new IDSort(false, false, false, false),
 									new PropNameSort(false, false, false, false),
 									new LastAccessTimeSort(true, true, false, false),
@@ -510,7 +510,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					}
 				}
 			
-				public override void UpdateQuery<T>(ref U2.IEnumerable<T> Enum, out bool Suc)
+				public override void UpdateQuery<T>(ref IEnumerable<T> Enum, out bool Suc)
 				{
 					SortNode c;
 					Append<T>(ref Enum, out c, out Suc);
@@ -518,64 +518,64 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						c.CurrThenBy.UpdateQuery<T>(ref Enum, out Suc);
 				}
 				
-				public override void Append<T>(ref U2.IEnumerable<T> Enum, out SortNode next, out bool Suc)
+				public override void Append<T>(ref IEnumerable<T> Enum, out SortNode next, out bool Suc)
 				{
 					Append<T>(ref Enum, null, out next, out Suc);
 				}
 			
-				public override void Append<T>(ref U2.IEnumerable<T> Enum, bool? Asc, out SortNode next, out bool Suc)
+				public override void Append<T>(ref IEnumerable<T> Enum, bool? Asc, out SortNode next, out bool Suc)
 				{
 					Suc = true;
 					next = this;
 					var Ascending = Asc != null ? (bool)Asc : this.Ascending;
-					CX.Expression<Func<T, string>> eX;
-					CX.ParameterExpression d = (Provider.p == null) ? CX.Expression.Parameter(typeof(T), "d") : (CX.ParameterExpression)Provider.p;
+					Expression<Func<T, string>> eX;
+					ParameterExpression d = (Provider.p == null) ? Expression.Parameter(typeof(T), "d") : (ParameterExpression)Provider.p;
 					Func<T, string> cs;
-					eX = Provider.Accessor == null ? CX.Expression.Lambda(CX.Expression.PropertyOrField(d, "UserID"), d) as CX.Expression<Func<T, string>> : CX.Expression.Lambda(CX.Expression.PropertyOrField(Provider.Accessor, "UserID"), d) as CX.Expression<Func<T, string>>;
+					eX = Provider.Accessor == null ? Expression.Lambda(Expression.PropertyOrField(d, "UserID"), d) as Expression<Func<T, string>> : Expression.Lambda(Expression.PropertyOrField(Provider.Accessor, "UserID"), d) as Expression<Func<T, string>>;
 					cs = eX.Compile();
-					if(Enum is C.IOrderedQueryable<T>)
+					if(Enum is IOrderedQueryable<T>)
 						Enum = Ascending
-						? C.Queryable.ThenBy(Enum as C.IOrderedQueryable<T>, eX)
-						: C.Queryable.ThenByDescending(Enum as C.IOrderedQueryable<T>, eX);
-					else if(Enum is C.IQueryable<T>)
+						? Queryable.ThenBy(Enum as IOrderedQueryable<T>, eX)
+						: Queryable.ThenByDescending(Enum as IOrderedQueryable<T>, eX);
+					else if(Enum is IQueryable<T>)
 						Enum = Ascending
-						? C.Queryable.OrderBy(Enum as C.IQueryable<T>, eX)
-						: C.Queryable.OrderByDescending(Enum as C.IQueryable<T>, eX);
-					else if(Enum is C.IOrderedEnumerable<T>)
+						? Queryable.OrderBy(Enum as IQueryable<T>, eX)
+						: Queryable.OrderByDescending(Enum as IQueryable<T>, eX);
+					else if(Enum is IOrderedEnumerable<T>)
 						Enum = Ascending
-						? C.Enumerable.ThenBy(Enum as C.IOrderedEnumerable<T>, cs)
-						: C.Enumerable.ThenByDescending(Enum as C.IOrderedEnumerable<T>, cs);
+						? Enumerable.ThenBy(Enum as IOrderedEnumerable<T>, cs)
+						: Enumerable.ThenByDescending(Enum as IOrderedEnumerable<T>, cs);
 					else
 						Enum = Ascending
-						? C.Enumerable.OrderBy(Enum, cs)
-						: C.Enumerable.OrderByDescending(Enum, cs);
+						? Enumerable.OrderBy(Enum, cs)
+						: Enumerable.OrderByDescending(Enum, cs);
 				}
 				
-				public override void Append<T>(CX.ParameterExpression p, CX.Expression cac, ref U2.IEnumerable<T> Enum, bool? Asc, out SortNode next, out bool Suc)
+				public override void Append<T>(ParameterExpression p, Expression cac, ref IEnumerable<T> Enum, bool? Asc, out SortNode next, out bool Suc)
 				{
 					Suc = true;
 					next = this;
 					var Ascending = Asc != null ? (bool)Asc : this.Ascending;
 					Provider.p = p;
 					// The as-cast needs UserID to be a string member reachable from cac.
-					var eX = CX.Expression.Lambda(CX.Expression.PropertyOrField(cac, "UserID"), p) as CX.Expression<Func<T, string>>;
+					var eX = Expression.Lambda(Expression.PropertyOrField(cac, "UserID"), p) as Expression<Func<T, string>>;
 					var cs = eX.Compile();
-					if(Enum is C.IOrderedQueryable<T>)
+					if(Enum is IOrderedQueryable<T>)
 						Enum = Ascending
-						? C.Queryable.ThenBy(Enum as C.IOrderedQueryable<T>, eX)
-						: C.Queryable.ThenByDescending(Enum as C.IOrderedQueryable<T>, eX);
-					else if(Enum is C.IQueryable<T>)
+						? Queryable.ThenBy(Enum as IOrderedQueryable<T>, eX)
+						: Queryable.ThenByDescending(Enum as IOrderedQueryable<T>, eX);
+					else if(Enum is IQueryable<T>)
 						Enum = Ascending
-						? C.Queryable.OrderBy(Enum as C.IQueryable<T>, eX)
-						: C.Queryable.OrderByDescending(Enum as C.IQueryable<T>, eX);
-					else if(Enum is C.IOrderedEnumerable<T>)
+						? Queryable.OrderBy(Enum as IQueryable<T>, eX)
+						: Queryable.OrderByDescending(Enum as IQueryable<T>, eX);
+					else if(Enum is IOrderedEnumerable<T>)
 						Enum = Ascending
-						? C.Enumerable.ThenBy(Enum as C.IOrderedEnumerable<T>, cs)
-						: C.Enumerable.ThenByDescending(Enum as C.IOrderedEnumerable<T>, cs);
+						? Enumerable.ThenBy(Enum as IOrderedEnumerable<T>, cs)
+						: Enumerable.ThenByDescending(Enum as IOrderedEnumerable<T>, cs);
 					else
 						Enum = Ascending
-						? C.Enumerable.OrderBy(Enum, cs)
-						: C.Enumerable.OrderByDescending(Enum, cs);
+						? Enumerable.OrderBy(Enum, cs)
+						: Enumerable.OrderByDescending(Enum, cs);
 				}
 				
 				public override void ToSql(CallContext cntx, IRepoSpecs rspecs, SqlQueryExpr sqlexpr, SetRefTree joins)
@@ -592,7 +592,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				/// </summary>
 				protected override void loadOptions()
 				{
-					U2.List<SortNode> th = new U2.List<SortNode>(new SortNode[]{
+					List<SortNode> th = new List<SortNode>(new SortNode[]{
 									new IDSort(false, false, false, false),
 									new PropNameSort(false, false, false, false),
 									new LastAccessTimeSort(true, true, false, false),
