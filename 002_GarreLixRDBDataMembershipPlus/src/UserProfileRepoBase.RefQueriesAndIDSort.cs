@@ -6,7 +6,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Collections;
 using System.Runtime.Caching;
-using Alt = GarreLix.RDB.Data.MembershipPlus;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	public abstract partial class UserProfileRepoBase: IJointSet
