@@ -8,7 +8,7 @@ using GarreLix.RDB.Data.MembershipPlus;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {
-    using Enttity = UserAssociation;
+    using Entity = UserAssociation;
     using Repo = UserAssociationRepoBase;
     public abstract partial class UserAssociationRepoBase : IJointSet
     {
@@ -19,23 +19,23 @@ namespace GarreLix.RDB.Data.MembershipPlus
             /// keys, and finally applies the paging and filter predicates. It returns null with suc
             /// false when any step fails.
             /// </summary>
-            public override IEnumerable<Enttity> GenQuery(CallContext cntx, Enttity lastItem, out Boolean suc)
+            public override IEnumerable<Entity> GenQuery(CallContext cntx, Entity lastItem, out Boolean suc)
             {
-                IEnumerable<Enttity> query;
+                IEnumerable<Entity> query;
                 suc = true;
                 if (Sorter.Ascending)
                 {
                     // Checks for IQueryable first so the ordering is built as an expression tree
                     // and can be translated by the query provider. A plain sequence falls back to
                     // LINQ to Objects.
-                    if (Source is IQueryable<Enttity>)
-                        query = (Source as IQueryable<Enttity>).OrderBy(d => d.Votes);
+                    if (Source is IQueryable<Entity>)
+                        query = (Source as IQueryable<Entity>).OrderBy(d => d.Votes);
                     else query = Source.OrderBy(d => d.Votes);
                 }
                 else
                 {
-                    if (Source is IQueryable<Enttity>)
-                        query = (Source as IQueryable<Enttity>).OrderByDescending(d => d.Votes);
+                    if (Source is IQueryable<Entity>)
+                        query = (Source as IQueryable<Entity>).OrderByDescending(d => d.Votes);
                     else query = Source.OrderByDescending(d => d.Votes);
                 }
                 if (Sorter.CurrThenBy != null)
@@ -80,14 +80,14 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         }
                     }
                 }
-                Expression<Func<Enttity, Boolean>> pred;
-                Func<Enttity, Boolean> pred0 = null;
-                Func<Enttity, Boolean> collpred = null;
+                Expression<Func<Entity, Boolean>> pred;
+                Func<Entity, Boolean> pred0 = null;
+                Func<Entity, Boolean> collpred = null;
                 ParameterExpression exproot;
                 // When a filter already exists, its parameter becomes the root, so the paging
                 // predicates below are built on the same parameter the filter body uses.
                 if (_currFilter != null) exproot = _currFilter.Parameters[0];
-                else exproot = curr_lambda_para != null ? curr_lambda_para : curr_lambda_para = Expression.Parameter(typeof(Enttity), "d");
+                else exproot = curr_lambda_para != null ? curr_lambda_para : curr_lambda_para = Expression.Parameter(typeof(Entity), "d");
                 // Builds the seek predicate that starts the page after lastItem, from the sort
                 // keys. pred is the expression form and pred0 is the compiled delegate form. On
                 // failure the whole query is given up and null is returned.
@@ -101,7 +101,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         // Reuses exproot, the current filter's own parameter, so both bodies refer
                         // to one parameter. Without that, the combined lambda would hold a
                         // parameter that is not in scope.
-                        pred = Expression.Lambda<Func<Enttity, Boolean>>(Expression.AndAlso(pred.Body, _currFilter.Body), exproot);
+                        pred = Expression.Lambda<Func<Entity, Boolean>>(Expression.AndAlso(pred.Body, _currFilter.Body), exproot);
                         // The in-memory twin of the combined expression, so the same filter
                         // applies whether the query stays an IQueryable or runs as LINQ to
                         // Objects. The two must always test the same condition.
@@ -115,8 +115,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 }
                 if (pred != null)
                 {
-                    if (query is IQueryable<Enttity>)
-                        query = (query as IQueryable<Enttity>).Where(pred);
+                    if (query is IQueryable<Entity>)
+                        query = (query as IQueryable<Entity>).Where(pred);
                     else query = query.Where(collpred != null ? collpred : pred0);
                 }
                 return query;
@@ -136,23 +136,23 @@ namespace GarreLix.RDB.Data.MembershipPlus
             /// either are seen by both copies.
             /// </summary>
             public override QueryGenerator CreateCopy() { return new QueryFromUserAssociationTypeRef(_skeys) { p = p, _skeys = _skeys }; }
-            public override IEnumerable<Enttity> GenQuery(CallContext cntx, Enttity lastItem, out Boolean suc)
+            public override IEnumerable<Entity> GenQuery(CallContext cntx, Entity lastItem, out Boolean suc)
             {
-                IEnumerable<Enttity> query;
+                IEnumerable<Entity> query;
                 suc = true;
                 if (Sorter.Ascending)
                 {
                     // The identity Select gives a fresh sequence of the same kind as Source. The
                     // real ordering is added by the node below. Both branches do the same thing
                     // because direction is passed to Append instead.
-                    if (Source is IQueryable<Enttity>)
-                        query = (Source as IQueryable<Enttity>).Select(d => d);
+                    if (Source is IQueryable<Entity>)
+                        query = (Source as IQueryable<Entity>).Select(d => d);
                     else query = Source.Select(d => d);
                 }
                 else
                 {
-                    if (Source is IQueryable<Enttity>)
-                        query = (Source as IQueryable<Enttity>).Select(d => d);
+                    if (Source is IQueryable<Entity>)
+                        query = (Source as IQueryable<Entity>).Select(d => d);
                     else query = Source.Select(d => d);
                 }
                 SortNode currby;
@@ -174,12 +174,12 @@ namespace GarreLix.RDB.Data.MembershipPlus
                             return null;
                     }
                 }
-                Expression<Func<Enttity, Boolean>> pred;
-                Func<Enttity, Boolean> pred0 = null;
-                Func<Enttity, Boolean> collpred = null;
+                Expression<Func<Entity, Boolean>> pred;
+                Func<Entity, Boolean> pred0 = null;
+                Func<Entity, Boolean> collpred = null;
                 ParameterExpression exproot;
                 if (_currFilter != null) exproot = _currFilter.Parameters[0];
-                else exproot = curr_lambda_para != null ? curr_lambda_para : curr_lambda_para = Expression.Parameter(typeof(Enttity), "d");
+                else exproot = curr_lambda_para != null ? curr_lambda_para : curr_lambda_para = Expression.Parameter(typeof(Entity), "d");
                 
                 // Passes the key names as strings, because GenSeqPredicates takes names rather
                 // than tokens. Their order matches the order the keys were appended, which the
@@ -194,7 +194,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 {
                     if (pred != null)
                     {
-                        pred = Expression.Lambda<Func<Enttity, Boolean>>(Expression.AndAlso(pred.Body, _currFilter.Body), exproot);
+                        pred = Expression.Lambda<Func<Entity, Boolean>>(Expression.AndAlso(pred.Body, _currFilter.Body), exproot);
                         collpred = d => pred0(d) && _currFilter0(d);
                     }
                     else
@@ -205,8 +205,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 }
                 if (pred != null)
                 {
-                    if (query is IQueryable<Enttity>)
-                        query = (query as IQueryable<Enttity>).Where(pred);
+                    if (query is IQueryable<Entity>)
+                        query = (query as IQueryable<Entity>).Where(pred);
                     else query = query.Where(collpred != null ? collpred : pred0);
                 }
                 return query;
@@ -221,20 +221,20 @@ namespace GarreLix.RDB.Data.MembershipPlus
             public override string ParentSetTypeID { get { return "UserAssociationSetDS"; } }
             public QueryFromUser_FromUserID(SortToken[] keys) { _skeys = keys; }
             public override QueryGenerator CreateCopy() { return new QueryFromUser_FromUserID(_skeys) { p = p, _skeys = _skeys }; }
-            public override IEnumerable<Enttity> GenQuery(CallContext cntx, Enttity lastItem, out Boolean suc)
+            public override IEnumerable<Entity> GenQuery(CallContext cntx, Entity lastItem, out Boolean suc)
             {
-                IEnumerable<Enttity> query;
+                IEnumerable<Entity> query;
                 suc = true;
                 if (Sorter.Ascending)
                 {
-                    if (Source is IQueryable<Enttity>)
-                        query = (Source as IQueryable<Enttity>).Select(d => d);
+                    if (Source is IQueryable<Entity>)
+                        query = (Source as IQueryable<Entity>).Select(d => d);
                     else query = Source.Select(d => d);
                 }
                 else
                 {
-                    if (Source is IQueryable<Enttity>)
-                        query = (Source as IQueryable<Enttity>).Select(d => d);
+                    if (Source is IQueryable<Entity>)
+                        query = (Source as IQueryable<Entity>).Select(d => d);
                     else query = Source.Select(d => d);
                 }
                 SortNode currby;
@@ -254,12 +254,12 @@ namespace GarreLix.RDB.Data.MembershipPlus
                             return null;
                     }
                 }
-                Expression<Func<Enttity, Boolean>> pred;
-                Func<Enttity, Boolean> pred0 = null;
-                Func<Enttity, Boolean> collpred = null;
+                Expression<Func<Entity, Boolean>> pred;
+                Func<Entity, Boolean> pred0 = null;
+                Func<Entity, Boolean> collpred = null;
                 ParameterExpression exproot;
                 if (_currFilter != null) exproot = _currFilter.Parameters[0];
-                else exproot = curr_lambda_para != null ? curr_lambda_para : curr_lambda_para = Expression.Parameter(typeof(Enttity), "d");
+                else exproot = curr_lambda_para != null ? curr_lambda_para : curr_lambda_para = Expression.Parameter(typeof(Entity), "d");
                 
                 List<string> strl = new List<string>();
                 foreach (var item in _skeys ?? new SortToken[0])
@@ -271,7 +271,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 {
                     if (pred != null)
                     {
-                        pred = Expression.Lambda<Func<Enttity, Boolean>>(Expression.AndAlso(pred.Body, _currFilter.Body), exproot);
+                        pred = Expression.Lambda<Func<Entity, Boolean>>(Expression.AndAlso(pred.Body, _currFilter.Body), exproot);
                         collpred = d => pred0(d) && _currFilter0(d);
                     }
                     else
@@ -282,8 +282,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 }
                 if (pred != null)
                 {
-                    if (query is IQueryable<Enttity>)
-                        query = (query as IQueryable<Enttity>).Where(pred);
+                    if (query is IQueryable<Entity>)
+                        query = (query as IQueryable<Entity>).Where(pred);
                     else query = query.Where(collpred != null ? collpred : pred0);
                 }
                 return query;
@@ -298,20 +298,20 @@ namespace GarreLix.RDB.Data.MembershipPlus
             public override string ParentSetTypeID { get { return "UserAssociationSetDS"; } }
             public QueryFromUser_ToUserID(SortToken[] keys) { _skeys = keys; }
             public override QueryGenerator CreateCopy() { return new QueryFromUser_ToUserID(_skeys) { p = p, _skeys = _skeys }; }
-            public override IEnumerable<Enttity> GenQuery(CallContext cntx, Enttity lastItem, out Boolean suc)
+            public override IEnumerable<Entity> GenQuery(CallContext cntx, Entity lastItem, out Boolean suc)
             {
-                IEnumerable<Enttity> query;
+                IEnumerable<Entity> query;
                 suc = true;
                 if (Sorter.Ascending)
                 {
-                    if (Source is IQueryable<Enttity>)
-                        query = (Source as IQueryable<Enttity>).Select(d => d);
+                    if (Source is IQueryable<Entity>)
+                        query = (Source as IQueryable<Entity>).Select(d => d);
                     else query = Source.Select(d => d);
                 }
                 else
                 {
-                    if (Source is IQueryable<Enttity>)
-                        query = (Source as IQueryable<Enttity>).Select(d => d);
+                    if (Source is IQueryable<Entity>)
+                        query = (Source as IQueryable<Entity>).Select(d => d);
                     else query = Source.Select(d => d);
                 }
                 SortNode currby;
@@ -331,12 +331,12 @@ namespace GarreLix.RDB.Data.MembershipPlus
                             return null;
                     }
                 }
-                Expression<Func<Enttity, Boolean>> pred;
-                Func<Enttity, Boolean> pred0 = null;
-                Func<Enttity, Boolean> collpred = null;
+                Expression<Func<Entity, Boolean>> pred;
+                Func<Entity, Boolean> pred0 = null;
+                Func<Entity, Boolean> collpred = null;
                 ParameterExpression exproot;
                 if (_currFilter != null) exproot = _currFilter.Parameters[0];
-                else exproot = curr_lambda_para != null ? curr_lambda_para : curr_lambda_para = Expression.Parameter(typeof(Enttity), "d");
+                else exproot = curr_lambda_para != null ? curr_lambda_para : curr_lambda_para = Expression.Parameter(typeof(Entity), "d");
                 
                 List<string> strl = new List<string>();
                 foreach (var item in _skeys ?? new SortToken[0])
@@ -348,7 +348,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 {
                     if (pred != null)
                     {
-                        pred = Expression.Lambda<Func<Enttity, Boolean>>(Expression.AndAlso(pred.Body, _currFilter.Body), exproot);
+                        pred = Expression.Lambda<Func<Entity, Boolean>>(Expression.AndAlso(pred.Body, _currFilter.Body), exproot);
                         collpred = d => pred0(d) && _currFilter0(d);
                     }
                     else
@@ -359,8 +359,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 }
                 if (pred != null)
                 {
-                    if (query is IQueryable<Enttity>)
-                        query = (query as IQueryable<Enttity>).Where(pred);
+                    if (query is IQueryable<Entity>)
+                        query = (query as IQueryable<Entity>).Where(pred);
                     else query = query.Where(collpred != null ? collpred : pred0);
                 }
                 return query;
