@@ -9,7 +9,6 @@ using GarreLix.RDB.Data.MembershipPlus;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
     using Entity = UserAssociation;
-    using Repo = UserAssociationRepoBase;
     public abstract partial class UserAssociationRepoBase : IJointSet
     {
         public partial class QueryFromVotes : QueryProvider
