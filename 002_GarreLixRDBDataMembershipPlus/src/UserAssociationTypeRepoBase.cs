@@ -6,13 +6,12 @@ using System.Reflection;
 using System.Collections;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
 
-using M_E = GarreLix.RDB.Data.MembershipPlus.UserAssociationType;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	/// <summary>
 	/// Provides a base class for a strongly typed queryable repository of 
-	/// MembershipPlus's <see cref="M_E"/> aggregate-root entities.
+	/// MembershipPlus's <see cref="UserAssociationType"/> aggregate-root entities.
 	/// </summary>
 	
 	public abstract class UserAssociationTypeRepoBase: IJointSet
@@ -28,33 +27,33 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		#region Repo procedures
 		public abstract bool RepoDoesExist(CallContext cntx);
 
-		public abstract UserAssociationTypeUpdateResult RepoAddOrUpdate(CallContext cntx, M_E entity);   
+		public abstract UserAssociationTypeUpdateResult RepoAddOrUpdate(CallContext cntx, UserAssociationType entity);   
 
-		public abstract void RepoRemove(CallContext cntx, M_E entity);
+		public abstract void RepoRemove(CallContext cntx, UserAssociationType entity);
 
-		public abstract M_E RepoLookupByKey(CallContext cntx, int _ID);
+		public abstract UserAssociationType RepoLookupByKey(CallContext cntx, int _ID);
 
-		public abstract M_E RepoLoadEntityGraphRecurs(CallContext cntx, int _ID, EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets);
+		public abstract UserAssociationType RepoLoadEntityGraphRecurs(CallContext cntx, int _ID, EntitySetType[] excludedSets, EntitySetRelation[] futherDrillSets);
 		
-		public abstract List<M_E> RepoLookupByNature(CallContext cntx, int _ID);
+		public abstract List<UserAssociationType> RepoLookupByNature(CallContext cntx, int _ID);
 
-		public abstract IEnumerable<EventCalendarShareCircle> RepoQueryLowerEventCalendarShareCircles(CallContext cntx, M_E entity, SortToken queryptr);
+		public abstract IEnumerable<EventCalendarShareCircle> RepoQueryLowerEventCalendarShareCircles(CallContext cntx, UserAssociationType entity, SortToken queryptr);
 		
-		public abstract IEnumerable<EventCalendarShareCircle> RepoQueryAllLowerEventCalendarShareCircles(CallContext cntx, M_E entity, SortToken queryptr);
+		public abstract IEnumerable<EventCalendarShareCircle> RepoQueryAllLowerEventCalendarShareCircles(CallContext cntx, UserAssociationType entity, SortToken queryptr);
 		
-		public abstract IEnumerable<UserAssociation> RepoQueryLowerUserAssociations(CallContext cntx, M_E entity, SortToken queryptr);
+		public abstract IEnumerable<UserAssociation> RepoQueryLowerUserAssociations(CallContext cntx, UserAssociationType entity, SortToken queryptr);
 		
-		public abstract IEnumerable<UserAssociation> RepoQueryAllLowerUserAssociations(CallContext cntx, M_E entity, SortToken queryptr);
+		public abstract IEnumerable<UserAssociation> RepoQueryAllLowerUserAssociations(CallContext cntx, UserAssociationType entity, SortToken queryptr);
 		
 		public abstract long RepoQueryItemCount(CallContext cntx, SortToken queryptr);
 		
-		public abstract IEnumerable<M_E> RepoQuery(CallContext cntx, SortToken queryptr, int? maxcount = null);
+		public abstract IEnumerable<UserAssociationType> RepoQuery(CallContext cntx, SortToken queryptr, int? maxcount = null);
 		
-		public abstract IEnumerable<M_E> RepoQueryAll(CallContext cntx, SortToken queryptr, int? maxcount = null);
+		public abstract IEnumerable<UserAssociationType> RepoQueryAll(CallContext cntx, SortToken queryptr, int? maxcount = null);
 		
-		public abstract UserAssociationTypePageBlock RepoGetPageBlocks(CallContext cntx, int pagesize, SortToken queryptr, M_E prevlast, int? maxblocks = null);
+		public abstract UserAssociationTypePageBlock RepoGetPageBlocks(CallContext cntx, int pagesize, SortToken queryptr, UserAssociationType prevlast, int? maxblocks = null);
 		
-		public abstract IEnumerable<M_E> RepoGetPageItems(CallContext cntx, int pagesize, SortToken queryptr, M_E prevlast);	   
+		public abstract IEnumerable<UserAssociationType> RepoGetPageItems(CallContext cntx, int pagesize, SortToken queryptr, UserAssociationType prevlast);	   
 		#endregion
 
 		#region Set Query		
