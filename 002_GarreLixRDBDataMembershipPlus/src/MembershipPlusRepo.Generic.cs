@@ -2,14 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using Noder = System.Collections.Generic.IEnumerable<GarreLix.RDB.Data.MembershipPlus.User>;
 
 namespace GarreLix.RDB.Data.MembershipPlus {
 	#region - Dispatcher Node -
 	public abstract partial class UserRepoBase  {
 		public partial class QueryFromFailedPasswordAttemptCount : QueryProvider {
-			public override Noder GenQuery(CallContext cntx, User lastItem, out bool suc){
-				Noder en;
+			public override IEnumerable<User> GenQuery(CallContext cntx, User lastItem, out bool suc){
+				IEnumerable<User> en;
 				IEnumerable<SortToken> coll;
 				bool found;
 				SortNode SnoUnused;
@@ -124,8 +123,8 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 			/// Same pipeline as the failed-attempt-count query, with the primary key set to the
 			/// lockout window start.
 			/// </summary>
-			public override Noder GenQuery(CallContext cntx, User lastItem, out bool suc){
-				Noder en;
+			public override IEnumerable<User> GenQuery(CallContext cntx, User lastItem, out bool suc){
+				IEnumerable<User> en;
 				IEnumerable<SortToken> coll;
 				bool found;
 				SortNode SnoUnused;
@@ -212,8 +211,8 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 			/// <summary>
 			/// Same pipeline, with the primary key set to the last login date.
 			/// </summary>
-			public override Noder GenQuery(CallContext cntx, User lastItem, out bool suc){
-				Noder en;
+			public override IEnumerable<User> GenQuery(CallContext cntx, User lastItem, out bool suc){
+				IEnumerable<User> en;
 				IEnumerable<SortToken> coll;
 				bool found;
 				SortNode SnoUnused;
@@ -300,8 +299,8 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 			/// <summary>
 			/// Same pipeline, with the primary key set to the last password change date.
 			/// </summary>
-			public override Noder GenQuery(CallContext cntx, User lastItem, out bool suc){
-				Noder en;
+			public override IEnumerable<User> GenQuery(CallContext cntx, User lastItem, out bool suc){
+				IEnumerable<User> en;
 				IEnumerable<SortToken> coll;
 				bool found;
 				SortNode SnoUnused;
