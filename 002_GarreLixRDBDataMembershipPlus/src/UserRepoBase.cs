@@ -15,7 +15,6 @@ using System.Linq.Expressions;
 using System.Runtime.Serialization.Formatters.Binary;
 
 using GarreLix.RDB.Data.MembershipPlus;
-using DBBool = System.Int16;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {
