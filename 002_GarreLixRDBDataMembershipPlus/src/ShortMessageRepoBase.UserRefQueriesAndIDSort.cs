@@ -4,7 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Collections;
 using GarreLix.RDB.Data.MembershipPlus;
-using ERPType = System.Int32;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {
