@@ -8,7 +8,6 @@ using System.Transactions;
 using System.Xml.XPath;
 
 
-using SqlQ = System.String;
 
 using GarreLix.RDB.Data.MembershipPlus;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
