@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 
-using UniqueIdentifier = System.String;
 
 
 namespace GarreLix.RDB.Data.MembershipPlus
