@@ -7,7 +7,6 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 	using System.Linq;
 	using System.Linq.Expressions;
 
-	using Token = System.UInt64;
 	using GarreLix;
 
 	public abstract partial class AnnouncementRepoBase : IJointSet {
