@@ -7,7 +7,6 @@ using System.Data;
 using System.IO;
 using System.Reflection;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
-using CurrDB = GarreLix.RDB.Data.MembershipPlus;
 
 
 namespace GarreLix.RDB.Data.MembershipPlus 
