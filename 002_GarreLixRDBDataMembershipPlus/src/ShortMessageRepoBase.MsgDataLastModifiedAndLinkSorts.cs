@@ -4,7 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.Caching;
 using System.Runtime.Serialization.Json;
-using Nullable = System.Nullable;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {
