@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using IndexElements = System.Collections.Generic.IList<System.Collections.Generic.IList<string>>;
 namespace GarreLix.RDB.Data.MembershipPlus
 {
 	public abstract partial class AnnouncementRepoBase : IJointSet
