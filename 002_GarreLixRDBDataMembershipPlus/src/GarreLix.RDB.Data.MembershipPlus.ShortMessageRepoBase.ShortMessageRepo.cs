@@ -7,7 +7,6 @@ using System.Linq;
 
 
 using GarreLix.RDB.Data.MembershipPlus;
-using SharedBase = GarreLix.RDB.Data.MembershipPlus;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {
