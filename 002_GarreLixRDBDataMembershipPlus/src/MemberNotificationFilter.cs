@@ -6,7 +6,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
   using System.Reflection;
   using System.Linq.Expressions;
   using Expression = System.Linq.Expressions.Expression;
-  using DateTimeOffset = System.DateTimeOffset;
   using GarreLix.RDB.Data.MembershipPlus.Resources;
 
   /// <summary>
