@@ -2,7 +2,6 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 using System;
 using System.Collections.Generic;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
-using CGStringResources = GarreLix.RDB.Data.MembershipPlus.Resources.StringResources;
 
  ///////////////////////////////////
  // class TextToken
