@@ -4,7 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Collections.Generic;
 using GarreLix.RDB.Data.MembershipPlus.Resources;
-using CGStringResources = GarreLix.RDB.Data.MembershipPlus.Resources.StringResources;
 
  ///////////////////////////////////
  // class PredicateMap
@@ -468,8 +467,8 @@ using CGStringResources = GarreLix.RDB.Data.MembershipPlus.Resources.StringResou
   /// later checks can use the same pair.
   /// </summary>
   private bool IsQutoationMark(char c, bool blend) {
-   if (((blend) ? !(c != '"' && c != (CGStringResources.LeftQuoteA[0]))||c == CGStringResources.LeftQuoteB[0] : 
-     !(c != '"' && c != (CGStringResources.RightQuoteA[0]))||c == CGStringResources.RightQuoteB[0])) {
+   if (((blend) ? !(c != '"' && c != (StringResources.LeftQuoteA[0]))||c == StringResources.LeftQuoteB[0] : 
+     !(c != '"' && c != (StringResources.RightQuoteA[0]))||c == StringResources.RightQuoteB[0])) {
     if (blend) { 
      LeftQuote = "";
      LeftQuote += c; 
