@@ -74,7 +74,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 									RepoGetPageItems		(CallContext cntx, int pagesize, SortToken queryptr, SignalRHostState prevlast);
 
 
-			#region theborg-6.150821.153152.p
+			#region Query Building
 
 				/// <summary>
 				/// Builds a sort token chain and an optional filter for a query expression. A null
@@ -409,7 +409,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 
 
 
-				#region theborg-6.211214.133654.p
+				#region Query Providers
 
 
 		public abstract class QueryProviderBase : QueryGenerator
@@ -1494,7 +1494,7 @@ namespace GarreLix.RDB.Data.MembershipPlus {
 
 
 
-			#region theborg-7.150901.180422.0.p
+			#region Sort Nodes
 
 
 
