@@ -12,7 +12,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
         public partial class  EventStatusSort : SortNode
         {
 
-           #region Supporting Hoops
+           #region loadOptions
 
            protected override void loadOptions()
            {
@@ -316,7 +316,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
            #endregion
 
-           #region Supporting Hoops
+           #region loadOptions
 
            /// <summary>
            /// Same rules as above: the SubTitle column is left out of its own follow-up options,
@@ -580,7 +580,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
            #endregion
 
-           #region Supporting Hoops
+           #region loadOptions
 
            protected override void loadOptions()
            {
@@ -841,7 +841,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
            #endregion
 
-           #region Supporting Hoops
+           #region loadOptions
 
            protected override void loadOptions()
            {
