@@ -62,7 +62,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					IsNullable = nullable; IsNullWrapped = wrapped; IsBool = isbool; IsItemNamed = isnamed;
 				}
 
-				#region SortNode POLY
+				#region SortNode Overrides
 				/// <summary>
 				/// Returns a fresh node with default flags; options set through the constructors
 				/// are not copied.
@@ -233,7 +233,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					IsNullable = nullable; IsNullWrapped = wrapped; IsBool = isbool; IsItemNamed = isnamed;
 				}
 
-				#region SortNode POLY
+				#region SortNode Overrides
 				public override SortNode CreateNode() { return new TimeZoneSort(); }
 				public override string Name { get { return "TimeZone"; } }
 				public override string Property { get { return "TimeZone"; } }
@@ -358,7 +358,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					IsNullable = nullable; IsNullWrapped = wrapped; IsBool = isbool; IsItemNamed = isnamed;
 				}
 
-				#region SortNode POLY
+				#region SortNode Overrides
 				public override SortNode CreateNode() { return new FailedPasswordAnswerAttemptCountSort(); }
 				public override string Name { get { return "FailedPasswordAnswerAttemptCount"; } }
 				public override string Property { get { return "FailedPasswordAnswerAttemptCount"; } }
@@ -482,7 +482,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				IsNullable = nullable; IsNullWrapped = wrapped; IsBool = isbool; IsItemNamed = isnamed;
 			}
 
-			#region SortNode POLY
+			#region SortNode Overrides
 			public override SortNode CreateNode() { return new FailedPasswordAnswerAttemptWindowStartSort(); }
 			public override string Name { get { return "FailedPasswordAnswerAttemptWindowStart"; } }
 			public override string Property { get { return "FailedPasswordAnswerAttemptWindowStart"; } }
