@@ -549,7 +549,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			
 			/// ///
 			/// Engene-Metadata
-			#region Engene-Exprinfo
+			#region Entity Property Access
 			public override string GetEntityProperty(CallContext cntx, object item, string Name, ref int steps, ref bool term, out bool expr, out bool suc)
 			{
 				expr = true;
