@@ -547,8 +547,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			
 			#endregion
 			
-			/// ///
-			/// Engene-Metadata
 			#region Entity Property Access
 			public override string GetEntityProperty(CallContext cntx, object item, string Name, ref int steps, ref bool term, out bool expr, out bool suc)
 			{
