@@ -600,8 +600,6 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 if ((next != null && next.CurrThenBy != null) && Suc) next.CurrThenBy.UpdateQuery<T>(ref Enum, out Suc);
             }
 
-            private static Func<SetRefInfo, bool> bfu, bfv;
-
             public override void Append<T>(ref IEnumerable<T> Enum, out SortNode next, out bool Suc)
             {
                 Append<T>(ref Enum, null, out next, out Suc);
