@@ -233,6 +233,25 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		}
 
 		/// <summary>
+		/// The follow-up pages of QuerySetConstraints, shared by all requests: a page is taken out
+		/// once by its id.
+		/// </summary>
+		internal static T TakePage<T> (Dictionary<string, T> pages, string id) where T : class
+		{
+			T c;
+			lock (pages)
+				if (pages.TryGetValue (id, out c))
+					pages.Remove (id);
+			return c;
+		}
+
+		internal static void KeepPage<T> (Dictionary<string, T> pages, string id, T c)
+		{
+			lock (pages)
+				pages [id] = c;
+		}
+
+		/// <summary>
 		/// The sort tokens of the set information.
 		/// </summary>
 		internal static List<QToken> SetSorters (List<SortToken> options)

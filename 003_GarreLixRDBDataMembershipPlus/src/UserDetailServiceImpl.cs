@@ -113,10 +113,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		{
 			UserDetailSetConstraintsColl c = null;
 			if (!string.IsNullOrEmpty (nextId)) {
-				lock (__dicConstr)
-					if (__dicConstr.TryGetValue (nextId, out c))
-						__dicConstr.Remove (nextId);
-				return c;
+				return TakePage (__dicConstr, nextId);
 			}
 			if (string.IsNullOrEmpty (set.SetFilter))
 				throw new Exception ("Unlimited set is not handled.");
@@ -147,8 +144,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
 						c.AvailableOnes = page.ToArray ();
 						page = new List<UserDetailSetConstraints> ();
 						c = new UserDetailSetConstraintsColl ();
-						lock (__dicConstr)
-							__dicConstr [pageID] = c;
+						KeepPage (__dicConstr, pageID, c);
 					}
 				}
 				c.AvailableOnes = page.ToArray ();
