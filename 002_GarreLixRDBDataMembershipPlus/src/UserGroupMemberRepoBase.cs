@@ -459,6 +459,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
                  // A cached entry is reused only when it was built against the same lambda
                  // parameter object. Expression trees bind parameters by reference, so a predicate
                  // built on another parameter could not be combined with the current filter body.
+                 lock (SeqFilters)
                  if (!TryGetSeqFilter(cacheKey, out seqList) || (seqList[2] as ParameterExpression) != parm)
                    {
                       IExpressionNode inode = CreateParser() ;
