@@ -104,27 +104,27 @@ namespace GarreLix.RDB.Data.MembershipPlus
 		public void OnEntityUpdated(EntitySetType SetType, int Status, IDbEntity Entity)
 		{
 			List<KeyValuePair<string, ClientCallback>> callbacks;
-			// Delivery runs synchronously while holding the static lock. A slow client callback
-			// therefore blocks every other notification, subscribe and unsubscribe call in the
-			// process until it returns.
+			// Only the snapshot is taken under the static lock. Delivery runs synchronously after
+			// it is released, so a slow client callback does not block other notifications,
+			// subscribe or unsubscribe calls in the process.
 			lock (syncRoot) {
 				callbacks = null;
 				// A snapshot of the subscribers is taken, so the push works on its own list rather
 				// than on the shared dictionary.
 				callbacks = _clientNotifiers.Select(d => d).ToList();
-				if (callbacks.Count > 0) {
-                   NotificationCallbacks notification = new NotificationCallbacks();
-				   notification.callbacks = callbacks;
-				   notification.SetType = SetType;
-				   notification.Status = Status;
-				   notification.Entity = Entity;
-				   pushChangeNotifications(notification);
-				}
-	            // Local handlers are raised even when no remote client is subscribed, and they
-	            // also run under the lock.
-	            if (EntityUpdated != null) 
-					EntityUpdated(SetType, Status, Entity);
 			}
+			if (callbacks.Count > 0) {
+			   NotificationCallbacks notification = new NotificationCallbacks();
+			   notification.callbacks = callbacks;
+			   notification.SetType = SetType;
+			   notification.Status = Status;
+			   notification.Entity = Entity;
+			   pushChangeNotifications(notification);
+			}
+	            // Local handlers are raised even when no remote client is subscribed, and they
+	            // also run outside the lock.
+	            if (EntityUpdated != null) 
+				EntityUpdated(SetType, Status, Entity);
 		}
 		private void pushChangeNotifications(object state)
 		{
@@ -160,11 +160,12 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				} catch {}
 			}
 			// Subscribers whose callback threw are removed from the shared table, so one failure
-			// ends that client's subscription. It must subscribe again to receive further changes.
+			// ends that client's subscription. It must subscribe again to receive further changes;
+			// an entry it put back while the push ran is kept.
 			if (n.callbacks.Count > 0) {
 			   lock (syncRoot) {
                   foreach (KeyValuePair<string, ClientCallback> c in n.callbacks)
-				    if (_clientNotifiers.ContainsKey(c.Key))
+				    if (_clientNotifiers.ContainsKey(c.Key) && _clientNotifiers[c.Key] == c.Value)
 					   _clientNotifiers.Remove(c.Key);
 			   }
 			}

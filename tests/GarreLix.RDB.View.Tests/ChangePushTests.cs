@@ -142,5 +142,36 @@ namespace GarreLix.RDB.View.Tests
             // the first failure ends the subscription: later changes no longer reach it
             Assert.Equal(new[] { "Role:1" }, bad.Got.Select(g => string.Join(":", g.Split(':').Take(2))));
         }
+
+        class BlockingSubscriber : IServiceNotificationCallback
+        {
+            public readonly System.Threading.ManualResetEvent Entered = new System.Threading.ManualResetEvent(false);
+            public readonly System.Threading.ManualResetEvent Gate = new System.Threading.ManualResetEvent(false);
+            public void EntityChanged(EntitySetType SetType, int Status, string entity) { Entered.Set(); Gate.WaitOne(); }
+        }
+
+        /// <summary>While a subscriber's callback has not returned, other clients can still subscribe and unsubscribe.</summary>
+        [Fact]
+        public void ASlowSubscriberDoesNotHoldUpSubscribing()
+        {
+            TestHost.Start();
+            var db = MembershipPlusServiceImpl.RepoFamily.CreateNewRepo();
+            var slow = new BlockingSubscriber();
+            var sets = new[] { EntitySetType.SignalRHostState };
+            db.RepoSubscribeToUpdates("slow-sub", slow, sets);
+            var push = System.Threading.Tasks.Task.Run(() => db.OnEntityUpdated(EntitySetType.SignalRHostState, 1, new SignalRHostState { HostName = "h", ApplicationID = "a" }));
+            try
+            {
+                Assert.True(slow.Entered.WaitOne(5000));
+                var other = System.Threading.Tasks.Task.Run(() => { db.RepoSubscribeToUpdates("other-sub", slow, sets); db.RepoUnsubscribeToUpdates("other-sub"); });
+                Assert.True(other.Wait(5000));
+            }
+            finally
+            {
+                slow.Gate.Set();
+                push.Wait();
+                db.RepoUnsubscribeToUpdates("slow-sub");
+            }
+        }
     }
 }
