@@ -154,9 +154,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo {
      else deleted_count++;
     }
     entity.ChangedEventCalendars = ChangedEventCalendarsTmp.ToArray();
-    // The array is reset to null after being rebuilt, so entries left in the temporary list are
-    // not kept on the entity.
-    entity.ChangedEventCalendars = null;
+    // The array is reset to null only when every entry was saved, so the rejected entries stay on
+    // the entity.
+    if(ChangedEventCalendarsTmp.Count == 0) entity.ChangedEventCalendars = null;
    }
 
    return result;
