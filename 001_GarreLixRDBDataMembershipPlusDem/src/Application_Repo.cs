@@ -224,16 +224,16 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
 
                         var updateRes = k_newrepo.RepoAddOrUpdate(cntx, k_item);
-                        // Items that conflicted or were not saved are gathered here. The list is
-                        // then discarded, because the property is cleared just below.
+                        // Items that conflicted or were not saved are gathered here and stay on
+                        // the entity.
                         if (updateRes.ConflictItem != null || updateRes.UpdatedItem == null) k_newlist.Add(k_item);
                     }
 
                     entity.ChangedAnnouncements = k_newlist.ToArray();
                 }
-                // The change set is always cleared, so the same dependents are not saved again on
-                // the next call.
-                entity.ChangedAnnouncements = null;
+                // The change set is cleared only when every item was saved; saved items are never
+                // left in it, so they are not saved again on the next call.
+                if (entity.ChangedAnnouncements != null && entity.ChangedAnnouncements.Length == 0) entity.ChangedAnnouncements = null;
                 #endregion Saving changed Announcements
                 #region Saving changed Communications
                 if (entity.ChangedCommunications != null)
@@ -251,7 +251,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
                     entity.ChangedCommunications = k_newlist.ToArray();
                 }
-                entity.ChangedCommunications = null;
+                if (entity.ChangedCommunications != null && entity.ChangedCommunications.Length == 0) entity.ChangedCommunications = null;
                 #endregion Saving changed Communications
                 #region Saving changed EventCalendars
                 if (entity.ChangedEventCalendars != null)
@@ -269,7 +269,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
                     entity.ChangedEventCalendars = k_newlist.ToArray();
                 }
-                entity.ChangedEventCalendars = null;
+                if (entity.ChangedEventCalendars != null && entity.ChangedEventCalendars.Length == 0) entity.ChangedEventCalendars = null;
                 #endregion Saving changed EventCalendars
                 #region Saving changed MemberNotifications
                 if (entity.ChangedMemberNotifications != null)
@@ -287,7 +287,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
                     entity.ChangedMemberNotifications = k_newlist.ToArray();
                 }
-                entity.ChangedMemberNotifications = null;
+                if (entity.ChangedMemberNotifications != null && entity.ChangedMemberNotifications.Length == 0) entity.ChangedMemberNotifications = null;
                 #endregion Saving changed MemberNotifications
                 #region Saving changed Roles
                 if (entity.ChangedRoles != null)
@@ -305,7 +305,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
                     entity.ChangedRoles = k_newlist.ToArray();
                 }
-                entity.ChangedRoles = null;
+                if (entity.ChangedRoles != null && entity.ChangedRoles.Length == 0) entity.ChangedRoles = null;
                 #endregion Saving changed Roles
                 #region Saving changed ShortMessages
                 if (entity.ChangedShortMessages != null)
@@ -323,7 +323,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
                     entity.ChangedShortMessages = k_newlist.ToArray();
                 }
-                entity.ChangedShortMessages = null;
+                if (entity.ChangedShortMessages != null && entity.ChangedShortMessages.Length == 0) entity.ChangedShortMessages = null;
                 #endregion Saving changed ShortMessages
                 #region Saving changed SignalRHostStates
                 if (entity.ChangedSignalRHostStates != null)
@@ -341,7 +341,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
                     entity.ChangedSignalRHostStates = k_newlist.ToArray();
                 }
-                entity.ChangedSignalRHostStates = null;
+                if (entity.ChangedSignalRHostStates != null && entity.ChangedSignalRHostStates.Length == 0) entity.ChangedSignalRHostStates = null;
                 #endregion Saving changed SignalRHostStates
                 #region Saving changed SignalRMessages
                 if (entity.ChangedSignalRMessages != null)
@@ -359,7 +359,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
                     entity.ChangedSignalRMessages = k_newlist.ToArray();
                 }
-                entity.ChangedSignalRMessages = null;
+                if (entity.ChangedSignalRMessages != null && entity.ChangedSignalRMessages.Length == 0) entity.ChangedSignalRMessages = null;
                 #endregion Saving changed SignalRMessages
                 #region Saving changed UserAppMembers
                 if (entity.ChangedUserAppMembers != null)
@@ -377,7 +377,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
                     entity.ChangedUserAppMembers = k_newlist.ToArray();
                 }
-                entity.ChangedUserAppMembers = null;
+                if (entity.ChangedUserAppMembers != null && entity.ChangedUserAppMembers.Length == 0) entity.ChangedUserAppMembers = null;
                 #endregion Saving changed UserAppMembers
                 #region Saving changed UserDetails
                 if (entity.ChangedUserDetails != null)
@@ -395,7 +395,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
                     entity.ChangedUserDetails = k_newlist.ToArray();
                 }
-                entity.ChangedUserDetails = null;
+                if (entity.ChangedUserDetails != null && entity.ChangedUserDetails.Length == 0) entity.ChangedUserDetails = null;
                 #endregion Saving changed UserDetails
                 #region Saving changed UserGroups
                 if (entity.ChangedUserGroups != null)
@@ -413,7 +413,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
                     entity.ChangedUserGroups = k_newlist.ToArray();
                 }
-                entity.ChangedUserGroups = null;
+                if (entity.ChangedUserGroups != null && entity.ChangedUserGroups.Length == 0) entity.ChangedUserGroups = null;
                 #endregion Saving changed UserGroups
                 #region Saving changed UserProfiles
                 if (entity.ChangedUserProfiles != null)
@@ -431,7 +431,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
                     entity.ChangedUserProfiles = k_newlist.ToArray();
                 }
-                entity.ChangedUserProfiles = null;
+                if (entity.ChangedUserProfiles != null && entity.ChangedUserProfiles.Length == 0) entity.ChangedUserProfiles = null;
                 #endregion Saving changed UserProfiles
 
                 return result;
