@@ -140,9 +140,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo {
 					entity.ChangedCommunications = childSelectors.ToArray();
 				}
 			
-				// This overwrites the leftover list built just above, so the caller never sees the
-				// children that failed.
-				entity.ChangedCommunications = null;
+				// The leftover list built just above is cleared only when it is empty, so the caller
+				// sees the children that failed.
+				if (entity.ChangedCommunications != null && entity.ChangedCommunications.Length == 0) entity.ChangedCommunications = null;
 				
 			return res;
 		}
