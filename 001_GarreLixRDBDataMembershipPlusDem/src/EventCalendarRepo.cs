@@ -528,10 +528,10 @@ public class EventCalendarRepo: EventCalendarRepoBase
 				else
 					updationOk++;
 			}
-			// The list of failed children is assigned and then cleared at once, so the entity ends
-			// with no pending children either way.
+			// The list of failed children is assigned, and cleared only when it is empty, so the
+			// entity keeps the children that were not saved.
 			entity.ChangedEventCalendarShareCircles = children.ToArray();
-			entity.ChangedEventCalendarShareCircles = null;
+			if (children.Count == 0) entity.ChangedEventCalendarShareCircles = null;
 		}
 
 		// AUTO UPDATE NotificationTaskScheduleEnum 
@@ -552,7 +552,7 @@ public class EventCalendarRepo: EventCalendarRepoBase
 					updationOk++;
 			}
 			entity.ChangedNotificationTaskSchedules = children.ToArray();
-			entity.ChangedNotificationTaskSchedules = null;
+			if (children.Count == 0) entity.ChangedNotificationTaskSchedules = null;
 		}
 
 
