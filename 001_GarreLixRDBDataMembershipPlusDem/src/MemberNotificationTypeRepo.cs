@@ -169,7 +169,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 
                 entity.ChangedMemberNotifications = tmplist.ToArray();
 
-                entity.ChangedMemberNotifications = null;
+                if (tmplist.Count == 0) entity.ChangedMemberNotifications = null;
             }
             #endregion
             return result;
