@@ -618,7 +618,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         eix++;
                 }
                 entity.ChangedShortMessageAttachments = remlist.ToArray();
-                entity.ChangedShortMessageAttachments = null;
+                if (remlist.Count == 0) entity.ChangedShortMessageAttachments = null;
 
             }
 
@@ -645,7 +645,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         eix++;
                 }
                 entity.ChangedShortMessageAudiences = remlist.ToArray();
-                entity.ChangedShortMessageAudiences = null;
+                if (remlist.Count == 0) entity.ChangedShortMessageAudiences = null;
 
             }
 
@@ -672,7 +672,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                         eix++;
                 }
                 entity.ChangedShortMessages = remlist.ToArray();
-                entity.ChangedShortMessages = null;
+                if (remlist.Count == 0) entity.ChangedShortMessages = null;
 
             }
             
