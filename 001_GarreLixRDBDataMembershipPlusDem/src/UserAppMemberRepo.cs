@@ -376,9 +376,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 					else j++;
 				}
 				entity.ChangedMemberCallbacks = pendingCallbacks.ToArray();
-				// The remaining list is cleared right after it is assigned, so the entity comes
-				// back with no pending callbacks whether the saves succeeded or failed.
-				entity.ChangedMemberCallbacks = null;
+				// The remaining list is cleared only when it is empty, so the entity comes back
+				// with the callbacks that failed.
+				if (pendingCallbacks.Count == 0) entity.ChangedMemberCallbacks = null;
 			}
 			#endregion
 
