@@ -168,7 +168,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						j++;
 				}
 				entity.ChangedEventCalendarShareCircles = r.ToArray();
-				entity.ChangedEventCalendarShareCircles = null;
+				if (r.Count == 0) entity.ChangedEventCalendarShareCircles = null;
 			}
 			if (entity.ChangedUserAssociations != null)
 			{
@@ -189,7 +189,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
 						j++;
 				}
 				entity.ChangedUserAssociations = r.ToArray();
-				entity.ChangedUserAssociations = null;
+				if (r.Count == 0) entity.ChangedUserAssociations = null;
 			}
 			return result;
 
