@@ -440,7 +440,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedAnnouncements = leftChangedAnnouncements.ToArray();
-                entity.ChangedAnnouncements = null;
+                if (leftChangedAnnouncements.Count == 0) entity.ChangedAnnouncements = null;
             }
             
                         if (entity.ChangedCommunications != null)
@@ -462,7 +462,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedCommunications = leftChangedCommunications.ToArray();
-                entity.ChangedCommunications = null;
+                if (leftChangedCommunications.Count == 0) entity.ChangedCommunications = null;
             }
             
                         if (entity.ChangedEventCalendar_UserIDs != null)
@@ -484,7 +484,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedEventCalendar_UserIDs = leftChangedEventCalendar_UserIDs.ToArray();
-                entity.ChangedEventCalendar_UserIDs = null;
+                if (leftChangedEventCalendar_UserIDs.Count == 0) entity.ChangedEventCalendar_UserIDs = null;
             }
             
                         if (entity.ChangedEventCalendar_CreatedUserIDs != null)
@@ -506,7 +506,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedEventCalendar_CreatedUserIDs = leftChangedEventCalendar_CreatedUserIDs.ToArray();
-                entity.ChangedEventCalendar_CreatedUserIDs = null;
+                if (leftChangedEventCalendar_CreatedUserIDs.Count == 0) entity.ChangedEventCalendar_CreatedUserIDs = null;
             }
             
                         if (entity.ChangedMemberNotifications != null)
@@ -528,7 +528,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedMemberNotifications = leftChangedMemberNotifications.ToArray();
-                entity.ChangedMemberNotifications = null;
+                if (leftChangedMemberNotifications.Count == 0) entity.ChangedMemberNotifications = null;
             }
             
                         if (entity.ChangedNotificationTaskSchedules != null)
@@ -550,7 +550,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedNotificationTaskSchedules = leftChangedNotificationTaskSchedules.ToArray();
-                entity.ChangedNotificationTaskSchedules = null;
+                if (leftChangedNotificationTaskSchedules.Count == 0) entity.ChangedNotificationTaskSchedules = null;
             }
             
                         if (entity.ChangedShortMessageAudiences != null)
@@ -572,7 +572,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedShortMessageAudiences = leftChangedShortMessageAudiences.ToArray();
-                entity.ChangedShortMessageAudiences = null;
+                if (leftChangedShortMessageAudiences.Count == 0) entity.ChangedShortMessageAudiences = null;
             }
             
                         if (entity.ChangedShortMessage_FromIDs != null)
@@ -594,7 +594,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedShortMessage_FromIDs = leftChangedShortMessage_FromIDs.ToArray();
-                entity.ChangedShortMessage_FromIDs = null;
+                if (leftChangedShortMessage_FromIDs.Count == 0) entity.ChangedShortMessage_FromIDs = null;
             }
             
                         if (entity.ChangedShortMessage_ToIDs != null)
@@ -616,7 +616,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedShortMessage_ToIDs = leftChangedShortMessage_ToIDs.ToArray();
-                entity.ChangedShortMessage_ToIDs = null;
+                if (leftChangedShortMessage_ToIDs.Count == 0) entity.ChangedShortMessage_ToIDs = null;
             }
             
                         if (entity.ChangedUserAppMembers != null)
@@ -638,7 +638,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedUserAppMembers = leftChangedUserAppMembers.ToArray();
-                entity.ChangedUserAppMembers = null;
+                if (leftChangedUserAppMembers.Count == 0) entity.ChangedUserAppMembers = null;
             }
             
                         if (entity.ChangedUserAssociation_FromUserIDs != null)
@@ -660,7 +660,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedUserAssociation_FromUserIDs = leftChangedUserAssociation_FromUserIDs.ToArray();
-                entity.ChangedUserAssociation_FromUserIDs = null;
+                if (leftChangedUserAssociation_FromUserIDs.Count == 0) entity.ChangedUserAssociation_FromUserIDs = null;
             }
             
                         if (entity.ChangedUserAssociation_ToUserIDs != null)
@@ -682,7 +682,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedUserAssociation_ToUserIDs = leftChangedUserAssociation_ToUserIDs.ToArray();
-                entity.ChangedUserAssociation_ToUserIDs = null;
+                if (leftChangedUserAssociation_ToUserIDs.Count == 0) entity.ChangedUserAssociation_ToUserIDs = null;
             }
             
                         if (entity.ChangedUserAssocInvitation_FromUserIDs != null)
@@ -704,7 +704,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedUserAssocInvitation_FromUserIDs = leftChangedUserAssocInvitation_FromUserIDs.ToArray();
-                entity.ChangedUserAssocInvitation_FromUserIDs = null;
+                if (leftChangedUserAssocInvitation_FromUserIDs.Count == 0) entity.ChangedUserAssocInvitation_FromUserIDs = null;
             }
             
                         if (entity.ChangedUserAssocInvitation_ToUserIDs != null)
@@ -726,7 +726,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedUserAssocInvitation_ToUserIDs = leftChangedUserAssocInvitation_ToUserIDs.ToArray();
-                entity.ChangedUserAssocInvitation_ToUserIDs = null;
+                if (leftChangedUserAssocInvitation_ToUserIDs.Count == 0) entity.ChangedUserAssocInvitation_ToUserIDs = null;
             }
             
                         if (entity.ChangedUserDetails != null)
@@ -748,7 +748,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedUserDetails = leftChangedUserDetails.ToArray();
-                entity.ChangedUserDetails = null;
+                if (leftChangedUserDetails.Count == 0) entity.ChangedUserDetails = null;
             }
             
                         if (entity.ChangedUserGroupMembers != null)
@@ -770,7 +770,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedUserGroupMembers = leftChangedUserGroupMembers.ToArray();
-                entity.ChangedUserGroupMembers = null;
+                if (leftChangedUserGroupMembers.Count == 0) entity.ChangedUserGroupMembers = null;
             }
             
                         if (entity.ChangedUserProfiles != null)
@@ -792,7 +792,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedUserProfiles = leftChangedUserProfiles.ToArray();
-                entity.ChangedUserProfiles = null;
+                if (leftChangedUserProfiles.Count == 0) entity.ChangedUserProfiles = null;
             }
             
                         if (entity.ChangedUsersInRole_UserIDs != null)
@@ -814,7 +814,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedUsersInRole_UserIDs = leftChangedUsersInRole_UserIDs.ToArray();
-                entity.ChangedUsersInRole_UserIDs = null;
+                if (leftChangedUsersInRole_UserIDs.Count == 0) entity.ChangedUsersInRole_UserIDs = null;
             }
             
                         if (entity.ChangedUsersInRole_AdminIDs != null)
@@ -836,7 +836,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedUsersInRole_AdminIDs = leftChangedUsersInRole_AdminIDs.ToArray();
-                entity.ChangedUsersInRole_AdminIDs = null;
+                if (leftChangedUsersInRole_AdminIDs.Count == 0) entity.ChangedUsersInRole_AdminIDs = null;
             }
             
                         if (entity.ChangedUsersRoleHistory_UserIDs != null)
@@ -858,7 +858,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedUsersRoleHistory_UserIDs = leftChangedUsersRoleHistory_UserIDs.ToArray();
-                entity.ChangedUsersRoleHistory_UserIDs = null;
+                if (leftChangedUsersRoleHistory_UserIDs.Count == 0) entity.ChangedUsersRoleHistory_UserIDs = null;
             }
             
                         if (entity.ChangedUsersRoleHistory_OperatorIDs != null)
@@ -880,7 +880,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.Demo
                 }
 
                 entity.ChangedUsersRoleHistory_OperatorIDs = leftChangedUsersRoleHistory_OperatorIDs.ToArray();
-                entity.ChangedUsersRoleHistory_OperatorIDs = null;
+                if (leftChangedUsersRoleHistory_OperatorIDs.Count == 0) entity.ChangedUsersRoleHistory_OperatorIDs = null;
             }
             
 
