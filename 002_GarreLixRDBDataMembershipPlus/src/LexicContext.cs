@@ -458,9 +458,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
             }
             else if (nb.Count() == 0 && nts.Count() > 0)
             {
-                // Returns the separator itself with its length as offset, so a word in front of
-                // the separator is not returned here; callers are expected to stand at a token
-                // start, as noted below.
+                // A word in front of the separator is returned with its length as offset; the
+                // separator itself only when pos stands on it.
+                if (nts.First().idx > pos)
+                {
+                    offset = nts.First().idx - pos;
+                    return InStr.Substring(pos, offset);
+                }
                 offset = nts.First().sep.Length;
 
                 int found = 0; //Since pos should be the start of a token, only need to be concerned with Forwarding
@@ -472,7 +476,7 @@ namespace GarreLix.RDB.Data.MembershipPlus
             else
             {
                 // Whichever boundary comes first decides between the word before a breaker and the
-                // separator.
+                // word before the separator, or the separator when pos stands on it.
                 if (nb.First() < nts.First().idx)
                 {
                     offset = nb.First() - pos;
@@ -482,6 +486,11 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     offset = offset + found;
 
                     return InStr.Substring(pos, nb.First() - pos);
+                }
+                else if (nts.First().idx > pos)
+                {
+                    offset = nts.First().idx - pos;
+                    return InStr.Substring(pos, offset);
                 }
                 else
                 {

@@ -115,6 +115,18 @@ namespace GarreLix.RDB.View.Tests
         }
 
         [Fact]
+        public void NextTokenIsTheWordInFrontOfASeparator()
+        {
+            int offset = 0;
+            Assert.Equal("2020", LexicContext.GetNextToken(0, "2020-01-02 Utc", ref offset));
+            Assert.Equal(4, offset);
+            Assert.Equal("IsApproved", LexicContext.GetNextToken(2, "( IsApproved)", ref offset));
+            Assert.Equal(10, offset);
+            Assert.Equal(")", LexicContext.GetNextToken(12, "( IsApproved) && x", ref offset));
+            Assert.Equal(2, offset);
+        }
+
+        [Fact]
         public void DateValuesWithAndWithoutTimeAndMillisecondsFilterRows()
         {
             var k = AddUsers("ann", "bob", "cid");
