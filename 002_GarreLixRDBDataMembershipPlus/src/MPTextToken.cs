@@ -186,9 +186,9 @@ using GarreLix.RDB.Data.MembershipPlus.Resources;
 
   public void InsertBlock(int pos, String str) {
    if (pos < 0) pos = 0; 
-   // A position at or beyond the last character appends, so inserting at the final index adds
-   // after it rather than before it.
-   if (pos >= _token_.Length - 1) _token_ += str;
+   // A position at or beyond the end appends; inserting at the final index adds before the last
+   // character.
+   if (pos >= _token_.Length) _token_ += str;
    else _token_ = _token_.Insert(pos, str);
   }
 

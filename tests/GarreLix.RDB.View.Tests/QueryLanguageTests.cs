@@ -127,6 +127,16 @@ namespace GarreLix.RDB.View.Tests
         }
 
         [Fact]
+        public void InsertBlockAtTheLastCharacterGoesInFrontOfIt()
+        {
+            var tk = new TextToken { Token_ = "Usernae" };
+            tk.InsertBlock(6, "m");
+            Assert.Equal("Username", tk.Token_);
+            tk.InsertBlock(8, "s");
+            Assert.Equal("Usernames", tk.Token_);
+        }
+
+        [Fact]
         public void DateValuesWithAndWithoutTimeAndMillisecondsFilterRows()
         {
             var k = AddUsers("ann", "bob", "cid");
