@@ -63,6 +63,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
                     return new ContainsOp();
                 case "native-matches":
                     return new MatchesOp();
+                case "matches":
+                    return new UniMatchesOp();
+                case "in":
+                    return new InOp();
                 default:
                     throw new Exception(string.Format(Resources.StringResources.OpTypeUnkownFmt, op));
             }

@@ -137,6 +137,14 @@ namespace GarreLix.RDB.View.Tests
         }
 
         [Fact]
+        public void OperatorFactoryBuildsThePlainMatchesAndInOperators()
+        {
+            Assert.IsType<UniMatchesOp>(OperatorBase.GetInstance("matches"));
+            Assert.IsType<InOp>(OperatorBase.GetInstance("in"));
+            Assert.IsType<MatchesOp>(OperatorBase.GetInstance("native-matches"));
+        }
+
+        [Fact]
         public void DateValuesWithAndWithoutTimeAndMillisecondsFilterRows()
         {
             var k = AddUsers("ann", "bob", "cid");
