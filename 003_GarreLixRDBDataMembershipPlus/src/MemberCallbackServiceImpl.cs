@@ -151,15 +151,11 @@ using System.Runtime.Caching;
                             // captured when this manager was created and an empty
                             // MemberCallbackSet.
                             svc.AddOrUpdateEntities(CContext, new MemberCallbackSet(), updates.ToArray());
-                        }
-                        catch { }
-                        finally
-                        {
-                            // The queue is cleared whether or not the write succeeded, and the
-                            // exception from a failed batch is discarded. The items from that
-                            // batch are not written again.
+                            // The queue is cleared only after a successful write. A failed batch
+                            // stays queued, so the next pass writes it again.
                             updates.Clear();
                         }
+                        catch { }
                     }
 
                     // The second pause gives the caller a chance to enqueue more before the worker

@@ -394,5 +394,24 @@ namespace GarreLix.RDB.View.Tests
             svc.UpdateEntityMsgData(cx, m.ID, new byte[] { 1, 2, 3 });
             Assert.Equal(new byte[] { 1, 2, 3 }, svc.LoadEntityMsgData(cx, m.ID));
         }
+
+        [Fact]
+        public void QueuedEntitiesOfAFailedWriteAreWrittenByTheNextOne()
+        {
+            var cx = Cx();
+            cx.CallerID = "queue" + NewId();
+            var app = NewApp(cx);
+            var user = NewUser(cx);
+            var mcs = new MemberCallbackService2();
+            var mc = new MemberCallback { ChannelID = "ch" + NewId(), HubID = "hub", ApplicationID = app, UserID = user, LastActiveDate = DateTime.UtcNow, ConnectionID = "c1" };
+
+            // the first write (after 5 s) fails: the member is added only after it
+            mcs.EnqueueNewOrUpdateEntities(cx, new MemberCallbackSet(), new[] { mc });
+            Thread.Sleep(8000);
+            new UserAppMemberService2().AddOrUpdateEntities(cx, new UserAppMemberSet(), new[] { new UserAppMember { ApplicationID = app, UserID = user, Email = "m@x.org", MemberStatus = "on" } });
+            for (int i = 0; i < 30 && mcs.LoadEntityByKey(cx, mc.ChannelID, "hub", app, user) == null; i++)
+                Thread.Sleep(500);
+            Assert.NotNull(mcs.LoadEntityByKey(cx, mc.ChannelID, "hub", app, user));
+        }
     }
 }
