@@ -127,20 +127,18 @@ namespace GarreLix.RDB.Data.MembershipPlus
                 while (true)
                 {
                     System.Threading.Thread.Sleep(5000);
-                    // Any exception from the write is swallowed, and the finally clears the queue
-                    // either way. A batch that fails to write is therefore not retried.
+                    // Any exception from the write is swallowed, and the queue is cleared only
+                    // after a successful write. A batch that fails to write stays queued and is
+                    // written again on the next pass.
                     lock (SyncRoot)
                         try
                         {
                             // Uses the context kept in CContext, which is the context of the call
                             // that created this manager, and a new empty set.
                             svc.AddOrUpdateEntities(CContext, new EventCalendarShareCircleSet() , updates.ToArray());
-                        }
-                        catch { }
-                        finally
-                        {
                             updates.Clear();
                         }
+                        catch { }
                     System.Threading.Thread.Sleep(5000);
 
                     // The queue is checked under the lock, but RemoveUpdateManager checks it again
