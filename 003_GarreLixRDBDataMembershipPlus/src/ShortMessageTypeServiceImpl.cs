@@ -1274,10 +1274,12 @@ namespace GarreLix.RDB.Data.MembershipPlus
 							// of the database write. A fresh empty set object is passed because
 							// AddOrUpdateEntities does not read it.
 							svc.AddOrUpdateEntities (CContext, new ShortMessageTypeSet (), updates.ToArray ());
+							// Cleared only after a successful write; a failed batch stays queued
+							// and is written again on the next pass.
+							updates.Clear ();
 						}
 						catch {
 						}
-						finally { updates.Clear (); }
 					}
 					System.Threading.Thread.Sleep (5000);
 					var willEnd = false;
