@@ -397,7 +397,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
 		/// <summary>
 		/// Per-caller queue written by a background task: it waits 5 s, writes the whole queue,
-		/// waits 5 s more and ends once the queue stayed empty.
+		/// waits 5 s more and ends once the queue stayed empty. A batch whose write fails stays
+		/// queued and is written again on the next pass.
 		/// </summary>
 		internal class UpdateManager {
 			public CallContext CContext { get; set; }
@@ -465,10 +466,10 @@ namespace GarreLix.RDB.Data.MembershipPlus
 					lock (SyncRoot) {
 						try {
 							write (CContext, updates.ToArray ());
+							updates.Clear ();
 						}
 						catch {
 						}
-						finally { updates.Clear (); }
 					}
 					Thread.Sleep (5000);
 					var willEnd = false;

@@ -402,16 +402,21 @@ namespace GarreLix.RDB.View.Tests
             cx.CallerID = "queue" + NewId();
             var app = NewApp(cx);
             var user = NewUser(cx);
+            int rid = NewInt();
             var mcs = new MemberCallbackService2();
+            var uirs = new UsersInRoleService2();
             var mc = new MemberCallback { ChannelID = "ch" + NewId(), HubID = "hub", ApplicationID = app, UserID = user, LastActiveDate = DateTime.UtcNow, ConnectionID = "c1" };
 
-            // the first write (after 5 s) fails: the member is added only after it
+            // the first writes (after 5 s) fail: the member and the role are added only after them
             mcs.EnqueueNewOrUpdateEntities(cx, new MemberCallbackSet(), new[] { mc });
+            uirs.EnqueueNewOrUpdateEntities(cx, new UsersInRoleSet(), new[] { new UsersInRole { RoleID = rid, UserID = user, AssignDate = DateTime.UtcNow } });
             Thread.Sleep(8000);
             new UserAppMemberService2().AddOrUpdateEntities(cx, new UserAppMemberSet(), new[] { new UserAppMember { ApplicationID = app, UserID = user, Email = "m@x.org", MemberStatus = "on" } });
-            for (int i = 0; i < 30 && mcs.LoadEntityByKey(cx, mc.ChannelID, "hub", app, user) == null; i++)
+            new RoleService2().AddOrUpdateEntities(cx, new RoleSet(), new[] { new Role { ID = rid, RoleName = "r" + NewId(), ApplicationID = app } });
+            for (int i = 0; i < 30 && (mcs.LoadEntityByKey(cx, mc.ChannelID, "hub", app, user) == null || uirs.LoadEntityByKey(cx, rid, user) == null); i++)
                 Thread.Sleep(500);
             Assert.NotNull(mcs.LoadEntityByKey(cx, mc.ChannelID, "hub", app, user));
+            Assert.NotNull(uirs.LoadEntityByKey(cx, rid, user));
         }
     }
 }
