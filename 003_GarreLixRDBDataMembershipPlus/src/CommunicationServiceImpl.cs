@@ -356,9 +356,10 @@ public abstract class CommunicationServiceImpl : MarshalByRefObject
 				{
 					// A fresh CommunicationSet is passed, and the context is the one stored when
 					// the manager was created.
-					try { svc.AddOrUpdateEntities(CContext, new CommunicationSet(), updates.ToArray()); }
+					// The queue is cleared only after a successful write; a failed batch stays
+					// queued and is written again on the next pass.
+					try { svc.AddOrUpdateEntities(CContext, new CommunicationSet(), updates.ToArray()); updates.Clear(); }
 					catch { }
-					finally { updates.Clear(); }
 				}
 
 				Thread.Sleep(1000 * 5);
