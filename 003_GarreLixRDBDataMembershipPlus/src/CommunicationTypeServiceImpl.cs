@@ -359,8 +359,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
 
             /// <summary>
             /// Each pass waits 5 seconds so more updates can collect, then writes the whole queue
-            /// in one AddOrUpdateEntities call. The queue is cleared even when that call throws.
-            /// The failure is swallowed, so the items in a failed batch are not retried.
+            /// in one AddOrUpdateEntities call. The queue is cleared only when that call succeeds.
+            /// The failure is swallowed, and the items in a failed batch are written again on the
+            /// next pass.
             /// </summary>
             void UpdateThread()
             {
@@ -375,12 +376,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         // Every batch is written with the CallContext of the caller that first
                         // created this manager, not the context of the caller whose entities are
                         // in the batch.
-                        try { svc.AddOrUpdateEntities(CContext, new CommunicationTypeSet(), updates.ToArray()); }
+                        try { svc.AddOrUpdateEntities(CContext, new CommunicationTypeSet(), updates.ToArray()); updates.Clear(); }
                         catch { }
-                        finally
-                        {
-                            updates.Clear();
-                        }
                     }
                     // A second 5-second wait gives callers a chance to queue more work before the
                     // worker decides whether to stop. A full pass therefore takes about 10
