@@ -326,8 +326,9 @@ namespace GarreLix.RDB.Data.MembershipPlus
             }
             /// <summary>
             /// Worker loop. Each cycle waits 5 seconds to collect more updates, writes the whole
-            /// queue in one call and clears it. It then waits another 5 seconds and ends only when
-            /// the queue is still empty and the manager could be removed from the table.
+            /// queue in one call and clears it once that write succeeds. It then waits another 5
+            /// seconds and ends only when the queue is still empty and the manager could be removed
+            /// from the table.
             /// </summary>
             private void UpdateThread()
             {
@@ -345,16 +346,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
                         {
                             // The batch is written under the context captured when the manager was
                             // created, that is, the caller's first enqueue. Errors from the write
-                            // are swallowed here, and the queue is cleared in the finally block
-                            // whether the write succeeded or not.
+                            // are swallowed here, and the queue is cleared only after a successful
+                            // write, so a failed batch is written again on the next pass.
                             svc.AddOrUpdateEntities(this.CContext, new EventCalendarSet(), updates.ToArray());
+                            updates.Clear();
                         }
                         catch
                         {
-                        }
-                        finally
-                        {
-                            updates.Clear();
                         }
                     }
                     // Now we try to check whether any changes has been made since last commit to end this thread or not
