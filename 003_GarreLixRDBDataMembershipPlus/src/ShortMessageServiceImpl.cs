@@ -407,16 +407,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
 							// not read the set. The context saved when the manager was created is
 							// reused for every flush.
 							svc.AddOrUpdateEntities(CContext, new ShortMessageSet(), updates.ToArray());
+							// The queue is cleared only after a successful save, so a failed
+							// batch is written again on the next pass.
+							updates.Clear();
                         }
                         catch
                         {
                         }
-	                    finally
-		                {
-			                // The queue is cleared whether or not the save succeeded, so a failed
-			                // batch is not retried.
-			                updates.Clear();
-	                    }
 					}
 
 					Thread.Sleep(5000);
