@@ -328,16 +328,13 @@ namespace GarreLix.RDB.Data.MembershipPlus
                             // The whole queue goes out in a single AddOrUpdateEntities call, using
                             // the context of the caller that created this manager.
                             svc.AddOrUpdateEntities(this.CContext, new UserProfileTypeSet(), updates.ToArray());
+                            // The queue is cleared only after a successful write, so entities in
+                            // a failed batch are written again on the next pass.
+                            updates.Clear();
                         }
                         catch
                         {
                             // in unlikely cases if the service does fail
-                        }
-                        finally
-                        {
-                            // The queue is cleared whether or not the write succeeded, so entities
-                            // in a failed batch are not retried.
-                            updates.Clear();
                         }
                     }
                     System.Threading.Thread.Sleep(5000); //make room for input from further update requests
